@@ -1,0 +1,31 @@
+using System.Collections;
+using Rentetor.Helpers.Coroutines;
+using Rentetor.ValleLia.LevelBuilding;
+using Rentetor.ValleLia.TacticMap;
+using UnityEngine;
+
+namespace Rentetor.ValleLia.Bosses.BigShiee
+{
+    /// <summary>
+    /// Once the boss has taken damage, tries to cancel the pending Uber Cannon; does nothing when
+    /// the boss is absent from the graph.
+    /// </summary>
+    [CreateAssetMenu(fileName = "BigShieeReduceMortarDamageAttackPostProcessor", menuName = "ValleLia/Bosses/Big Shiee/BigShieeReduceMortarDamageAttackPostProcessor")]
+    internal class BigShieeReduceMortarDamageAttackPostProcessor : AttackPostProcessor
+    {
+        [SerializeField] private BossSheet _bigShiee;
+        [SerializeField] private BigShieeController _controller;
+
+        protected override bool PostProcess(AttackContext attack, out IEnumerator postProcess)
+        {
+            if (!attack.Graph.TryGetBoss(_bigShiee, out _))
+            {
+                postProcess = null;
+                return false;
+            }
+            
+            postProcess = _controller.Attack.TryCancelUberCannon();
+            return true;
+        }
+    }
+}

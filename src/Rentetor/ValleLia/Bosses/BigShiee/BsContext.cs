@@ -1,0 +1,13 @@
+using Rentetor.ValleLia.TacticMap;
+
+namespace Rentetor.ValleLia.Bosses.BigShiee
+{
+    /// <summary>
+    /// Boss context extended with the room spawner and attack module that BsAttack uses.
+    /// </summary>
+    internal class BsContext : BossContext<BigShieeInstance, BigShieeController, BigShieeData>
+    {
+        internal BsRoomSpawner roomSpawner;
+        internal BsAttack attack;
+    }
+}
