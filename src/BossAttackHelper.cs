@@ -185,12 +185,8 @@ namespace Rentetor.MetalSlug.Bosses
         public static int GetMalus(IBossContext context, AttackContext attack, SMalusWeights malusWeights) => 
             GetMalus(context, attack.AoeContext.Nodes, malusWeights);
 
-        /// <summary>
-        /// This overload ignores computationContext.malusWeights and always uses
-        /// SMalusWeights.Default.
-        /// </summary>
         public static int GetMalus(SComputationContext computationContext, DelayedHit hit) =>
-            GetMalus(computationContext.context, hit);
+            GetMalus(computationContext.context, hit, computationContext.malusWeights);
         
         public static int GetMalus(IBossContext context, DelayedHit dh) => 
             GetMalus(context, dh, SMalusWeights.Default);

@@ -173,7 +173,7 @@ namespace Rentetor.MetalSlug.Bosses
         /// </summary>
         public override bool HasAbility(Ability ability)
         {
-            foreach (var entry in _instances.Values)
+            foreach (var entry in Instances.Values)
             {
                 if (!entry.Alive)
                     continue;
@@ -184,7 +184,7 @@ namespace Rentetor.MetalSlug.Bosses
         }
         public override bool IsDesync()
         {
-            foreach (var entry in _instances.Values)
+            foreach (var entry in Instances.Values)
             {
                 if (!entry.Alive)
                     continue;

@@ -1,17 +1,17 @@
-namespace Rentetor.ValleLia.Bosses.AllenONeil
+namespace Rentetor.MetalSlug.Bosses.AllenONeil
 {
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
     using Rentetor.Helpers.Coroutines;
-    using Rentetor.ValleLia.Bosses.JupiterKing;
-    using Rentetor.ValleLia.LevelBuilding;
-    using Rentetor.ValleLia.Pathfinding;
-    using Rentetor.ValleLia.SpecialActions;
-    using Rentetor.ValleLia.TacticMap;
-    using Rentetor.ValleLia.TacticMap.Attack;
-    using Rentetor.ValleLia.TacticMap.Props;
-    using Rentetor.ValleLia.Weapons;
+    using Rentetor.MetalSlug.Bosses.JupiterKing;
+    using Rentetor.MetalSlug.LevelBuilding;
+    using Rentetor.MetalSlug.Pathfinding;
+    using Rentetor.MetalSlug.SpecialActions;
+    using Rentetor.MetalSlug.TacticMap;
+    using Rentetor.MetalSlug.TacticMap.Attack;
+    using Rentetor.MetalSlug.TacticMap.Props;
+    using Rentetor.MetalSlug.Weapons;
     using Rentetor.Tools;
     using UnityEngine;
 

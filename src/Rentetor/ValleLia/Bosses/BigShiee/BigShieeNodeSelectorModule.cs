@@ -1,12 +1,12 @@
 using System.Collections.Generic;
-using Rentetor.ValleLia.LevelBuilding;
-using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap;
-using Rentetor.ValleLia.TacticMap.Flow;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Flow;
 using Rentetor.Tools;
 using UnityEngine;
 
-namespace Rentetor.ValleLia.Bosses.BigShiee
+namespace Rentetor.MetalSlug.Bosses.BigShiee
 {
     /// <summary>
     /// Node selector for the boss map: hovering any boss node in the first revealed room is

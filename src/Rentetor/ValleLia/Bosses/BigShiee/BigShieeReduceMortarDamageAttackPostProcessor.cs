@@ -1,10 +1,10 @@
 using System.Collections;
 using Rentetor.Helpers.Coroutines;
-using Rentetor.ValleLia.LevelBuilding;
-using Rentetor.ValleLia.TacticMap;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.TacticMap;
 using UnityEngine;
 
-namespace Rentetor.ValleLia.Bosses.BigShiee
+namespace Rentetor.MetalSlug.Bosses.BigShiee
 {
     /// <summary>
     /// Once the boss has taken damage, tries to cancel the pending Uber Cannon; does nothing when

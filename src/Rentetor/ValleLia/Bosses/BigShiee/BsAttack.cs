@@ -2,17 +2,17 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.Helpers.Coroutines;
-using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.SpecialActions;
-using Rentetor.ValleLia.TacticMap;
-using Rentetor.ValleLia.TacticMap.Attack;
-using Rentetor.ValleLia.Weapons;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
 using Rentetor.Tools.Extensions;
 using UnityEngine;
 
-namespace Rentetor.ValleLia.Bosses.BigShiee
+namespace Rentetor.MetalSlug.Bosses.BigShiee
 {
     [Serializable]
     public class BsAttack

@@ -1,6 +1,6 @@
-using Rentetor.ValleLia.TacticMap;
+using Rentetor.MetalSlug.TacticMap;
 
-namespace Rentetor.ValleLia.Bosses.BigShiee
+namespace Rentetor.MetalSlug.Bosses.BigShiee
 {
     /// <summary>
     /// Boss context extended with the room spawner and attack module that BsAttack uses.

@@ -2,14 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.Helpers.Coroutines;
-using Rentetor.ValleLia.Fx;
-using Rentetor.ValleLia.LevelBuilding;
-using Rentetor.ValleLia.Missions;
-using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.TacticMap;
-using Rentetor.ValleLia.TacticMap.Attack;
-using Rentetor.ValleLia.TacticMap.Cameras;
-using Rentetor.ValleLia.Weapons;
+using Rentetor.MetalSlug.Fx;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Missions;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.TacticMap.Cameras;
+using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
 using Rentetor.Tools.ModuleSystem;
@@ -17,7 +17,7 @@ using Rentetor.Tools.ResourceHandling;
 using Rentetor.Tools.VariableFixing;
 using UnityEngine;
 
-namespace Rentetor.ValleLia.Bosses.JupiterKing
+namespace Rentetor.MetalSlug.Bosses.JupiterKing
 {
     [Serializable]
     public class JkP2Move : JkMove

@@ -3,22 +3,22 @@ using System.Collections.Generic;
 
 using Rentetor.Tools;
 using Rentetor.Tools.Extensions;
-using Rentetor.ValleLia.Weapons;
-using Rentetor.ValleLia.TacticMap;
-using Rentetor.ValleLia.Pathfinding;
-using Rentetor.ValleLia.LevelBuilding;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools.Audio;
 using Rentetor.Tools.Localization;
-using Rentetor.ValleLia.SpecialActions;
-using Rentetor.ValleLia.TacticMap.Attack;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.TacticMap.Attack;
 
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using System.Linq;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
-namespace Rentetor.ValleLia.Bosses.Paqar{
+namespace Rentetor.MetalSlug.Bosses.Paqar{
     [System.Serializable]
     public class PaqarAttack {
         #region CONFIGS

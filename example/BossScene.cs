@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.Tools.FSM;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// What a boss's scene holds, as the editor would have laid it out: the rooms, the parties and
+    /// their units, the boss, the flow's assets and the players' scripted actions.
+    /// </summary>
+    public class BossScene : ScriptableObject
+    {
+        [Serializable]
+        public class SUnit
+        {
+            public CharacterSheet sheet;
+            public Vector2Int cell;
+            public EDirection direction = EDirection.UP;
+        }
+
+        /// <summary>
+        /// A player action of a turn: the unit moves along the cells, then attacks the target cell
+        /// if it has one.
+        /// </summary>
+        [Serializable]
+        public class SAction
+        {
+            public int turn;
+            public string unit;
+            public List<Vector2Int> path = new();
+            public bool attack;
+            public Vector2Int target;
+        }
+
+        public List<TacticMapRoom> rooms = new();
+        public int revealedRooms = 1;
+        public CharacterParty playerParty;
+        public CharacterParty enemyParty;
+        public List<SUnit> players = new();
+        public List<SUnit> enemies = new();
+        public TacticMapFactory factory;
+        public BossSheet bossSheet;
+        public BossInstance bossPrefab;
+        public AbstractBossTable table;
+        public TacticMapFlowManager flow;
+        public AiController ai;
+        public FlowPostProcess start;
+        public DelayedHitsListValue delayedHits;
+        public PathPostProcess pathPostProcess;
+        public AttackFactory attackFactory;
+        public AttackManager attackManager;
+        public AttackPostProcess attackPostProcess;
+        public List<SAction> actions = new();
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// Does the engine's and the turn loop's part for one boss fight: loads the scene, builds the
+    /// map, runs the boss steps and the players' scripted actions, and prints the board after each.
+    /// Every rule that shows in the print is the game's code in src/.
+    /// </summary>
+    public class Fight
+    {
+        public Fight(string boss, Action<string> print = null)
+        {
+            Boss = boss;
+            _print = print ?? Console.WriteLine;
+        }
+
+        private readonly Action<string> _print;
+
+        public string Boss { get; }
+        public BossScene Scene { get; private set; }
+        public TacticMapGraph Graph { get; private set; }
+        public BossInstance BossInstance { get; private set; }
+        public AiController Ai { get; private set; }
+        public TacticMapRoom BossRoom { get; private set; }
+
+        /// <summary>
+        /// Loads the scene afresh and builds the map, the units and the boss, as a level load does.
+        /// </summary>
+        public void Load()
+        {
+            PlayerLoop.Reset();
+            Resources.UnloadAll();
+            Scene = Resources.Load<BossScene>(Boss + "Scene") ?? throw new ArgumentException($"no scene for {Boss} in {Resources.Root}");
+            var rooms = Scene.rooms.Select(room => UnityEngine.Object.Instantiate(room)).ToList();
+            Graph = new TacticMapGraph(rooms, Scene.playerParty, Scene.enemyParty);
+            foreach (var room in rooms.Take(Scene.revealedRooms))
+            {
+                Graph.Reveal(room);
+            }
+            Scene.flow.TacticMap = Graph;
+            Scene.flow.Turns = 0;
+            foreach (var player in Scene.players)
+            {
+                var unit = UnityEngine.Object.Instantiate(player.sheet.Prefab);
+                unit.name = player.sheet.name;
+                unit.Init(player.sheet, Node(player.cell), player.direction);
+                Scene.playerParty.Add(unit);
+            }
+            foreach (var enemy in Scene.enemies)
+            {
+                Run(Scene.factory.SpawnEnemy(Graph, (Rentetor.MetalSlug.LevelBuilding.EnemySheet)enemy.sheet, Node(enemy.cell), enemy.direction));
+            }
+            Ai = UnityEngine.Object.Instantiate(Scene.ai);
+            BossRoom = rooms.Find(room => room.TryGetBossSpawnPoints(Scene.bossSheet, out _, out _));
+            BossRoom.TryGetBossSpawnPoints(Scene.bossSheet, out var spawn, out var direction);
+            BossInstance = UnityEngine.Object.Instantiate(Scene.bossPrefab);
+            BossInstance.name = Scene.bossSheet.name;
+            Run(BossInstance.Init(Scene.bossSheet, Graph, Graph.GetNode(spawn.position, true)));
+            Graph.Boss = BossInstance;
+        }
+
+        /// <summary>
+        /// Init, the start of the fight (Prepare and Turn0 through the flow), the turns, the save,
+        /// then a fresh load restored from that save.
+        /// </summary>
+        public string Play(int turns)
+        {
+            Load();
+            Step("init", Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
+            Step("start (prepare, turn 0)", Wait(Scene.start.PostProcess()));
+            for (int turn = 1; turn <= turns; turn++)
+            {
+                PlayTurn(turn);
+            }
+            var save = JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance));
+            _print($"save: {save}");
+            Load();
+            Run(Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
+            Step("restore", Scene.table.Restore(Ai, Graph, BossInstance, JsonUtility.FromJson<BossData>(save)));
+            return save;
+        }
+
+        public void PlayTurn(int turn)
+        {
+            Scene.flow.Turns = turn;
+            Step($"turn {turn} start", Scene.table.TurnStart(Ai, Graph, BossInstance));
+            foreach (var action in Scene.actions.Where(action => action.turn == turn))
+            {
+                Step($"turn {turn} {action.unit}", PlayAction(action));
+            }
+            Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
+        }
+
+        /// <summary>
+        /// A player's move through the path post-process, then its attack through the attack
+        /// manager and post-process, as the player's turn runs them.
+        /// </summary>
+        private IEnumerator PlayAction(BossScene.SAction action)
+        {
+            var unit = Scene.playerParty.AllInstances.Find(u => u.name == action.unit);
+            if (unit == null || !unit.Alive)
+            {
+                yield break;
+            }
+            if (action.path.Count > 0)
+            {
+                using var path = StaticPooler<PathContext>.Get();
+                path.path.Nodes.Add(unit.CurrentNode);
+                path.path.Nodes.AddRange(action.path.Select(Node));
+                path.SetOwner(unit);
+                path.SetGraph(Graph);
+                unit.SetNode(path.Target);
+                yield return Scene.pathPostProcess.PostProcess(path);
+            }
+            if (action.attack)
+            {
+                using var attack = Scene.attackFactory.CreateAttack(Graph, unit, unit.CurrentNode, Node(action.target));
+                yield return Scene.attackManager.Attack(attack);
+                yield return Scene.attackPostProcess.PostProcess(attack);
+            }
+        }
+
+        public void Step(string title, IEnumerator routine)
+        {
+            Run(routine);
+            _print($"== {title} ==");
+            _print(Board());
+        }
+
+        public static void Run(IEnumerator routine)
+        {
+            if (routine != null && !PlayerLoop.Run(routine))
+            {
+                throw new TimeoutException("the step did not end");
+            }
+        }
+
+        private static IEnumerator Wait(object handle)
+        {
+            yield return handle;
+        }
+
+        private Node Node(Vector2Int cell) => Graph.GetNode(new Vector3Int(cell.x, cell.y, 0), true);
+
+        /// <summary>
+        /// The board: the boss, each unit, each announced hit and the rooms.
+        /// </summary>
+        public string Board()
+        {
+            var text = new StringBuilder();
+            var boss = BossInstance;
+            using (var nodes = boss.GetNodes(Graph))
+            {
+                text.AppendLine($"turn {Scene.flow.Turns} | boss {boss.name} at {boss.CurrentNode?.ToString() ?? "-"} facing {boss.CurrentDirection} on {string.Join(" ", nodes)}, HP {boss.HealthPoints}/{boss.MaxHealthPoints}");
+            }
+            foreach (var unit in Scene.playerParty.AllInstances.Concat(Scene.enemyParty.AllInstances))
+            {
+                using (unit.PoolStatuses(out var statuses))
+                {
+                    var state = unit.Alive ? "" : " dead";
+                    var shown = unit.View != null && !unit.View.Visible ? " hidden" : "";
+                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}");
+                }
+            }
+            foreach (var hit in Scene.delayedHits.Hits)
+            {
+                var follows = hit.Target != null ? $" following {hit.Target.name}" : "";
+                text.AppendLine($"  hit {hit.weaponSheet?.name}{follows}: {string.Join(" ", hit.nodes)}");
+            }
+            var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());
+            text.Append($"  rooms: {string.Join(", ", rooms)}");
+            return text.ToString();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.Fx
+{
+    /// <summary>
+    /// An effect asset. Effects are named placeholders here: they play as done at once.
+    /// </summary>
+    [CreateAssetMenu(fileName = "FxHandle", menuName = "MetalSlug/Fx/FxHandle")]
+    public class FxHandle : ScriptableObject
+    {
+        /// <summary>
+        /// Where and how to play the effect.
+        /// </summary>
+        public FxConfig Get(Vector3 position, bool flip, int sortingOrder, string sortingLayer, Transform parent = null,
+            int layer = 0, Vector3 offset = default, int delay = 0)
+            => new(this, position + offset, sortingLayer, sortingOrder);
+    }
+
+    public class FxConfig : IDisposable
+    {
+        public FxConfig(FxHandle handle, Vector3 position, string sortingLayer, int sortingOrder)
+        {
+            Handle = handle;
+            Position = position;
+            SortingLayer = sortingLayer;
+            SortingOrder = sortingOrder;
+        }
+
+        public FxHandle Handle { get; }
+        public Vector3 Position { get; }
+        public string SortingLayer { get; }
+        public int SortingOrder { get; }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public static class FxPlayer
+    {
+        public static IEnumerator Play(FxConfig config)
+        {
+            config?.Dispose();
+            yield break;
+        }
+    }
+}

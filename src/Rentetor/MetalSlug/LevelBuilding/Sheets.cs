@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Characters;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.LevelBuilding
+{
+    /// <summary>
+    /// The sheet of an enemy unit.
+    /// </summary>
+    [CreateAssetMenu(fileName = "EnemySheet", menuName = "MetalSlug/EnemySheet")]
+    public class EnemySheet : CharacterSheet
+    {
+    }
+
+    /// <summary>
+    /// The sheet of a boss: its characteristics, abilities and footprint.
+    /// </summary>
+    [CreateAssetMenu(fileName = "BossSheet", menuName = "MetalSlug/BossSheet")]
+    public class BossSheet : ScriptableObject
+    {
+        /// <summary>
+        /// The footprint: Size.x tiles across, Size.y tiles long behind the boss's node.
+        /// </summary>
+        [Serializable]
+        public class SPatron
+        {
+            public Vector2Int Size = Vector2Int.one;
+        }
+
+        [SerializeField] private SPatron _patron = new();
+        [SerializeField] private List<SCharacteristicValue> _characteristics = new();
+        [SerializeField] private List<Ability> _abilities = new();
+
+        public SPatron GetPatron() => _patron;
+
+        public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
+
+        public bool HasAbility(Ability ability) => _abilities.Contains(ability);
+    }
+
+    /// <summary>
+    /// A part of a boss that carries its weapons.
+    /// </summary>
+    [CreateAssetMenu(fileName = "BossModuleSheet", menuName = "MetalSlug/BossModuleSheet")]
+    public class BossModuleSheet : ScriptableObject
+    {
+    }
+}

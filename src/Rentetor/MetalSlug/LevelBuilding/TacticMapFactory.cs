@@ -1,0 +1,28 @@
+using System.Collections;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.LevelBuilding
+{
+    /// <summary>
+    /// Puts units on the map.
+    /// </summary>
+    [CreateAssetMenu(fileName = "TacticMapFactory", menuName = "MetalSlug/LevelBuilding/TacticMapFactory")]
+    public class TacticMapFactory : ScriptableObject
+    {
+        [SerializeField] private CharacterParty _enemyParty;
+
+        /// <summary>
+        /// Makes a unit of the sheet on the node, facing the direction, and adds it to the enemies.
+        /// </summary>
+        public IEnumerator SpawnEnemy(TacticMapGraph graph, EnemySheet sheet, Node node, EDirection direction, bool isAssist = false)
+        {
+            var unit = Object.Instantiate(sheet.Prefab);
+            unit.name = sheet.name;
+            unit.Init(sheet, node, direction);
+            _enemyParty.Add(unit);
+            yield break;
+        }
+    }
+}

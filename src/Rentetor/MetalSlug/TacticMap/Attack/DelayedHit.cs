@@ -1,0 +1,137 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap.Attack
+{
+    /// <summary>
+    /// A hit announced now and dealt later: the weapon, the user, the pivot and the nodes it will
+    /// cover. A hit made on a unit follows it: its pivot is where the unit stands.
+    /// </summary>
+    public class DelayedHit : IDisposable
+    {
+        public WeaponSheet weaponSheet;
+        public List<Node> nodes = new();
+        private Node _pivot;
+
+        public CharacterInstance User { get; private set; }
+        public CharacterInstance Target { get; private set; }
+
+        public Node pivot
+        {
+            get => Target.IsNotNull() ? Target.CurrentNode : _pivot;
+            set => _pivot = value;
+        }
+
+        /// <summary>
+        /// A hit on the attack's pivot and nodes, with the attack's weapon.
+        /// </summary>
+        public static DelayedHit Pool(AttackContext attack)
+        {
+            var hit = StaticPooler<DelayedHit>.Get();
+            hit.User = attack.User;
+            hit.weaponSheet = attack.Weapon;
+            hit.pivot = attack.Pivot;
+            hit.nodes.AddRange(attack.AoeContext.Nodes);
+            return hit;
+        }
+
+        /// <summary>
+        /// A hit that follows the target unit.
+        /// </summary>
+        public static DelayedHit Pool(CharacterInstance user, CharacterInstance target, WeaponSheet weapon)
+        {
+            var hit = StaticPooler<DelayedHit>.Get();
+            hit.User = user;
+            hit.Target = target;
+            hit.weaponSheet = weapon;
+            hit.nodes.Add(target.CurrentNode);
+            return hit;
+        }
+
+        public void Dispose()
+        {
+            weaponSheet = null;
+            nodes.Clear();
+            _pivot = null;
+            User = null;
+            Target = null;
+            StaticPooler<DelayedHit>.Release(this);
+        }
+    }
+
+    /// <summary>
+    /// The delayed hits announced on the map, shown as warnings until they are dealt or cleared.
+    /// </summary>
+    [CreateAssetMenu(fileName = "DelayedHitsListValue", menuName = "MetalSlug/Attack/DelayedHitsListValue")]
+    public class DelayedHitsListValue : ScriptableObject
+    {
+        private readonly List<DelayedHit> _hits = new();
+
+        public List<DelayedHit> Hits => _hits;
+
+        public IEnumerator AnnounceDelayedHit(DelayedHit hit)
+        {
+            _hits.Add(hit);
+            yield break;
+        }
+
+        public IEnumerator AnnounceDelayedHits(List<DelayedHit> hits)
+        {
+            _hits.AddRange(hits);
+            yield break;
+        }
+
+        /// <summary>
+        /// The hits the user announced, in announce order.
+        /// </summary>
+        public PoolableList<DelayedHit> PoolHits(CharacterInstance user, out List<DelayedHit> hits)
+        {
+            var poolable = PoolableList<DelayedHit>.Pool(out hits);
+            hits.AddRange(_hits.FindAll(hit => hit.User == user));
+            return poolable;
+        }
+
+        /// <summary>
+        /// Takes off and frees the user's hits, only those of the weapon when one is given.
+        /// </summary>
+        public void ClearHits(CharacterInstance user, WeaponSheet weapon = null)
+        {
+            for (int i = _hits.Count - 1; i >= 0; i--)
+            {
+                var hit = _hits[i];
+                if (hit.User == user && (weapon == null || hit.weaponSheet == weapon))
+                {
+                    _hits.RemoveAt(i);
+                    hit.Dispose();
+                }
+            }
+        }
+    }
+
+    public static class DelayedHitExtensions
+    {
+        /// <summary>
+        /// Every node that one of the hits covers, once.
+        /// </summary>
+        public static PoolableList<Node> PoolMergedAoe(this List<DelayedHit> hits, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var hit in hits)
+            {
+                foreach (var node in hit.nodes)
+                {
+                    if (!nodes.Contains(node))
+                    {
+                        nodes.Add(node);
+                    }
+                }
+            }
+            return poolable;
+        }
+    }
+}

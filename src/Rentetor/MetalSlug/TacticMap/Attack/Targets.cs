@@ -1,0 +1,134 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.Tools;
+
+namespace Rentetor.MetalSlug.TacticMap.Attack
+{
+    /// <summary>
+    /// What an attack can hit: a unit or the boss.
+    /// </summary>
+    public class Target
+    {
+        public Target(CharacterInstance character) => Character = character;
+
+        public Target(BossInstance boss) => Boss = boss;
+
+        public CharacterInstance Character { get; }
+        public BossInstance Boss { get; }
+
+        public bool TryGetCharacterTarget(ref CharacterInstance character)
+        {
+            if (Character.IsNull())
+            {
+                return false;
+            }
+            character = Character;
+            return true;
+        }
+
+        public IEnumerator TakeDamage(int damage, AttackContext attack)
+        {
+            if (Character.IsNotNull())
+            {
+                Character.TakeDamage(damage);
+            }
+            else if (Boss.IsNotNull())
+            {
+                yield return Boss.TakeDamage(damage, attack.Direction, attack.Weapon != null ? attack.Weapon.name : "");
+            }
+        }
+
+        public override string ToString() => Character.IsNotNull() ? Character.name : Boss.name;
+    }
+
+    /// <summary>
+    /// One hit of an attack: its targets and the damage each takes.
+    /// </summary>
+    public class HitContext
+    {
+        public List<Target> Targets { get; } = new();
+        public Dictionary<Target, int> Damages { get; } = new();
+    }
+
+    /// <summary>
+    /// The nodes an attack covers.
+    /// </summary>
+    public class AoeContext
+    {
+        public List<Node> Nodes { get; } = new();
+    }
+
+    /// <summary>
+    /// The targets of an attack, read from its hits, so a target taken out of every hit is gone.
+    /// </summary>
+    public class TargetsContext
+    {
+        private readonly List<HitContext> _hits;
+
+        public TargetsContext(List<HitContext> hits) => _hits = hits;
+
+        public bool TryGetTarget(BossInstance boss, out Target target)
+        {
+            foreach (var hit in _hits)
+            {
+                target = hit.Targets.Find(t => t.Boss == boss && boss != null);
+                if (target != null)
+                {
+                    return true;
+                }
+            }
+            target = null;
+            return false;
+        }
+
+        public int GetTargetsCount()
+        {
+            using var targets = GetPoolableTargetList();
+            return targets.Count;
+        }
+
+        /// <summary>
+        /// Every target of every hit once; dispose the list when done.
+        /// </summary>
+        public TargetList GetPoolableTargetList()
+        {
+            var list = new TargetList(PoolableList<Target>.Pool(out var targets), targets);
+            foreach (var hit in _hits)
+            {
+                foreach (var target in hit.Targets)
+                {
+                    if (!targets.Contains(target))
+                    {
+                        targets.Add(target);
+                    }
+                }
+            }
+            return list;
+        }
+    }
+
+    /// <summary>
+    /// A pooled list of targets.
+    /// </summary>
+    public sealed class TargetList : IEnumerable<Target>, IDisposable
+    {
+        private readonly PoolableList<Target> _poolable;
+        private readonly List<Target> _targets;
+
+        public TargetList(PoolableList<Target> poolable, List<Target> targets)
+        {
+            _poolable = poolable;
+            _targets = targets;
+        }
+
+        public int Count => _targets.Count;
+
+        public IEnumerator<Target> GetEnumerator() => _targets.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Dispose() => _poolable.Dispose();
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// One attack: who attacks with which weapon, from and towards which node, the nodes it covers
+    /// and the hits it deals. The weapon is taken when the attack is made, so changing the user's
+    /// weapon afterwards does not change the attack.
+    /// </summary>
+    public class AttackContext : IDisposable
+    {
+        public AttackContext()
+        {
+            TargetsContext = new TargetsContext(Hits);
+        }
+
+        public TacticMapGraph Graph { get; private set; }
+        public CharacterInstance User { get; private set; }
+        public WeaponSheet Weapon { get; private set; }
+        public Node From { get; private set; }
+        public Node Pivot { get; private set; }
+        public EDirection Direction { get; private set; }
+        public AoeContext AoeContext { get; } = new();
+        public TargetsContext TargetsContext { get; }
+        public List<HitContext> Hits { get; } = new();
+        public int Cost { get; private set; }
+        /// <summary>
+        /// A dummy attack only shows what it would do: it deals no damage.
+        /// </summary>
+        public bool IsDummy { get; private set; }
+        public bool IgnoreCameraFocus { get; set; }
+
+        internal void Set(TacticMapGraph graph, CharacterInstance user, WeaponSheet weapon, Node from, Node pivot,
+            EDirection direction, int cost, bool isDummy)
+        {
+            Graph = graph;
+            User = user;
+            Weapon = weapon;
+            From = from;
+            Pivot = pivot;
+            Direction = direction;
+            Cost = cost;
+            IsDummy = isDummy;
+        }
+
+        public void SetCost(int cost) => Cost = cost;
+
+        public void SetIsDummy(bool isDummy, bool recompute = false) => IsDummy = isDummy;
+
+        public void Dispose()
+        {
+            Set(null, null, null, null, null, EDirection.None, 0, false);
+            IgnoreCameraFocus = false;
+            AoeContext.Nodes.Clear();
+            Hits.Clear();
+            StaticPooler<AttackContext>.Release(this);
+        }
+    }
+
+    /// <summary>
+    /// Runs the attack post-processors, in list order, once an attack has been dealt.
+    /// </summary>
+    [CreateAssetMenu(fileName = "AttackPostProcess", menuName = "MetalSlug/Attack/AttackPostProcess")]
+    public class AttackPostProcess : ScriptableObject
+    {
+        [SerializeField] private List<AttackPostProcessor> _processors = new();
+
+        public IEnumerator PostProcess(AttackContext attack)
+        {
+            foreach (var processor in _processors)
+            {
+                if (processor.TryPostProcess(attack, out var routine))
+                {
+                    yield return routine;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A rule that acts after an attack; answers false when it has nothing to do.
+    /// </summary>
+    public abstract class AttackPostProcessor : ScriptableObject
+    {
+        internal bool TryPostProcess(AttackContext attack, out IEnumerator postProcess) => PostProcess(attack, out postProcess);
+
+        protected abstract bool PostProcess(AttackContext attack, out IEnumerator postProcess);
+    }
+}

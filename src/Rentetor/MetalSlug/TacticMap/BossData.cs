@@ -1,0 +1,24 @@
+using System;
+using Rentetor.MetalSlug.Pathfinding;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// What a save keeps of the boss: its health, cell and facing; bosses add their own parts.
+    /// </summary>
+    [Serializable]
+    public struct BossData
+    {
+        public int healthPoints;
+        public Vector3Int position;
+        public EDirection direction;
+
+        public BossData(BossInstance boss)
+        {
+            healthPoints = boss.HealthPoints;
+            position = boss.CurrentNode?.Coordinates ?? default;
+            direction = boss.CurrentDirection;
+        }
+    }
+}

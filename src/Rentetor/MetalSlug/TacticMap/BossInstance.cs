@@ -1,0 +1,212 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// The boss on the map: its sheet, health, node and footprint, its view, and the dummy unit that
+    /// uses its weapons.
+    /// </summary>
+    public abstract class BossInstance : MonoBehaviour
+    {
+        [SerializeField] protected Characteristic _health;
+        [SerializeField] protected BossInstanceView _view;
+        [SerializeField] private SpriteRenderer _renderer;
+        [SerializeField] private DummyCharacterInstance _dummy;
+
+        private readonly List<Node> _nodes = new();
+        private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
+        private Node _currentNode;
+        private int _healthPoints;
+        private Action _onUpdate;
+
+        public BossSheet Sheet { get; protected set; }
+        public SpriteRenderer Renderer => _renderer;
+        public CharacterInstance DummyCharacter => _dummy;
+
+        public virtual Node CurrentNode => _currentNode;
+        public virtual EDirection CurrentDirection => _view.CurrentDirection;
+        public virtual bool Alive => HealthPoints > 0;
+        public virtual int HealthPoints => _healthPoints;
+        public virtual int MaxHealthPoints => Sheet.GetValue(_health);
+
+        /// <summary>
+        /// Places the boss on its node at full health and takes its footprint.
+        /// </summary>
+        public virtual IEnumerator Init(BossSheet sheet, TacticMapGraph graph, Node node)
+        {
+            Sheet = sheet;
+            _healthPoints = MaxHealthPoints;
+            SetNode(graph, node);
+            yield break;
+        }
+
+        public virtual void Show() => _view.Show();
+
+        #region Nodes
+
+        /// <summary>
+        /// The footprint: Size.y tiles from the boss's node backwards, Size.x tiles across.
+        /// </summary>
+        public virtual void SetupNodes(TacticMapGraph graph)
+        {
+            _nodes.Clear();
+            var size = Sheet.GetPatron().Size;
+            var back = CurrentDirection.Reverse().ToOffset();
+            var across = new Vector2Int(back.y, -back.x);
+            for (int length = 0; length < size.y; length++)
+            {
+                for (int width = 0; width < size.x; width++)
+                {
+                    var node = graph.TilemapGraph.GetNode(_currentNode.Cell + back * length + across * width);
+                    if (node != null)
+                    {
+                        _nodes.Add(node);
+                    }
+                }
+            }
+        }
+
+        public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
+
+        public virtual NodeList GetNodes(TacticMapGraph graph)
+        {
+            var nodes = NodeList.Get();
+            nodes.AddRange(_nodes);
+            return nodes;
+        }
+
+        public PoolableList<Node> PoolNodes(TacticMapGraph graph, out List<Node> nodes)
+        {
+            using var footprint = GetNodes(graph);
+            return footprint.Pool(out nodes);
+        }
+
+        private void SetNode(TacticMapGraph graph, Node node)
+        {
+            _currentNode = node;
+            transform.position = node.ElevatedPosition;
+            _dummy.SetNode(node);
+            ClearNodes(graph);
+            SetupNodes(graph);
+        }
+
+        #endregion
+
+        #region Abilities
+
+        public virtual bool HasAbility(Ability ability) => Sheet.HasAbility(ability);
+
+        /// <summary>
+        /// A boss acts in the enemy turn unless a part of it acts out of it.
+        /// </summary>
+        public virtual bool IsDesync() => false;
+
+        #endregion
+
+        #region Health
+
+        public IEnumerator TakeDamage(int damage, EDirection direction, string weapon)
+        {
+            _healthPoints = Mathf.Max(0, _healthPoints - damage);
+            CallUpdateCallback();
+            yield return _view.TakeDamage(direction, weapon);
+        }
+
+        public void RegisterUpdateCallback(Action callback, bool register)
+        {
+            if (register)
+            {
+                _onUpdate += callback;
+            }
+            else
+            {
+                _onUpdate -= callback;
+            }
+        }
+
+        public void CallUpdateCallback() => _onUpdate?.Invoke();
+
+        #endregion
+
+        #region Weapons
+
+        /// <summary>
+        /// Puts the weapon in the dummy's hands and returns the dummy.
+        /// </summary>
+        public CharacterInstance Equip(BossModuleSheet module, WeaponSheet weapon)
+        {
+            if (weapon != null && !_weapons.ContainsKey(weapon))
+            {
+                _weapons[weapon] = new WeaponInstance(weapon);
+            }
+            _dummy.SetWeapon(weapon != null ? _weapons[weapon] : null);
+            return _dummy;
+        }
+
+        #endregion
+
+        #region Moves and animations
+
+        /// <summary>
+        /// Moves in a straight line to the node at speed tiles per second; the boss is on the node
+        /// once the move ends.
+        /// </summary>
+        public IEnumerator Move(TacticMapGraph graph, Node target, float speed)
+        {
+            LoopMove(target);
+            float duration = Vector3.Distance(transform.position, target.ElevatedPosition) / speed;
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, target.ElevatedPosition);
+            SetNode(graph, target);
+            StopMove();
+        }
+
+        protected virtual void LoopMove(Node pivotTarget) => _view.BossLoopAnim(true, CurrentDirection);
+
+        protected virtual void StopMove() => _view.BossLoopAnim(false, CurrentDirection);
+
+        public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
+
+        public IEnumerator PlayAnim(string anim, string loop)
+        {
+            yield return _view.PlayAnimRoutine(anim, CurrentDirection);
+            if (loop != null)
+            {
+                LoopAnim(loop);
+            }
+        }
+
+        public void LoopAnim(string loop) => _view.LoopAnim(loop);
+
+        public void CancelLoop() => _view.CancelLoop();
+
+        #endregion
+
+        #region Save
+
+        /// <summary>
+        /// Puts back the health, node and facing that the data saved.
+        /// </summary>
+        public IEnumerator Restore(BossData data, TacticMapGraph graph)
+        {
+            _healthPoints = data.healthPoints;
+            var node = graph.GetNode(data.position, true);
+            if (node != null)
+            {
+                _view.BossLoopAnim(false, data.direction);
+                SetNode(graph, node);
+            }
+            yield break;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap.Path
+{
+    /// <summary>
+    /// Builds paths for the units; the boss context holds it and no boss reads it.
+    /// </summary>
+    public class PathFactory : ScriptableObject
+    {
+    }
+
+    /// <summary>
+    /// Cache of the units' move ranges; the boss context holds it and no boss reads it.
+    /// </summary>
+    public class UnitsRangeCache : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// A status a unit can carry, such as a mark that a boss attack follows.
+    /// </summary>
+    [CreateAssetMenu(fileName = "Status", menuName = "MetalSlug/Status")]
+    public class Status : ScriptableObject
+    {
+        public string UniqueId => name;
+    }
+
+    /// <summary>
+    /// Something the map counts as one entity: a unit.
+    /// </summary>
+    public struct SEntity
+    {
+        public CharacterInstance character;
+
+        public static implicit operator SEntity(CharacterInstance character) => new() { character = character };
+    }
+
+    public interface IEntityGroup
+    {
+        void FillEntities(List<SEntity> entities);
+    }
+
+    /// <summary>
+    /// Open while the AI acts with one unit; disposing it ends that unit's action.
+    /// </summary>
+    public class AiExecutionContext : System.IDisposable
+    {
+        public AiExecutionContext(CharacterInstance unit) => Unit = unit;
+
+        public CharacterInstance Unit { get; private set; }
+
+        public void Dispose() => Unit = null;
+    }
+}

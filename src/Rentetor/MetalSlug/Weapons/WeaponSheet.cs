@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Pathfinding;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.Weapons
+{
+    /// <summary>
+    /// The area a weapon hits around its pivot: cells given as if the attack went UP, turned to the
+    /// attack's direction. While the override list holds nodes, the area is that list instead.
+    /// </summary>
+    [Serializable]
+    public class AoEPatron
+    {
+        [SerializeField] private List<Vector2Int> _cells = new() { Vector2Int.zero };
+        [SerializeField] private NodeListValue _override;
+
+        public int GetNodesCount() => _cells.Count;
+
+        public bool TryGetOverride(out List<Node> nodes)
+        {
+            nodes = _override != null ? _override.GetValue : null;
+            return nodes != null && nodes.Count > 0;
+        }
+
+        public void FillCells(Vector2Int pivot, EDirection direction, List<Vector2Int> cells)
+        {
+            foreach (var cell in _cells)
+            {
+                cells.Add(pivot + direction switch
+                {
+                    EDirection.RIGHT => new Vector2Int(cell.y, -cell.x),
+                    EDirection.DOWN => new Vector2Int(-cell.x, -cell.y),
+                    EDirection.LEFT => new Vector2Int(-cell.y, cell.x),
+                    _ => cell,
+                });
+            }
+        }
+    }
+
+    /// <summary>
+    /// What a weapon is: its area and its characteristics (damage...).
+    /// </summary>
+    [CreateAssetMenu(fileName = "WeaponSheet", menuName = "MetalSlug/WeaponSheet")]
+    public class WeaponSheet : ScriptableObject
+    {
+        [SerializeField] private AoEPatron _aoe = new();
+        [SerializeField] private List<SCharacteristicValue> _characteristics = new();
+
+        public AoEPatron Aoe => _aoe;
+
+        public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
+    }
+
+    /// <summary>
+    /// A weapon in a unit's hands.
+    /// </summary>
+    public class WeaponInstance
+    {
+        public WeaponInstance(WeaponSheet sheet) => Sheet = sheet;
+
+        public WeaponSheet Sheet { get; }
+
+        public int GetValue(Characteristic characteristic) => Sheet.GetValue(characteristic);
+    }
+}

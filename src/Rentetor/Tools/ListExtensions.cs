@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rentetor.Tools
+{
+    public static class ListExtensions
+    {
+        /// <summary>
+        /// Copies the items into a pooled list that the caller frees by disposing the handle.
+        /// </summary>
+        public static PoolableList<T> Pool<T>(this IEnumerable<T> items, out List<T> list)
+        {
+            var poolable = PoolableList<T>.Pool(out list);
+            list.AddRange(items);
+            return poolable;
+        }
+
+        /// <summary>
+        /// Removes a random item from the list and returns it; default when the list is empty.
+        /// </summary>
+        public static T PopRandom<T>(this List<T> list)
+        {
+            if (list.Count == 0)
+            {
+                return default;
+            }
+            int index = UnityEngine.Random.Range(0, list.Count);
+            T item = list[index];
+            list.RemoveAt(index);
+            return item;
+        }
+
+        public static T SafeGet<T>(this List<T> list, int index)
+            => list != null && index >= 0 && index < list.Count ? list[index] : default;
+
+        public static T Last<T>(this List<T> list) => list[list.Count - 1];
+
+        /// <summary>
+        /// Disposes every item, then empties the list.
+        /// </summary>
+        public static void FreeAndClear<T>(this List<T> list) where T : IDisposable
+        {
+            foreach (var item in list)
+            {
+                item?.Dispose();
+            }
+            list.Clear();
+        }
+
+        public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                list.Remove(item);
+            }
+        }
+
+        public static bool ContainsAny<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                if (collection.Contains(item))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Makes the list hold the same items as the source, in its order.
+        /// </summary>
+        public static void Synchronize<T>(this List<T> list, List<T> source)
+        {
+            list.Clear();
+            list.AddRange(source);
+        }
+
+        /// <summary>
+        /// Sorts by the value each item has in the dictionary, lowest first unless reversed; ties
+        /// keep their order.
+        /// </summary>
+        public static void Sort<T>(this List<T> list, Dictionary<T, int> values, bool reverse = false)
+        {
+            using (list.Pool(out var copy))
+            {
+                list.Clear();
+                foreach (var item in System.Linq.Enumerable.OrderBy(copy, item => reverse ? -values[item] : values[item]))
+                {
+                    list.Add(item);
+                }
+            }
+        }
+
+        public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+            => key != null && dictionary.Remove(key);
+    }
+
+    public static class RandomHelper
+    {
+        /// <summary>
+        /// A random number between range.x and range.y, range.y included when inclusive.
+        /// </summary>
+        public static int RandomRange(Vector2Int range, bool inclusive)
+            => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
+    }
+
+    public static class Tick
+    {
+        public static System.Collections.IEnumerator WaitForFrames(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                yield return null;
+            }
+        }
+    }
+}
