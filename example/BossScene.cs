@@ -7,6 +7,7 @@ using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Flow;
 using Rentetor.Tools.FSM;
+using Rentetor.Tools.IMGUI;
 using UnityEngine;
 
 namespace Example
@@ -58,5 +59,6 @@ namespace Example
         public AttackManager attackManager;
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
+        public BaseAdminInterface admin;
     }
 }

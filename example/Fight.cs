@@ -70,10 +70,10 @@ namespace Example
         }
 
         /// <summary>
-        /// Init, the start of the fight (Prepare and Turn0 through the flow), the turns, the save,
-        /// then a fresh load restored from that save.
+        /// Init, the start of the fight (Prepare and Turn0 through the flow), the turns, the admin
+        /// panel's button if one is given, the save, then a fresh load restored from that save.
         /// </summary>
-        public string Play(int turns)
+        public string Play(int turns, string adminButton = null)
         {
             Load();
             Step("init", Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
@@ -82,12 +82,42 @@ namespace Example
             {
                 PlayTurn(turn);
             }
+            if (adminButton != null)
+            {
+                Admin(adminButton);
+            }
             var save = JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance));
             _print($"save: {save}");
             Load();
             Run(Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
             Step("restore", Scene.table.Restore(Ai, Graph, BossInstance, JsonUtility.FromJson<BossData>(save)));
             return save;
+        }
+
+        /// <summary>
+        /// Opens the boss's admin panel if it can be activated, presses the button once in its
+        /// window and runs what that started.
+        /// </summary>
+        public void Admin(string button)
+        {
+            var admin = UnityEngine.Object.Instantiate(Scene.admin);
+            admin.enabled = admin.CanBeActivated;
+            _print($"admin panel {Scene.admin.name}: can be activated: {admin.enabled}");
+            if (!admin.enabled)
+            {
+                return;
+            }
+            GUIRecorder.Clear();
+            GUIRecorder.Press(button);
+            PlayerLoop.DrawGUI();
+            _print(string.Join(Environment.NewLine, GUIRecorder.Lines));
+            if (!GUIRecorder.Pressed)
+            {
+                _print($"no button \"{button}\" in the panel");
+            }
+            PlayerLoop.RunUntilIdle();
+            Step($"admin {button}", null);
+            admin.enabled = false;
         }
 
         public void PlayTurn(int turn)

@@ -1,10 +1,9 @@
 using System;
-using UnityEngine;
 
 namespace Example
 {
     /// <summary>
-    /// dotnet run --project example -- &lt;Boss&gt; [turns]
+    /// dotnet run --project example -- &lt;Boss&gt; [turns] [--admin "&lt;button&gt;"]
     /// </summary>
     public static class Program
     {
@@ -12,11 +11,12 @@ namespace Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: dotnet run --project example -- <Boss> [turns]");
+                Console.WriteLine("usage: dotnet run --project example -- <Boss> [turns] [--admin \"<button>\"]");
                 return 1;
             }
             int turns = args.Length > 1 && int.TryParse(args[1], out var count) ? count : 3;
-            new Fight(args[0]).Play(turns);
+            int admin = Array.IndexOf(args, "--admin");
+            new Fight(args[0]).Play(turns, admin >= 0 && admin + 1 < args.Length ? args[admin + 1] : null);
             return 0;
         }
     }
