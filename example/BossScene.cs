@@ -38,6 +38,11 @@ namespace Example
             public List<Vector2Int> path = new();
             public bool attack;
             public Vector2Int target;
+            /// <summary>
+            /// The action is played in the players' turn that follows the boss's turn end (when the
+            /// boss's warnings are out) instead of after its turn start.
+            /// </summary>
+            public bool afterTurnEnd;
         }
 
         public List<TacticMapRoom> rooms = new();
@@ -60,5 +65,9 @@ namespace Example
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
         public BaseAdminInterface admin;
+        /// <summary>
+        /// The boss's interface elements, made once the boss is on the map.
+        /// </summary>
+        public List<GameObject> ui = new();
     }
 }

@@ -32,6 +32,7 @@ namespace Example
         public BossInstance BossInstance { get; private set; }
         public AiController Ai { get; private set; }
         public TacticMapRoom BossRoom { get; private set; }
+        public List<GameObject> Ui { get; } = new();
 
         /// <summary>
         /// Loads the scene afresh and builds the map, the units and the boss, as a level load does.
@@ -67,6 +68,8 @@ namespace Example
             BossInstance.name = Scene.bossSheet.name;
             Run(BossInstance.Init(Scene.bossSheet, Graph, Graph.GetNode(spawn.position, true)));
             Graph.Boss = BossInstance;
+            Ui.Clear();
+            Ui.AddRange(Scene.ui.Select(ui => UnityEngine.Object.Instantiate(ui)));
         }
 
         /// <summary>
@@ -124,11 +127,15 @@ namespace Example
         {
             Scene.flow.Turns = turn;
             Step($"turn {turn} start", Scene.table.TurnStart(Ai, Graph, BossInstance));
-            foreach (var action in Scene.actions.Where(action => action.turn == turn))
+            foreach (var action in Scene.actions.Where(action => action.turn == turn && !action.afterTurnEnd))
             {
                 Step($"turn {turn} {action.unit}", PlayAction(action));
             }
             Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
+            foreach (var action in Scene.actions.Where(action => action.turn == turn && action.afterTurnEnd))
+            {
+                Step($"turn {turn} after end {action.unit}", PlayAction(action));
+            }
         }
 
         /// <summary>
@@ -180,6 +187,27 @@ namespace Example
             yield return handle;
         }
 
+        /// <summary>
+        /// What an interface element shows: its pooled markers and where they stand on the gauge,
+        /// and the numbers it shows.
+        /// </summary>
+        private static string UiText(GameObject ui)
+        {
+            var text = new StringBuilder();
+            foreach (var pooler in ui.GetComponentsInChildren<Rentetor.MetalSlug.TacticMap.UI.TransformPoolerComponent>(true))
+            {
+                var markers = pooler.Items.Take(pooler.Count).Select(item => item.transform is RectTransform rect ? $"{rect.anchoredPosition3D.x:0}%" : "?");
+                text.Append($"{Environment.NewLine}  ui {ui.name}/{pooler.name}: {pooler.Count} [{string.Join(" ", markers)}]");
+            }
+            foreach (var number in ui.GetComponentsInChildren<Rentetor.Tools.ValueTarget.IntTarget>(false))
+            {
+                var range = number.GetComponent<Rentetor.MetalSlug.TacticMap.NodeRangeUIView>()?.Current;
+                var at = range != null && range.Count > 0 ? $" at {range[0]}" : "";
+                text.Append($"{Environment.NewLine}  ui {ui.name}/{number.name}{at}: {number.Value}");
+            }
+            return text.ToString();
+        }
+
         private Node Node(Vector2Int cell) => Graph.GetNode(new Vector3Int(cell.x, cell.y, 0), true);
 
         /// <summary>
@@ -209,6 +237,10 @@ namespace Example
             }
             var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());
             text.Append($"  rooms: {string.Join(", ", rooms)}");
+            foreach (var ui in Ui)
+            {
+                text.Append(UiText(ui));
+            }
             return text.ToString();
         }
     }

@@ -130,7 +130,7 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
 
             // Death fx draw at least one order above the boss renderer, plus their own offset.
             int sortOffset = 1 + fx.sortOffset;
-            FxConfig config = fx.fx.Get(transform.position + fx.offset, sorting: Renderer.sortingOrder + sortOffset, sortingLayerName: Renderer.sortingLayerName);
+            FxConfig config = fx.fx.Get(transform.position + fx.offset, sortingOrder: Renderer.sortingOrder + sortOffset, sortingLayer: Renderer.sortingLayerName);
             yield return FxPlayer.Play(config);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
@@ -51,6 +52,21 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
             }
 
             return anim;
+        }
+
+        /// <summary>
+        /// The names to try, in order, when the table has no clip of the requested name: the clip
+        /// for the turret's and flamethrower's directions (with the gatling out if it is), then the
+        /// turret's direction alone, then the name as it is in any case.
+        /// </summary>
+        private static IEnumerable<string> DragonNosukeFallbackAnims(CharacterAnimationsTable table, string requestedAnim,
+            EDirection turretDirection, EDirection flamethrowerDirection, bool withGatling)
+        {
+            string gatling = withGatling ? "Gatling" : "";
+            yield return requestedAnim + turretDirection + flamethrowerDirection + gatling;
+            yield return requestedAnim + turretDirection + gatling;
+            yield return requestedAnim + turretDirection;
+            yield return requestedAnim;
         }
 
         public override IEnumerator Die(EDirection direction, string attackerWeapon)

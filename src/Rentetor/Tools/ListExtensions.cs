@@ -102,12 +102,19 @@ namespace Rentetor.Tools
         /// <summary>
         /// A random number between range.x and range.y, range.y included when inclusive.
         /// </summary>
-        public static int RandomRange(Vector2Int range, bool inclusive)
+        public static int RandomRange(this Vector2Int range, bool inclusive)
             => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
+
+        public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
     }
 
     public static class Tick
     {
+        /// <summary>
+        /// The seconds one frame lasts.
+        /// </summary>
+        public static float FrameDuration => Time.unscaledDeltaTime;
+
         public static System.Collections.IEnumerator WaitForFrames(int frames)
         {
             for (int i = 0; i < frames; i++)

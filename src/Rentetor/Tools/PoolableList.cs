@@ -13,6 +13,8 @@ namespace Rentetor.Tools
         private List<T> _list = new();
         private bool _free;
 
+        public List<T> List => _list;
+
         public static PoolableList<T> Pool(out List<T> list)
         {
             var poolable = _pool.Count > 0 ? _pool.Pop() : new PoolableList<T>();
@@ -29,6 +31,36 @@ namespace Rentetor.Tools
             }
             _free = true;
             _list.Clear();
+            _pool.Push(this);
+        }
+    }
+
+    /// <summary>
+    /// A pooled set: the handle gives the set back, emptied, when disposed.
+    /// </summary>
+    public sealed class PoolableHashSet<T> : IDisposable
+    {
+        private static readonly Stack<PoolableHashSet<T>> _pool = new();
+
+        private HashSet<T> _set = new();
+        private bool _free;
+
+        public static PoolableHashSet<T> Pool(out HashSet<T> set)
+        {
+            var poolable = _pool.Count > 0 ? _pool.Pop() : new PoolableHashSet<T>();
+            poolable._free = false;
+            set = poolable._set;
+            return poolable;
+        }
+
+        public void Dispose()
+        {
+            if (_free)
+            {
+                return;
+            }
+            _free = true;
+            _set.Clear();
             _pool.Push(this);
         }
     }

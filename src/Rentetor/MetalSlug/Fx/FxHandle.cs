@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Fx
@@ -13,7 +14,7 @@ namespace Rentetor.MetalSlug.Fx
         /// <summary>
         /// Where and how to play the effect.
         /// </summary>
-        public FxConfig Get(Vector3 position, bool flip, int sortingOrder, string sortingLayer, Transform parent = null,
+        public FxConfig Get(Vector3 position, bool flip = false, int sortingOrder = 0, string sortingLayer = null, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
     }
@@ -43,6 +44,29 @@ namespace Rentetor.MetalSlug.Fx
         public static IEnumerator Play(FxConfig config)
         {
             config?.Dispose();
+            yield break;
+        }
+
+        /// <summary>
+        /// Plays the effects side by side and waits for the last.
+        /// </summary>
+        public static IEnumerator PlayParallel(List<FxConfig> configs)
+        {
+            foreach (var config in configs)
+            {
+                config?.Dispose();
+            }
+            yield break;
+        }
+    }
+
+    /// <summary>
+    /// Shakes the map camera; a placeholder for the device, it ends at once.
+    /// </summary>
+    public static class CamShake
+    {
+        public static IEnumerator Shake(float intensity, float duration)
+        {
             yield break;
         }
     }

@@ -52,6 +52,30 @@ namespace Rentetor.MetalSlug.Pathfinding
         public static UnityEngine.Vector2Int ToOffset(this EDirection direction)
             => direction < EDirection.MAX ? _offsets[(int)direction] : UnityEngine.Vector2Int.zero;
 
+        /// <summary>
+        /// A quarter turn the other way from the clock, map north up: UP, LEFT, DOWN, RIGHT.
+        /// </summary>
+        public static EDirection RotateCounterClockwise(this EDirection direction) => direction switch
+        {
+            EDirection.UP => EDirection.LEFT,
+            EDirection.LEFT => EDirection.DOWN,
+            EDirection.DOWN => EDirection.RIGHT,
+            EDirection.RIGHT => EDirection.UP,
+            _ => direction,
+        };
+
+        /// <summary>
+        /// A quarter turn with the clock, map north up: UP, RIGHT, DOWN, LEFT.
+        /// </summary>
+        public static EDirection RotateClockwise(this EDirection direction) => direction switch
+        {
+            EDirection.UP => EDirection.RIGHT,
+            EDirection.RIGHT => EDirection.DOWN,
+            EDirection.DOWN => EDirection.LEFT,
+            EDirection.LEFT => EDirection.UP,
+            _ => direction,
+        };
+
         public static EDirection Reverse(this EDirection direction) => direction switch
         {
             EDirection.UP => EDirection.DOWN,

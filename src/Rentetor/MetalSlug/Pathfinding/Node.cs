@@ -44,6 +44,25 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public EDirection DirectionFromNotAligned(Node from) => NodeExtensions.DirectionTo(from, this);
 
+        public int z => Coordinates.z;
+        /// <summary>
+        /// The cell at ground height, the same for every node stacked on it.
+        /// </summary>
+        public Vector3Int BaseCoordinates => new(Coordinates.x, Coordinates.y, 0);
+        /// <summary>
+        /// A deactivated node stays on the map but takes no part in the fight (a boss stands over it).
+        /// </summary>
+        public bool Deactivated { get; private set; }
+
+        public void Deactivate(bool redraw) => Deactivated = true;
+
+        /// <summary>
+        /// On the same cell as the coordinates, whatever the heights.
+        /// </summary>
+        public bool Check2DCoordinates(Vector3Int coordinates) => Coordinates.x == coordinates.x && Coordinates.y == coordinates.y;
+
+        public EDirection DirectionToNotAligned(Node target) => NodeExtensions.DirectionTo(this, target);
+
         public override string ToString() => $"({Coordinates.x}, {Coordinates.y})";
     }
 

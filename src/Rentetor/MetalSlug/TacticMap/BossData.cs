@@ -1,4 +1,5 @@
 using System;
+using Rentetor.MetalSlug.Bosses.BigShiee;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
@@ -13,12 +14,14 @@ namespace Rentetor.MetalSlug.TacticMap
         public int healthPoints;
         public Vector3Int position;
         public EDirection direction;
+        public BigShieeData bigShiee;
 
         public BossData(BossInstance boss)
         {
             healthPoints = boss.HealthPoints;
             position = boss.CurrentNode?.Coordinates ?? default;
             direction = boss.CurrentDirection;
+            bigShiee = default;
         }
     }
 }

@@ -6,7 +6,9 @@ using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.Weapons;
+using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools;
+using Rentetor.Tools.Audio;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -15,16 +17,18 @@ namespace Rentetor.MetalSlug.TacticMap
     /// The boss on the map: its sheet, health, node and footprint, its view, and the dummy unit that
     /// uses its weapons.
     /// </summary>
-    public abstract class BossInstance : MonoBehaviour
+    public abstract class BossInstance : MonoBehaviour, IEntity
     {
         [SerializeField] protected Characteristic _health;
         [SerializeField] protected BossInstanceView _view;
         [SerializeField] private SpriteRenderer _renderer;
         [SerializeField] private DummyCharacterInstance _dummy;
+        [SerializeField] protected AudioPlayer _audioPlayer;
+        [SerializeField] protected AudioEvent _sfxDeath;
 
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
-        private Node _currentNode;
+        private TacticMapGraph _graph;
         private int _healthPoints;
         private Action _onUpdate;
 
@@ -32,7 +36,14 @@ namespace Rentetor.MetalSlug.TacticMap
         public SpriteRenderer Renderer => _renderer;
         public CharacterInstance DummyCharacter => _dummy;
 
-        public virtual Node CurrentNode => _currentNode;
+        /// <summary>
+        /// The node the view stands the boss on.
+        /// </summary>
+        public virtual Node CurrentNode => _view.Node;
+        /// <summary>
+        /// While set (the boss is off the grid), the boss takes no node.
+        /// </summary>
+        public bool BlockNodesComputing { get; set; }
         public virtual EDirection CurrentDirection => _view.CurrentDirection;
         public virtual bool Alive => HealthPoints > 0;
         public virtual int HealthPoints => _healthPoints;
@@ -44,6 +55,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public virtual IEnumerator Init(BossSheet sheet, TacticMapGraph graph, Node node)
         {
             Sheet = sheet;
+            _graph = graph;
             _healthPoints = MaxHealthPoints;
             SetNode(graph, node);
             yield break;
@@ -59,6 +71,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public virtual void SetupNodes(TacticMapGraph graph)
         {
             _nodes.Clear();
+            if (BlockNodesComputing || CurrentNode == null)
+            {
+                return;
+            }
             var size = Sheet.GetPatron().Size;
             var back = CurrentDirection.Reverse().ToOffset();
             var across = new Vector2Int(back.y, -back.x);
@@ -66,7 +82,7 @@ namespace Rentetor.MetalSlug.TacticMap
             {
                 for (int width = 0; width < size.x; width++)
                 {
-                    var node = graph.TilemapGraph.GetNode(_currentNode.Cell + back * length + across * width);
+                    var node = graph.TilemapGraph.GetNode(CurrentNode.Cell + back * length + across * width);
                     if (node != null)
                     {
                         _nodes.Add(node);
@@ -90,10 +106,58 @@ namespace Rentetor.MetalSlug.TacticMap
             return footprint.Pool(out nodes);
         }
 
+        /// <summary>
+        /// Clears the footprint and takes it again where the boss stands now, then tells the
+        /// boss's interface.
+        /// </summary>
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            ClearNodes(graph);
+            SetupNodes(graph);
+            CallUpdateCallback();
+        }
+
+        public void ClearNodesCache() => _nodes.Clear();
+
+        public PoolableHashSet<Node> PoolNodesHash(TacticMapGraph graph, out HashSet<Node> nodes)
+        {
+            var poolable = PoolableHashSet<Node>.Pool(out nodes);
+            nodes.UnionWith(_nodes);
+            return poolable;
+        }
+
+        /// <summary>
+        /// Stands the boss on the node (none while it is off the grid); the footprint is taken by
+        /// SetupNodes.
+        /// </summary>
+        public virtual void SetNode(Node node) => _view.SetNode(node, true);
+
+        public void SetPosition(Vector3 position) => transform.position = position;
+
+        public void SetDirection(EDirection direction) => _view.SetDirection(direction);
+
+        /// <summary>
+        /// Puts the dummy that attacks for the boss on the node, as if the boss stood there.
+        /// </summary>
+        public void Simulate(Node node) => _dummy.SetNode(node);
+
+        /// <summary>
+        /// Slides the boss onto the node over the duration and stands it there.
+        /// </summary>
+        public IEnumerator LerpTo(Node node, float duration)
+        {
+            yield return transform.LerpPosition(duration, node.ElevatedPosition);
+            SetNode(_graph, node);
+        }
+
+        /// <summary>
+        /// A boss with a second footprint uses it while this answers true.
+        /// </summary>
+        protected virtual bool UseAlternativePatron() => false;
+
         private void SetNode(TacticMapGraph graph, Node node)
         {
-            _currentNode = node;
-            transform.position = node.ElevatedPosition;
+            SetNode(node);
             _dummy.SetNode(node);
             ClearNodes(graph);
             SetupNodes(graph);
@@ -175,7 +239,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
 
-        public IEnumerator PlayAnim(string anim, string loop)
+        public IEnumerator PlayHit() => _view.PlayAnimRoutine("hit", CurrentDirection);
+
+        public IEnumerator PlayAnim(string anim, string loop = null)
         {
             yield return _view.PlayAnimRoutine(anim, CurrentDirection);
             if (loop != null)
@@ -204,6 +270,14 @@ namespace Rentetor.MetalSlug.TacticMap
                 _view.BossLoopAnim(false, data.direction);
                 SetNode(graph, node);
             }
+            yield return OnRestore(data, graph);
+        }
+
+        /// <summary>
+        /// What the boss puts back of its own once the save's health and node are restored.
+        /// </summary>
+        protected virtual IEnumerator OnRestore(BossData data, TacticMapGraph graph)
+        {
             yield break;
         }
 

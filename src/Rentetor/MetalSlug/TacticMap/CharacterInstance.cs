@@ -16,7 +16,7 @@ namespace Rentetor.MetalSlug.TacticMap
     /// A unit on the map: its sheet, health, node, facing, weapon and statuses. A dead unit stays
     /// on its node as a body.
     /// </summary>
-    public class CharacterInstance : MonoBehaviour
+    public class CharacterInstance : MonoBehaviour, IEntity
     {
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private Characteristic _health;
@@ -71,6 +71,15 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void SetDirection(EDirection direction) => CurrentDirection = direction;
+
+        /// <summary>
+        /// Slides the unit onto the node over the duration and stands it there.
+        /// </summary>
+        public IEnumerator LerpTo(Node node, float duration)
+        {
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, node.ElevatedPosition);
+            SetNode(node);
+        }
 
         public void Hide() => _view.Hide();
 

@@ -20,6 +20,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetVisible() => Visible = true;
 
+        public void Show() => Visible = true;
+
         public IEnumerator LerpColor(Color color, float duration)
         {
             Color start = _renderer.color;

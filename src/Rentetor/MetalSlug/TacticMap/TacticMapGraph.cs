@@ -12,7 +12,27 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class RevealedRoomsContext
     {
+        /// <summary>
+        /// A revealed room and the side of the room it was connected to (None for a room revealed
+        /// in place).
+        /// </summary>
+        public class SEntry
+        {
+            public TacticMapRoom room;
+            public EDirection direction;
+        }
+
         public List<TacticMapRoom> RevealedRooms { get; } = new();
+        /// <summary>
+        /// One entry per revealed room, in the same order as RevealedRooms.
+        /// </summary>
+        public List<SEntry> Rooms { get; } = new();
+
+        public bool TryGetEntry(TacticMapRoom room, out SEntry entry)
+        {
+            entry = Rooms.Find(e => e.room == room);
+            return entry != null;
+        }
     }
 
     /// <summary>
@@ -45,12 +65,22 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #region Rooms
 
-        public void Reveal(TacticMapRoom room)
+        public void Reveal(TacticMapRoom room, EDirection direction = EDirection.None)
         {
-            if (Rooms.Contains(room))
+            if (Rooms.Contains(room) && !RevealedRoomsContext.RevealedRooms.Contains(room))
             {
                 RevealedRoomsContext.RevealedRooms.AddNotNullNoDuplicate(room);
+                RevealedRoomsContext.Rooms.Add(new RevealedRoomsContext.SEntry { room = room, direction = direction });
             }
+        }
+
+        /// <summary>
+        /// Puts a room made during the fight on the map, not revealed yet.
+        /// </summary>
+        public void AddRoom(TacticMapRoom room)
+        {
+            Rooms.Add(room);
+            AddNodes(room);
         }
 
         public bool IsRevealed(Node node) => node != null && _rooms.TryGetValue(node, out var room)
@@ -71,6 +101,7 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             Rooms.Remove(room);
             RevealedRoomsContext.RevealedRooms.Remove(room);
+            RevealedRoomsContext.Rooms.RemoveAll(entry => entry.room == room);
         }
 
         private void AddNodes(TacticMapRoom room)

@@ -38,7 +38,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private List<STile> _tiles = new();
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
 
-        public int Id => _id;
+        public string Id => _id.ToString();
         /// <summary>
         /// The room's nodes, once a map is built with it.
         /// </summary>
@@ -54,6 +54,47 @@ namespace Rentetor.MetalSlug.TacticMap
             direction = spawn?.direction ?? EDirection.None;
             return spawn != null;
         }
+
+        /// <summary>
+        /// Whether the room shows; a hidden room still stands on the map.
+        /// </summary>
+        public bool Visible { get; private set; } = true;
+        public bool Shadows { get; private set; } = true;
+
+        /// <summary>
+        /// Places the room with its origin on the cell, before its nodes are made.
+        /// </summary>
+        internal void SetOrigin(Vector2Int origin) => _origin = origin;
+
+        public PoolableList<Node> PoolNodes(out List<Node> nodes) => Nodes.Pool(out nodes);
+
+        public void FillNodesInRoom(List<Node> nodes) => nodes.AddRange(Nodes);
+
+        /// <summary>
+        /// The room's node nearest to its middle, the one the camera and the room's warnings use.
+        /// </summary>
+        public Node GetFocusNode(TacticMapGraph graph)
+        {
+            var middle = _origin + new Vector2Int(_size.x / 2, _size.y / 2);
+            Node focus = null;
+            int best = int.MaxValue;
+            foreach (var node in Nodes)
+            {
+                int distance = Mathf.Abs(node.Cell.x - middle.x) + Mathf.Abs(node.Cell.y - middle.y);
+                if (distance < best)
+                {
+                    focus = node;
+                    best = distance;
+                }
+            }
+            return focus;
+        }
+
+        public void SetShadows(bool shadows) => Shadows = shadows;
+
+        public void Hide() => Visible = false;
+
+        public void Show(bool instant = false) => Visible = true;
 
         public override string ToString() => $"room {_id}";
     }

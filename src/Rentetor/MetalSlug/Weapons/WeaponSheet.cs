@@ -49,6 +49,7 @@ namespace Rentetor.MetalSlug.Weapons
         [SerializeField] private List<SCharacteristicValue> _characteristics = new();
 
         public AoEPatron Aoe => _aoe;
+        public string UniqueId => name;
 
         public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
     }
@@ -60,8 +61,15 @@ namespace Rentetor.MetalSlug.Weapons
     {
         public WeaponInstance(WeaponSheet sheet) => Sheet = sheet;
 
+        private readonly List<SCharacteristicValue> _modifiers = new();
+
         public WeaponSheet Sheet { get; }
 
-        public int GetValue(Characteristic characteristic) => Sheet.GetValue(characteristic);
+        /// <summary>
+        /// The sheet's value plus the modifiers the weapon carries.
+        /// </summary>
+        public int GetValue(Characteristic characteristic) => Sheet.GetValue(characteristic) + _modifiers.GetValue(characteristic);
+
+        public void ClearCharacteristicModifiers() => _modifiers.Clear();
     }
 }

@@ -35,6 +35,11 @@ namespace Rentetor.Tools.Audio
         public IAudioEventPlayer Play(AudioEvent audioEvent, Transform transform = null, Vector3 position = default,
             float delay = 0, Dictionary<string, float> sfxParams = null) => new EventPlayer();
 
+        /// <summary>
+        /// Stops what the player plays; nothing for a null one.
+        /// </summary>
+        public void SafeStop(IAudioEventPlayer player) => player?.Stop();
+
         public void PlayMusic(AudioEvent music, bool loop) => Play(music);
 
         public IDisposable UnlockScope() => new SDisposableDummy();

@@ -26,13 +26,24 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         /// <summary>
         /// Follows the transform until the scope is disposed.
         /// </summary>
-        public FollowScope FollowTargetScope(Transform target, Vector2 offset, bool clamp)
+        public FollowScope FollowTargetScope(Transform target, Vector2 offset, bool lockCamera)
         {
             Followed = target;
             return new FollowScope(this);
         }
 
         internal void StopFollow() => Followed = null;
+
+        public void FocusImmediate(Vector3 position) => Focus = position;
+
+        /// <summary>
+        /// Lets the camera look past the map's bounds (while a room drops in) until reset.
+        /// </summary>
+        public void ExpandBounds() => BoundsExpanded = true;
+
+        public void ResetBounds() => BoundsExpanded = false;
+
+        public bool BoundsExpanded { get; private set; }
     }
 
     public sealed class FollowScope : IDisposable

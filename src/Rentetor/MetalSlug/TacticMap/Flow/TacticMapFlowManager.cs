@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Cameras;
 using Rentetor.Tools;
 using UnityEngine;
@@ -50,6 +52,104 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             }
             TacticMap.RemoveRoom(room);
             yield break;
+        }
+
+        public IEnumerator FocusBoss(Vector2 offset)
+        {
+            if (TacticMap.TryGetBoss(out var boss))
+            {
+                yield return FocusNode(boss.CurrentNode, offset);
+            }
+        }
+
+        public IEnumerator FocusNode(Node node) => Camera.FocusNode(node);
+
+        public IEnumerator FocusNode(Node node, Vector2 offset)
+        {
+            if (node != null)
+            {
+                Camera.FocusImmediate(node.ElevatedPosition + (Vector3)offset);
+            }
+            yield break;
+        }
+
+        public IEnumerator FocusRoom(TacticMapRoom room) => Camera.FocusNode(room.GetFocusNode(TacticMap));
+
+        /// <summary>
+        /// Looks at the middle of the revealed rooms, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusMissionCenter(Vector3 offset)
+        {
+            using (RevealedNodes(out var nodes))
+            {
+                Camera.FocusImmediate(nodes.Barycentre() + offset);
+            }
+            yield break;
+        }
+
+        public IEnumerator FocusTargets(List<AttackContext> attacks, bool ignoreFocused) => FocusTargets(attacks);
+
+        /// <summary>
+        /// Tilts the room before it drops: an animation, a placeholder that ends at once.
+        /// </summary>
+        public IEnumerator Tilt(TacticMapRoom room)
+        {
+            yield break;
+        }
+
+        /// <summary>
+        /// Makes the handle's room and reveals it against the side of the room in the direction,
+        /// centred along that side.
+        /// </summary>
+        public IEnumerator ConnectRoom(TacticMapRoom from, string poolName, RoomHandle handle, EDirection direction,
+            bool dropTilemaps, bool focus, bool instant)
+        {
+            var room = Object.Instantiate(handle.Room);
+            var size = room.Size;
+            var origin = direction switch
+            {
+                EDirection.UP => new Vector2Int(from.Origin.x + (from.Size.x - size.x) / 2, from.Origin.y + from.Size.y),
+                EDirection.DOWN => new Vector2Int(from.Origin.x + (from.Size.x - size.x) / 2, from.Origin.y - size.y),
+                EDirection.RIGHT => new Vector2Int(from.Origin.x + from.Size.x, from.Origin.y + (from.Size.y - size.y) / 2),
+                _ => new Vector2Int(from.Origin.x - size.x, from.Origin.y + (from.Size.y - size.y) / 2),
+            };
+            room.SetOrigin(origin);
+            TacticMap.AddRoom(room);
+            TacticMap.Reveal(room, direction);
+            if (focus)
+            {
+                yield return FocusRoom(room);
+            }
+        }
+
+        /// <summary>
+        /// Takes the room off the map; the units on it die first when killUnits is set. Their
+        /// bodies keep their last node until they are moved.
+        /// </summary>
+        public void RemoveRoom(TacticMapRoom room, bool killUnits = false)
+        {
+            if (killUnits)
+            {
+                List<CharacterInstance> units = default;
+                using (TacticMap.PoolUnitsOnNodes(room.Nodes, ref units))
+                {
+                    foreach (var unit in units)
+                    {
+                        unit.KillImmediate(false);
+                    }
+                }
+            }
+            TacticMap.RemoveRoom(room);
+            room.Hide();
+        }
+
+        private PoolableList<Node> RevealedNodes(out List<Node> nodes)
+        {
+            List<Node> all = default;
+            using (TacticMap.RevealedRoomsContext.RevealedRooms.PoolNodes(ref all))
+            {
+                return all.Pool(out nodes);
+            }
         }
 
         /// <summary>

@@ -244,8 +244,8 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
         public IEnumerator MortarPrepare()
         {
             yield return CleanAttack();
-            // Baseline health for measuring damage taken; TryCancelUberCannon and
-            // TryFillUberCannonSteps also read it, despite its name.
+            // Baseline health for measuring damage taken; UberCannonPrepare sets it too, for the
+            // cancel.
             context.saveableData.hpBeforeMortar = context.instance.HealthPoints;
             context.saveableData.mortarDamageReductionStepsApplied = 0;
             using (context.GetStatusHits(_mortar.weapon, _mortar.status, _mortar.hitsCount, out var hits))
@@ -294,6 +294,8 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
                 Debug.LogError("BigShiee couldn't find a room target for Uber Cannon!", context.controller);
                 yield break;
             }
+            // the cancel counts the damage taken from now on
+            context.saveableData.hpBeforeMortar = context.instance.HealthPoints;
             // fetch the third room
             var room = rooms.SafeGet(2);
             using (room.PoolNodes(out var roomNodes))

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// Lookups on the map by room, boss sheet and cell.
+    /// </summary>
+    public static class TacticMapGraphExtensions
+    {
+        public static TacticMapRoom GetNodeRoom(this TacticMapGraph graph, Node node) => graph.GetRoom(node);
+
+        public static bool TryGetBoss(this TacticMapGraph graph, BossSheet sheet, out BossInstance boss)
+            => graph.TryGetBoss(out boss) && boss.Sheet == sheet;
+
+        /// <summary>
+        /// The room of the map with that id.
+        /// </summary>
+        public static bool TryGetRoom(this TacticMapGraph graph, string id, ref TacticMapRoom room)
+        {
+            var found = graph.Rooms.Find(r => r.Id == id);
+            if (found.IsNull())
+            {
+                return false;
+            }
+            room = found;
+            return true;
+        }
+
+        /// <summary>
+        /// Units of either party standing on the room, dead bodies included.
+        /// </summary>
+        public static PoolableList<CharacterInstance> PoolUnitsInRoom(this TacticMapGraph graph, TacticMapRoom room, out List<CharacterInstance> units)
+        {
+            List<CharacterInstance> found = default;
+            using (graph.PoolUnitsOnNodes(room.Nodes, ref found))
+            {
+                return found.Pool(out units);
+            }
+        }
+
+        /// <summary>
+        /// The ground point of the cell; cells with no node are at height 0 too.
+        /// </summary>
+        public static Vector3 GetNodeGroundPositionForCoordinates(this TacticMapGraph graph, Vector3Int coordinates)
+            => new(coordinates.x, coordinates.y, 0);
+
+        /// <summary>
+        /// Forgets the path costs cached around the boss once it leaves or takes nodes; paths here
+        /// are given by the scene, so there is nothing cached.
+        /// </summary>
+        public static void ClearPathModifiers(this TacticMapGraph graph)
+        {
+        }
+
+        /// <summary>
+        /// Stops the map from redrawing until the scope is disposed; the console map has no view to
+        /// hold.
+        /// </summary>
+        public static IDisposable BlockViewScope(this TacticMapGraph graph) => new SDisposableDummy();
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace Rentetor.Tools
+{
+    public static class VectorExtensions
+    {
+        public static Vector3 ToVector3(this Vector2 vector, float z) => new(vector.x, vector.y, z);
+
+        public static Vector3Int Convert3D(this Vector2Int vector) => new(vector.x, vector.y, 0);
+
+        public static Vector3 AddY(this Vector3 vector, float y) => new(vector.x, vector.y + y, vector.z);
+
+        /// <summary>
+        /// Between x and y, both included.
+        /// </summary>
+        public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;
+
+        public static Color SetAlpha(this Color color, float alpha) => new(color.r, color.g, color.b, alpha);
+    }
+}

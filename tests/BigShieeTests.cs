@@ -1,0 +1,108 @@
+using System.Linq;
+using Rentetor.MetalSlug.Bosses.BigShiee;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Bosses.Tests
+{
+    public class BigShieeTests
+    {
+        private static void Start(Scene scene)
+        {
+            var fight = scene.Fight;
+            fight.Step("init", scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
+            fight.Step("start", scene.Data.start.PostProcess().Wait());
+        }
+
+        [Fact]
+        public void SideRoomsSpawnCounterClockwiseAndTheOldestSideRoomDrops()
+        {
+            using var scene = new Scene("BigShiee");
+            var fight = scene.Fight;
+            Start(scene);
+            var entries = scene.Graph.RevealedRoomsContext.Rooms;
+            Assert.Equal(new[] { EDirection.None, EDirection.UP, EDirection.LEFT }, entries.Select(e => e.direction));
+
+            fight.PlayTurn(1);
+            Assert.Equal(EDirection.DOWN, entries[^1].direction);
+            // Marco walked onto the north room, which is warned and falls at the next turn start.
+            Assert.Contains(scene.Data.delayedHits.Hits, hit => hit.weaponSheet.name == "BigShieeDestroyRoom" && hit.pivot.Cell.y >= 6);
+            fight.PlayTurn(2);
+            Assert.DoesNotContain(scene.Graph.Rooms, room => room.Id == "2");
+            var marco = scene.Unit("Marco");
+            Assert.False(marco.Alive);
+            Assert.True(scene.Graph.IsRevealed(marco.CurrentNode));
+            fight.PlayTurn(3);
+            Assert.Equal(EDirection.RIGHT, entries[^1].direction);
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void PlayerDamageCancelsTheUberCannonAndTheStepsShowTheThreshold()
+        {
+            using var scene = new Scene("BigShiee");
+            var fight = scene.Fight;
+            Start(scene);
+            // Turn 1 (scripted): Eri hits once (HP 58), the cannon comes out with four rooms standing,
+            // then the three players hit it 2 each after the turn end: 6 from 58 cancels it.
+            fight.PlayTurn(1);
+            Assert.Equal(52, fight.BossInstance.HealthPoints);
+            Assert.Equal("\"latestWeaponPick\":\"BigShieeUberCannon\"", System.Text.RegularExpressions.Regex.Match(
+                JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance)), "\"latestWeaponPick\":\"[^\"]*\"").Value);
+            Assert.DoesNotContain(scene.Data.delayedHits.Hits, hit => hit.weaponSheet.name == "BigShieeUberCannon");
+            Assert.False(((BigShieeInstance)fight.BossInstance).UberCannonOut);
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void StepsSplitIntoBrokenWillBreakAndIntact()
+        {
+            using var scene = new Scene("BigShiee");
+            var fight = scene.Fight;
+            Start(scene);
+            var controller = Scene.Field<BigShieeController>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_bigShieeController");
+            var boss = fight.BossInstance;
+            scene.Run(boss.TakeDamage(10, EDirection.UP, ""));
+            scene.Run(controller.RoomSpawner.SpawnAllRooms());
+            scene.Run(controller.Attack.UberCannonPrepare());
+            // The cancel counts from the HP the cannon came out at: steps 50 and 50 - 6.
+            var preview = Scene.Field<AttackDamagePreview>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_attackPreview");
+            boss.CallUpdateCallback();
+            preview.Preview(boss, 3, 2);
+            var poolers = fight.Ui[0].GetComponentsInChildren<TransformPoolerComponent>(true);
+            Assert.Equal(new[] { 1, 1, 0 }, poolers.Select(p => p.Count));
+            scene.Run(boss.TakeDamage(1, EDirection.UP, ""));
+            Assert.Equal(new[] { 1, 0, 1 }, poolers.Select(p => p.Count));
+            preview.Preview(null, 0, 0);
+        }
+
+        [Fact]
+        public void RoomDropCountdownsAndTheAdminPanel()
+        {
+            using var scene = new Scene("BigShiee");
+            var fight = scene.Fight;
+            Start(scene);
+            fight.Admin("Spawn All Rooms");
+            Assert.Equal(5, scene.Graph.RevealedRoomsContext.RevealedRooms.Count);
+            var controller = Scene.Field<BigShieeController>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_bigShieeController");
+            var turns = scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room =>
+            {
+                var range = Rentetor.MetalSlug.TacticMap.NodeRange.Get();
+                range.Add(room.Nodes[0]);
+                return controller.RoomSpawner.TryGetRoomDrop(range, out var left) ? left : -1;
+            });
+            Assert.Equal(new[] { -1, 1, 3, 5, 7 }, turns);
+            Assert.Empty(scene.Errors);
+        }
+    }
+
+    internal static class RoutineExtensions
+    {
+        public static System.Collections.IEnumerator Wait(this object handle)
+        {
+            yield return handle;
+        }
+    }
+}
