@@ -6,6 +6,8 @@ using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.UI;
+using Rentetor.Tools.Audio;
 using Rentetor.Tools.FSM;
 using Rentetor.Tools.IMGUI;
 using UnityEngine;
@@ -14,7 +16,7 @@ namespace Example
 {
     /// <summary>
     /// What a boss's scene holds, as the editor would have laid it out: the rooms, the parties and
-    /// their units, the boss, the flow's assets and the players' scripted actions.
+    /// their units, the boss, the flow's assets, the players' scripted actions and the boss HUD.
     /// </summary>
     public class BossScene : ScriptableObject
     {
@@ -60,5 +62,17 @@ namespace Example
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
         public BaseAdminInterface admin;
+        /// <summary>
+        /// The boss HUD: prefabs holding boss UI elements, shown with the boss once it is set up.
+        /// </summary>
+        public List<GameObject> ui = new();
+        /// <summary>
+        /// Where the players' attacks are previewed while they aim, for the HUD.
+        /// </summary>
+        public AttackDamagePreview damagePreview;
+        /// <summary>
+        /// The music of the fight.
+        /// </summary>
+        public AudioEventProvider music;
     }
 }

@@ -3,10 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Rentetor.MetalSlug.LevelBuilding.UI;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.UI;
 using Rentetor.Tools;
+using Rentetor.Tools.Audio;
+using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 
 namespace Example
@@ -32,6 +36,10 @@ namespace Example
         public BossInstance BossInstance { get; private set; }
         public AiController Ai { get; private set; }
         public TacticMapRoom BossRoom { get; private set; }
+        /// <summary>
+        /// The boss HUD's instances of the scene's UI prefabs.
+        /// </summary>
+        public List<GameObject> Ui { get; } = new();
 
         /// <summary>
         /// Loads the scene afresh and builds the map, the units and the boss, as a level load does.
@@ -67,6 +75,8 @@ namespace Example
             BossInstance.name = Scene.bossSheet.name;
             Run(BossInstance.Init(Scene.bossSheet, Graph, Graph.GetNode(spawn.position, true)));
             Graph.Boss = BossInstance;
+            Ui.Clear();
+            Ui.AddRange(Scene.ui.Select(UnityEngine.Object.Instantiate));
         }
 
         /// <summary>
@@ -76,7 +86,11 @@ namespace Example
         public string Play(int turns, string adminButton = null)
         {
             Load();
-            Step("init", Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
+            Step("init", ThenShowBoss(Scene.table.Init(Ai, Graph, BossRoom, BossInstance)));
+            if (Scene.music != null)
+            {
+                _print($"music: {EventName(Scene.music)}");
+            }
             Step("start (prepare, turn 0)", Wait(Scene.start.PostProcess()));
             for (int turn = 1; turn <= turns; turn++)
             {
@@ -90,7 +104,7 @@ namespace Example
             _print($"save: {save}");
             Load();
             Run(Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
-            Step("restore", Scene.table.Restore(Ai, Graph, BossInstance, JsonUtility.FromJson<BossData>(save)));
+            Step("restore", ThenShowBoss(Scene.table.Restore(Ai, Graph, BossInstance, JsonUtility.FromJson<BossData>(save))));
             return save;
         }
 
@@ -155,7 +169,18 @@ namespace Example
             if (action.attack)
             {
                 using var attack = Scene.attackFactory.CreateAttack(Graph, unit, unit.CurrentNode, Node(action.target));
+                var preview = Scene.damagePreview;
+                if (preview != null)
+                {
+                    preview.Preview(attack);
+                    _print($"-- {unit.name} aims at {action.target}:");
+                    _print(UiText());
+                }
                 yield return Scene.attackManager.Attack(attack);
+                if (preview != null)
+                {
+                    preview.Preview(null);
+                }
                 yield return Scene.attackPostProcess.PostProcess(attack);
             }
         }
@@ -178,6 +203,34 @@ namespace Example
         private static IEnumerator Wait(object handle)
         {
             yield return handle;
+        }
+
+        /// <summary>
+        /// Runs the step, then gives the boss (and its sheet) to the HUD's elements, as the fight's
+        /// HUD does once the boss is set up.
+        /// </summary>
+        private IEnumerator ThenShowBoss(IEnumerator routine)
+        {
+            yield return routine;
+            foreach (var root in Ui)
+            {
+                foreach (var element in root.GetComponentsInChildren<BossInstanceUiElement>())
+                {
+                    element.SetBoss(BossInstance);
+                }
+                foreach (var element in root.GetComponentsInChildren<BossSheetUiElement>())
+                {
+                    element.SetSheet(BossInstance.Sheet);
+                }
+            }
+        }
+
+        private static string EventName(AudioEventProvider provider)
+        {
+            var events = new List<AudioEvent>();
+            provider.FillAllEvents(events);
+            var current = provider.TryGetEvent(out var audioEvent) ? audioEvent.name : "-";
+            return $"{current} (all: {string.Join(", ", events.Select(e => e.name))})";
         }
 
         private Node Node(Vector2Int cell) => Graph.GetNode(new Vector3Int(cell.x, cell.y, 0), true);
@@ -209,7 +262,47 @@ namespace Example
             }
             var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());
             text.Append($"  rooms: {string.Join(", ", rooms)}");
+            if (Ui.Count > 0)
+            {
+                text.AppendLine().Append(UiText());
+            }
             return text.ToString();
+        }
+
+        /// <summary>
+        /// What each boss UI element shows: the markers of its poolers at their health on the gauge,
+        /// its unit items, its flags and pictures, each named after its object.
+        /// </summary>
+        public string UiText()
+        {
+            var lines = new List<string>();
+            foreach (var element in Ui.SelectMany(root => root.GetComponentsInChildren<MonoBehaviour>())
+                .Where(component => component is BossInstanceUiElement or BossSheetUiElement))
+            {
+                var shows = new List<string>();
+                foreach (var part in element.GetComponentsInChildren<MonoBehaviour>())
+                {
+                    switch (part)
+                    {
+                        case TransformPoolerComponent pooler:
+                            var markers = pooler.Items.Select(item => ((RectTransform)item.transform).anchorMin.x)
+                                .Select(at => Mathf.RoundToInt(at * BossInstance.MaxHealthPoints).ToString());
+                            shows.Add($"{pooler.name} {(pooler.Items.Count > 0 ? string.Join(" ", markers) : "-")}");
+                            break;
+                        case CharacterInstanceUIControllerItem item:
+                            shows.Add($"unit {(item.Character != null ? item.Character.name : "-")}");
+                            break;
+                        case BoolTarget flag:
+                            shows.Add($"{flag.name} {flag.Value}");
+                            break;
+                        case SpriteTarget sprite:
+                            shows.Add($"{sprite.name} {(sprite.Value != null ? sprite.Value.name : "-")}");
+                            break;
+                    }
+                }
+                lines.Add($"  ui {element.GetType().Name}: {string.Join(", ", shows)}");
+            }
+            return string.Join(Environment.NewLine, lines);
         }
     }
 }

@@ -120,8 +120,8 @@ namespace Rentetor.MetalSlug.Bosses
 
         private bool TryGetStep(BossInstance instance, out int hpStep)
         {
-            hpStep = 0;
-            return false;
+            hpStep = instance.IsNull() ? 0 : instance.Sheet.HealthStep;
+            return hpStep > 0;
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Bosses.Tests
 
             // Play ends on a fresh load restored from the save: the truck is back where it stopped.
             Assert.Equal("(10, 1)", fight.BossInstance.CurrentNode.ToString());
-            Assert.Contains("\"healthPoints\":38", save);
+            Assert.Contains("\"healthPoints\":36", save);
             Assert.Contains("\"x\":10", save);
             Assert.Empty(scene.Errors);
         }

@@ -242,14 +242,18 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>anchoredPosition3D is the localPosition; no layout maths.</summary>
+    /// <summary>anchoredPosition3D is the localPosition; the anchors are kept as set; no layout maths.</summary>
     public sealed class RectTransform : Transform
     {
         [SerializeField] internal Vector2 m_SizeDelta;
+        [SerializeField] internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+        [SerializeField] internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 
         public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
+        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
     }
 
     public class Behaviour : Component

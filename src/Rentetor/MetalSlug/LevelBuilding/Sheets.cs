@@ -16,7 +16,7 @@ namespace Rentetor.MetalSlug.LevelBuilding
     }
 
     /// <summary>
-    /// The sheet of a boss: its characteristics, abilities and footprint.
+    /// The sheet of a boss: its characteristics, abilities, footprint and health gauge step.
     /// </summary>
     [CreateAssetMenu(fileName = "BossSheet", menuName = "MetalSlug/BossSheet")]
     public class BossSheet : ScriptableObject
@@ -33,8 +33,14 @@ namespace Rentetor.MetalSlug.LevelBuilding
         [SerializeField] private SPatron _patron = new();
         [SerializeField] private List<SCharacteristicValue> _characteristics = new();
         [SerializeField] private List<Ability> _abilities = new();
+        [SerializeField] private int _healthStep;
 
         public SPatron GetPatron() => _patron;
+
+        /// <summary>
+        /// The health between two markers of the boss's health gauge; 0 for no markers.
+        /// </summary>
+        public int HealthStep => _healthStep;
 
         public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
 
