@@ -209,7 +209,7 @@ namespace Example
         /// Runs the step, then gives the boss (and its sheet) to the HUD's elements, as the fight's
         /// HUD does once the boss is set up.
         /// </summary>
-        private IEnumerator ThenShowBoss(IEnumerator routine)
+        public IEnumerator ThenShowBoss(IEnumerator routine)
         {
             yield return routine;
             foreach (var root in Ui)

@@ -131,7 +131,7 @@ namespace Rentetor.MetalSlug.Bosses
         /// </summary>
         private int CountSteps(int start, int end, int step, int stepOffset)
         {
-            if (start >= end)
+            if (start > end)
             {
                 return 0;
             }
