@@ -12,7 +12,7 @@ namespace Bosses.Tests
         private static void Start(Scene scene)
         {
             var fight = scene.Fight;
-            fight.Step("init", scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
+            fight.Step("init", fight.ThenShowBoss(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance)));
             fight.Step("start", scene.Data.start.PostProcess().Wait());
         }
 
@@ -70,12 +70,15 @@ namespace Bosses.Tests
             // The cancel counts from the HP the cannon came out at: steps 50 and 50 - 6.
             var preview = Scene.Field<AttackDamagePreview>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_attackPreview");
             boss.CallUpdateCallback();
-            preview.Preview(boss, 3, 2);
-            var poolers = fight.Ui[0].GetComponentsInChildren<TransformPoolerComponent>(true);
-            Assert.Equal(new[] { 1, 1, 0 }, poolers.Select(p => p.Count));
+            var eri = scene.Unit("Eri");
+            using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, eri, eri.CurrentNode, boss.CurrentNode);
+            preview.Preview(attack);
+            var poolers = fight.Ui[0].GetComponentsInChildren<Rentetor.Tools.TransformPoolerComponent>(true);
+            // Eri's previewed 2 would take 50 to 48: the 50 step will break, the 44 one holds.
+            Assert.Equal(new[] { 1, 1, 0 }, poolers.Select(p => p.Items.Count));
             scene.Run(boss.TakeDamage(1, EDirection.UP, ""));
-            Assert.Equal(new[] { 1, 0, 1 }, poolers.Select(p => p.Count));
-            preview.Preview(null, 0, 0);
+            Assert.Equal(new[] { 1, 0, 1 }, poolers.Select(p => p.Items.Count));
+            preview.Preview(null);
         }
 
         [Fact]

@@ -1,11 +1,9 @@
-using UnityEngine;
-
 namespace DTTools
 {
     /// <summary>
-    /// An item of a transform pool.
+    /// The studio's tools; the boss views import the namespace and call none of them.
     /// </summary>
-    public class PoolableTransform : MonoBehaviour
+    public static class DTTools
     {
     }
 }

@@ -1,19 +1,22 @@
-using UnityEngine;
-
 namespace Rentetor.Tools.ValueTarget
 {
     /// <summary>
-    /// A number shown by the interface.
+    /// Shows a number.
     /// </summary>
-    public class IntTarget : MonoBehaviour
+    public class IntTarget : BaseValueTarget<int>
     {
-        public int Value { get; private set; }
+    }
 
-        public void SafeSetValueIfChange(int value)
+    public static class IntTargetExtensions
+    {
+        /// <summary>
+        /// Sets the number when it differs, unless there is no target.
+        /// </summary>
+        public static void SafeSetValueIfChange(this IntTarget target, int value)
         {
-            if (this.IsNotNull() && Value != value)
+            if (target.IsNotNull() && target.Value != value)
             {
-                Value = value;
+                target.SetValue(value);
             }
         }
     }

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.UI
 {
     /// <summary>
-    /// The damage that the attack the player is previewing would deal to the boss, with the
-    /// damage of the attacks synchronised with it; its owners are called back when it changes.
+    /// The attack the player is aiming, with the sync attacks that go with it: what it would deal,
+    /// and the callbacks of the views that show it, called each time the preview changes.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackDamagePreview", menuName = "MetalSlug/UI/AttackDamagePreview")]
     public class AttackDamagePreview : ScriptableObject
@@ -18,9 +20,34 @@ namespace Rentetor.MetalSlug.TacticMap.UI
         }
 
         private readonly Dictionary<object, Action> _callbacks = new();
-        private BossInstance _boss;
-        private SAttackDamagePreview _preview;
+        private readonly List<AttackContext> _syncAttacks = new();
+        private AttackContext _attack;
 
+        /// <summary>
+        /// Previews the attack and its sync attacks (nothing when the attack is null), then calls
+        /// every registered callback. Clear the preview before the attacks are freed.
+        /// </summary>
+        public void Preview(AttackContext attack, List<AttackContext> syncAttacks = null)
+        {
+            _attack = attack;
+            _syncAttacks.Clear();
+            if (syncAttacks != null)
+            {
+                _syncAttacks.AddRange(syncAttacks);
+            }
+            // A callback may register again while it runs.
+            using (_callbacks.Values.Pool(out var callbacks))
+            {
+                foreach (var callback in callbacks)
+                {
+                    callback();
+                }
+            }
+        }
+
+        /// <summary>
+        /// One callback per owner: registering again replaces it.
+        /// </summary>
         public void Register(object owner, Action callback, bool toggle)
         {
             if (toggle)
@@ -34,25 +61,51 @@ namespace Rentetor.MetalSlug.TacticMap.UI
         }
 
         /// <summary>
-        /// The previewed damage on the boss; false, with no damage, when no attack previews it.
+        /// The damage the previewed attack, and apart its sync attacks, would deal to the boss (to
+        /// the units it is made of, for a group); false when no attack is previewed.
         /// </summary>
-        public bool TryGetDamage(BossInstance boss, out SAttackDamagePreview preview)
+        public bool TryGetDamage(BossInstance boss, out SAttackDamagePreview damage)
         {
-            preview = boss != null && boss == _boss ? _preview : default;
-            return boss != null && boss == _boss;
+            damage = default;
+            damage.damage = GetDamage(_attack, boss);
+            foreach (var attack in _syncAttacks)
+            {
+                damage.syncAttacksDamage += GetDamage(attack, boss);
+            }
+            return _attack != null;
         }
 
-        /// <summary>
-        /// Sets the previewed damage on the boss (a null boss ends the preview) and calls back.
-        /// </summary>
-        public void Preview(BossInstance boss, int damage, int syncAttacksDamage)
+        private static int GetDamage(AttackContext attack, BossInstance boss)
         {
-            _boss = boss;
-            _preview = new SAttackDamagePreview { damage = damage, syncAttacksDamage = syncAttacksDamage };
-            foreach (var callback in new List<Action>(_callbacks.Values))
+            int damage = 0;
+            if (attack == null || boss.IsNull())
             {
-                callback();
+                return damage;
             }
+            using (PoolableList<SEntity>.Pool(out var entities))
+            {
+                (boss as IEntityGroup)?.FillEntities(entities);
+                foreach (var hit in attack.Hits)
+                {
+                    foreach (var target in hit.Targets)
+                    {
+                        if (target.Boss == boss || target.Character.IsNotNull() && entities.Exists(entity => entity.character == target.Character))
+                        {
+                            damage += hit.Damages.TryGetValue(target, out var value) ? value : 0;
+                        }
+                    }
+                }
+            }
+            return damage;
         }
+    }
+
+    public static class AttackDamagePreviewExtensions
+    {
+        /// <summary>
+        /// TryGetDamage into a value the caller already holds.
+        /// </summary>
+        public static bool TryGetDamage(this AttackDamagePreview preview, BossInstance boss, ref AttackDamagePreview.SAttackDamagePreview damage)
+            => preview.TryGetDamage(boss, out damage);
     }
 }

@@ -1,39 +1,34 @@
-using Rentetor.MetalSlug.TacticMap.Flow;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.UI
 {
     /// <summary>
-    /// A part of the boss's interface: set up with the boss on the map when enabled, and again
-    /// whenever the boss's state changes.
+    /// A part of the boss HUD that shows the boss on the map: it is set up with the boss, and again
+    /// each time the boss's state changes.
     /// </summary>
     public abstract class BossInstanceUiElement : MonoBehaviour
     {
-        [SerializeField] private TacticMapFlowManager _flow;
-
         public BossInstance Current { get; private set; }
 
-        private void OnEnable()
-        {
-            if (_flow.TacticMap != null && _flow.TacticMap.TryGetBoss(out var boss))
-            {
-                Current = boss;
-                Current.RegisterUpdateCallback(Refresh, true);
-                Refresh();
-            }
-        }
-
-        private void OnDisable()
+        /// <summary>
+        /// Shows the boss (none when null) and follows its changes, no longer those of the previous one.
+        /// </summary>
+        public void SetBoss(BossInstance boss)
         {
             if (Current.IsNotNull())
             {
-                Current.RegisterUpdateCallback(Refresh, false);
+                Current.RegisterUpdateCallback(OnBossUpdate, false);
             }
-            Current = null;
+            Current = boss;
+            if (boss.IsNotNull())
+            {
+                boss.RegisterUpdateCallback(OnBossUpdate, true);
+            }
+            SetUp(boss);
         }
 
-        private void Refresh() => SetUp(Current);
+        private void OnBossUpdate() => SetUp(Current);
 
-        protected abstract void SetUp(BossInstance boss);
+        protected abstract void SetUp(BossInstance instance);
     }
 }
