@@ -282,7 +282,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
             using(room.PoolNodes(out var nodes)) {
                 using(PoolableList<DelayedHit>.Pool(out var poolHits)) {
                     using(nodes.Pool(out var candidates)) {
-                        yield return Context.FillHits(weapon, hitsPerRoom, nodes, hits);
+                        yield return BossAttackHelper.FillHits(Context, weapon, hitsPerRoom, nodes, hits);
                     }
                 }
             }
@@ -405,7 +405,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
                                 // them still points at nodes of the removed room.
                                 attacks.FreeAndClear();
                                 SaveRoomToDropFrom();
-                                yield return Context.ReplaceBodies(originNodes);
+                                yield return BossAttackHelper.ReplaceBodies(Context, originNodes);
                                 Context.flow.RemoveRoom(origin, true);
                             }
                         }

@@ -308,7 +308,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         private IEnumerator RunOut(CharacterInstance player, EDirection direction)
         {
             TacticMapGraph graph = Context.flow.TacticMap;
-            TacticMapNode playerNode = player.CurrentNode;
+            Node playerNode = player.CurrentNode;
             Transform tr = player.transform;
             // The move is normalized, so characterRunOutSpeed is the total distance in world units
             // travelled over characterRunOutDuration.

@@ -120,7 +120,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 			Context.audioPlayer.Stop(_introSequence.ambiance);
 			Context.audioPlayer.PlayMusic(_introSequence.music);
 
-			CoroutineHelper.Start(Context.PlayAnim("intro"));
+			CoroutineHelper.StartCoroutine(Context.PlayAnim("intro"));
 
 			var v = Context.jkP3.JkView;
 			v.Freeze();

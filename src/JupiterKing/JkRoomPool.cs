@@ -102,7 +102,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             }
 
             eligibleConnections.Synchronize(room1Pool.pool);
-            eligibleConnections.Intersect(room3Pool.pool);
+            eligibleConnections.IntersectWith(room3Pool.pool);
             if (eligibleConnections.IsNullOrEmpty())
                 eligibleConnections.Synchronize(fallback.pool);
 

@@ -15,6 +15,64 @@ namespace Rentetor
 
         public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
 
+        public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
+
+        public static bool IsFalse(this bool value) => !value;
+
+        /// <summary>
+        /// The position raised by y.
+        /// </summary>
+        public static Vector3 AddY(this Vector3 position, float y) => new(position.x, position.y + y, position.z);
+
+        /// <summary>
+        /// The position with x and y scaled.
+        /// </summary>
+        public static Vector3 Multiply(this Vector3 position, float x, float y) => new(position.x * x, position.y * y, position.z);
+
+        public static Vector3 ToVector3(this Vector2 vector, float z = 0) => new(vector.x, vector.y, z);
+
+        public static Vector3Int Convert3D(this Vector2Int vector) => new(vector.x, vector.y, 0);
+
+        public static void SetPosition(this Transform transform, Vector3 position) => transform.position = position;
+
+        public static void DestroyGO(this Component component)
+        {
+            if (component != null)
+            {
+                Object.Destroy(component.gameObject);
+            }
+        }
+
+        public static void SafeSetAlpha(this SpriteRenderer renderer, float alpha)
+        {
+            if (renderer != null)
+            {
+                var color = renderer.color;
+                renderer.color = new Color(color.r, color.g, color.b, alpha);
+            }
+        }
+
+        public static System.Collections.IEnumerator LerpAlpha(this SpriteRenderer renderer, float alpha, float duration)
+        {
+            float start = renderer.color.a;
+            for (float time = 0; time < duration; time += Time.deltaTime)
+            {
+                renderer.SafeSetAlpha(Mathf.Lerp(start, alpha, time / duration));
+                yield return null;
+            }
+            renderer.SafeSetAlpha(alpha);
+        }
+
+        /// <summary>
+        /// The components of the type on the object and its children.
+        /// </summary>
+        public static Tools.PoolableList<T> PoolComponentsInChildren<T>(this Component component, bool includeInactive, out List<T> components)
+        {
+            var poolable = Tools.PoolableList<T>.Pool(out components);
+            components.AddRange(component.GetComponentsInChildren<T>(includeInactive));
+            return poolable;
+        }
+
         /// <summary>
         /// Adds the item unless it is null or already in the list.
         /// </summary>

@@ -104,16 +104,27 @@ namespace Rentetor.Tools
         /// </summary>
         public static int RandomRange(Vector2Int range, bool inclusive)
             => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
+
+        public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
     }
 
     public static class Tick
     {
-        public static System.Collections.IEnumerator WaitForFrames(int frames)
+        /// <summary>
+        /// The frame count of the player loop.
+        /// </summary>
+        public static int CurrentFrame => Time.frameCount;
+
+        public static System.Collections.IEnumerator WaitForFrames(this int frames) => WaitForFrames(frames, 0);
+
+        private static System.Collections.IEnumerator WaitForFrames(int frames, int done)
         {
-            for (int i = 0; i < frames; i++)
+            for (int i = done; i < frames; i++)
             {
                 yield return null;
             }
         }
+
+
     }
 }

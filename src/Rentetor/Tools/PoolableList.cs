@@ -13,6 +13,8 @@ namespace Rentetor.Tools
         private List<T> _list = new();
         private bool _free;
 
+        public List<T> List => _list;
+
         public static PoolableList<T> Pool(out List<T> list)
         {
             var poolable = _pool.Count > 0 ? _pool.Pop() : new PoolableList<T>();

@@ -72,4 +72,12 @@ namespace Rentetor.Tools
             _lookup = null;
         }
     }
+
+    /// <summary>
+    /// A dictionary the inspector edits as a list of key and value pairs.
+    /// </summary>
+    [Serializable]
+    public class SerializedDictionary<TKey, TValue> : SerializedDictionary<TKey, TValue, Pair<TKey, TValue>>
+    {
+    }
 }

@@ -54,6 +54,99 @@ namespace Rentetor.Helpers.Coroutines
         /// <summary>
         /// Moves the transform to the position in a straight line over the duration.
         /// </summary>
+        public static void SafeStopIfRunning(this WaitForRentetorCoroutine routine) => routine?.Stop();
+
+        public static void SafeStopIfRunning(List<WaitForRentetorCoroutine> routines)
+        {
+            foreach (var routine in routines)
+            {
+                routine.SafeStopIfRunning();
+            }
+        }
+
+        public static bool IsNullOrStopped(WaitForRentetorCoroutine routine) => routine == null || routine.IsDone;
+
+        /// <summary>
+        /// Runs the routine, then the next one.
+        /// </summary>
+        public static IEnumerator Append(this WaitForRentetorCoroutine routine, IEnumerator next)
+        {
+            if (routine != null)
+            {
+                yield return routine;
+            }
+            yield return next;
+        }
+
+        public static IEnumerator Append(this WaitForRentetorCoroutine routine, System.Action next)
+        {
+            if (routine != null)
+            {
+                yield return routine;
+            }
+            next?.Invoke();
+        }
+
+        public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 position, AnimationCurve curve, bool local, bool ignoreTimeScale)
+            => local ? transform.LerpLocalPosition(duration, position) : transform.LerpPosition(duration, position);
+
+        public static IEnumerator WaitForCompletion(this UnityEngine.Playables.PlayableDirector director)
+        {
+            while (director.state == UnityEngine.Playables.PlayState.Playing)
+            {
+                yield return null;
+            }
+        }
+
+        public static IEnumerator LerpLocalPosition(this Transform transform, float duration, Vector3 position)
+        {
+            Vector3 start = transform.localPosition;
+            for (float time = 0; time < duration; time += Time.deltaTime)
+            {
+                transform.localPosition = Vector3.Lerp(start, position, time / duration);
+                yield return null;
+            }
+            transform.localPosition = position;
+        }
+
+        /// <summary>
+        /// Moves the local position from origin by the curve's value over the duration (0 to 1),
+        /// as an offset up.
+        /// </summary>
+        public static IEnumerator LerpLocalPositionVerticalOffset(this Transform transform, float duration, Vector3 origin, AnimationCurve curve)
+        {
+            for (float time = 0; time < duration; time += Time.deltaTime)
+            {
+                transform.localPosition = origin + Vector3.up * curve.Evaluate(time / duration);
+                yield return null;
+            }
+            transform.localPosition = origin + Vector3.up * curve.Evaluate(1);
+        }
+
+        public static IEnumerator LerpScale(this Transform transform, float duration, Vector3 scale)
+        {
+            Vector3 start = transform.localScale;
+            for (float time = 0; time < duration; time += Time.deltaTime)
+            {
+                transform.localScale = Vector3.Lerp(start, scale, time / duration);
+                yield return null;
+            }
+            transform.localScale = scale;
+        }
+
+        /// <summary>
+        /// Moves every transform by the offset over the duration, side by side.
+        /// </summary>
+        public static IEnumerator LerpPositions(this List<Transform> transforms, float duration, Vector3 offset, AnimationCurve curve = null, bool local = false, bool ignoreTimeScale = true)
+        {
+            var routines = new List<WaitForRentetorCoroutine>();
+            foreach (var transform in transforms)
+            {
+                routines.Add(transform.LerpPosition(duration, transform.position + offset).StartCoroutine());
+            }
+            yield return routines.WaitForRoutines();
+        }
+
         public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 position)
         {
             Vector3 start = transform.position;
@@ -75,13 +168,41 @@ namespace Rentetor.Helpers.Coroutines
 
         public override bool keepWaiting => !IsDone;
 
+        private bool _stopped;
+
+        /// <summary>
+        /// Stops the routine at its next step.
+        /// </summary>
+        public void Stop() => _stopped = true;
+
+        public IEnumerator Append(IEnumerator next) => CoroutineHelper.Append(this, next);
+
+        public IEnumerator Append(System.Action next) => CoroutineHelper.Append(this, next);
+
         internal IEnumerator Wrap(IEnumerator routine)
         {
             try
             {
                 if (routine != null)
                 {
-                    yield return routine;
+                    var stack = new Stack<IEnumerator>();
+                    stack.Push(routine);
+                    while (stack.Count > 0 && !_stopped)
+                    {
+                        var current = stack.Peek();
+                        if (!current.MoveNext())
+                        {
+                            stack.Pop();
+                        }
+                        else if (current.Current is IEnumerator nested)
+                        {
+                            stack.Push(nested);
+                        }
+                        else
+                        {
+                            yield return current.Current;
+                        }
+                    }
                 }
             }
             finally

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -13,7 +14,7 @@ namespace Rentetor.MetalSlug.Fx
         /// <summary>
         /// Where and how to play the effect.
         /// </summary>
-        public FxConfig Get(Vector3 position, bool flip, int sortingOrder, string sortingLayer, Transform parent = null,
+        public FxConfig Get(Vector3 position, bool flip = false, int sortingOrder = 0, string sortingLayer = null, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
     }
@@ -26,12 +27,21 @@ namespace Rentetor.MetalSlug.Fx
             Position = position;
             SortingLayer = sortingLayer;
             SortingOrder = sortingOrder;
+            worldPos = position;
+            this.sortingLayer = sortingLayer;
+            this.sortingOrder = sortingOrder;
         }
 
         public FxHandle Handle { get; }
         public Vector3 Position { get; }
         public string SortingLayer { get; }
         public int SortingOrder { get; }
+
+        public Vector3 worldPos;
+        public string sortingLayer;
+        public int sortingOrder;
+
+        public IEnumerator Play() => FxPlayer.Play(this);
 
         public void Dispose()
         {
@@ -40,6 +50,14 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
+        public static IEnumerator PlayParallel(List<FxConfig> configs)
+        {
+            foreach (var config in configs)
+            {
+                yield return Play(config);
+            }
+        }
+
         public static IEnumerator Play(FxConfig config)
         {
             config?.Dispose();

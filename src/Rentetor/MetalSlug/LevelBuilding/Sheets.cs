@@ -34,6 +34,13 @@ namespace Rentetor.MetalSlug.LevelBuilding
         [SerializeField] private List<SCharacteristicValue> _characteristics = new();
         [SerializeField] private List<Ability> _abilities = new();
 
+        [SerializeField] private string _animationPrefix;
+
+        /// <summary>
+        /// The prefix of the boss's animation table.
+        /// </summary>
+        public string AnimationPrefix => _animationPrefix;
+
         public SPatron GetPatron() => _patron;
 
         public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);

@@ -70,6 +70,22 @@ namespace Rentetor.MetalSlug.Pathfinding
             return default;
         }
 
+        /// <summary>
+        /// The smallest cell box holding every node; flat drops the heights.
+        /// </summary>
+        public static BoundsInt GetBounds(this List<Node> nodes, bool withHeight)
+        {
+            BoundsInt bounds = default;
+            nodes.GetBounds(ref bounds);
+            if (!withHeight)
+            {
+                bounds = new BoundsInt(new Vector3Int(bounds.xMin, bounds.yMin, 0), new Vector3Int(bounds.size.x, bounds.size.y, 1));
+            }
+            return bounds;
+        }
+
+        public static EDirection DirectionToNotAligned(this Node from, Node to) => DirectionTo(from, to);
+
         public static EDirection DirectionTo(Node from, Node to)
         {
             int dx = to.Coordinates.x - from.Coordinates.x;

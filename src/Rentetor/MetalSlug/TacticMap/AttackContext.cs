@@ -27,6 +27,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public Node From { get; private set; }
         public Node Pivot { get; private set; }
         public EDirection Direction { get; private set; }
+        public TacticMapRoom GetPivotRoom() => Graph.GetRoom(Pivot);
+
         public AoeContext AoeContext { get; } = new();
         public TargetsContext TargetsContext { get; }
         public List<HitContext> Hits { get; } = new();

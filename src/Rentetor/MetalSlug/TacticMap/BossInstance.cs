@@ -175,6 +175,47 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
 
+        public virtual IEnumerator PlayHit() => _view.HitBlink(0.1f);
+
+        public IEnumerator PerformMove(TacticMapGraph graph, Node target, float speed) => Move(graph, target, speed);
+
+        /// <summary>
+        /// Moves to the position at speed units per second, leaving the nodes as they are.
+        /// </summary>
+        public IEnumerator PerformMove(Vector3 target, float speed)
+        {
+            float duration = Vector3.Distance(transform.position, target) / Mathf.Max(0.01f, speed);
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, target);
+        }
+
+        public void Hide() => _view.Hide();
+
+        public void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
+
+        /// <summary>
+        /// Changes the boss's sheet, keeping its health, facing the direction.
+        /// </summary>
+        public IEnumerator SetSheet(BossSheet sheet, EDirection direction, bool resetHealth)
+        {
+            Sheet = sheet;
+            if (resetHealth)
+            {
+                _healthPoints = MaxHealthPoints;
+            }
+            SetDirection(direction);
+            yield break;
+        }
+
+        public void TryCallUpdateCallbackOrDelay() => CallUpdateCallback();
+
+        public void ClearNodesCache() => _nodes.Clear();
+
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            _nodes.Clear();
+            SetupNodes(graph);
+        }
+
         public IEnumerator PlayAnim(string anim, string loop)
         {
             yield return _view.PlayAnimRoutine(anim, CurrentDirection);

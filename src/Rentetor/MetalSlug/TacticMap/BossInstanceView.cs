@@ -8,16 +8,10 @@ namespace Rentetor.MetalSlug.TacticMap
     /// How the boss shows: facing, visibility, the looping animation and the one playing. Animations
     /// are named placeholders that end at once.
     /// </summary>
-    public class BossInstanceView : MonoBehaviour
+    public class BossInstanceView : CharacterInstanceView
     {
-        [SerializeField] private SpriteRenderer _renderer;
-
         public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
-        public bool Visible { get; private set; } = true;
-        public string CurrentAnim { get; private set; }
         public string Loop { get; private set; }
-
-        public void Show() => Visible = true;
 
         /// <summary>
         /// Loops the move or idle animation facing the direction.
@@ -26,20 +20,66 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             CurrentDirection = direction;
             Loop = moving ? "Move" : "Idle";
-            if (_renderer != null)
+            if (Renderer != null)
             {
-                _renderer.flipX = GetFlipLocal(direction);
+                Renderer.flipX = GetFlipLocal(direction);
             }
         }
 
         public void LoopAnim(string loop) => Loop = loop;
 
-        public void CancelLoop() => Loop = null;
+        public override void CancelLoop() => Loop = null;
 
-        public IEnumerator PlayAnimRoutine(string anim, EDirection direction)
+        [SerializeField] protected UnityEngine.Rendering.SortingGroup _sortingGroup;
+
+        public bool Frozen { get; private set; }
+
+        public void BossLoopAnim(string loop) => Loop = loop;
+
+        /// <summary>
+        /// Plays the animation, then loops the loop one.
+        /// </summary>
+        public IEnumerator BossPlay(string anim, string loop)
         {
-            CurrentAnim = anim;
-            yield break;
+            yield return PlayAnimRoutine(anim, CurrentDirection);
+            if (loop != null)
+            {
+                Loop = loop;
+            }
+        }
+
+        public Characters.OrientedMsAnimation GetAnimation(string anim, EDirection direction) => new(anim);
+
+        public void Freeze() => Frozen = true;
+
+        public void Resume() => Frozen = false;
+
+        public void ClearAll()
+        {
+            Loop = null;
+            Frozen = false;
+        }
+
+        public void CopyAnims(BossInstanceView view) => Loop = view.Loop;
+
+        public void SetLayerOrder(int layerId, int order)
+        {
+            SetSortingOrder(order);
+            if (_sortingGroup != null)
+            {
+                _sortingGroup.sortingOrder = order;
+            }
+        }
+
+        /// <summary>
+        /// Places the view on the node; performEndMove ends a move there.
+        /// </summary>
+        public void SetNode(Pathfinding.Node node, bool performEndMove)
+        {
+            if (node != null)
+            {
+                transform.position = node.ElevatedPosition;
+            }
         }
 
         public virtual IEnumerator TakeDamage(EDirection direction, string weapon)
@@ -52,13 +92,13 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public IEnumerator HitBlink(float duration)
         {
-            if (_renderer == null)
+            if (Renderer == null)
             {
                 yield break;
             }
-            _renderer.enabled = false;
+            Renderer.enabled = false;
             yield return new WaitForSeconds(duration);
-            _renderer.enabled = true;
+            Renderer.enabled = true;
         }
 
         /// <summary>

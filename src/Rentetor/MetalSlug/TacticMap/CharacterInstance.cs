@@ -21,6 +21,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private Characteristic _health;
         [SerializeField] private CharacterInstanceView _view;
+        [SerializeField] private Characteristic _movement;
 
         private readonly Dictionary<Status, int> _statuses = new();
         private Action _onUpdate;
@@ -74,6 +75,84 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void Hide() => _view.Hide();
 
+        /// <summary>
+        /// The vehicle the unit drives; none in this module.
+        /// </summary>
+        public CharacterInstance Vehicle => null;
+
+        public int MovementPoints => _sheet.GetValue(_movement);
+
+        public bool CanMoveSelf() => Alive && _movement != null;
+
+        public bool CanAttack() => Alive && EquippedWeapon != null;
+
+        public int Distance(Node node) => CurrentNode != null && node != null ? CurrentNode.Distance(node) : int.MaxValue;
+
+        /// <summary>
+        /// The weapon's value of the characteristic.
+        /// </summary>
+        public int GetWeaponValue(Characteristic characteristic, WeaponInstance weapon) => weapon.GetValue(characteristic);
+
+        public PoolableList<WeaponInstance> PoolUnitUseableWeapons(out List<WeaponInstance> weapons)
+        {
+            var poolable = PoolableList<WeaponInstance>.Pool(out weapons);
+            if (EquippedWeapon != null)
+            {
+                weapons.Add(EquippedWeapon);
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// Turns the unit into another character, keeping its node and health.
+        /// </summary>
+        public void SetSheet(CharacterSheet sheet) => _sheet = sheet;
+
+        /// <summary>
+        /// A new turn for the unit (nothing carries over in this module).
+        /// </summary>
+        public IEnumerator NewTurn()
+        {
+            yield break;
+        }
+
+        /// <summary>
+        /// Walks the path: the unit ends on its last node.
+        /// </summary>
+        public IEnumerator SetPath(PathContext path)
+        {
+            SetNode(path.Target);
+            yield break;
+        }
+
+        public void LoopAnim(string anim, EDirection direction)
+        {
+            CurrentDirection = direction;
+            _view.PlayAnimRoutine(anim, direction).MoveNext();
+        }
+
+        /// <summary>
+        /// Fades the unit in or out over the duration.
+        /// </summary>
+        public IEnumerator Show(float duration, bool show)
+        {
+            if (show)
+            {
+                _view.Show();
+            }
+            else
+            {
+                _view.Hide();
+            }
+            yield return new WaitForSeconds(duration);
+        }
+
+        public void ClearStatuses()
+        {
+            _statuses.Clear();
+            CallUpdateCallback();
+        }
+
         #region Health
 
         public void TakeDamage(int damage)
@@ -83,6 +162,24 @@ namespace Rentetor.MetalSlug.TacticMap
                 return;
             }
             HP = Mathf.Max(0, HP - damage);
+            CallUpdateCallback();
+        }
+
+        public void Heal(int amount)
+        {
+            if (Alive)
+            {
+                HP = Mathf.Min(MaxHP, HP + amount);
+                CallUpdateCallback();
+            }
+        }
+
+        /// <summary>
+        /// Brings a dead unit back with the health.
+        /// </summary>
+        public void Revive(int hp)
+        {
+            HP = Mathf.Clamp(hp, 1, MaxHP);
             CallUpdateCallback();
         }
 

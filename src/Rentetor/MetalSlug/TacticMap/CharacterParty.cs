@@ -1,3 +1,5 @@
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Pathfinding;
 using System.Collections.Generic;
 using Rentetor.Tools;
 using UnityEngine;
@@ -16,10 +18,69 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerable<CharacterInstance> Instances => _instances;
 
         public void Add(CharacterInstance unit) => _instances.AddNotNullNoDuplicate(unit);
+
+        private readonly List<CharacterInstance> _assists = new();
+
+        /// <summary>
+        /// An assist joins the party for the fight only.
+        /// </summary>
+        public void AddAssist(CharacterInstance unit)
+        {
+            Add(unit);
+            _assists.Add(unit);
+        }
+
+        public bool IsAssist(CharacterInstance unit) => _assists.Contains(unit);
+
+        /// <summary>
+        /// A living unit of the party on the node.
+        /// </summary>
+        public bool ContainsNode(Node node, out CharacterInstance unit)
+        {
+            unit = _instances.Find(u => u.IsNotNull() && u.Alive && u.CurrentNode == node);
+            return unit != null;
+        }
+
+        public void KillAllImmediate()
+        {
+            foreach (var unit in _instances)
+            {
+                unit.KillImmediate(false);
+            }
+        }
     }
 
     public static class CharacterPartyExtensions
     {
+        public static bool ContainsNode(this CharacterParty party, Node node, ref CharacterInstance unit)
+        {
+            bool found = party.ContainsNode(node, out var occupant);
+            if (found)
+            {
+                unit = occupant;
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// The living units of the party that the player can select (assists included).
+        /// </summary>
+        public static PoolableList<CharacterInstance> PoolAllSelectablePlayerUnits(this CharacterParty party, out List<CharacterInstance> units)
+            => party.PoolActualPlayerUnitsAlive(out units);
+
+        public static PoolableList<CharacterInstance> PoolUnitsAliveWithSheet(this CharacterParty party, EnemySheet sheet, out List<CharacterInstance> units)
+        {
+            var poolable = PoolableList<CharacterInstance>.Pool(out units);
+            foreach (var unit in party.AllInstances)
+            {
+                if (unit.IsNotNull() && unit.Alive && unit.EnemySheet == sheet)
+                {
+                    units.Add(unit);
+                }
+            }
+            return poolable;
+        }
+
         public static PoolableList<CharacterInstance> PoolActualPlayerUnitsAlive(this CharacterParty party,
             out List<CharacterInstance> units)
         {

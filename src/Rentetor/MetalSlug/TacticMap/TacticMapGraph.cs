@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Missions;
+using Rentetor.MetalSlug.TacticMap.Flow;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.Tools;
@@ -13,6 +15,8 @@ namespace Rentetor.MetalSlug.TacticMap
     public class RevealedRoomsContext
     {
         public List<TacticMapRoom> RevealedRooms { get; } = new();
+
+        public void Remove(TacticMapRoom room) => RevealedRooms.Remove(room);
     }
 
     /// <summary>
@@ -24,6 +28,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly Dictionary<Node, TacticMapRoom> _rooms = new();
         private readonly Dictionary<Node, List<PropModule>> _props = new();
         private readonly HashSet<Node> _exitZone = new();
+        private readonly List<Node> _playerSpawns = new();
         private readonly CharacterParty _playerParty;
         private readonly CharacterParty _enemyParty;
 
@@ -42,6 +47,18 @@ namespace Rentetor.MetalSlug.TacticMap
         public RevealedRoomsContext RevealedRoomsContext { get; } = new();
         public TilemapGraph TilemapGraph { get; } = new();
         public BossInstance Boss { get; set; }
+        public TacticMapFlowManager Flow { get; set; }
+
+        /// <summary>
+        /// The scene object the rooms are placed under.
+        /// </summary>
+        public Grid Grid => _grid != null ? _grid : _grid = new GameObject("Grid").AddComponent<Grid>();
+
+        private Grid _grid;
+
+        public void SetBoss(BossInstance boss) => Boss = boss;
+
+        public bool HasAnyBoss(List<BossSheet> sheets) => TryGetBoss(out var boss) && sheets.Contains(boss.Sheet);
 
         #region Rooms
 
@@ -73,6 +90,120 @@ namespace Rentetor.MetalSlug.TacticMap
             RevealedRoomsContext.RevealedRooms.Remove(room);
         }
 
+        /// <summary>
+        /// Puts a room on the map, hidden until revealed.
+        /// </summary>
+        public void AddRoom(TacticMapRoom room)
+        {
+            Rooms.AddNotNullNoDuplicate(room);
+            AddNodes(room);
+        }
+
+        public TacticMapRoom GetNodeRoom(Node node) => GetRoom(node);
+
+        public TacticMapRoom GetEntityRoom(CharacterInstance unit) => GetRoom(unit.CurrentNode);
+
+        /// <summary>
+        /// The first revealed room that comes from the pool.
+        /// </summary>
+        public bool TryFindRoomFromPool(MissionRoomPool pool, out TacticMapRoom room)
+        {
+            room = RevealedRoomsContext.RevealedRooms.Find(r => pool.Contains(r.Id));
+            return room != null;
+        }
+
+        public void FillRoomsFromPool(MissionRoomPool pool, List<TacticMapRoom> rooms)
+        {
+            foreach (var room in RevealedRoomsContext.RevealedRooms)
+            {
+                if (pool.Contains(room.Id))
+                {
+                    rooms.Add(room);
+                }
+            }
+        }
+
+        public PoolableList<TacticMapRoom> PoolRoomsFromPool(MissionRoomPool pool, out List<TacticMapRoom> rooms)
+        {
+            var poolable = PoolableList<TacticMapRoom>.Pool(out rooms);
+            FillRoomsFromPool(pool, rooms);
+            return poolable;
+        }
+
+        public int CountUnitsInRoom(TacticMapRoom room)
+        {
+            List<CharacterInstance> units = null;
+            using (PoolUnitsOnNodes(room.Nodes, ref units))
+            {
+                return units.FindAll(unit => unit.Alive).Count;
+            }
+        }
+
+        /// <summary>
+        /// The nodes of the room the unit stands in.
+        /// </summary>
+        public PoolableList<Node> PoolRoomNodes(CharacterInstance unit, ref List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            GetEntityRoom(unit)?.FillNodesInRoom(nodes);
+            return poolable;
+        }
+
+        /// <summary>
+        /// Turns off the props standing in the room: they no longer count on the map.
+        /// </summary>
+        public void DeactivatePropsInRoom(TacticMapRoom room)
+        {
+            foreach (var node in room.Nodes)
+            {
+                if (_props.TryGetValue(node, out var modules))
+                {
+                    foreach (var module in modules)
+                    {
+                        module.gameObject.SetActive(false);
+                    }
+                    _props.Remove(node);
+                }
+            }
+        }
+
+        public void DeactivateAllProps()
+        {
+            foreach (var room in Rooms)
+            {
+                DeactivatePropsInRoom(room);
+            }
+        }
+
+        /// <summary>
+        /// The transforms of the map: its rooms, and the units on it when withUnits.
+        /// </summary>
+        public PoolableList<Transform> PoolTransforms(bool withUnits, ref List<Transform> transforms)
+        {
+            var poolable = PoolableList<Transform>.Pool(out transforms);
+            foreach (var room in Rooms)
+            {
+                transforms.Add(room.transform);
+            }
+            if (withUnits)
+            {
+                foreach (var party in new[] { _playerParty, _enemyParty })
+                {
+                    foreach (var unit in party.AllInstances)
+                    {
+                        transforms.Add(unit.transform);
+                    }
+                }
+            }
+            return poolable;
+        }
+
+        public PoolableList<Transform> PoolTransforms(out List<Transform> transforms)
+        {
+            transforms = null;
+            return PoolTransforms(true, ref transforms);
+        }
+
         private void AddNodes(TacticMapRoom room)
         {
             for (int x = 0; x < room.Size.x; x++)
@@ -95,6 +226,15 @@ namespace Rentetor.MetalSlug.TacticMap
                         var prop = Object.Instantiate(tile.prop);
                         prop.transform.position = node.ElevatedPosition;
                         _props[node] = new List<PropModule>(prop.GetComponents<PropModule>());
+                        foreach (var splitter in prop.GetComponents<DeathRaySplitter>())
+                        {
+                            splitter.Origin = node;
+                            splitter.Graph = this;
+                        }
+                    }
+                    if (tile != null && tile.playerSpawn)
+                    {
+                        _playerSpawns.Add(node);
                     }
                 }
             }
@@ -127,6 +267,140 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public bool IsExtendedNode(Node node) => node.Extended;
+
+        /// <summary>
+        /// The last revealed node in the direction from the node (the node itself if there is
+        /// none further); false when the node is null.
+        /// </summary>
+        public bool GetFarthestAlignedNode(Node from, EDirection direction, out Node farthest)
+        {
+            farthest = from;
+            if (from == null)
+            {
+                return false;
+            }
+            for (var next = DistantNeighbour(from, direction, 1); next != null; next = DistantNeighbour(next, direction, 1))
+            {
+                farthest = next;
+            }
+            return true;
+        }
+
+        public Vector3 GetNodeGroundPositionForCoordinates(Vector3Int coordinates) => new(coordinates.x, coordinates.y, 0);
+
+        public Vector3 GetWorldDirectionOffset(EDirection direction)
+        {
+            var offset = direction.ToOffset();
+            return new Vector3(offset.x, offset.y, 0);
+        }
+
+        /// <summary>
+        /// The node nearest to the average position of the nodes.
+        /// </summary>
+        public Node Barycentre(List<Node> nodes)
+        {
+            var center = nodes.Barycentre();
+            Node best = null;
+            float bestDistance = float.MaxValue;
+            foreach (var node in nodes)
+            {
+                float distance = Vector3.Distance(node.Position, center);
+                if (distance < bestDistance)
+                {
+                    best = node;
+                    bestDistance = distance;
+                }
+            }
+            return best;
+        }
+
+        /// <summary>
+        /// Every revealed node.
+        /// </summary>
+        public PoolableList<Node> PoolAllNodes(out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var room in RevealedRoomsContext.RevealedRooms)
+            {
+                nodes.AddRange(room.Nodes);
+            }
+            return poolable;
+        }
+
+        public List<Node> ReadOnlyNodes()
+        {
+            var nodes = new List<Node>();
+            foreach (var room in RevealedRoomsContext.RevealedRooms)
+            {
+                nodes.AddRange(room.Nodes);
+            }
+            return nodes;
+        }
+
+        /// <summary>
+        /// The revealed nodes with x and y in the ranges (bounds included).
+        /// </summary>
+        public PoolableList<Node> PoolNodesCoordinatesRange(Vector2Int xRange, Vector2Int yRange, out List<Node> nodes)
+        {
+            var poolable = PoolAllNodes(out nodes);
+            nodes.RemoveAll(node => node.Cell.x < xRange.x || node.Cell.x > xRange.y || node.Cell.y < yRange.x || node.Cell.y > yRange.y);
+            return poolable;
+        }
+
+        /// <summary>
+        /// Each node's revealed neighbour in the direction, for the nodes that have one.
+        /// </summary>
+        public PoolableDictionary<Node, Node> PoolNeighbours(List<Node> nodes, EDirection direction, out Dictionary<Node, Node> neighbours)
+        {
+            var poolable = PoolableDictionary<Node, Node>.Pool(out neighbours);
+            foreach (var node in nodes)
+            {
+                var next = DistantNeighbour(node, direction, 1);
+                if (next != null)
+                {
+                    neighbours[node] = next;
+                }
+            }
+            return poolable;
+        }
+
+        public PoolableList<Node> PoolPlayerSpawns(out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            nodes.AddRange(_playerSpawns.FindAll(IsRevealed));
+            return poolable;
+        }
+
+        /// <summary>
+        /// The special spawn points of the kind, in the rooms' reveal order.
+        /// </summary>
+        public PoolableList<Node> PoolSpecialSpawnPoints(SpecialSpawnData type, bool revealedOnly, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            using (PoolSpecialSpawnPointDirections(type, revealedOnly, out var directions))
+            {
+                nodes.AddRange(directions.Keys);
+            }
+            return poolable;
+        }
+
+        public PoolableDictionary<Node, EDirection> PoolSpecialSpawnPointDirections(SpecialSpawnData type, bool revealedOnly, out Dictionary<Node, EDirection> directions)
+        {
+            var poolable = PoolableDictionary<Node, EDirection>.Pool(out directions);
+            foreach (var room in revealedOnly ? RevealedRoomsContext.RevealedRooms : Rooms)
+            {
+                foreach (var spawn in room.SpecialSpawns)
+                {
+                    var cell = room.Origin + spawn.position;
+                    var node = GetNode(new Vector3Int(cell.x, cell.y, 0), true);
+                    if (spawn.type == type && node != null)
+                    {
+                        directions[node] = spawn.direction;
+                    }
+                }
+            }
+            return poolable;
+        }
 
         /// <summary>
         /// Exits are the revealed nodes next to a room not revealed yet, and the revealed nodes of
@@ -259,6 +533,25 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public bool HasPropModule<T>(Node node) where T : PropModule => TryFindPropModule<T>(node, out _);
 
+        public PoolableList<T> PoolPropModules<T>(out List<T> modules) where T : PropModule
+        {
+            var poolable = PoolableList<T>.Pool(out modules);
+            foreach (var pair in _props)
+            {
+                if (IsRevealed(pair.Key))
+                {
+                    foreach (var module in pair.Value)
+                    {
+                        if (module is T found && found.IsNotNull())
+                        {
+                            modules.Add(found);
+                        }
+                    }
+                }
+            }
+            return poolable;
+        }
+
         public bool TryFindPropModule<T>(Node node, out T module) where T : PropModule
         {
             module = null;
@@ -275,6 +568,24 @@ namespace Rentetor.MetalSlug.TacticMap
         /// Redraws the warnings on the tiles; the console shows them with each board print instead.
         /// </summary>
         public void RedrawView()
+        {
+        }
+
+        /// <summary>
+        /// Clears the warnings and previews drawn on the tiles.
+        /// </summary>
+        public void ClearView()
+        {
+        }
+
+        public void ClearAllView()
+        {
+        }
+
+        /// <summary>
+        /// Takes a vehicle off the map.
+        /// </summary>
+        public void RemoveVehicle(CharacterInstance vehicle)
         {
         }
     }

@@ -22,6 +22,18 @@ namespace Rentetor.MetalSlug.TacticMap
             public bool extended;
             public bool exit;
             public GameObject prop;
+            public bool playerSpawn;
+        }
+
+        /// <summary>
+        /// A special spawn point of a kind, on a cell of the room.
+        /// </summary>
+        [Serializable]
+        public class SSpecialSpawn
+        {
+            public SpecialSpawnData type;
+            public Vector2Int position;
+            public EDirection direction;
         }
 
         [Serializable]
@@ -32,13 +44,91 @@ namespace Rentetor.MetalSlug.TacticMap
             public EDirection direction;
         }
 
-        [SerializeField] private int _id;
+        [SerializeField] private string _id;
         [SerializeField] private Vector2Int _origin;
         [SerializeField] private Vector2Int _size;
         [SerializeField] private List<STile> _tiles = new();
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
+        [SerializeField] private List<SSpecialSpawn> _specialSpawns = new();
 
-        public int Id => _id;
+        private static int _instantReveals;
+        private static int _showBossLocks;
+
+        public string Id => _id;
+        public bool UnitsHidden { get; private set; }
+        public bool Shadows { get; private set; } = true;
+
+        /// <summary>
+        /// The tilemaps of the room's drawn part.
+        /// </summary>
+        public IEnumerable<RoomTilemap> Tilemaps => TryGetComponent(out Room room) ? room.AllTilemaps : new List<RoomTilemap>();
+        internal List<SSpecialSpawn> SpecialSpawns => _specialSpawns;
+
+        /// <summary>
+        /// Rooms reveal at once, without their drop, while the scope is open.
+        /// </summary>
+        public static IDisposable ForceInstantRevealScope()
+        {
+            _instantReveals++;
+            return new Scope(() => _instantReveals--);
+        }
+
+        /// <summary>
+        /// The rooms do not show the boss while the scope is open.
+        /// </summary>
+        public static IDisposable LockShowBossScope()
+        {
+            _showBossLocks++;
+            return new Scope(() => _showBossLocks--);
+        }
+
+        public static bool InstantReveal => _instantReveals > 0;
+
+        public PoolableList<Node> PoolNodes(out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            nodes.AddRange(Nodes);
+            return poolable;
+        }
+
+        public void FillNodesInRoom(List<Node> nodes) => nodes.AddRange(Nodes);
+
+        /// <summary>
+        /// The node in the middle of the room, the one the camera looks at.
+        /// </summary>
+        public Node GetFocusNode(TacticMapGraph graph)
+        {
+            var center = _origin + new Vector2Int(_size.x / 2, _size.y / 2);
+            return graph.GetNode(new Vector3Int(center.x, center.y, 0), true) ?? Nodes.SafeGet(0);
+        }
+
+        public void HideUnits() => UnitsHidden = true;
+
+        public System.Collections.IEnumerator RevealUnits()
+        {
+            UnitsHidden = false;
+            yield break;
+        }
+
+        public void SetShadows(bool toggle) => Shadows = toggle;
+
+        /// <summary>
+        /// Places the room on the map before its nodes are made.
+        /// </summary>
+        internal void SetOrigin(Vector2Int origin) => _origin = origin;
+
+        private sealed class Scope : IDisposable
+        {
+            private Action _dispose;
+
+            public Scope(Action dispose) => _dispose = dispose;
+
+            public void Dispose()
+            {
+                _dispose?.Invoke();
+                _dispose = null;
+            }
+        }
         /// <summary>
         /// The room's nodes, once a map is built with it.
         /// </summary>

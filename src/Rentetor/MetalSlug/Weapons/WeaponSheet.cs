@@ -47,8 +47,11 @@ namespace Rentetor.MetalSlug.Weapons
     {
         [SerializeField] private AoEPatron _aoe = new();
         [SerializeField] private List<SCharacteristicValue> _characteristics = new();
+        [SerializeField] private WeaponSystem _system;
 
         public AoEPatron Aoe => _aoe;
+        public string UniqueId => name;
+        public WeaponSystem System => _system;
 
         public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
     }
@@ -61,7 +64,21 @@ namespace Rentetor.MetalSlug.Weapons
         public WeaponInstance(WeaponSheet sheet) => Sheet = sheet;
 
         public WeaponSheet Sheet { get; }
+        public int Ammo { get; private set; }
+        public int Magazines { get; private set; }
 
         public int GetValue(Characteristic characteristic) => Sheet.GetValue(characteristic);
+
+        public void AddMagazines(int count) => Magazines += count;
+
+        /// <summary>
+        /// Adds the rounds, up to max.
+        /// </summary>
+        public void Reload(int amount, int max) => Ammo = Mathf.Min(Ammo + amount, max);
+
+        /// <summary>
+        /// Spends rounds, for the shots fired.
+        /// </summary>
+        public void Consume(int amount) => Ammo = Mathf.Max(0, Ammo - amount);
     }
 }

@@ -7,6 +7,8 @@ namespace Rentetor.Tools.Audio
     public interface IAudioEventPlayer
     {
         void Stop();
+        void Pause();
+        void Resume();
     }
 
     /// <summary>
@@ -19,6 +21,14 @@ namespace Rentetor.Tools.Audio
         private sealed class EventPlayer : IAudioEventPlayer
         {
             public void Stop()
+            {
+            }
+
+            public void Pause()
+            {
+            }
+
+            public void Resume()
             {
             }
         }
@@ -35,7 +45,20 @@ namespace Rentetor.Tools.Audio
         public IAudioEventPlayer Play(AudioEvent audioEvent, Transform transform = null, Vector3 position = default,
             float delay = 0, Dictionary<string, float> sfxParams = null) => new EventPlayer();
 
-        public void PlayMusic(AudioEvent music, bool loop) => Play(music);
+        public void PlayMusic(AudioEvent music, bool loop = true) => Play(music);
+
+        public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Component target) => Play(audioEvent, target != null ? target.transform : null);
+
+        public void SafeStop(IAudioEventPlayer player) => player?.Stop();
+
+        public void Stop(AudioEvent audioEvent)
+        {
+        }
+
+        /// <summary>
+        /// No new sound starts while the scope is open.
+        /// </summary>
+        public IDisposable LockScope() => new SDisposableDummy();
 
         public IDisposable UnlockScope() => new SDisposableDummy();
     }

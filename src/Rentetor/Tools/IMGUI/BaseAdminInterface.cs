@@ -18,7 +18,7 @@ namespace Rentetor.Tools.IMGUI
 
         private void OnGUI()
         {
-            _windowRect = GUI.Window(GetInstanceID(), _windowRect, DrawTool, string.IsNullOrEmpty(_title) ? name : _title);
+            _windowRect = UnityEngine.GUI.Window(GetInstanceID(), _windowRect, DrawTool, string.IsNullOrEmpty(_title) ? name : _title);
         }
 
         protected abstract void DrawTool(int windowID);

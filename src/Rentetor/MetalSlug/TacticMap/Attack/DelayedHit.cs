@@ -53,6 +53,22 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             return hit;
         }
 
+        /// <summary>
+        /// A hit by the user's weapon on the nodes, around the pivot, launched from origin facing
+        /// the direction.
+        /// </summary>
+        public static DelayedHit Pool(CharacterInstance user, Node origin, Node pivot, EDirection direction, List<Node> nodes, WeaponSheet weapon)
+        {
+            var hit = StaticPooler<DelayedHit>.Get();
+            hit.User = user;
+            hit.weaponSheet = weapon;
+            hit.pivot = pivot;
+            hit.nodes.AddRange(nodes);
+            return hit;
+        }
+
+        public void Free() => Dispose();
+
         public void Dispose()
         {
             weaponSheet = null;
@@ -99,6 +115,15 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         /// <summary>
         /// Takes off and frees the user's hits, only those of the weapon when one is given.
         /// </summary>
+        public void ClearAll()
+        {
+            foreach (var hit in _hits)
+            {
+                hit.Dispose();
+            }
+            _hits.Clear();
+        }
+
         public void ClearHits(CharacterInstance user, WeaponSheet weapon = null)
         {
             for (int i = _hits.Count - 1; i >= 0; i--)

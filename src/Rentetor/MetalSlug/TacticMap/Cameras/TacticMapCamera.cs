@@ -11,16 +11,98 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
     /// </summary>
     public class TacticMapCamera
     {
-        public Vector3 Focus { get; private set; }
+        public Vector3 FocusPosition { get; private set; }
         public Transform Followed { get; private set; }
+        public int PPU { get; private set; } = DefaultPPU;
+        public bool BoundsExpanded { get; private set; }
+        public bool HasMoveTarget => false;
+
+        public const int DefaultPPU = 100;
+
+        private int _locks;
+        private float _lerpDuration = -1;
 
         public IEnumerator FocusNode(Node node)
         {
             if (node != null)
             {
-                Focus = node.ElevatedPosition;
+                Focus(node.ElevatedPosition, false);
             }
             yield break;
+        }
+
+        /// <summary>
+        /// Moves the focus to the position, unless the camera is locked.
+        /// </summary>
+        public void Focus(Vector3 position, bool instant)
+        {
+            if (_locks == 0)
+            {
+                FocusPosition = position;
+            }
+        }
+
+        /// <summary>
+        /// Centres on the followed target, or on the current focus, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusCenter(Vector2 offset = default)
+        {
+            var center = Followed != null ? Followed.position : FocusPosition;
+            Focus(center + (Vector3)offset, false);
+            yield break;
+        }
+
+        public void ExpandBounds() => BoundsExpanded = true;
+
+        public void ResetBounds() => BoundsExpanded = false;
+
+        public IDisposable OverrideLerpDuration(float duration) => OverrideZoom(duration);
+
+        /// <summary>
+        /// The zoom's lerp takes the duration while the scope is open.
+        /// </summary>
+        public IDisposable OverrideZoom(float duration)
+        {
+            float previous = _lerpDuration;
+            _lerpDuration = duration;
+            return new Scope(() => _lerpDuration = previous);
+        }
+
+        /// <summary>
+        /// The focus stays where it is while the scope is open.
+        /// </summary>
+        public IDisposable LockScope()
+        {
+            _locks++;
+            return new Scope(() => _locks--);
+        }
+
+        public IEnumerator PPURoutine(int ppu)
+        {
+            PPU = ppu;
+            yield break;
+        }
+
+        public IEnumerator ResetPPU() => PPURoutine(DefaultPPU);
+
+        public FollowScope FollowTargetScope(Transform target) => FollowTargetScope(target, Vector2.zero, true);
+
+        /// <summary>
+        /// Forgets the target followed before a reveal, so the next focus is not pulled back to it.
+        /// </summary>
+        public void ResetTargetBeforeReveal() => Followed = null;
+
+        private sealed class Scope : IDisposable
+        {
+            private Action _dispose;
+
+            public Scope(Action dispose) => _dispose = dispose;
+
+            public void Dispose()
+            {
+                _dispose?.Invoke();
+                _dispose = null;
+            }
         }
 
         /// <summary>

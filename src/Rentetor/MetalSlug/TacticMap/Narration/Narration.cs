@@ -12,6 +12,12 @@ namespace Rentetor.MetalSlug.TacticMap.Narration
     {
         [SerializeField] private CharacterParty _playerParty;
 
+        public IEnumerator PlayMordenText(CharacterInstance speaker, Rentetor.Tools.Localization.LocalizedStringHandler text, float duration, bool sfx)
+        {
+            Debug.Log($"Morden ({(speaker != null ? speaker.name : "")}): {text}");
+            yield return new WaitForSeconds(duration);
+        }
+
         public IEnumerator PlayMargaretFirstUnit(string line, bool audio)
         {
             var speaker = _playerParty.AllInstances.Count > 0 ? _playerParty.AllInstances[0].name : "";

@@ -1,0 +1,9 @@
+namespace Rentetor.CollectionsExtension
+{
+    /// <summary>
+    /// Extensions on collections.
+    /// </summary>
+    public static class CollectionExtensions
+    {
+    }
+}

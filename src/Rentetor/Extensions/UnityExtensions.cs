@@ -1,0 +1,9 @@
+namespace Rentetor.Extensions
+{
+    /// <summary>
+    /// Extensions on engine types.
+    /// </summary>
+    public static class UnityExtensions
+    {
+    }
+}

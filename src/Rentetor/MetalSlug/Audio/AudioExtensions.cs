@@ -1,0 +1,9 @@
+namespace Rentetor.MetalSlug.Audio
+{
+    /// <summary>
+    /// Helpers for sounds.
+    /// </summary>
+    public static class AudioExtensions
+    {
+    }
+}

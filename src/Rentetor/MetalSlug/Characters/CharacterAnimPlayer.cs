@@ -1,0 +1,74 @@
+using System.Collections;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.Characters
+{
+    /// <summary>
+    /// An animation of a character's table for one facing. Animations are named placeholders.
+    /// </summary>
+    public class OrientedMsAnimation
+    {
+        public OrientedMsAnimation(string name) => Name = name;
+
+        public string Name { get; }
+
+        public override string ToString() => Name;
+    }
+
+    /// <summary>
+    /// Plays a character part's animations frame by frame; here an animation ends at once.
+    /// </summary>
+    public class CharacterAnimPlayer : MonoBehaviour
+    {
+        public OrientedMsAnimation Current { get; private set; }
+        public bool Looping { get; private set; }
+        public bool Flip { get; private set; }
+        public bool Ticking { get; private set; }
+
+        public void InitTick() => Ticking = true;
+
+        public void StopTick() => Ticking = false;
+
+        public void Loop(OrientedMsAnimation animation, bool flip)
+        {
+            Current = animation;
+            Flip = flip;
+            Looping = true;
+        }
+
+        public void PlayOnce(OrientedMsAnimation animation, bool flip)
+        {
+            Current = animation;
+            Flip = flip;
+            Looping = false;
+        }
+
+        public IEnumerator PlayRoutine(OrientedMsAnimation animation, bool flip)
+        {
+            PlayOnce(animation, flip);
+            yield break;
+        }
+
+        /// <summary>
+        /// Waits until the animation is no longer the one playing, or has ended.
+        /// </summary>
+        public IEnumerator WaitForCurrentChange(OrientedMsAnimation animation)
+        {
+            while (Current == animation && Looping)
+            {
+                yield return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The animation tables of the characters, loaded by prefix.
+    /// </summary>
+    public static class CharacterAnimationsTable
+    {
+        public static IEnumerator LoadAsync(string prefix)
+        {
+            yield break;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rentetor.MetalSlug.Serialization
+{
+    /// <summary>
+    /// Helpers for saved data.
+    /// </summary>
+    public static class SerializationExtensions
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// Extensions on lists of units.
+    /// </summary>
+    public static class CharacterInstanceExtensions
+    {
+        /// <summary>
+        /// The average position of the units.
+        /// </summary>
+        public static Vector3 Barycentre(this List<CharacterInstance> units)
+        {
+            Vector3 sum = Vector3.zero;
+            foreach (var unit in units)
+            {
+                sum += unit.transform.position;
+            }
+            return units.Count > 0 ? sum * (1f / units.Count) : sum;
+        }
+
+        public static void KillAllImmediate(this List<CharacterInstance> units, bool playAnim)
+        {
+            foreach (var unit in units)
+            {
+                unit.KillImmediate(playAnim);
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Rentetor.Tools.References;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap.EnemyReinforcements
+{
+    /// <summary>
+    /// The enemy reinforcements of the map: how many spawn next turn, and whether incubators come
+    /// in place of the units.
+    /// </summary>
+    [CreateAssetMenu(fileName = "EnemyReinforcementsContext", menuName = "MetalSlug/TacticMap/EnemyReinforcementsContext")]
+    public class EnemyReinforcementsContext : ScriptableObject
+    {
+        [SerializeField] private int _spawnsNextTurn;
+
+        public int SpawnsNextTurn => _spawnsNextTurn;
+        public bool ReplaceByIncubators { get; private set; }
+
+        public void SetSpawnsForNextTurn(int count) => _spawnsNextTurn = count;
+
+        public void SetReplaceByIncubators(bool replace) => ReplaceByIncubators = replace;
+    }
+
+    [CreateAssetMenu(fileName = "EnemyReinforcementsContextReference", menuName = "MetalSlug/TacticMap/EnemyReinforcementsContextReference")]
+    public class EnemyReinforcementsContextReference : Reference<EnemyReinforcementsContext>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rentetor.Tools.Asset
+{
+    /// <summary>
+    /// Helpers on assets.
+    /// </summary>
+    public static class AssetExtensions
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rentetor.Tools
+{
+    /// <summary>
+    /// Extensions on game objects.
+    /// </summary>
+    public static class GameObjectExtension
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rentetor.Tools.Generic
+{
+    /// <summary>
+    /// Generic helpers.
+    /// </summary>
+    public static class GenericExtensions
+    {
+    }
+}

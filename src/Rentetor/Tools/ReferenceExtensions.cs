@@ -1,0 +1,9 @@
+namespace Rentetor.Tools
+{
+    /// <summary>
+    /// Extensions on references.
+    /// </summary>
+    public static class ReferenceExtensions
+    {
+    }
+}

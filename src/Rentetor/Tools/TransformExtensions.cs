@@ -1,0 +1,9 @@
+namespace Rentetor.Tools
+{
+    /// <summary>
+    /// Extensions on transforms.
+    /// </summary>
+    public static class TransformExtensions
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rentetor.Tools.VariableFixing
+{
+    /// <summary>
+    /// Conversions between vector types.
+    /// </summary>
+    public static class VectorExtensions
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Values
+{
+    /// <summary>
+    /// A curve kept in an asset.
+    /// </summary>
+    [CreateAssetMenu(fileName = "CurveValue", menuName = "Values/CurveValue")]
+    public class CurveValue : ScriptableObject
+    {
+        [SerializeField] private AnimationCurve _value = new();
+
+        public AnimationCurve GetValue => _value;
+    }
+
+    /// <summary>
+    /// A game option read as a bool.
+    /// </summary>
+    [System.Serializable]
+    public class BoolValueRef
+    {
+        public bool value;
+
+        public static implicit operator bool(BoolValueRef reference) => reference != null && reference.value;
+    }
+}
