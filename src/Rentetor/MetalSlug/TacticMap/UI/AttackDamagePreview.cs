@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.UI
 {
     /// <summary>
-    /// The damage that the attack being previewed would deal to the boss, with its sync attacks;
-    /// the registered owners are called back when it changes.
+    /// The attack the player is aiming, with the sync attacks that go with it: what it would deal,
+    /// and the callbacks of the views that show it, called each time the preview changes.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackDamagePreview", menuName = "MetalSlug/UI/AttackDamagePreview")]
     public class AttackDamagePreview : ScriptableObject
@@ -18,12 +20,37 @@ namespace Rentetor.MetalSlug.TacticMap.UI
         }
 
         private readonly Dictionary<object, Action> _callbacks = new();
-        private BossInstance _target;
-        private SAttackDamagePreview _preview;
+        private readonly List<AttackContext> _syncAttacks = new();
+        private AttackContext _attack;
 
-        public void Register(object owner, Action callback, bool register)
+        /// <summary>
+        /// Previews the attack and its sync attacks (nothing when the attack is null), then calls
+        /// every registered callback. Clear the preview before the attacks are freed.
+        /// </summary>
+        public void Preview(AttackContext attack, List<AttackContext> syncAttacks = null)
         {
-            if (register)
+            _attack = attack;
+            _syncAttacks.Clear();
+            if (syncAttacks != null)
+            {
+                _syncAttacks.AddRange(syncAttacks);
+            }
+            // A callback may register again while it runs.
+            using (_callbacks.Values.Pool(out var callbacks))
+            {
+                foreach (var callback in callbacks)
+                {
+                    callback();
+                }
+            }
+        }
+
+        /// <summary>
+        /// One callback per owner: registering again replaces it.
+        /// </summary>
+        public void Register(object owner, Action callback, bool toggle)
+        {
+            if (toggle)
             {
                 _callbacks[owner] = callback;
             }
@@ -34,26 +61,51 @@ namespace Rentetor.MetalSlug.TacticMap.UI
         }
 
         /// <summary>
-        /// Previews the damage on the boss (or clears the preview with null) and calls back.
+        /// The damage the previewed attack, and apart its sync attacks, would deal to the boss (to
+        /// the units it is made of, for a group); false when no attack is previewed.
         /// </summary>
-        public void SetPreview(BossInstance target, int damage, int syncAttacksDamage)
+        public bool TryGetDamage(BossInstance boss, out SAttackDamagePreview damage)
         {
-            _target = target;
-            _preview = new SAttackDamagePreview { damage = damage, syncAttacksDamage = syncAttacksDamage };
-            foreach (var callback in new List<Action>(_callbacks.Values))
+            damage = default;
+            damage.damage = GetDamage(_attack, boss);
+            foreach (var attack in _syncAttacks)
             {
-                callback();
+                damage.syncAttacksDamage += GetDamage(attack, boss);
             }
+            return _attack != null;
         }
 
-        public bool TryGetDamage(BossInstance boss, ref SAttackDamagePreview preview)
+        private static int GetDamage(AttackContext attack, BossInstance boss)
         {
-            if (boss == null || boss != _target)
+            int damage = 0;
+            if (attack == null || boss.IsNull())
             {
-                return false;
+                return damage;
             }
-            preview = _preview;
-            return true;
+            using (PoolableList<SEntity>.Pool(out var entities))
+            {
+                (boss as IEntityGroup)?.FillEntities(entities);
+                foreach (var hit in attack.Hits)
+                {
+                    foreach (var target in hit.Targets)
+                    {
+                        if (target.Boss == boss || target.Character.IsNotNull() && entities.Exists(entity => entity.character == target.Character))
+                        {
+                            damage += hit.Damages.TryGetValue(target, out var value) ? value : 0;
+                        }
+                    }
+                }
+            }
+            return damage;
         }
+    }
+
+    public static class AttackDamagePreviewExtensions
+    {
+        /// <summary>
+        /// TryGetDamage into a value the caller already holds.
+        /// </summary>
+        public static bool TryGetDamage(this AttackDamagePreview preview, BossInstance boss, ref AttackDamagePreview.SAttackDamagePreview damage)
+            => preview.TryGetDamage(boss, out damage);
     }
 }

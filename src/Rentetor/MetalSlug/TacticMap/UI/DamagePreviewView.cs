@@ -3,19 +3,18 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap.UI
 {
     /// <summary>
-    /// Places bars on the boss's HP gauge.
+    /// Draws bars on a health gauge.
     /// </summary>
     public static class DamagePreviewView
     {
         /// <summary>
-        /// Spans the bar over [start, end] of the gauge [min, max]: its position is where start
-        /// falls on the gauge (0 to 1) and its width the share from start to end.
+        /// Anchors the bar across the gauge from the value from to the value to, the gauge going
+        /// from min to max; from equal to to draws a marker at that value.
         /// </summary>
-        public static void DrawBar(RectTransform bar, int min, int max, int start, int end)
+        public static void DrawBar(RectTransform bar, int min, int max, int from, int to)
         {
-            float range = Mathf.Max(1, max - min);
-            bar.anchoredPosition = new Vector2((start - min) / range, 0);
-            bar.sizeDelta = new Vector2((end - start) / range, bar.sizeDelta.y);
+            bar.anchorMin = new Vector2(Mathf.InverseLerp(min, max, from), bar.anchorMin.y);
+            bar.anchorMax = new Vector2(Mathf.InverseLerp(min, max, to), bar.anchorMax.y);
         }
     }
 }
