@@ -115,12 +115,21 @@ namespace Rentetor.Tools
         /// </summary>
         public static float FrameDuration => Time.unscaledDeltaTime;
 
-        public static System.Collections.IEnumerator WaitForFrames(int frames)
+        /// <summary>
+        /// The frame count of the player loop.
+        /// </summary>
+        public static int CurrentFrame => Time.frameCount;
+
+        public static System.Collections.IEnumerator WaitForFrames(this int frames) => WaitForFrames(frames, 0);
+
+        private static System.Collections.IEnumerator WaitForFrames(int frames, int done)
         {
-            for (int i = 0; i < frames; i++)
+            for (int i = done; i < frames; i++)
             {
                 yield return null;
             }
         }
+
+
     }
 }

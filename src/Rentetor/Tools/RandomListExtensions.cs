@@ -8,9 +8,6 @@ namespace Rentetor.Tools
     /// </summary>
     public static class RandomListExtensions
     {
-        public static T Random<T>(this List<T> list)
-            => list.Count > 0 ? list[UnityEngine.Random.Range(0, list.Count)] : default;
-
         /// <summary>
         /// An item drawn with a chance proportional to its weight; items of weight 0 or less are
         /// never drawn. Default when no item weighs anything.
@@ -37,27 +34,5 @@ namespace Rentetor.Tools
             }
             return default;
         }
-    }
-
-    public static class ValueListExtensions
-    {
-        /// <summary>
-        /// Adds the value unless the list holds it already.
-        /// </summary>
-        public static void AddNotNullNoDuplicate<T>(this List<T> list, T item) where T : struct
-        {
-            if (!list.Contains(item))
-            {
-                list.Add(item);
-            }
-        }
-    }
-}
-
-namespace Rentetor
-{
-    public static class StringExtensions
-    {
-        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
     }
 }

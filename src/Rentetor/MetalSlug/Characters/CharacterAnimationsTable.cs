@@ -20,6 +20,14 @@ namespace Rentetor.MetalSlug.Characters
             => GetAnimNoFallback(name) ?? _animations.Find(a => string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
 
         public MsAnimation GetAnimNoFallback(string name) => _animations.Find(a => a.name == name);
+
+        /// <summary>
+        /// Loads the animation tables of the characters whose names start with the prefix.
+        /// </summary>
+        public static System.Collections.IEnumerator LoadAsync(string prefix)
+        {
+            yield break;
+        }
     }
 
     [Serializable]
@@ -35,8 +43,13 @@ namespace Rentetor.MetalSlug.Characters
             => orientations.Contains(orientation) ? new OrientedMsAnimation(name, orientation) : null;
     }
 
+    /// <summary>
+    /// An animation of a character's table for one facing. Animations are named placeholders.
+    /// </summary>
     public class OrientedMsAnimation
     {
+        public OrientedMsAnimation(string name) => Name = name;
+
         public OrientedMsAnimation(string name, string orientation)
         {
             Name = name;

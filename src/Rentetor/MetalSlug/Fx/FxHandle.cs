@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,12 +28,21 @@ namespace Rentetor.MetalSlug.Fx
             Position = position;
             SortingLayer = sortingLayer;
             SortingOrder = sortingOrder;
+            worldPos = position;
+            this.sortingLayer = sortingLayer;
+            this.sortingOrder = sortingOrder;
         }
 
         public FxHandle Handle { get; }
         public Vector3 Position { get; }
         public string SortingLayer { get; }
         public int SortingOrder { get; }
+
+        public Vector3 worldPos;
+        public string sortingLayer;
+        public int sortingOrder;
+
+        public IEnumerator Play() => FxPlayer.Play(this);
 
         public void Dispose()
         {
@@ -41,21 +51,17 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
-        public static IEnumerator Play(FxConfig config)
-        {
-            config?.Dispose();
-            yield break;
-        }
-
-        /// <summary>
-        /// Plays the effects side by side and waits for the last.
-        /// </summary>
         public static IEnumerator PlayParallel(List<FxConfig> configs)
         {
             foreach (var config in configs)
             {
-                config?.Dispose();
+                yield return Play(config);
             }
+        }
+
+        public static IEnumerator Play(FxConfig config)
+        {
+            config?.Dispose();
             yield break;
         }
     }

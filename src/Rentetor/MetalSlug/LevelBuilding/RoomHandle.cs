@@ -1,18 +1,27 @@
 using System;
-using Rentetor.MetalSlug.TacticMap;
+using System.Collections;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
 {
     /// <summary>
-    /// A room that can be put on the map during a fight: its prefab, known by the room's id.
+    /// A room prefab a mission can load; its id is the prefab's name.
     /// </summary>
     [Serializable]
     public class RoomHandle
     {
-        [SerializeField] private TacticMapRoom _room;
+        [SerializeField] private Room _prefab;
 
-        public string Id => _room.Id;
-        public TacticMapRoom Room => _room;
+        public string Id => _prefab != null ? _prefab.name : null;
+
+        public Room LoadedPrefab { get; private set; }
+
+        public IEnumerator Load()
+        {
+            LoadedPrefab = _prefab;
+            yield break;
+        }
+
+        public override string ToString() => Id;
     }
 }

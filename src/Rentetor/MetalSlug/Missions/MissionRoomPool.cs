@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.Tools;
@@ -6,31 +7,50 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.Missions
 {
     /// <summary>
-    /// The rooms a mission may connect on one side: a named pool drawn without repeats until the
-    /// pick is reset.
+    /// A named pool of rooms a mission may connect to the map; an asset, so that callers can tell
+    /// pools apart by reference.
     /// </summary>
     [CreateAssetMenu(fileName = "MissionRoomPool", menuName = "MetalSlug/Missions/MissionRoomPool")]
     public class MissionRoomPool : ScriptableObject
     {
         public string poolName;
-        [SerializeField] private List<RoomHandle> _rooms = new();
+        public List<RoomHandle> pool = new();
 
-        private readonly List<RoomHandle> _picked = new();
+        [NonSerialized] private readonly List<string> _picked = new();
 
-        public void ResetPick() => _picked.Clear();
+        public bool Contains(string id) => GetHandle(id) != null;
+
+        public RoomHandle GetHandle(string id) => pool.Find(handle => handle.Id == id);
 
         /// <summary>
-        /// A random room not picked since the last reset; any room once every one was picked.
+        /// The ids of the pool's rooms that were not picked since the last reset.
+        /// </summary>
+        public PoolableList<string> PoolRooms(out List<string> rooms)
+        {
+            var poolable = PoolableList<string>.Pool(out rooms);
+            foreach (var handle in pool)
+            {
+                if (!_picked.Contains(handle.Id))
+                {
+                    rooms.AddNotNullNoDuplicate(handle.Id);
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// A room picked at random among those not picked since the last reset.
         /// </summary>
         public RoomHandle GetRandom()
         {
-            using (_rooms.Pool(out var candidates))
+            using (PoolRooms(out var rooms))
             {
-                candidates.RemoveRange(_picked);
-                var room = (candidates.Count > 0 ? candidates : _rooms).PopRandom();
-                _picked.Add(room);
-                return room;
+                var id = rooms.Random();
+                _picked.Add(id);
+                return GetHandle(id);
             }
         }
+
+        public void ResetPick() => _picked.Clear();
     }
 }

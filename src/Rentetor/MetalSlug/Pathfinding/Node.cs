@@ -89,6 +89,8 @@ namespace Rentetor.MetalSlug.Pathfinding
             return default;
         }
 
+        public static EDirection DirectionToNotAligned(this Node from, Node to) => DirectionTo(from, to);
+
         public static EDirection DirectionTo(Node from, Node to)
         {
             int dx = to.Coordinates.x - from.Coordinates.x;

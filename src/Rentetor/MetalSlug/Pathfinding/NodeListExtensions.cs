@@ -10,19 +10,6 @@ namespace Rentetor.MetalSlug.Pathfinding
     public static class NodeListExtensions
     {
         /// <summary>
-        /// The mean of the nodes' ground positions; zero for no node.
-        /// </summary>
-        public static Vector3 Barycentre(this List<Node> nodes)
-        {
-            var sum = Vector3.zero;
-            foreach (var node in nodes)
-            {
-                sum += node.Position;
-            }
-            return nodes.Count > 0 ? sum / nodes.Count : sum;
-        }
-
-        /// <summary>
         /// The cells the nodes span; when inclusive, max is the last cell held (loops run to it),
         /// otherwise one past it.
         /// </summary>

@@ -15,6 +15,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public Vector3Int position;
         public EDirection direction;
         public BigShieeData bigShiee;
+        public JupiterKingData jupiterKing;
 
         public BossData(BossInstance boss)
         {

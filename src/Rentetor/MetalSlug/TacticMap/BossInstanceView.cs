@@ -9,9 +9,8 @@ namespace Rentetor.MetalSlug.TacticMap
     /// How the boss shows: facing, visibility, the looping animation and the one playing. Animations
     /// are named placeholders that end at once.
     /// </summary>
-    public class BossInstanceView : MonoBehaviour
+    public class BossInstanceView : CharacterInstanceView
     {
-        [SerializeField] private SpriteRenderer _renderer;
         [SerializeField] private CharacterAnimationsTable _animations;
         /// <summary>
         /// The weapon the boss holds, for the views whose animations depend on it.
@@ -19,13 +18,9 @@ namespace Rentetor.MetalSlug.TacticMap
         protected string _weapon;
 
         public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
-        public bool Visible { get; private set; } = true;
-        public string CurrentAnim { get; private set; }
         public string Loop { get; private set; }
         public Node Node { get; private set; }
         public int SortingLayerId { get; private set; }
-
-        public void Show() => Visible = true;
 
         /// <summary>
         /// Loops the move or idle animation facing the direction.
@@ -34,21 +29,45 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             CurrentDirection = direction;
             Loop = ResolveAnim(moving ? "Move" : "Idle", direction);
-            if (_renderer != null)
+            if (Renderer != null)
             {
-                _renderer.flipX = GetFlipLocal(direction);
+                Renderer.flipX = GetFlipLocal(direction);
             }
         }
 
         public void LoopAnim(string loop) => Loop = loop;
 
-        public void CancelLoop() => Loop = null;
+        public override void CancelLoop() => Loop = null;
 
-        public IEnumerator PlayAnimRoutine(string anim, EDirection direction)
+        [SerializeField] protected UnityEngine.Rendering.SortingGroup _sortingGroup;
+
+        public bool Frozen { get; private set; }
+
+        /// <summary>
+        /// Plays the animation, then loops the loop one.
+        /// </summary>
+        public IEnumerator BossPlay(string anim, string loop)
         {
-            CurrentAnim = ResolveAnim(anim, direction);
-            yield break;
+            yield return PlayAnimRoutine(anim, CurrentDirection);
+            if (loop != null)
+            {
+                Loop = loop;
+            }
         }
+
+        public Characters.OrientedMsAnimation GetAnimation(string anim, EDirection direction) => new(anim);
+
+        public void Freeze() => Frozen = true;
+
+        public void Resume() => Frozen = false;
+
+        public void ClearAll()
+        {
+            Loop = null;
+            Frozen = false;
+        }
+
+        public void CopyAnims(BossInstanceView view) => Loop = view.Loop;
 
         /// <summary>
         /// Plays the animation, then loops the given one if any; the current loop stops first when
@@ -80,9 +99,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetDirection(EDirection direction)
         {
             CurrentDirection = direction;
-            if (_renderer != null)
+            if (Renderer != null)
             {
-                _renderer.flipX = GetFlipLocal(direction);
+                Renderer.flipX = GetFlipLocal(direction);
             }
         }
 
@@ -91,10 +110,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public virtual IEnumerator Die(EDirection direction, string attackerWeapon) => PlayAnimRoutine("Death", direction);
 
         /// <summary>
-        /// Stands the view on the node (none while the boss is off the grid); the sorting of the
-        /// renderer follows when updateSorting is set.
+        /// Stands the view on the node (none while the boss is off the grid); performEndMove ends a
+        /// move there.
         /// </summary>
-        public void SetNode(Node node, bool updateSorting)
+        public void SetNode(Node node, bool performEndMove)
         {
             Node = node;
             if (node != null)
@@ -103,21 +122,11 @@ namespace Rentetor.MetalSlug.TacticMap
             }
         }
 
-        public void Hide() => Visible = false;
-
         public void SetMaterialIgnoreDepth(Material material)
         {
-            if (_renderer != null)
+            if (Renderer != null)
             {
-                _renderer.material = material;
-            }
-        }
-
-        public void ForceSetColor(Color color)
-        {
-            if (_renderer != null)
-            {
-                _renderer.color = color;
+                Renderer.material = material;
             }
         }
 
@@ -125,13 +134,9 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             SortingLayerId = sortingLayerId;
             SetSortingOrder(sortingOrder);
-        }
-
-        public void SetSortingOrder(int sortingOrder)
-        {
-            if (_renderer != null)
+            if (_sortingGroup != null)
             {
-                _renderer.sortingOrder = sortingOrder;
+                _sortingGroup.sortingOrder = sortingOrder;
             }
         }
 
@@ -139,7 +144,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// The clip name the view plays for the animation: the table's oriented clip when the view
         /// has a table, the view's name for it otherwise.
         /// </summary>
-        private string ResolveAnim(string anim, EDirection direction)
+        protected override string ResolveAnim(string anim, EDirection direction)
         {
             var name = GetAnimName(anim);
             if (_animations == null)
@@ -166,13 +171,13 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public IEnumerator HitBlink(float duration)
         {
-            if (_renderer == null)
+            if (Renderer == null)
             {
                 yield break;
             }
-            _renderer.enabled = false;
+            Renderer.enabled = false;
             yield return new WaitForSeconds(duration);
-            _renderer.enabled = true;
+            Renderer.enabled = true;
         }
 
         /// <summary>

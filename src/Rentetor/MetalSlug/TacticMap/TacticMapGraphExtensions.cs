@@ -12,8 +12,6 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public static class TacticMapGraphExtensions
     {
-        public static TacticMapRoom GetNodeRoom(this TacticMapGraph graph, Node node) => graph.GetRoom(node);
-
         public static bool TryGetBoss(this TacticMapGraph graph, BossSheet sheet, out BossInstance boss)
             => graph.TryGetBoss(out boss) && boss.Sheet == sheet;
 
@@ -62,5 +60,40 @@ namespace Rentetor.MetalSlug.TacticMap
         /// hold.
         /// </summary>
         public static IDisposable BlockViewScope(this TacticMapGraph graph) => new SDisposableDummy();
+
+        /// <summary>
+        /// The average position of the nodes.
+        /// </summary>
+        public static Vector3 Barycentre(this List<Node> nodes)
+        {
+            Vector3 sum = Vector3.zero;
+            foreach (var node in nodes)
+            {
+                sum += node.Position;
+            }
+            return nodes.Count > 0 ? sum * (1f / nodes.Count) : sum;
+        }
+
+        public static PoolableList<CharacterInstance> PoolUnitsOnNodes(this TacticMapGraph graph, List<Node> nodes, out List<CharacterInstance> units)
+        {
+            units = null;
+            return graph.PoolUnitsOnNodes(nodes, ref units);
+        }
+
+        /// <summary>
+        /// The nodes of the attacks' areas, each once.
+        /// </summary>
+        public static PoolableList<Node> PoolAoeNodes(this List<AttackContext> attacks, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var attack in attacks)
+            {
+                foreach (var node in attack.AoeContext.Nodes)
+                {
+                    nodes.AddNotNullNoDuplicate(node);
+                }
+            }
+            return poolable;
+        }
     }
 }

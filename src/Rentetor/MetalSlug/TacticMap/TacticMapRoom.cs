@@ -22,6 +22,18 @@ namespace Rentetor.MetalSlug.TacticMap
             public bool extended;
             public bool exit;
             public GameObject prop;
+            public bool playerSpawn;
+        }
+
+        /// <summary>
+        /// A special spawn point of a kind, on a cell of the room.
+        /// </summary>
+        [Serializable]
+        public class SSpecialSpawn
+        {
+            public SpecialSpawnData type;
+            public Vector2Int position;
+            public EDirection direction;
         }
 
         [Serializable]
@@ -32,13 +44,91 @@ namespace Rentetor.MetalSlug.TacticMap
             public EDirection direction;
         }
 
-        [SerializeField] private int _id;
+        [SerializeField] private string _id;
         [SerializeField] private Vector2Int _origin;
         [SerializeField] private Vector2Int _size;
         [SerializeField] private List<STile> _tiles = new();
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
+        [SerializeField] private List<SSpecialSpawn> _specialSpawns = new();
 
-        public string Id => _id.ToString();
+        private static int _instantReveals;
+        private static int _showBossLocks;
+
+        public string Id => _id;
+        public bool UnitsHidden { get; private set; }
+        public bool Shadows { get; private set; } = true;
+
+        /// <summary>
+        /// The tilemaps of the room's drawn part.
+        /// </summary>
+        public IEnumerable<RoomTilemap> Tilemaps => TryGetComponent(out Room room) ? room.AllTilemaps : new List<RoomTilemap>();
+        internal List<SSpecialSpawn> SpecialSpawns => _specialSpawns;
+
+        /// <summary>
+        /// Rooms reveal at once, without their drop, while the scope is open.
+        /// </summary>
+        public static IDisposable ForceInstantRevealScope()
+        {
+            _instantReveals++;
+            return new Scope(() => _instantReveals--);
+        }
+
+        /// <summary>
+        /// The rooms do not show the boss while the scope is open.
+        /// </summary>
+        public static IDisposable LockShowBossScope()
+        {
+            _showBossLocks++;
+            return new Scope(() => _showBossLocks--);
+        }
+
+        public static bool InstantReveal => _instantReveals > 0;
+
+        public PoolableList<Node> PoolNodes(out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            nodes.AddRange(Nodes);
+            return poolable;
+        }
+
+        public void FillNodesInRoom(List<Node> nodes) => nodes.AddRange(Nodes);
+
+        /// <summary>
+        /// The node in the middle of the room, the one the camera looks at.
+        /// </summary>
+        public Node GetFocusNode(TacticMapGraph graph)
+        {
+            var center = _origin + new Vector2Int(_size.x / 2, _size.y / 2);
+            return graph.GetNode(new Vector3Int(center.x, center.y, 0), true) ?? Nodes.SafeGet(0);
+        }
+
+        public void HideUnits() => UnitsHidden = true;
+
+        public System.Collections.IEnumerator RevealUnits()
+        {
+            UnitsHidden = false;
+            yield break;
+        }
+
+        public void SetShadows(bool toggle) => Shadows = toggle;
+
+        /// <summary>
+        /// Places the room on the map before its nodes are made.
+        /// </summary>
+        internal void SetOrigin(Vector2Int origin) => _origin = origin;
+
+        private sealed class Scope : IDisposable
+        {
+            private Action _dispose;
+
+            public Scope(Action dispose) => _dispose = dispose;
+
+            public void Dispose()
+            {
+                _dispose?.Invoke();
+                _dispose = null;
+            }
+        }
         /// <summary>
         /// The room's nodes, once a map is built with it.
         /// </summary>
@@ -59,38 +149,6 @@ namespace Rentetor.MetalSlug.TacticMap
         /// Whether the room shows; a hidden room still stands on the map.
         /// </summary>
         public bool Visible { get; private set; } = true;
-        public bool Shadows { get; private set; } = true;
-
-        /// <summary>
-        /// Places the room with its origin on the cell, before its nodes are made.
-        /// </summary>
-        internal void SetOrigin(Vector2Int origin) => _origin = origin;
-
-        public PoolableList<Node> PoolNodes(out List<Node> nodes) => Nodes.Pool(out nodes);
-
-        public void FillNodesInRoom(List<Node> nodes) => nodes.AddRange(Nodes);
-
-        /// <summary>
-        /// The room's node nearest to its middle, the one the camera and the room's warnings use.
-        /// </summary>
-        public Node GetFocusNode(TacticMapGraph graph)
-        {
-            var middle = _origin + new Vector2Int(_size.x / 2, _size.y / 2);
-            Node focus = null;
-            int best = int.MaxValue;
-            foreach (var node in Nodes)
-            {
-                int distance = Mathf.Abs(node.Cell.x - middle.x) + Mathf.Abs(node.Cell.y - middle.y);
-                if (distance < best)
-                {
-                    focus = node;
-                    best = distance;
-                }
-            }
-            return focus;
-        }
-
-        public void SetShadows(bool shadows) => Shadows = shadows;
 
         public void Hide() => Visible = false;
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Cameras;
@@ -16,9 +17,113 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
     [CreateAssetMenu(fileName = "TacticMapFlowManager", menuName = "MetalSlug/Flow/TacticMapFlowManager")]
     public class TacticMapFlowManager : ScriptableObject
     {
-        public TacticMapGraph TacticMap { get; set; }
+        [SerializeField] private MissionSheetReference _selectedMission;
+        [SerializeField] private AbstractBossTable _bossTable;
+        [SerializeField] private AiController _ai;
+
+        private TacticMapGraph _tacticMap;
+
+        public TacticMapGraph TacticMap
+        {
+            get => _tacticMap;
+            set
+            {
+                _tacticMap = value;
+                if (value != null)
+                {
+                    value.Flow = this;
+                }
+            }
+        }
         public TacticMapCamera Camera { get; } = new();
         public int Turns { get; set; }
+
+        /// <summary>
+        /// Sets the turn count, as when a fight goes on from a saved turn.
+        /// </summary>
+        public void RestoreTurns(int turns) => Turns = turns;
+
+        public IEnumerator FocusBoss(Vector3 offset)
+        {
+            if (TacticMap.TryGetBoss(out var boss))
+            {
+                Camera.Focus(boss.transform.position + offset, false);
+            }
+            yield break;
+        }
+
+        public IEnumerator FocusNode(Node node) => Camera.FocusNode(node);
+
+        public IEnumerator FocusMultipleTargets(List<CharacterInstance> units, bool instant)
+        {
+            if (units.Count > 0)
+            {
+                Camera.Focus(units.Barycentre(), instant);
+            }
+            yield break;
+        }
+
+        /// <summary>
+        /// Tilts the room to warn that it is about to fall (the shake is a placeholder).
+        /// </summary>
+        public IEnumerator Tilt(TacticMapRoom room)
+        {
+            if (room != null)
+            {
+                yield return Camera.FocusNode(room.GetFocusNode(TacticMap));
+            }
+        }
+
+        /// <summary>
+        /// Empties the map before the next one is built: every room leaves, destroyed when asked.
+        /// </summary>
+        public void ClearAll(bool destroyRooms)
+        {
+            foreach (var room in new List<TacticMapRoom>(TacticMap.Rooms))
+            {
+                TacticMap.RemoveRoom(room);
+                if (destroyRooms)
+                {
+                    Object.Destroy(room.gameObject);
+                }
+            }
+            TacticMap.SetBoss(null);
+        }
+
+        /// <summary>
+        /// Builds the selected mission's map on the emptied one: its rooms, the first ones
+        /// revealed, then its boss on its spawn point, handed to the boss table.
+        /// </summary>
+        public IEnumerator ComputeMissionGraph(TilemapGraph tilemapGraph, bool countTurn)
+        {
+            var mission = _selectedMission.Object;
+            TacticMapRoom previous = null;
+            for (int i = 0; i < mission.Rooms.Count; i++)
+            {
+                var handle = mission.Rooms[i];
+                yield return handle.Load();
+                var room = Object.Instantiate(handle.LoadedPrefab, TacticMap.Grid.transform).GetComponent<TacticMapRoom>();
+                room.name = handle.Id;
+                TacticMap.AddRoom(room);
+                if (i < mission.RevealedRooms)
+                {
+                    TacticMap.Reveal(room);
+                }
+                previous = room;
+            }
+            foreach (var room in TacticMap.Rooms)
+            {
+                if (room.TryGetBossSpawnPoints(mission.Boss, out var spawn, out _))
+                {
+                    var boss = Object.Instantiate(mission.BossPrefab);
+                    boss.name = mission.Boss.name;
+                    yield return boss.Init(mission.Boss, TacticMap, TacticMap.GetNode(spawn.position, true));
+                    TacticMap.SetBoss(boss);
+                    yield return _bossTable.Init(_ai, TacticMap, room, boss);
+                    break;
+                }
+            }
+        }
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
 
@@ -62,8 +167,6 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             }
         }
 
-        public IEnumerator FocusNode(Node node) => Camera.FocusNode(node);
-
         public IEnumerator FocusNode(Node node, Vector2 offset)
         {
             if (node != null)
@@ -90,21 +193,15 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         public IEnumerator FocusTargets(List<AttackContext> attacks, bool ignoreFocused) => FocusTargets(attacks);
 
         /// <summary>
-        /// Tilts the room before it drops: an animation, a placeholder that ends at once.
-        /// </summary>
-        public IEnumerator Tilt(TacticMapRoom room)
-        {
-            yield break;
-        }
-
-        /// <summary>
-        /// Makes the handle's room and reveals it against the side of the room in the direction,
+        /// Loads the handle's room and reveals it against the side of the room in the direction,
         /// centred along that side.
         /// </summary>
         public IEnumerator ConnectRoom(TacticMapRoom from, string poolName, RoomHandle handle, EDirection direction,
-            bool dropTilemaps, bool focus, bool instant)
+            bool dropTilemaps, bool focus = false, bool appearTilemapInstantly = false)
         {
-            var room = Object.Instantiate(handle.Room);
+            yield return handle.Load();
+            var room = Object.Instantiate(handle.LoadedPrefab, TacticMap.Grid.transform).GetComponent<TacticMapRoom>();
+            room.name = handle.Id;
             var size = room.Size;
             var origin = direction switch
             {
@@ -116,6 +213,10 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             room.SetOrigin(origin);
             TacticMap.AddRoom(room);
             TacticMap.Reveal(room, direction);
+            if (dropTilemaps && !appearTilemapInstantly && !TacticMapRoom.InstantReveal)
+            {
+                RoomReveal.TilemapDropped();
+            }
             if (focus)
             {
                 yield return FocusRoom(room);
@@ -141,6 +242,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             }
             TacticMap.RemoveRoom(room);
             room.Hide();
+            Object.Destroy(room.gameObject);
         }
 
         private PoolableList<Node> RevealedNodes(out List<Node> nodes)
