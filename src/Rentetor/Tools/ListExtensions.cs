@@ -36,6 +36,57 @@ namespace Rentetor.Tools
 
         public static T Last<T>(this List<T> list) => list[list.Count - 1];
 
+        public static T First<T>(this List<T> list) => list[0];
+
+        /// <summary>
+        /// Takes the last item off the list and gives it.
+        /// </summary>
+        public static T RemoveAndGetLast<T>(this List<T> list)
+        {
+            var item = list[list.Count - 1];
+            list.RemoveAt(list.Count - 1);
+            return item;
+        }
+
+        /// <summary>
+        /// An item at random other than the excluded one; the default one when there is none.
+        /// </summary>
+        public static T RandomExcluding<T>(this List<T> list, T excluded)
+        {
+            using (list.Pool(out var candidates))
+            {
+                candidates.RemoveAll(item => Equals(item, excluded));
+                return candidates.Random();
+            }
+        }
+
+        /// <summary>
+        /// An item at random among those the predicate does not exclude; the default one when
+        /// there is none.
+        /// </summary>
+        public static T RandomExcluding<T>(this List<T> list, System.Func<T, bool> excluded)
+        {
+            using (list.Pool(out var candidates))
+            {
+                candidates.RemoveAll(item => excluded(item));
+                return candidates.Random();
+            }
+        }
+
+        /// <summary>
+        /// Adds up to count distinct items of the list, drawn at random, to the result.
+        /// </summary>
+        public static void FillRandoms<T>(this List<T> list, int count, List<T> result)
+        {
+            using (list.Pool(out var candidates))
+            {
+                for (int i = 0; i < count && candidates.Count > 0; i++)
+                {
+                    result.Add(candidates.PopRandom());
+                }
+            }
+        }
+
         /// <summary>
         /// Disposes every item, then empties the list.
         /// </summary>

@@ -9,9 +9,10 @@ namespace Rentetor.MetalSlug.LevelBuilding
     /// </summary>
     public class Room : MonoBehaviour
     {
-        [SerializeField] private List<RoomTilemap> _tilemaps = new();
-
-        public List<RoomTilemap> AllTilemaps => _tilemaps;
+        /// <summary>
+        /// The room's tilemaps: the RoomTilemap parts of its children, inactive ones included.
+        /// </summary>
+        public List<RoomTilemap> AllTilemaps => new(GetComponentsInChildren<RoomTilemap>(true));
 
         public float Alpha { get; private set; } = 1;
 
@@ -19,15 +20,11 @@ namespace Rentetor.MetalSlug.LevelBuilding
     }
 
     /// <summary>
-    /// One tilemap of a room (floor, borders, breakable parts).
+    /// One tilemap of a room (floor, borders, breakable parts), a child object of the room known by
+    /// its name; it shows while its object is active.
     /// </summary>
-    [Serializable]
-    public class RoomTilemap
+    public class RoomTilemap : MonoBehaviour
     {
-        public string name;
-        public bool active = true;
-
-        public void SafeSetGameobjectActive(bool toggle) => active = toggle;
     }
 
     /// <summary>

@@ -24,5 +24,33 @@ namespace Rentetor.MetalSlug.LevelBuilding
             _enemyParty.Add(unit);
             yield break;
         }
+
+        /// <summary>
+        /// Shows the unit playing the animation, after the delay in frames.
+        /// </summary>
+        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delay)
+        {
+            yield return Rentetor.Tools.Tick.WaitForFrames(delay);
+            yield return unit.Show(0, true);
+            yield return unit.PlayAnim(anim, unit.CurrentDirection);
+        }
+
+        /// <summary>
+        /// Loads the handle's room and puts it on the map where its own origin says, apart from
+        /// the rooms it touches (it may stand over one), drawn moved by the offset; then reveals it.
+        /// </summary>
+        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector3 offset, bool drop)
+        {
+            yield return handle.Load();
+            var room = Object.Instantiate(handle.LoadedPrefab, graph.Grid.transform).GetComponent<TacticMapRoom>();
+            room.name = handle.Id;
+            room.transform.position = offset;
+            graph.AddRoom(room);
+            graph.Reveal(room);
+            if (drop && !TacticMapRoom.InstantReveal)
+            {
+                RoomReveal.TilemapDropped();
+            }
+        }
     }
 }

@@ -89,6 +89,11 @@ namespace Rentetor.MetalSlug.Pathfinding
             return default;
         }
 
+        /// <summary>
+        /// The node's height above the ground.
+        /// </summary>
+        public static int Elevation(this Node node) => node.Coordinates.z;
+
         public static EDirection DirectionToNotAligned(this Node from, Node to) => DirectionTo(from, to);
 
         public static EDirection DirectionTo(Node from, Node to)

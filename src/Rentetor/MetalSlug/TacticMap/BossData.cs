@@ -1,5 +1,6 @@
 using System;
 using Rentetor.MetalSlug.Bosses.BigShiee;
+using Rentetor.MetalSlug.Bosses.DragonNosuke;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
@@ -15,6 +16,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public Vector3Int position;
         public EDirection direction;
         public BigShieeData bigShiee;
+        public DragonNosukeData dragonNosuke;
         public JupiterKingData jupiterKing;
 
         public BossData(BossInstance boss)

@@ -94,5 +94,36 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             return poolable;
         }
+
+        /// <summary>
+        /// The nodes the party's living units stand on.
+        /// </summary>
+        public static PoolableList<Node> PoolNodes(this CharacterParty party, out List<Node> nodes)
+        {
+            nodes = null;
+            return party.AllInstances.PoolNodes(ref nodes);
+        }
+
+        /// <summary>
+        /// The nodes the living units stand on.
+        /// </summary>
+        public static PoolableList<Node> PoolNodes(this List<CharacterInstance> units, ref List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var unit in units)
+            {
+                if (unit.IsNotNull() && unit.Alive && unit.CurrentNode != null)
+                {
+                    nodes.Add(unit.CurrentNode);
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// Whether the player can select the unit: a living unit of the party.
+        /// </summary>
+        public static bool IsSelectable(this CharacterParty party, CharacterInstance unit)
+            => unit.IsNotNull() && unit.Alive && party.AllInstances.Contains(unit);
     }
 }

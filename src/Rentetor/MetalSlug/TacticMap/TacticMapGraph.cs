@@ -72,6 +72,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public TilemapGraph TilemapGraph { get; } = new();
         public BossInstance Boss { get; set; }
         public TacticMapFlowManager Flow { get; set; }
+        /// <summary>
+        /// The nodes that only extend the rooms' edges.
+        /// </summary>
+        public ExtendGraph ExtendGraph => new(this);
 
         /// <summary>
         /// The scene object the rooms are placed under.

@@ -95,5 +95,99 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             return poolable;
         }
+
+        /// <summary>
+        /// Adds the revealed nodes the predicate accepts.
+        /// </summary>
+        public static void FillNodesPredicate(this TacticMapGraph graph, Func<Node, bool> predicate, List<Node> nodes)
+        {
+            using (graph.PoolAllNodes(out var all))
+            {
+                nodes.AddRange(all.FindAll(node => predicate(node)));
+            }
+        }
+
+        /// <summary>
+        /// Adds every revealed node.
+        /// </summary>
+        public static void FillAllNodes(this TacticMapGraph graph, List<Node> nodes)
+        {
+            using (graph.PoolAllNodes(out var all))
+            {
+                nodes.AddRange(all);
+            }
+        }
+
+        /// <summary>
+        /// The free revealed nodes raised above the ground.
+        /// </summary>
+        public static void FillAvailableElevatedNodes(this TacticMapGraph graph, List<Node> nodes)
+        {
+            List<Node> available = null;
+            using (graph.PoolAllNodesAvailable(ref available))
+            {
+                nodes.AddRange(available.FindAll(node => node.Elevation() > 0));
+            }
+        }
+
+        /// <summary>
+        /// The revealed node next to the node in the direction, or null.
+        /// </summary>
+        public static Node Neighbour(this TacticMapGraph graph, Node node, EDirection direction) => graph.DistantNeighbour(node, direction, 1);
+
+        /// <summary>
+        /// The node on the coordinates, height included, among the nodes stacked on that cell.
+        /// </summary>
+        public static Node GetNodeByCoordinates(this TacticMapGraph graph, Vector3Int coordinates)
+        {
+            foreach (var node in graph.TilemapGraph.GetStack(new Vector2Int(coordinates.x, coordinates.y)))
+            {
+                if (node.Coordinates == coordinates)
+                {
+                    return node;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Whether a unit could go on the node: revealed, walkable, with no unit, body, boss or
+        /// prop on it.
+        /// </summary>
+        public static bool IsNodeFree(this TacticMapGraph graph, Node node)
+        {
+            List<Node> available = null;
+            using (graph.PoolAllNodesAvailable(ref available))
+            {
+                return available.Contains(node);
+            }
+        }
+
+        /// <summary>
+        /// Kills the living unit on the node, if any.
+        /// </summary>
+        public static bool TryKillEntityOnNode(this TacticMapGraph graph, Node node)
+        {
+            if (graph.TryFindCharacterOnNode(node, out var unit) && unit.Alive)
+            {
+                unit.KillImmediate(false);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Adds the units of either party standing on the room, dead bodies included.
+        /// </summary>
+        public static void FillEntitiesInRoom(this TacticMapGraph graph, TacticMapRoom room, List<IEntity> entities)
+        {
+            using (graph.PoolUnitsInRoom(room, out var units))
+            {
+                foreach (var unit in units)
+                {
+                    entities.AddNotNullNoDuplicate(unit);
+                }
+            }
+        }
     }
 }

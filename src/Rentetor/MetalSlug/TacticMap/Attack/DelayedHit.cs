@@ -113,6 +113,11 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         }
 
         /// <summary>
+        /// Every node that one of the announced hits covers, once.
+        /// </summary>
+        public PoolableList<Node> PoolMergedAoe(ref List<Node> nodes) => _hits.PoolMergedAoe(out nodes);
+
+        /// <summary>
         /// Takes off and frees the user's hits, only those of the weapon when one is given.
         /// </summary>
         public void ClearAll()

@@ -285,8 +285,14 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
     public class AiController : MonoBehaviour
     {
         [SerializeField] private TacticMapFlowManager _flow;
+        [SerializeField] private DelayedHitsListValue _delayedHits;
 
         public IEnumerator FocusBoss(CharacterInstance unit) => _flow.FocusUnit(unit);
+
+        /// <summary>
+        /// Announces the hits on the map: they go in the delayed hits the bosses read back.
+        /// </summary>
+        public IEnumerator AnnounceDelayedHits(TacticMapGraph graph, List<DelayedHit> hits) => _delayedHits.AnnounceDelayedHits(hits);
 
         public AiExecutionContext GetExecutionContext(CharacterInstance unit) => new(unit);
     }

@@ -1,0 +1,77 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+
+namespace Rentetor.Tools.Tilemaps
+{
+    /// <summary>
+    /// Fades and walks of a tilemap's cells.
+    /// </summary>
+    public static class TilemapExtensions
+    {
+        /// <summary>
+        /// The cells that hold a tile.
+        /// </summary>
+        public static IEnumerable<Vector3Int> EnumeratePositions(this Tilemap tilemap)
+        {
+            var bounds = tilemap.cellBounds;
+            for (int x = bounds.xMin; x < bounds.xMax; x++)
+            {
+                for (int y = bounds.yMin; y < bounds.yMax; y++)
+                {
+                    for (int z = bounds.zMin; z < bounds.zMax; z++)
+                    {
+                        var position = new Vector3Int(x, y, z);
+                        if (tilemap.HasTile(position))
+                        {
+                            yield return position;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fades the whole tilemap's colour to the colour over the duration.
+        /// </summary>
+        public static IEnumerator Lerp(this Tilemap tilemap, Color color, float duration)
+        {
+            Color start = tilemap.color;
+            for (float time = 0; time < duration; time += Time.deltaTime)
+            {
+                tilemap.color = Color.Lerp(start, color, time / duration);
+                yield return null;
+            }
+            tilemap.color = color;
+        }
+
+        /// <summary>
+        /// Fades one cell's colour to the colour over the duration.
+        /// </summary>
+        public static IEnumerator Lerp(this Tilemap tilemap, Vector3Int position, Color color, float duration)
+        {
+            Color start = tilemap.GetColor(position);
+            for (float time = 0; time < duration; time += Time.deltaTime)
+            {
+                tilemap.SetColor(position, Color.Lerp(start, color, time / duration));
+                yield return null;
+            }
+            tilemap.SetColor(position, color);
+        }
+
+        /// <summary>
+        /// Plays the tilemaps' tile animations once from their first frame; a placeholder that
+        /// ends at once.
+        /// </summary>
+        public static IEnumerator PlayOnceRoutine(this List<Tilemap> tilemaps)
+        {
+            foreach (var tilemap in tilemaps)
+            {
+                tilemap.SetAnimationFrame(0);
+                tilemap.SetAnimationFlags(TileAnimationFlags.LoopOnce);
+            }
+            yield break;
+        }
+    }
+}
