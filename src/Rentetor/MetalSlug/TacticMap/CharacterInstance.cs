@@ -225,8 +225,6 @@ namespace Rentetor.MetalSlug.TacticMap
             CallUpdateCallback();
         }
 
-        public void AddStatus(Status status, bool add) => AddStatus(null, status, add);
-
         public bool HasStatus(Status status) => _statuses.ContainsKey(status);
 
         public PoolableList<Status> PoolStatuses(out List<Status> statuses)

@@ -21,6 +21,12 @@ namespace Rentetor.MetalSlug.TacticMap
             return units.Count > 0 ? sum * (1f / units.Count) : sum;
         }
 
+        /// <summary>
+        /// Adds one stack of the status with no source, or takes it all off. An extension, so the
+        /// unit's own AddStatus(source, status) keeps its calls with a null source.
+        /// </summary>
+        public static void AddStatus(this CharacterInstance unit, Status status, bool add) => unit.AddStatus(null, status, add);
+
         public static void KillAllImmediate(this List<CharacterInstance> units, bool playAnim)
         {
             foreach (var unit in units)
