@@ -79,7 +79,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                     }
                 }
             }
-            if (attack.Graph.TryGetBoss(out var boss))
+            if (attack.Graph.TryGetBoss(out var boss) && attack.User != boss.DummyCharacter)
             {
                 using var bossNodes = boss.GetNodes(attack.Graph);
                 if (bossNodes.ContainsAny(attack.AoeContext.Nodes))
