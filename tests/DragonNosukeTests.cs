@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.Linq;
+using Rentetor.MetalSlug.Bosses.DragonNosuke;
+using Rentetor.MetalSlug.TacticMap;
+using UnityEngine;
+using Xunit;
+
+namespace Bosses.Tests
+{
+    public class DragonNosukeTests
+    {
+        private static DragonNosukeController Controller => Resources.Load<DragonNosukeController>("DragonNosukeController");
+
+        private static void Start(Scene scene)
+        {
+            var fight = scene.Fight;
+            fight.Step("init", fight.ThenShowBoss(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance)));
+            fight.Step("start", scene.Data.start.PostProcess().Wait());
+        }
+
+        private static string[] Warned(Scene scene) => scene.Data.delayedHits.Hits.Select(hit => hit.weaponSheet.name).Distinct().ToArray();
+
+        private static string[] Picks(Scene scene)
+        {
+            Controller.GetAttacks(out var attack1, out var attack2);
+            return new[] { attack1, attack2 };
+        }
+
+        [Fact]
+        public void TheThreeTurnCycleWarnsAttackOneThenTwoThenTheCrushWithTheRoomFall()
+        {
+            using var scene = new Scene("DragonNosuke");
+            var fight = scene.Fight;
+            Start(scene);
+            var picks = Picks(scene);
+            Assert.Equal(new[] { picks[0] }, Warned(scene));
+            fight.PlayTurn(1);
+            Assert.Equal(new[] { picks[1] }, Warned(scene));
+            fight.PlayTurn(2);
+            Assert.Equal(new[] { "DragonNosukeCrush", "DragonNosukeFall" }, Warned(scene));
+            Assert.Equal(2, scene.Graph.RevealedRoomsContext.RevealedRooms.Count);
+            fight.PlayTurn(3);
+            // The crush and the fall are dealt, the drones come, and the next pair is picked and
+            // its first attack warned.
+            Assert.Equal(new[] { "DragonNosukeRoom2" }, scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room => room.Id));
+            Assert.NotEmpty(scene.Data.enemyParty.AllInstances);
+            Assert.Equal(new[] { Picks(scene)[0] }, Warned(scene));
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void TheTwoPickedAttacksDifferAndNeverAreTheCrush()
+        {
+            using var scene = new Scene("DragonNosuke");
+            Start(scene);
+            var seen = new HashSet<string>();
+            for (int i = 0; i < 20; i++)
+            {
+                Controller.PickAttacks();
+                var picks = Picks(scene);
+                Assert.NotEqual(picks[0], picks[1]);
+                seen.UnionWith(picks);
+            }
+            Assert.Equal(new[] { "DragonNosukeFlamethrower", "DragonNosukeGatlingCloche", "DragonNosukeGatlingWalk" }, seen.OrderBy(name => name));
+        }
+
+        [Fact]
+        public void TheRoomFallWarnsRaisedTilesWithNowhereToLandAndEnemiesThenDropsTheOthers()
+        {
+            using var scene = new Scene("DragonNosuke");
+            Start(scene);
+            var drone = scene.SpawnEnemy(1, 1);
+            var marco = scene.Unit("Marco");
+            var tarma = scene.Unit("Tarma");
+            scene.Run(Controller.RoomFall.Prepare());
+            // Room 1's column 3 is raised over room 2's ground (nowhere to land); columns 4 and 5
+            // land on room 2's raised tiles; the drone's tile is warned whatever its height.
+            var warned = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "DragonNosukeFall").Select(hit => hit.pivot.Cell).ToList();
+            Assert.Equal(14, warned.Count);
+            Assert.All(Enumerable.Range(0, 13), y => Assert.Contains(new Vector2Int(3, y), warned));
+            Assert.Contains(new Vector2Int(1, 1), warned);
+            var room2 = scene.Graph.RevealedRoomsContext.RevealedRooms[1];
+
+            scene.Run(Controller.Attack.CrushPerform());
+            Assert.False(tarma.Alive);
+            Assert.False(drone.Alive);
+            Assert.True(marco.Alive);
+            Assert.Contains(marco.CurrentNode, room2.Nodes);
+            Assert.Equal(new Vector2Int(1, 6), marco.CurrentNode.Cell);
+            Assert.Contains(scene.Fight.BossInstance.CurrentNode, room2.Nodes);
+            Assert.Equal(new[] { room2 }, scene.Graph.RevealedRoomsContext.RevealedRooms);
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void TheCrushDealsItsDamageOnItsWarnedTiles()
+        {
+            using var scene = new Scene("DragonNosuke");
+            Start(scene);
+            scene.Run(Controller.Attack.CrushPrepare());
+            var crush = scene.Data.delayedHits.Hits.Single(hit => hit.weaponSheet.name == "DragonNosukeCrush");
+            var falls = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "DragonNosukeFall").Select(hit => hit.pivot).ToList();
+            var marco = scene.Unit("Marco");
+            marco.SetNode(crush.nodes.First(node => node != crush.pivot && !falls.Contains(node)));
+            scene.Run(Controller.Attack.CrushPerform());
+            Assert.Equal(6, marco.HP);
+            Assert.Equal(80, scene.Fight.BossInstance.HealthPoints);
+        }
+
+        [Fact]
+        public void TheFlamethrowerFiresUpToTheTopOfItsCount()
+        {
+            using var scene = new Scene("DragonNosuke");
+            Start(scene);
+            var counts = new HashSet<int>();
+            for (int i = 0; i < 8; i++)
+            {
+                scene.Run(Controller.Attack.FlamethrowerPrepare());
+                counts.Add(scene.Data.delayedHits.Hits.Count);
+            }
+            // One hit by the next spot, then attacksCount (2 to 3) around.
+            Assert.Equal(new[] { 3, 4 }, counts.OrderBy(count => count));
+        }
+
+        [Fact]
+        public void SaveThenRestoreKeepsThePicksAndTheSpots()
+        {
+            using var scene = new Scene("DragonNosuke");
+            var fight = scene.Fight;
+            Start(scene);
+            fight.PlayTurn(1);
+            fight.PlayTurn(2);
+            fight.PlayTurn(3);
+            var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
+            var picks = Picks(scene);
+            var position = fight.BossInstance.CurrentNode.Cell;
+
+            fight.Load();
+            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
+            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(save)));
+            Assert.Equal(picks, Picks(scene));
+            Assert.Equal(position, fight.BossInstance.CurrentNode.Cell);
+            Assert.Equal(save, JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance)));
+        }
+
+        [Fact]
+        public void TheAdminPanelSpawnsDronesAndChangesTheRoom()
+        {
+            using var scene = new Scene("DragonNosuke");
+            var fight = scene.Fight;
+            Start(scene);
+            fight.Admin("Spawn drones");
+            Assert.NotEmpty(scene.Data.enemyParty.AllInstances);
+            Assert.All(scene.Data.enemyParty.AllInstances, drone => Assert.True(drone.CurrentNode.z > 0));
+            fight.Admin("Change Room");
+            Assert.Equal(new[] { "DragonNosukeRoom2" }, scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room => room.Id));
+            // The players on tiles that fall were moved to safe ones first.
+            Assert.All(scene.Data.playerParty.AllInstances, unit => Assert.True(unit.Alive));
+        }
+    }
+}
