@@ -157,5 +157,26 @@ namespace Bosses.Tests
             // The players on tiles that fall were moved to safe ones first.
             Assert.All(scene.Data.playerParty.AllInstances, unit => Assert.True(unit.Alive));
         }
+
+        [Fact]
+        public void WithNoSpotNorthTheSlotsKeepTheirPlaces()
+        {
+            using var scene = new Scene("DragonNosuke");
+            var fight = scene.Fight;
+            // Five tiles north of (7, 9) is off the room: the north slot stays empty.
+            scene.Run(fight.BossInstance.Move(scene.Graph, scene.Node(7, 9), 100));
+            Start(scene);
+            Controller.Attack.PickAttacks();
+            scene.Run(Controller.Attack.GatlingWalkPrepare());
+            // From the middle spot the walk heads for the only other one, south.
+            Assert.All(scene.Data.delayedHits.Hits, hit => Assert.InRange(hit.pivot.Cell.y, 4, 9));
+            Assert.NotEmpty(scene.Data.delayedHits.Hits);
+            scene.Run(Controller.Attack.CrushPrepare());
+            scene.Run(Controller.Attack.CrushPerform());
+            var slots = JsonUtility.FromJson<BossData>(JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance))).dragonNosuke.validPositions;
+            Assert.Equal(new[] { false, true, true }, slots.Select(slot => slot.hasNode));
+            Assert.Equal(new[] { 9, 4 }, slots.Skip(1).Select(slot => slot.coordinates.y));
+            Assert.Empty(scene.Errors);
+        }
     }
 }

@@ -394,10 +394,10 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
         {
             using var _ = Context.PoolValidPositions(out var validPositions);
 
-            // Index 1 of the valid positions is treated as a special slot: when the boss already
+            // Saved slot 1 (the middle spot) is treated as a special slot: when the boss already
             // stands there it takes a random next move, otherwise it heads to the first valid
             // position that is neither its current node nor that slot.
-            if (validPositions.IndexOf(Context.CurrentNode) == 1)
+            if (Context.CurrentNode == Context.GetValidPosition(1))
             {
                 return Context.GetRandomNextMove();
             }
@@ -405,7 +405,7 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
             {
                 using var poolFiltered = validPositions.Pool(out var filtered);
                 filtered.Remove(Context.CurrentNode);
-                filtered.Remove(validPositions[1]);
+                filtered.Remove(Context.GetValidPosition(1));
                 return filtered.SafeGet(0);
             }
         }
@@ -541,12 +541,12 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
             using var pool = validPositions.Pool(out var newValidPositions); // Filtered copy
             newValidPositions.Remove(current);
 
-            // Same rule as GetGatlingWalkTargetMove: when the boss is not on index 1, the target
-            // is the first position left after dropping the current node and index 1, so Prepare
+            // Same rule as GetGatlingWalkTargetMove: when the boss is not on slot 1, the target
+            // is the first position left after dropping the current node and slot 1, so Prepare
             // and Perform agree on the destination.
-            if (validPositions.IndexOf(current) != 1)
+            if (current != Context.GetValidPosition(1))
             {
-                newValidPositions.Remove(validPositions[1]);
+                newValidPositions.Remove(Context.GetValidPosition(1));
                 return newValidPositions.SafeGet(0);
             }
 

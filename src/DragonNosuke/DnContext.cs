@@ -29,6 +29,15 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
         public FollowScope FollowBossOffset() => FollowBoss(controller.CameraMoveOffset, true);
 
         /// <summary>
+        /// The node of the saved slot (0 north, 1 middle, 2 south), or null for an empty slot.
+        /// </summary>
+        public Node GetValidPosition(int slot)
+        {
+            NullableNode node = saveableData.validPositions[slot];
+            return node.hasNode ? Graph.GetNodeByCoordinates(node.coordinates) : null;
+        }
+
+        /// <summary>
         /// The caller owns the returned pool and must dispose it. Nodes are resolved from saved
         /// coordinates, and empty entries, null or duplicate nodes are skipped.
         /// </summary>

@@ -288,10 +288,9 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 
 		private void ResetValidPositions(List<Node> newRoom)
 		{
-			using (Context.PoolValidPositions(out List<Node> validPositions))
-				for (int i = 0; i < validPositions.Count; i++)
+			for (int i = 0; i < Context.saveableData.validPositions.Length; i++)
+				if (Context.GetValidPosition(i) is Node node)
 				{
-					Node node = validPositions[i];
 					bool found = TryGetTargetInRoom(node, newRoom, out Node target);
 					if (found)
 						Context.saveableData.validPositions[i] = new NullableNode(target);
