@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Rentetor.MetalSlug.Bosses.BigShiee;
 using Rentetor.MetalSlug.Pathfinding;
@@ -97,6 +98,61 @@ namespace Bosses.Tests
                 return controller.RoomSpawner.TryGetRoomDrop(range, out var left) ? left : -1;
             });
             Assert.Equal(new[] { -1, 1, 3, 5, 7 }, turns);
+            Assert.Empty(scene.Errors);
+        }
+
+        private static string Pick(Scene scene) => scene.Data.table.Save(scene.Graph, scene.Fight.BossInstance).bigShiee.latestWeaponPick;
+
+        [Fact]
+        public void TheAttackPickNeverRepeatsTakesTheCannonOnlyWithFourRoomsAndWeighsByParity()
+        {
+            using var scene = new Scene("BigShiee");
+            Start(scene);
+            var controller = Resources.Load<BigShieeController>("BigShieeController");
+            var picks = new List<string> { Pick(scene) };
+            for (int i = 0; i < 6; i++)
+            {
+                scene.Run(controller.Attack.Prepare(i % 2 == 0 ? EOddEven.Odd : EOddEven.Even));
+                picks.Add(Pick(scene));
+            }
+            // Three rooms: mortar and volley only.
+            Assert.DoesNotContain("BigShieeUberCannon", picks);
+
+            scene.Run(controller.RoomSpawner.SpawnAndPrepareDrop());
+            Assert.Equal(4, scene.Graph.RevealedRoomsContext.RevealedRooms.Count);
+            var odd = new List<string>();
+            var even = new List<string>();
+            for (int i = 0; i < 8; i++)
+            {
+                var parity = i % 2 == 0 ? EOddEven.Odd : EOddEven.Even;
+                scene.Run(controller.Attack.Prepare(parity));
+                picks.Add(Pick(scene));
+                (parity == EOddEven.Odd ? odd : even).Add(Pick(scene));
+            }
+            // The cannon weighs 20 against 1 and 1 on odd turns and 0 on even ones.
+            Assert.All(odd, pick => Assert.Equal("BigShieeUberCannon", pick));
+            Assert.DoesNotContain("BigShieeUberCannon", even);
+            Assert.All(picks.Skip(1).Zip(picks), pair => Assert.NotEqual(pair.First, pair.Second));
+        }
+
+        [Fact]
+        public void SaveThenRestoreKeepsThePickTheRoomsToDropAndTheCannon()
+        {
+            using var scene = new Scene("BigShiee");
+            var fight = scene.Fight;
+            Start(scene);
+            fight.PlayTurn(1);
+            fight.PlayTurn(2);
+            fight.PlayTurn(3);
+            var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
+            Assert.Contains("\"latestWeaponPick\":\"BigShieeUberCannon\"", save);
+
+            fight.Load();
+            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
+            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<Rentetor.MetalSlug.TacticMap.BossData>(save)));
+            Assert.Equal(save, JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance)));
+            // The cannon was out when saved: the restore brings it out again.
+            Assert.True(((BigShieeInstance)fight.BossInstance).UberCannonOut);
             Assert.Empty(scene.Errors);
         }
     }
