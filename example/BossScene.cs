@@ -60,5 +60,13 @@ namespace Example
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
         public BaseAdminInterface admin;
+        /// <summary>
+        /// Objects the scene holds besides the map and the units, such as the announcement player.
+        /// </summary>
+        public List<GameObject> sceneObjects = new();
+        /// <summary>
+        /// The flow step run once the players' actions of a turn are done, before the boss ends it.
+        /// </summary>
+        public FlowPostProcess afterActions;
     }
 }

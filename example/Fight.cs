@@ -60,6 +60,10 @@ namespace Example
             {
                 Run(Scene.factory.SpawnEnemy(Graph, (Rentetor.MetalSlug.LevelBuilding.EnemySheet)enemy.sheet, Node(enemy.cell), enemy.direction));
             }
+            foreach (var sceneObject in Scene.sceneObjects)
+            {
+                UnityEngine.Object.Instantiate(sceneObject);
+            }
             Ai = UnityEngine.Object.Instantiate(Scene.ai);
             BossRoom = rooms.Find(room => room.TryGetBossSpawnPoints(Scene.bossSheet, out _, out _));
             BossRoom.TryGetBossSpawnPoints(Scene.bossSheet, out var spawn, out var direction);
@@ -127,6 +131,10 @@ namespace Example
             foreach (var action in Scene.actions.Where(action => action.turn == turn))
             {
                 Step($"turn {turn} {action.unit}", PlayAction(action));
+            }
+            if (Scene.afterActions != null)
+            {
+                Step($"turn {turn} after actions", Wait(Scene.afterActions.PostProcess()));
             }
             Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
         }
@@ -196,10 +204,12 @@ namespace Example
             foreach (var unit in Scene.playerParty.AllInstances.Concat(Scene.enemyParty.AllInstances))
             {
                 using (unit.PoolStatuses(out var statuses))
+                using (unit.PoolModifiers(out var modifiers))
                 {
                     var state = unit.Alive ? "" : " dead";
                     var shown = unit.View != null && !unit.View.Visible ? " hidden" : "";
-                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}");
+                    var modified = modifiers.Count > 0 ? $" modifiers: {string.Join(", ", modifiers)}" : "";
+                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}{modified}");
                 }
             }
             foreach (var hit in Scene.delayedHits.Hits)

@@ -46,7 +46,7 @@ namespace Rentetor.MetalSlug.Bosses.AbulAbbas
         internal override IEnumerator Init(TacticMapGraph tacticMap, TacticMapRoom room, BossInstance boss, CharacterInstance unit) //Always start by this method in your BossController
         {
             var proxy = boss as BossInstanceCharacterProxy;
-            Context = _contextProvider.GetContext<AbulContext, BossInstanceCharacterProxy, AbulAbbasController, AbulAbbasData>(proxy, this);
+            Context = _contextProvider.GetContext<AbulContext, BossInstanceCharacterProxy, AbulAbbasController, AbulAbbasData>(proxy, this, null);
             _buffs.Context = Context;
             _whirlwind.Context = Context;
             _teleportation.Context = Context;
@@ -84,6 +84,7 @@ namespace Rentetor.MetalSlug.Bosses.AbulAbbas
         }
         internal override IEnumerator Restore(TacticMapGraph tacticMap, CharacterInstance boss, BossData data)
         {
+            Context.saveableData = data.abulAbbas;
             if (boss.IsNotNull() && boss.Alive)
             {
                 if (boss.View is AbulAbbasCharacterInstanceView abul)

@@ -192,7 +192,7 @@ namespace Rentetor.MetalSlug.Bosses.AbulAbbas
 
 				// Reaction is anchored on the first target; SafeGet is used since the target list
 				// may be empty.
-				context.MargaretReaction(prepareReaction, targets.SafeGet(0));
+				yield return context.MargaretReaction(prepareReaction, targets.SafeGet(0));
 			}
 
 			public IEnumerator Perform(AbulContext context) {

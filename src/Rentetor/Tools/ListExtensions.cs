@@ -115,5 +115,12 @@ namespace Rentetor.Tools
                 yield return null;
             }
         }
+
+        /// <summary>
+        /// Whether the game's tick is paused, as while an announcement plays over the fight.
+        /// </summary>
+        public static bool Paused { get; private set; }
+
+        public static void Pause(bool pause) => Paused = pause;
     }
 }

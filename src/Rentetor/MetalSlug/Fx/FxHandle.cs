@@ -33,6 +33,22 @@ namespace Rentetor.MetalSlug.Fx
         public string SortingLayer { get; }
         public int SortingOrder { get; }
 
+        /// <summary>
+        /// Starts the effect and ends once it has played the frames.
+        /// </summary>
+        public IEnumerator PlayAfter(int frames)
+        {
+            var play = FxPlayer.Play(this);
+            while (play.MoveNext())
+            {
+                yield return play.Current;
+            }
+            for (int frame = 0; frame < frames; frame++)
+            {
+                yield return null;
+            }
+        }
+
         public void Dispose()
         {
         }

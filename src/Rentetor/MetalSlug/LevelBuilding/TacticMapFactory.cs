@@ -1,6 +1,7 @@
 using System.Collections;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
@@ -23,6 +24,25 @@ namespace Rentetor.MetalSlug.LevelBuilding
             unit.Init(sheet, node, direction);
             _enemyParty.Add(unit);
             yield break;
+        }
+
+        /// <summary>
+        /// The same, at the given enemy level.
+        /// </summary>
+        public IEnumerator SpawnEnemy(TacticMapGraph graph, EnemySheet sheet, Node node, EDirection direction, int level)
+        {
+            yield return SpawnEnemy(graph, sheet, node, direction);
+            _enemyParty.AllInstances[^1].SetEnemyLevel(level);
+        }
+
+        /// <summary>
+        /// After the frames, shows the unit and plays the animation, then its idle loop.
+        /// </summary>
+        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delayFrames)
+        {
+            yield return Tick.WaitForFrames(delayFrames);
+            unit.View.Reveal();
+            yield return unit.PlayAnimThenIdle(anim);
         }
     }
 }

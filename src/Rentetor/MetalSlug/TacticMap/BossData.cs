@@ -13,6 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public int healthPoints;
         public Vector3Int position;
         public EDirection direction;
+        public AbulAbbasData abulAbbas;
 
         public BossData(BossInstance boss)
         {

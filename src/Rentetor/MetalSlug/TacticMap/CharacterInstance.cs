@@ -45,6 +45,10 @@ namespace Rentetor.MetalSlug.TacticMap
             CurrentDirection = direction;
             EquippedWeapon = sheet.Weapon != null ? new WeaponInstance(sheet.Weapon) : null;
             SetNode(node);
+            if (_view != null)
+            {
+                _view.ResetDirection(direction);
+            }
         }
 
         /// <summary>
@@ -87,11 +91,16 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// Kills the unit at once; its body stays on its node.
+        /// Kills the unit at once; a player's body stays on its node.
         /// </summary>
         public void KillImmediate(bool playAnim)
         {
             HP = 0;
+            // An enemy leaves no body: only the players' units can be revived.
+            if (EnemySheet != null)
+            {
+                SetNode(null);
+            }
             CallUpdateCallback();
         }
 
@@ -149,6 +158,139 @@ namespace Rentetor.MetalSlug.TacticMap
         #endregion
 
         public IEnumerator PlayAnim(string anim, EDirection direction) => _view.PlayAnimRoutine(anim, direction);
+
+        #region Level and turn
+
+        /// <summary>
+        /// The level the enemy was spawned at; 0 for units placed with the map.
+        /// </summary>
+        public int EnemyLevel { get; private set; }
+        /// <summary>
+        /// Attacks the unit may still make this turn; its turn start gives it one.
+        /// </summary>
+        public int AttackPoints { get; private set; }
+
+        internal void SetEnemyLevel(int level) => EnemyLevel = level;
+
+        /// <summary>
+        /// The unit's turn starts: it may attack again.
+        /// </summary>
+        public IEnumerator NewTurn()
+        {
+            AttackPoints = 1;
+            CallUpdateCallback();
+            yield break;
+        }
+
+        #endregion
+
+        #region Weapons and animations
+
+        public void EquipWeapon(WeaponSheet weapon) => SetWeapon(weapon != null ? new WeaponInstance(weapon) : null);
+
+        public void ShowShadow(bool show, bool implyConditions = true) => _view.ShowShadow(show);
+
+        /// <summary>
+        /// Plays the animation; a direction that is no grid direction keeps the facing.
+        /// </summary>
+        public IEnumerator PlayAnim(string anim) => _view.PlayAnimRoutine(anim, EDirection.None, string.Empty);
+
+        public IEnumerator PlayAnimThenLoop(string anim, string loop, EDirection direction = EDirection.None)
+        {
+            yield return _view.PlayAnimRoutine(anim, direction, string.Empty);
+            _view.LoopAnim(loop, direction);
+        }
+
+        public IEnumerator PlayAnimThenIdle(string anim, EDirection direction = EDirection.None) => PlayAnimThenLoop(anim, "idle", direction);
+
+        public void LoopAnim(string loop, EDirection direction = EDirection.None) => _view.LoopAnim(loop, direction);
+
+        #endregion
+
+        #region Death
+
+        /// <summary>
+        /// Hides the body left on the node.
+        /// </summary>
+        public IEnumerator HideDead()
+        {
+            _view.Hide();
+            _view.ShowShadow(false);
+            yield break;
+        }
+
+        /// <summary>
+        /// The unit dies and leaves the fight: it plays its death, keeps no node and is removed.
+        /// </summary>
+        public IEnumerator Die()
+        {
+            HP = 0;
+            yield return _view.Die(CurrentDirection, string.Empty);
+            SetNode(null);
+            CallUpdateCallback();
+            Destroy(gameObject);
+        }
+
+        /// <summary>
+        /// The health the unit has lost from its value of the characteristic.
+        /// </summary>
+        public int LostHP(Characteristic health) => GetCharacterValueIgnoreVehicle(health) - HP;
+
+        #endregion
+
+        #region Statuses and modifiers
+
+        public void AddStatuses(List<Status> statuses, bool add)
+        {
+            foreach (var status in statuses)
+            {
+                AddStatus(null, status, add);
+            }
+        }
+
+        public bool TryGetStatusStack(Status status, out int stack) => _statuses.TryGetValue(status, out stack);
+
+        private readonly List<(Modifiers modifiers, EChargeType charge)> _modifiers = new();
+
+        /// <summary>
+        /// Adds the modifiers for good, or takes them all off when add is false.
+        /// </summary>
+        public void AddModifiers(Modifiers modifiers, bool add)
+        {
+            if (modifiers == null)
+            {
+                return;
+            }
+            if (add)
+            {
+                _modifiers.Add((modifiers, EChargeType.PERMANENT));
+            }
+            else
+            {
+                _modifiers.RemoveAll(entry => entry.modifiers == modifiers);
+            }
+            CallUpdateCallback();
+        }
+
+        public void AddModifiers(List<Modifiers> modifiers, bool add)
+        {
+            foreach (var modifier in modifiers)
+            {
+                AddModifiers(modifier, add);
+            }
+        }
+
+        public PoolableList<Modifiers> PoolModifiers(out List<Modifiers> modifiers)
+        {
+            var poolable = PoolableList<Modifiers>.Pool(out modifiers);
+            foreach (var entry in _modifiers)
+            {
+                modifiers.Add(entry.modifiers);
+            }
+            return poolable;
+        }
+
+        #endregion
     }
 
     /// <summary>

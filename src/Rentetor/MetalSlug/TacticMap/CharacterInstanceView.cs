@@ -1,5 +1,8 @@
 using System.Collections;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -11,6 +14,10 @@ namespace Rentetor.MetalSlug.TacticMap
     public class CharacterInstanceView : MonoBehaviour
     {
         [SerializeField] private SpriteRenderer _renderer;
+        [SerializeField] protected CharacterAnimPlayer _animPlayer;
+        [SerializeField] protected SpriteRenderer _shadow;
+
+        private readonly Dictionary<(string, EDirection), OrientedMsAnimation> _animations = new();
 
         public bool Visible { get; private set; } = true;
         public string CurrentAnim { get; private set; }
@@ -36,5 +43,139 @@ namespace Rentetor.MetalSlug.TacticMap
             CurrentAnim = anim;
             yield break;
         }
+
+        #region Facing and animations
+
+        public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
+        public Node CurrentNode => GetComponent<CharacterInstance>()?.CurrentNode;
+        /// <summary>
+        /// The animation looping under the ones played once; null when none loops.
+        /// </summary>
+        public string Loop { get; private set; }
+
+        /// <summary>
+        /// The animation of that name facing the direction; the same object each time it is asked.
+        /// </summary>
+        public OrientedMsAnimation GetAnimation(string anim, EDirection direction)
+        {
+            if (!_animations.TryGetValue((anim, direction), out var animation))
+            {
+                _animations[(anim, direction)] = animation = new OrientedMsAnimation(anim, direction);
+            }
+            return animation;
+        }
+
+        /// <summary>
+        /// Plays the animation once facing the direction, then goes back to the loop.
+        /// </summary>
+        public IEnumerator PlayAnimRoutine(string anim, EDirection direction, string attackerWeapon, bool waitEnd = true)
+        {
+            ResetDirection(direction);
+            if (_animPlayer.IsNotNull())
+            {
+                _animPlayer.PlayOnce(GetAnimation(anim, CurrentDirection), waitEnd);
+            }
+            yield return PlayAnimRoutine(anim, CurrentDirection);
+            if (_animPlayer.IsNotNull())
+            {
+                _animPlayer.EndOnce();
+            }
+        }
+
+        public void LoopAnim(string anim, EDirection direction)
+        {
+            ResetDirection(direction);
+            Loop = anim;
+            if (_animPlayer.IsNotNull())
+            {
+                _animPlayer.Loop(GetAnimation(anim, CurrentDirection), true);
+            }
+        }
+
+        public void CancelLoop()
+        {
+            Loop = null;
+            if (_animPlayer.IsNotNull())
+            {
+                _animPlayer.CancelLoop();
+            }
+        }
+
+        /// <summary>
+        /// Faces the direction; a value that is no grid direction keeps the facing.
+        /// </summary>
+        public void ResetDirection(EDirection direction)
+        {
+            if (direction < EDirection.MAX)
+            {
+                CurrentDirection = direction;
+            }
+        }
+
+        /// <summary>
+        /// Stops the loop and the animation playing.
+        /// </summary>
+        public void ClearAll()
+        {
+            CancelLoop();
+            CurrentAnim = null;
+        }
+
+        #endregion
+
+        #region Visibility
+
+        public void Show() => Visible = true;
+
+        /// <summary>
+        /// Shows the unit and its shadow, as when it comes into the fight.
+        /// </summary>
+        public virtual void Reveal()
+        {
+            Show();
+            ShowShadow(true);
+        }
+
+        public void ShowShadow(bool show)
+        {
+            if (_shadow.IsNotNull())
+            {
+                _shadow.enabled = show;
+            }
+        }
+
+        /// <summary>
+        /// Sets the shadow's alpha along the curve, from 0 to 1 over the frames.
+        /// </summary>
+        protected IEnumerator ShadowAlphaCurve(AnimationCurve curve, int frames)
+        {
+            ShowShadow(true);
+            for (int frame = 0; frame < frames; frame++)
+            {
+                _shadow.SetColorAlpha(curve.Evaluate((float)frame / frames));
+                yield return null;
+            }
+            _shadow.SetColorAlpha(curve.Evaluate(1));
+        }
+
+        #endregion
+
+        #region Life
+
+        /// <summary>
+        /// The death animation facing the direction the blow came from.
+        /// </summary>
+        public virtual IEnumerator Die(EDirection direction, string attackerWeapon)
+        {
+            CancelLoop();
+            yield return PlayAnimRoutine("death", direction, attackerWeapon);
+        }
+
+        public virtual IEnumerator TakeDamage(EDirection direction, string attackerWeapon)
+        {
+            yield return PlayAnimRoutine("hit", direction, attackerWeapon);
+        }
+
+        #endregion
     }
 }

@@ -7,6 +7,10 @@ namespace Rentetor.Tools.Audio
     public interface IAudioEventPlayer
     {
         void Stop();
+
+        void Pause();
+
+        void Resume();
     }
 
     /// <summary>
@@ -21,6 +25,14 @@ namespace Rentetor.Tools.Audio
             public void Stop()
             {
             }
+
+            public void Pause()
+            {
+            }
+
+            public void Resume()
+            {
+            }
         }
 
         public IAudioEventPlayer SafePlay(AudioEvent audioEvent) => Play(audioEvent);
@@ -28,6 +40,8 @@ namespace Rentetor.Tools.Audio
         public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Vector3 position) => Play(audioEvent, null, position);
 
         public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Transform transform) => Play(audioEvent, transform);
+
+        public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Component component) => Play(audioEvent, component != null ? component.transform : null);
 
         /// <summary>
         /// A null event plays nothing and still gives a player, so callers can stop it safely.

@@ -7,6 +7,15 @@ namespace Rentetor.Tools.Extensions
     public static class ExtensionsEnumerator
     {
         /// <summary>
+        /// Runs the routine, then the next one.
+        /// </summary>
+        public static IEnumerator Append(this IEnumerator routine, IEnumerator next)
+        {
+            yield return routine;
+            yield return next;
+        }
+
+        /// <summary>
         /// Runs the routine, nested routines included, and gives the frame back on its null steps
         /// only once the time budget (seconds of real time) is spent; other yields pass through.
         /// </summary>

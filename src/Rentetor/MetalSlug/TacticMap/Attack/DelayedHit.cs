@@ -53,6 +53,11 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             return hit;
         }
 
+        /// <summary>
+        /// Gives the hit back to the pool.
+        /// </summary>
+        public void Free() => Dispose();
+
         public void Dispose()
         {
             weaponSheet = null;

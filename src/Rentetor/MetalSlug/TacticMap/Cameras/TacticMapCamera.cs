@@ -24,6 +24,18 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         }
 
         /// <summary>
+        /// Looks at the node moved by the world offset.
+        /// </summary>
+        public IEnumerator FocusNode(Node node, Vector3 offset)
+        {
+            if (node != null)
+            {
+                Focus = node.ElevatedPosition + offset;
+            }
+            yield break;
+        }
+
+        /// <summary>
         /// Follows the transform until the scope is disposed.
         /// </summary>
         public FollowScope FollowTargetScope(Transform target, Vector2 offset, bool clamp)

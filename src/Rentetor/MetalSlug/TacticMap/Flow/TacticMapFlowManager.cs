@@ -20,6 +20,23 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
 
+        public IEnumerator FocusNode(Node node) => Camera.FocusNode(node);
+
+        /// <summary>
+        /// Frames the units one after the other, or only the first when not each.
+        /// </summary>
+        public IEnumerator FocusMultipleTargets(List<CharacterInstance> units, bool each)
+        {
+            foreach (var unit in units)
+            {
+                yield return FocusUnit(unit);
+                if (!each)
+                {
+                    yield break;
+                }
+            }
+        }
+
         public IEnumerator FocusTargets(List<AttackContext> attacks)
         {
             if (attacks.Count > 0)

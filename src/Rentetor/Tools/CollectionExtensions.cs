@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rentetor.Tools
+{
+    /// <summary>
+    /// Random picks and list edits the bosses use; random draws go through UnityEngine.Random.
+    /// </summary>
+    public static class CollectionExtensions
+    {
+        /// <summary>
+        /// A random item of the list; default when it is empty.
+        /// </summary>
+        public static T Random<T>(this List<T> list)
+            => list == null || list.Count == 0 ? default : list[UnityEngine.Random.Range(0, list.Count)];
+
+        /// <summary>
+        /// A random item of the items; default when there are none.
+        /// </summary>
+        public static T PickRandom<T>(this IEnumerable<T> items)
+        {
+            using (items.Pool(out var list))
+            {
+                return list.Random();
+            }
+        }
+
+        /// <summary>
+        /// Puts the items in a random order.
+        /// </summary>
+        public static void Shuffle<T>(this List<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = UnityEngine.Random.Range(0, i + 1);
+                (list[i], list[j]) = (list[j], list[i]);
+            }
+        }
+
+        /// <summary>
+        /// Removes the item at the index and returns it; default, removing nothing, when the index
+        /// is out of the list.
+        /// </summary>
+        public static T RemoveAtAndGet<T>(this List<T> list, int index)
+        {
+            if (index < 0 || index >= list.Count)
+            {
+                return default;
+            }
+            T item = list[index];
+            list.RemoveAt(index);
+            return item;
+        }
+
+        /// <summary>
+        /// Adds each item that is not null and not in the list yet.
+        /// </summary>
+        public static void AddRangeNotNullNoDuplicate<T>(this List<T> list, IEnumerable<T> items) where T : class
+        {
+            using (items.Pool(out var copy))
+            {
+                foreach (var item in copy)
+                {
+                    list.AddNotNullNoDuplicate(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the value lies between range.x and range.y, both included.
+        /// </summary>
+        public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;
+
+        /// <summary>
+        /// Sets the renderer's colour alpha.
+        /// </summary>
+        public static void SetColorAlpha(this SpriteRenderer renderer, float alpha)
+        {
+            var color = renderer.color;
+            color.a = alpha;
+            renderer.color = color;
+        }
+    }
+
+    /// <summary>
+    /// Pools a copy of any collection, for callers that name the pooling class.
+    /// </summary>
+    public static class PoolableExtensions
+    {
+        public static PoolableList<T> Pool<T>(IEnumerable<T> items, out List<T> list) => items.Pool(out list);
+    }
+
+    /// <summary>
+    /// Null checks on engine objects, callable without an instance.
+    /// </summary>
+    public static class GameObjectExtension
+    {
+        public static bool IsNotNull(Object value) => value != null;
+    }
+
+    /// <summary>
+    /// Marks a behaviour the scene sets up on load, so others find it registered from the start.
+    /// </summary>
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class SafeInitializeOnLoadAttribute : System.Attribute
+    {
+    }
+}
