@@ -27,6 +27,7 @@ namespace Rentetor.MetalSlug.Bosses
 
         [SerializeField]
         EnemySheet _sheet;
+        internal EnemySheet Sheet => _sheet;
 
         Action<CharacterInstance> _onNewCharacterCallback;
 

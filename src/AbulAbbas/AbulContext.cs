@@ -28,14 +28,14 @@ namespace Rentetor.MetalSlug.Bosses.AbulAbbas
         internal override EDirection CurrentDirection => Abul.CurrentDirection;
         internal override CharacterInstance GetDummy(WeaponSheet weapon)
         {
-            // The proxy's first unit is the boss; equipping mutates that same unit, not a copy.
-            var abul = instance.FirstUnit;
+            // The proxy's unit of his sheet is the boss; equipping mutates that same unit, not a copy.
+            var abul = GetDummy();
             abul.EquipWeapon(weapon);
             return abul;
         }
         internal override CharacterInstance GetDummy()
         {
-            return instance.FirstUnit;
+            return instance.TryGetCharacterInstance(controller.Sheet, out var abul) ? abul : null;
         }
 
         internal override IEnumerator PlayAnim(string anim, string loop = null)

@@ -30,7 +30,7 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
             return ONeil;
         }
 
-        internal override CharacterInstance GetDummy() => instance.FirstUnit;
+        internal override CharacterInstance GetDummy() => instance.TryGetCharacterInstance(controller.Sheet, out var oneil) ? oneil : null;
 
         /// <summary>
         /// A null or blank loop plays the animation once and then returns to idle.

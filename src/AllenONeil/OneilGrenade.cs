@@ -36,6 +36,7 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
         public IEnumerator GrenadeRevenge()
         {
             yield return Perform();
+            yield return TargetRandom();
             yield return Prepare();
         }
         

@@ -186,7 +186,7 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
 
         private IEnumerator Spawn()
         {
-            using (Context.Graph.PoolSpecialSpawnPoints(_spawn.initialSpawnPoint, false, out var spawnNodes))
+            using (Context.Graph.PoolSpecialSpawnPoints(_spawn.spawnPoint, false, out var spawnNodes))
             using (Context.Graph.PoolAvailableReinforcementNodes(out var availableNodes))
             {
                 // Falls back to any free reinforcement node when no special spawn point is found.

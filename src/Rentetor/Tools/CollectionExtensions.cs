@@ -67,6 +67,35 @@ namespace Rentetor.Tools
         }
 
         /// <summary>
+        /// That many different items of the list at random, or all of them when there are fewer.
+        /// </summary>
+        public static PoolableList<T> PoolRandoms<T>(this List<T> list, int count, out List<T> randoms)
+        {
+            var poolable = PoolableList<T>.Pool(out randoms);
+            using (list.Pool(out var candidates))
+            {
+                while (randoms.Count < count && candidates.Count > 0)
+                {
+                    randoms.Add(candidates.PopRandom());
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// Sorts by the value each item has in the dictionary, lowest first unless reversed; ties
+        /// keep their order.
+        /// </summary>
+        public static void Sort<T>(this List<T> list, Dictionary<T, float> values, bool reverse = false)
+        {
+            using (list.Pool(out var copy))
+            {
+                list.Clear();
+                list.AddRange(System.Linq.Enumerable.OrderBy(copy, item => reverse ? -values[item] : values[item]));
+            }
+        }
+
+        /// <summary>
         /// Whether the value lies between range.x and range.y, both included.
         /// </summary>
         public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;
@@ -79,6 +108,17 @@ namespace Rentetor.Tools
             var color = renderer.color;
             color.a = alpha;
             renderer.color = color;
+        }
+
+        /// <summary>
+        /// Sets the renderer's colour alpha when there is a renderer.
+        /// </summary>
+        public static void SafeSetAlpha(this SpriteRenderer renderer, float alpha)
+        {
+            if (renderer != null)
+            {
+                renderer.SetColorAlpha(alpha);
+            }
         }
     }
 

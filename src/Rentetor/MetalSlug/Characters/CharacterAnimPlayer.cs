@@ -23,38 +23,49 @@ namespace Rentetor.MetalSlug.Characters
 
     /// <summary>
     /// Plays a unit's animations: one played once over a loop. Animations have no frames here, so
-    /// one played once is current until its routine ends, then the loop is current again.
+    /// one played once is current for the frame it starts in, then the loop is current again.
     /// </summary>
     public class CharacterAnimPlayer : MonoBehaviour
     {
+        [SerializeField] private SpriteRenderer _renderer;
+
         private OrientedMsAnimation _loop;
+        private OrientedMsAnimation _once;
+        private int _onceFrame = -1;
 
-        public OrientedMsAnimation Current { get; private set; }
+        public OrientedMsAnimation Current => _once != null && Time.frameCount == _onceFrame ? _once : _loop;
+        public SpriteRenderer Renderer => _renderer;
 
-        public void PlayOnce(OrientedMsAnimation animation, bool waitEnd) => Current = animation;
-
-        internal void EndOnce() => Current = _loop;
-
-        public void Loop(OrientedMsAnimation animation, bool restart) => Current = _loop = animation;
-
-        public void CancelLoop()
+        public void PlayOnce(OrientedMsAnimation animation, bool flip)
         {
-            if (Current == _loop)
-            {
-                Current = null;
-            }
-            _loop = null;
+            _once = animation;
+            _onceFrame = Time.frameCount;
         }
+
+        public void Loop(OrientedMsAnimation animation, bool flip) => _loop = animation;
+
+        public void CancelLoop() => _loop = null;
 
         /// <summary>
         /// Waits until another animation than this one is current.
         /// </summary>
         public IEnumerator WaitForCurrentChange(OrientedMsAnimation animation)
         {
-            while (Current == animation)
+            while (Current == animation && animation != null)
             {
                 yield return null;
             }
+        }
+
+        /// <summary>
+        /// Starts and stops the ticking of the player's animations; they have no frames to tick.
+        /// </summary>
+        public void InitTick()
+        {
+        }
+
+        public void StopTick()
+        {
         }
     }
 }

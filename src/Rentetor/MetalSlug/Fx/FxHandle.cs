@@ -56,6 +56,24 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
+        private static readonly System.Collections.Generic.Dictionary<FxHandle, Characters.OrientedMsAnimation> _animations = new();
+
+        /// <summary>
+        /// The effect as an animation a unit's animation player can play; the same one each time.
+        /// </summary>
+        public static Characters.OrientedMsAnimation GetAnimation(FxHandle handle)
+        {
+            if (handle == null)
+            {
+                return null;
+            }
+            if (!_animations.TryGetValue(handle, out var animation))
+            {
+                _animations[handle] = animation = new Characters.OrientedMsAnimation(handle.name, Pathfinding.EDirection.None);
+            }
+            return animation;
+        }
+
         public static IEnumerator Play(FxConfig config)
         {
             config?.Dispose();

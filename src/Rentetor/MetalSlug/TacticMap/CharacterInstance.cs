@@ -195,15 +195,15 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public IEnumerator PlayAnim(string anim) => _view.PlayAnimRoutine(anim, EDirection.None, string.Empty);
 
-        public IEnumerator PlayAnimThenLoop(string anim, string loop, EDirection direction = EDirection.None)
+        public IEnumerator PlayAnimThenLoop(string anim, string loop, EDirection view = EDirection.None)
         {
-            yield return _view.PlayAnimRoutine(anim, direction, string.Empty);
-            _view.LoopAnim(loop, direction);
+            yield return _view.PlayAnimRoutine(anim, view, string.Empty);
+            _view.LoopAnim(loop, view);
         }
 
-        public IEnumerator PlayAnimThenIdle(string anim, EDirection direction = EDirection.None) => PlayAnimThenLoop(anim, "idle", direction);
+        public IEnumerator PlayAnimThenIdle(string anim, EDirection view = EDirection.None) => PlayAnimThenLoop(anim, "idle", view);
 
-        public void LoopAnim(string loop, EDirection direction = EDirection.None) => _view.LoopAnim(loop, direction);
+        public void LoopAnim(string loop, EDirection view = EDirection.None) => _view.LoopAnim(loop, view);
 
         #endregion
 
@@ -278,6 +278,27 @@ namespace Rentetor.MetalSlug.TacticMap
             {
                 AddModifiers(modifier, add);
             }
+        }
+
+        /// <summary>
+        /// Adds the modifiers that many times, to last as the charge type says.
+        /// </summary>
+        public void AddModifiers(Modifiers modifiers, EChargeType charge, int count)
+        {
+            for (int i = 0; i < count && modifiers != null; i++)
+            {
+                _modifiers.Add((modifiers, charge));
+            }
+            CallUpdateCallback();
+        }
+
+        /// <summary>
+        /// Takes off every modifier of that charge type.
+        /// </summary>
+        public void ConsumeModifiers(EChargeType charge)
+        {
+            _modifiers.RemoveAll(entry => entry.charge == charge);
+            CallUpdateCallback();
         }
 
         public PoolableList<Modifiers> PoolModifiers(out List<Modifiers> modifiers)

@@ -76,10 +76,6 @@ namespace Rentetor.MetalSlug.TacticMap
                 _animPlayer.PlayOnce(GetAnimation(anim, CurrentDirection), waitEnd);
             }
             yield return PlayAnimRoutine(anim, CurrentDirection);
-            if (_animPlayer.IsNotNull())
-            {
-                _animPlayer.EndOnce();
-            }
         }
 
         public void LoopAnim(string anim, EDirection direction)

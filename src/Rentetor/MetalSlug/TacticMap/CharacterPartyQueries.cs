@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.Tools;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -45,12 +49,98 @@ namespace Rentetor.MetalSlug.TacticMap
             return poolable;
         }
 
+        public static int CountUnitsWithSheet(this CharacterParty party, CharacterSheet sheet)
+        {
+            using (party.PoolUnitsAliveWithSheet(sheet, out var units))
+            {
+                return units.Count;
+            }
+        }
+
+        /// <summary>
+        /// The nodes the living units stand on.
+        /// </summary>
+        public static PoolableList<Node> PoolNodes(this CharacterParty party, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var unit in party.AllInstances)
+            {
+                if (unit.IsNotNull() && unit.Alive && unit.CurrentNode != null)
+                {
+                    nodes.Add(unit.CurrentNode);
+                }
+            }
+            return poolable;
+        }
+
         public static PoolableList<CharacterInstance> PoolUnitsWithStatus(this CharacterParty party, Status status, out List<CharacterInstance> units)
         {
             var poolable = PoolableList<CharacterInstance>.Pool(out units);
             foreach (var unit in party.AllInstances)
             {
                 if (unit.IsNotNull() && unit.Alive && unit.HasStatus(status))
+                {
+                    units.Add(unit);
+                }
+            }
+            return poolable;
+        }
+    }
+
+    /// <summary>
+    /// Lists of units, props and attack targets as the bosses read them.
+    /// </summary>
+    public static class UnitListQueries
+    {
+        /// <summary>
+        /// The nodes the units stand on.
+        /// </summary>
+        public static PoolableList<Node> PoolNodes(this List<CharacterInstance> units, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var unit in units)
+            {
+                if (unit.CurrentNode != null)
+                {
+                    nodes.Add(unit.CurrentNode);
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// The nodes the props stand on.
+        /// </summary>
+        public static PoolableList<Node> PoolNodes<T>(this List<T> props, out List<Node> nodes) where T : PropModule
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var prop in props)
+            {
+                nodes.AddNotNullNoDuplicate(prop.Node);
+            }
+            return poolable;
+        }
+
+        public static PoolableList<CharacterInstance> PoolUnitsWithoutStatus(this List<CharacterInstance> units, Status status, out List<CharacterInstance> without)
+        {
+            var poolable = PoolableList<CharacterInstance>.Pool(out without);
+            without.AddRange(units.FindAll(unit => !unit.HasStatus(status)));
+            return poolable;
+        }
+
+        public static int CountEnemiesMatchingSheet(this List<CharacterInstance> units, List<EnemySheet> sheets)
+            => units.FindAll(unit => unit.EnemySheet != null && sheets.Contains(unit.EnemySheet)).Count;
+
+        /// <summary>
+        /// The units among the targets.
+        /// </summary>
+        public static PoolableList<CharacterInstance> PoolUnits(this List<Target> targets, out List<CharacterInstance> units)
+        {
+            var poolable = PoolableList<CharacterInstance>.Pool(out units);
+            foreach (var target in targets)
+            {
+                CharacterInstance unit = null;
+                if (target.TryGetCharacterTarget(ref unit))
                 {
                     units.Add(unit);
                 }

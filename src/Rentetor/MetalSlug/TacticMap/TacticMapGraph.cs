@@ -95,6 +95,7 @@ namespace Rentetor.MetalSlug.TacticMap
                         var prop = Object.Instantiate(tile.prop);
                         prop.transform.position = node.ElevatedPosition;
                         _props[node] = new List<PropModule>(prop.GetComponents<PropModule>());
+                        _props[node].ForEach(module => module.Node = node);
                     }
                 }
             }

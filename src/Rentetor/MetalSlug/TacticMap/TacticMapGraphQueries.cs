@@ -66,7 +66,101 @@ namespace Rentetor.MetalSlug.TacticMap
             return new Vector3(offset.x, offset.y, 0);
         }
 
+        /// <summary>
+        /// The revealed walkable nodes of the map.
+        /// </summary>
+        public static PoolableList<Node> PoolAllNodes(this TacticMapGraph graph, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var room in graph.RevealedRoomsContext.RevealedRooms)
+            {
+                nodes.AddRange(room.Nodes.FindAll(node => node.Walkable && !node.Extended));
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// The revealed nodes one step from the node.
+        /// </summary>
+        public static PoolableList<Node> PoolNeighbours(this TacticMapGraph graph, Node node, out List<Node> neighbours)
+        {
+            var poolable = PoolableList<Node>.Pool(out neighbours);
+            foreach (var direction in TilemapGraphComputer.AllDirections)
+            {
+                neighbours.AddNotNullNoDuplicate(graph.DistantNeighbour(node, direction, 1));
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// The revealed nodes one step from any of the nodes, the nodes themselves left out.
+        /// </summary>
+        public static PoolableList<Node> PoolNeighbours(this TacticMapGraph graph, List<Node> nodes, out List<Node> neighbours)
+        {
+            var poolable = PoolableList<Node>.Pool(out neighbours);
+            foreach (var node in nodes)
+            {
+                using (graph.PoolNeighbours(node, out var around))
+                {
+                    foreach (var neighbour in around)
+                    {
+                        if (!nodes.Contains(neighbour))
+                        {
+                            neighbours.AddNotNullNoDuplicate(neighbour);
+                        }
+                    }
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// The prop modules of that kind on the revealed nodes.
+        /// </summary>
+        public static PoolableList<T> PoolPropModules<T>(this TacticMapGraph graph, out List<T> modules) where T : PropModule
+        {
+            var poolable = PoolableList<T>.Pool(out modules);
+            foreach (var room in graph.RevealedRoomsContext.RevealedRooms)
+            {
+                foreach (var node in room.Nodes)
+                {
+                    if (graph.TryFindPropModule<T>(node, out var module))
+                    {
+                        modules.Add(module);
+                    }
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// The free nodes where reinforcements come in: the map's exits.
+        /// </summary>
+        public static PoolableList<Node> PoolAvailableReinforcementNodes(this TacticMapGraph graph, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            using (PoolableList<Node>.Pool(out var exits))
+            {
+                graph.FillExits(exits);
+                nodes.AddRange(exits.FindAll(graph.IsNodeFree));
+            }
+            return poolable;
+        }
+
         #region Special spawns
+
+        /// <summary>
+        /// The nodes of the special spawn points of that kind in the revealed rooms.
+        /// </summary>
+        public static PoolableList<Node> PoolSpecialSpawnPoints(this TacticMapGraph graph, SpecialSpawnData data, bool includeOccupied, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            using (graph.PoolSpecialSpawnDatas(data, includeOccupied, out var spawns))
+            {
+                nodes.AddRange(spawns.Keys);
+            }
+            return poolable;
+        }
 
         /// <summary>
         /// The special spawn points of that kind in the revealed rooms, by node; those a unit or a

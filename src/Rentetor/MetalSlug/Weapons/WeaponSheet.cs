@@ -8,15 +8,22 @@ namespace Rentetor.MetalSlug.Weapons
 {
     /// <summary>
     /// The area a weapon hits around its pivot: cells given as if the attack went UP, turned to the
-    /// attack's direction. While the override list holds nodes, the area is that list instead.
+    /// attack's direction. While the override list holds nodes, the area is that list instead; the
+    /// nodes of the forbidden list are left out.
     /// </summary>
     [Serializable]
     public class AoEPatron
     {
         [SerializeField] private List<Vector2Int> _cells = new() { Vector2Int.zero };
         [SerializeField] private NodeListValue _override;
+        [SerializeField] private NodeListValue _forbidden;
 
         public int GetNodesCount() => _cells.Count;
+
+        /// <summary>
+        /// Whether the node is one the area leaves out while the forbidden list holds it.
+        /// </summary>
+        public bool IsForbidden(Node node) => _forbidden != null && _forbidden.GetValue.Contains(node);
 
         public bool TryGetOverride(out List<Node> nodes)
         {

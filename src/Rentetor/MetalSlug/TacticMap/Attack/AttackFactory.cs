@@ -56,7 +56,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                 foreach (var cell in cells)
                 {
                     var node = attack.Graph.GetNode(new Vector3Int(cell.x, cell.y, 0));
-                    if (node != null)
+                    if (node != null && !attack.Weapon.Aoe.IsForbidden(node))
                     {
                         nodes.Add(node);
                     }

@@ -92,6 +92,17 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         }
 
         /// <summary>
+        /// Takes off and frees the hit.
+        /// </summary>
+        public void Remove(DelayedHit hit)
+        {
+            if (_hits.Remove(hit))
+            {
+                hit.Dispose();
+            }
+        }
+
+        /// <summary>
         /// The hits the user announced, in announce order.
         /// </summary>
         public PoolableList<DelayedHit> PoolHits(CharacterInstance user, out List<DelayedHit> hits)

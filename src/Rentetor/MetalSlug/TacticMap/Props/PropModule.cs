@@ -7,6 +7,10 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     /// </summary>
     public abstract class PropModule : MonoBehaviour
     {
+        /// <summary>
+        /// The node the prop stands on, once the map has placed it.
+        /// </summary>
+        public Rentetor.MetalSlug.Pathfinding.Node Node { get; internal set; }
     }
 
     /// <summary>

@@ -1,0 +1,4 @@
+// The game's missions namespace: boss files import it, and nothing of it is used in this module.
+namespace Rentetor.MetalSlug.Missions
+{
+}
