@@ -95,6 +95,63 @@ namespace Rentetor.Tools
 
         public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => key != null && dictionary.Remove(key);
+
+        public static T SafeGetWithDefault<T>(this List<T> list, int index, T defaultValue)
+            => list != null && index >= 0 && index < list.Count ? list[index] : defaultValue;
+
+        public static int SafeCount<T>(this ICollection<T> collection) => collection?.Count ?? 0;
+
+        /// <summary>
+        /// Removes a random item from the list; false when the list is empty.
+        /// </summary>
+        public static bool TryRandomPop<T>(this List<T> list, out T item)
+        {
+            if (list.IsNullOrEmpty())
+            {
+                item = default;
+                return false;
+            }
+            item = list.PopRandom();
+            return true;
+        }
+
+        /// <summary>
+        /// A random item, each item as likely as its weight; false when no item has a positive
+        /// weight.
+        /// </summary>
+        public static bool TryRandom<T>(this List<T> list, Func<T, int> getWeight, out T item, out int index)
+        {
+            item = default;
+            index = -1;
+            int total = 0;
+            foreach (var element in list ?? new List<T>())
+            {
+                total += Math.Max(0, getWeight(element));
+            }
+            if (total <= 0)
+            {
+                return false;
+            }
+            int pick = UnityEngine.Random.Range(0, total);
+            for (index = 0; index < list.Count; index++)
+            {
+                pick -= Math.Max(0, getWeight(list[index]));
+                if (pick < 0)
+                {
+                    break;
+                }
+            }
+            item = list[index];
+            return true;
+        }
+    }
+
+    public static class IntExtensions
+    {
+        /// <summary>
+        /// The remainder of the division, taken between 0 and the divisor: -1 modulo 3 gives 2.
+        /// </summary>
+        public static int PositiveModulo(this int value, int divisor) => (value % divisor + divisor) % divisor;
     }
 
     public static class RandomHelper

@@ -33,6 +33,54 @@ namespace Rentetor.Tools
         }
     }
 
+    public static class PoolableList
+    {
+        public static PoolableList<T> Pool<T>(out List<T> list) => PoolableList<T>.Pool(out list);
+    }
+
+    /// <summary>
+    /// A pooled set: the handle gives the set back, emptied, when disposed.
+    /// </summary>
+    public sealed class PoolableHashSet<T> : IDisposable
+    {
+        private static readonly Stack<PoolableHashSet<T>> _pool = new();
+
+        private HashSet<T> _set = new();
+        private bool _free;
+
+        public static PoolableHashSet<T> Pool(out HashSet<T> set)
+        {
+            var poolable = _pool.Count > 0 ? _pool.Pop() : new PoolableHashSet<T>();
+            poolable._free = false;
+            set = poolable._set;
+            return poolable;
+        }
+
+        public void Dispose()
+        {
+            if (_free)
+            {
+                return;
+            }
+            _free = true;
+            _set.Clear();
+            _pool.Push(this);
+        }
+    }
+
+    public static class PoolableHashSet
+    {
+        /// <summary>
+        /// A pooled set holding the items.
+        /// </summary>
+        public static PoolableHashSet<T> Pool<T>(IEnumerable<T> items, out HashSet<T> set)
+        {
+            var poolable = PoolableHashSet<T>.Pool(out set);
+            set.UnionWith(items);
+            return poolable;
+        }
+    }
+
     /// <summary>
     /// A pooled dictionary: the handle gives the dictionary back, emptied, when disposed.
     /// </summary>

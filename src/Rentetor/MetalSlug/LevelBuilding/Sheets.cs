@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
@@ -47,5 +48,8 @@ namespace Rentetor.MetalSlug.LevelBuilding
     [CreateAssetMenu(fileName = "BossModuleSheet", menuName = "MetalSlug/BossModuleSheet")]
     public class BossModuleSheet : ScriptableObject
     {
+        [SerializeField] private List<WeaponSheet> _weapons = new();
+
+        public List<WeaponSheet> Weapons => _weapons;
     }
 }

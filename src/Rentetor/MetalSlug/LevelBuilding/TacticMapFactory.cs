@@ -1,6 +1,7 @@
 using System.Collections;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
@@ -23,6 +24,16 @@ namespace Rentetor.MetalSlug.LevelBuilding
             unit.Init(sheet, node, direction);
             _enemyParty.Add(unit);
             yield break;
+        }
+
+        /// <summary>
+        /// Shows the unit and plays the animation after the delay in frames.
+        /// </summary>
+        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delay = 0)
+        {
+            yield return Tick.WaitForFrames(delay);
+            unit.View.SetVisible();
+            yield return unit.PlayAnim(anim, unit.CurrentDirection);
         }
     }
 }

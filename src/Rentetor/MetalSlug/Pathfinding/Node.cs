@@ -44,6 +44,12 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public EDirection DirectionFromNotAligned(Node from) => NodeExtensions.DirectionTo(from, this);
 
+        /// <summary>
+        /// The grid direction that leads from this node towards the other one, along the longer
+        /// axis when the two are not aligned.
+        /// </summary>
+        public EDirection DirectionToNotAligned(Node to) => NodeExtensions.DirectionTo(this, to);
+
         public override string ToString() => $"({Coordinates.x}, {Coordinates.y})";
     }
 

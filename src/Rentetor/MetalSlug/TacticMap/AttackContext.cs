@@ -54,6 +54,21 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetIsDummy(bool isDummy, bool recompute = false) => IsDummy = isDummy;
 
+        /// <summary>
+        /// Takes the boss out of every hit of the attack.
+        /// </summary>
+        public void RemoveTarget(BossInstance boss)
+        {
+            foreach (var hit in Hits)
+            {
+                foreach (var target in hit.Targets.FindAll(t => t.Boss == boss && boss != null))
+                {
+                    hit.Targets.Remove(target);
+                    hit.Damages.Remove(target);
+                }
+            }
+        }
+
         public void Dispose()
         {
             Set(null, null, null, null, null, EDirection.None, 0, false);

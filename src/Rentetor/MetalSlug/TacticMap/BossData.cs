@@ -13,6 +13,11 @@ namespace Rentetor.MetalSlug.TacticMap
         public int healthPoints;
         public Vector3Int position;
         public EDirection direction;
+        /// <summary>
+        /// The step a boss that goes through a cycle of steps is at.
+        /// </summary>
+        public int state;
+        public MayaTotemData mayaTotem;
 
         public BossData(BossInstance boss)
         {

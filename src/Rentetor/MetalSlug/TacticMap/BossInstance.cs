@@ -25,6 +25,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
         private Node _currentNode;
+        private TacticMapGraph _graph;
         private int _healthPoints;
         private Action _onUpdate;
 
@@ -50,6 +51,8 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public virtual void Show() => _view.Show();
+
+        public virtual void Hide() => _view.Hide();
 
         #region Nodes
 
@@ -77,6 +80,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
 
+        public void FillNodes(TacticMapGraph graph, List<Node> nodes) => nodes.AddRange(_nodes);
+
         public virtual NodeList GetNodes(TacticMapGraph graph)
         {
             var nodes = NodeList.Get();
@@ -90,8 +95,24 @@ namespace Rentetor.MetalSlug.TacticMap
             return footprint.Pool(out nodes);
         }
 
+        /// <summary>
+        /// Places the boss on the node of its map, footprint included; null takes it off the map.
+        /// </summary>
+        public virtual void SetNode(Node node)
+        {
+            if (node != null)
+            {
+                SetNode(_graph, node);
+                return;
+            }
+            _currentNode = null;
+            _dummy.SetNode(null);
+            ClearNodes(_graph);
+        }
+
         private void SetNode(TacticMapGraph graph, Node node)
         {
+            _graph = graph;
             _currentNode = node;
             transform.position = node.ElevatedPosition;
             _dummy.SetNode(node);

@@ -19,6 +19,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void Show() => Visible = true;
 
+        public void Hide() => Visible = false;
+
         /// <summary>
         /// Loops the move or idle animation facing the direction.
         /// </summary>

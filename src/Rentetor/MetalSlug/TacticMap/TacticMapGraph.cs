@@ -19,7 +19,7 @@ namespace Rentetor.MetalSlug.TacticMap
     /// The battle map: rooms and their nodes, the props on them, the two parties and the boss.
     /// Only nodes of revealed rooms take part in the fight.
     /// </summary>
-    public class TacticMapGraph
+    public partial class TacticMapGraph
     {
         private readonly Dictionary<Node, TacticMapRoom> _rooms = new();
         private readonly Dictionary<Node, List<PropModule>> _props = new();

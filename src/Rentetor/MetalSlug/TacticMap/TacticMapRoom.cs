@@ -37,6 +37,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private Vector2Int _size;
         [SerializeField] private List<STile> _tiles = new();
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
+        [SerializeField] private List<SpecialSpawn> _specialSpawns = new();
 
         public int Id => _id;
         /// <summary>
@@ -47,6 +48,7 @@ namespace Rentetor.MetalSlug.TacticMap
         internal Vector2Int Origin => _origin;
         internal Vector2Int Size => _size;
         internal List<STile> Tiles => _tiles;
+        public List<SpecialSpawn> SpecialSpawns => _specialSpawns;
 
         public bool TryGetBossSpawnPoints(BossSheet boss, out SBossSpawn spawn, out EDirection direction)
         {

@@ -17,15 +17,12 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         [SerializeField] private Characteristic _damage;
         [SerializeField] private int _cost = 1;
 
-        /// <summary>
-        /// Attacks made by a boss's dummy are dummies (previews) until told otherwise.
-        /// </summary>
         public AttackContext CreateAttack(TacticMapGraph graph, CharacterInstance user, Node from, Node pivot)
         {
             var attack = StaticPooler<AttackContext>.Get();
             var weapon = user.EquippedWeapon?.Sheet;
             var direction = from != null && pivot != null && from != pivot ? NodeExtensions.DirectionTo(from, pivot) : user.CurrentDirection;
-            attack.Set(graph, user, weapon, from, pivot, direction, _cost, user is DummyCharacterInstance);
+            attack.Set(graph, user, weapon, from, pivot, direction, _cost, false);
             FillAoe(attack);
             FillHits(attack);
             return attack;

@@ -43,6 +43,18 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         public override string ToString() => Character.IsNotNull() ? Character.name : Boss.name;
     }
 
+    public static class TargetExtensions
+    {
+        /// <summary>
+        /// The unit the target is, if it is a unit.
+        /// </summary>
+        public static bool TryGetCharacterTarget(this Target target, out CharacterInstance character)
+        {
+            character = null;
+            return target.TryGetCharacterTarget(ref character);
+        }
+    }
+
     /// <summary>
     /// One hit of an attack: its targets and the damage each takes.
     /// </summary>
@@ -65,6 +77,12 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     /// </summary>
     public class TargetsContext
     {
+        public enum ETargetFilter
+        {
+            Default = 0,
+            Prop,
+        }
+
         private readonly List<HitContext> _hits;
 
         public TargetsContext(List<HitContext> hits) => _hits = hits;
@@ -92,6 +110,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         /// <summary>
         /// Every target of every hit once; dispose the list when done.
         /// </summary>
+        public TargetList GetPoolableTargetList(ETargetFilter filter) => GetPoolableTargetList();
+
         public TargetList GetPoolableTargetList()
         {
             var list = new TargetList(PoolableList<Target>.Pool(out var targets), targets);
@@ -128,6 +148,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         public IEnumerator<Target> GetEnumerator() => _targets.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public static explicit operator List<Target>(TargetList list) => list._targets;
 
         public void Dispose() => _poolable.Dispose();
     }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Cameras;
 using Rentetor.Tools;
 using UnityEngine;
@@ -83,8 +84,21 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
     public class AiController : MonoBehaviour
     {
         [SerializeField] private TacticMapFlowManager _flow;
+        [SerializeField] private DelayedHitsListValue _delayedHits;
 
         public IEnumerator FocusBoss(CharacterInstance unit) => _flow.FocusUnit(unit);
+
+        public IEnumerator FocusBoss(BossInstance boss) => _flow.Camera.FocusNode(boss.CurrentNode);
+
+        /// <summary>
+        /// Puts the hit among the map's announced hits, with the camera on its pivot.
+        /// </summary>
+        public IEnumerator AnnounceDelayedHit(TacticMapGraph graph, DelayedHit hit)
+        {
+            yield return _flow.Camera.FocusNode(hit.pivot);
+            yield return _delayedHits.AnnounceDelayedHit(hit);
+            graph.RedrawView();
+        }
 
         public AiExecutionContext GetExecutionContext(CharacterInstance unit) => new(unit);
     }
