@@ -146,14 +146,6 @@ namespace Rentetor.Tools
         }
     }
 
-    public static class IntExtensions
-    {
-        /// <summary>
-        /// The remainder of the division, taken between 0 and the divisor: -1 modulo 3 gives 2.
-        /// </summary>
-        public static int PositiveModulo(this int value, int divisor) => (value % divisor + divisor) % divisor;
-    }
-
     public static class RandomHelper
     {
         /// <summary>
