@@ -36,6 +36,13 @@ namespace Rentetor.MetalSlug.LevelBuilding
         [SerializeField] private List<Ability> _abilities = new();
         [SerializeField] private int _healthStep;
 
+        [SerializeField] private string _animationPrefix;
+
+        /// <summary>
+        /// The prefix of the boss's animation table.
+        /// </summary>
+        public string AnimationPrefix => _animationPrefix;
+
         public SPatron GetPatron() => _patron;
 
         /// <summary>

@@ -44,12 +44,6 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public EDirection DirectionFromNotAligned(Node from) => NodeExtensions.DirectionTo(from, this);
 
-        /// <summary>
-        /// The grid direction that leads from this node towards the other one, along the longer
-        /// axis when the two are not aligned.
-        /// </summary>
-        public EDirection DirectionToNotAligned(Node to) => NodeExtensions.DirectionTo(this, to);
-
         public override string ToString() => $"({Coordinates.x}, {Coordinates.y})";
     }
 
@@ -75,6 +69,22 @@ namespace Rentetor.MetalSlug.Pathfinding
             bounds = new BoundsInt(min, max - min + Vector3Int.one);
             return default;
         }
+
+        /// <summary>
+        /// The smallest cell box holding every node; flat drops the heights.
+        /// </summary>
+        public static BoundsInt GetBounds(this List<Node> nodes, bool withHeight)
+        {
+            BoundsInt bounds = default;
+            nodes.GetBounds(ref bounds);
+            if (!withHeight)
+            {
+                bounds = new BoundsInt(new Vector3Int(bounds.xMin, bounds.yMin, 0), new Vector3Int(bounds.size.x, bounds.size.y, 1));
+            }
+            return bounds;
+        }
+
+        public static EDirection DirectionToNotAligned(this Node from, Node to) => DirectionTo(from, to);
 
         public static EDirection DirectionTo(Node from, Node to)
         {

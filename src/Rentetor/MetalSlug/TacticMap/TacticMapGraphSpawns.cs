@@ -18,11 +18,15 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>
         /// The special spawn points of that kind laid on the rooms of the map, in room order.
         /// </summary>
-        public void FillSpecialSpawnPoints(SpecialSpawnData data, List<SpecialSpawn> spawns)
+        public void FillSpecialSpawnPoints(SpecialSpawnData type, List<SpecialSpawn> spawns)
         {
             foreach (var room in Rooms)
             {
-                spawns.AddRange(room.SpecialSpawns.FindAll(spawn => spawn.data == data));
+                foreach (var spawn in room.SpecialSpawns.FindAll(spawn => spawn.type == type))
+                {
+                    var cell = room.Origin + spawn.position;
+                    spawns.Add(new SpecialSpawn { position = new Vector3Int(cell.x, cell.y, 0) });
+                }
             }
         }
 
