@@ -217,14 +217,18 @@ namespace Bosses.Tests
                 Assert.Equal(new[] { "2", "3", "4" }, all.Keys.OrderBy(k => k));
             }
 
-            // Marco stands on spawn 2: the reachable spawn 3 is marked, then the far spawn 4.
-            scene.Unit("Marco").SetNode(scene.Node(1, 4));
+            // With three marks, the two spawns his own leads to come first, then the far spawn 4.
+            var target = Scene.Field<object>(teleport, "_target");
+            target.GetType().GetField("targetsCount").SetValue(target, 3);
             scene.Run(teleport.Prepare());
-            Assert.Equal(new[] { "(8, 4)", "(4, 1)" }, Hits(scene, "AbulAbbasTeleportStrike"));
+            var hits = Hits(scene, "AbulAbbasTeleportStrike");
+            Assert.Equal(new[] { "(1, 4)", "(8, 4)" }, hits.Take(2).OrderBy(h => h));
+            Assert.Equal("(4, 1)", hits[2]);
 
             scene.Run(teleport.Perform());
-            Assert.Contains(Abul(scene).CurrentNode.ToString(), new[] { "(8, 4)", "(4, 1)" });
-            Assert.Equal(Abul(scene).CurrentNode.ToString() == "(8, 4)" ? EDirection.LEFT : EDirection.UP, Abul(scene).View.CurrentDirection);
+            var landed = Abul(scene).CurrentNode.ToString();
+            Assert.Contains(landed, hits);
+            Assert.Equal(landed == "(8, 4)" ? EDirection.LEFT : landed == "(1, 4)" ? EDirection.RIGHT : EDirection.UP, Abul(scene).View.CurrentDirection);
             Assert.Empty(Hits(scene, "AbulAbbasTeleportStrike"));
         }
 

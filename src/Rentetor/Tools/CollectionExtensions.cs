@@ -9,12 +9,6 @@ namespace Rentetor.Tools
     public static class CollectionExtensions
     {
         /// <summary>
-        /// A random item of the list; default when it is empty.
-        /// </summary>
-        public static T Random<T>(this List<T> list)
-            => list == null || list.Count == 0 ? default : list[UnityEngine.Random.Range(0, list.Count)];
-
-        /// <summary>
         /// A random item of the items; default when there are none.
         /// </summary>
         public static T PickRandom<T>(this IEnumerable<T> items)
@@ -22,18 +16,6 @@ namespace Rentetor.Tools
             using (items.Pool(out var list))
             {
                 return list.Random();
-            }
-        }
-
-        /// <summary>
-        /// Puts the items in a random order.
-        /// </summary>
-        public static void Shuffle<T>(this List<T> list)
-        {
-            for (int i = list.Count - 1; i > 0; i--)
-            {
-                int j = UnityEngine.Random.Range(0, i + 1);
-                (list[i], list[j]) = (list[j], list[i]);
             }
         }
 
@@ -109,33 +91,6 @@ namespace Rentetor.Tools
             color.a = alpha;
             renderer.color = color;
         }
-
-        /// <summary>
-        /// Sets the renderer's colour alpha when there is a renderer.
-        /// </summary>
-        public static void SafeSetAlpha(this SpriteRenderer renderer, float alpha)
-        {
-            if (renderer != null)
-            {
-                renderer.SetColorAlpha(alpha);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Pools a copy of any collection, for callers that name the pooling class.
-    /// </summary>
-    public static class PoolableExtensions
-    {
-        public static PoolableList<T> Pool<T>(IEnumerable<T> items, out List<T> list) => items.Pool(out list);
-    }
-
-    /// <summary>
-    /// Null checks on engine objects, callable without an instance.
-    /// </summary>
-    public static class GameObjectExtension
-    {
-        public static bool IsNotNull(Object value) => value != null;
     }
 
     /// <summary>

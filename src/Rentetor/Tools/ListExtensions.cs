@@ -95,6 +95,55 @@ namespace Rentetor.Tools
 
         public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => key != null && dictionary.Remove(key);
+
+        public static T SafeGetWithDefault<T>(this List<T> list, int index, T defaultValue)
+            => list != null && index >= 0 && index < list.Count ? list[index] : defaultValue;
+
+        public static int SafeCount<T>(this ICollection<T> collection) => collection?.Count ?? 0;
+
+        /// <summary>
+        /// Removes a random item from the list; false when the list is empty.
+        /// </summary>
+        public static bool TryRandomPop<T>(this List<T> list, out T item)
+        {
+            if (list.IsNullOrEmpty())
+            {
+                item = default;
+                return false;
+            }
+            item = list.PopRandom();
+            return true;
+        }
+
+        /// <summary>
+        /// A random item, each item as likely as its weight; false when no item has a positive
+        /// weight.
+        /// </summary>
+        public static bool TryRandom<T>(this List<T> list, Func<T, int> getWeight, out T item, out int index)
+        {
+            item = default;
+            index = -1;
+            int total = 0;
+            foreach (var element in list ?? new List<T>())
+            {
+                total += Math.Max(0, getWeight(element));
+            }
+            if (total <= 0)
+            {
+                return false;
+            }
+            int pick = UnityEngine.Random.Range(0, total);
+            for (index = 0; index < list.Count; index++)
+            {
+                pick -= Math.Max(0, getWeight(list[index]));
+                if (pick < 0)
+                {
+                    break;
+                }
+            }
+            item = list[index];
+            return true;
+        }
     }
 
     public static class RandomHelper
@@ -104,13 +153,22 @@ namespace Rentetor.Tools
         /// </summary>
         public static int RandomRange(Vector2Int range, bool inclusive)
             => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
+
+        public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
     }
 
     public static class Tick
     {
-        public static System.Collections.IEnumerator WaitForFrames(int frames)
+        /// <summary>
+        /// The frame count of the player loop.
+        /// </summary>
+        public static int CurrentFrame => Time.frameCount;
+
+        public static System.Collections.IEnumerator WaitForFrames(this int frames) => WaitForFrames(frames, 0);
+
+        private static System.Collections.IEnumerator WaitForFrames(int frames, int done)
         {
-            for (int i = 0; i < frames; i++)
+            for (int i = done; i < frames; i++)
             {
                 yield return null;
             }
@@ -122,5 +180,6 @@ namespace Rentetor.Tools
         public static bool Paused { get; private set; }
 
         public static void Pause(bool pause) => Paused = pause;
+
     }
 }

@@ -1,22 +1,16 @@
 using Rentetor.Tools.References;
-using UnityEngine;
 
 namespace Rentetor.Tools
 {
+    /// <summary>
+    /// Extensions on references.
+    /// </summary>
     public static class ReferenceExtensions
     {
         /// <summary>
-        /// The registered object; null when the reference or its object is missing.
+        /// The object set in the reference; null when the reference or its object is missing.
         /// </summary>
-        public static T SafeGetObject<T>(this Reference<T> reference) where T : Object
-            => reference != null ? reference.Value : null;
-
-        public static void SafeSetObject<T>(this Reference<T> reference, T value) where T : Object
-        {
-            if (reference != null)
-            {
-                reference.Value = value;
-            }
-        }
+        public static T SafeGetObject<T>(this Reference<T> reference) where T : class
+            => reference != null ? reference.Object : null;
     }
 }

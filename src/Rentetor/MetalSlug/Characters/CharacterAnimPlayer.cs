@@ -1,71 +1,89 @@
 using System.Collections;
-using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Characters
 {
     /// <summary>
-    /// An animation of a unit seen from one direction. A named placeholder: it has no frames.
+    /// An animation of a character's table for one facing. Animations are named placeholders.
     /// </summary>
     public class OrientedMsAnimation
     {
-        public OrientedMsAnimation(string name, EDirection direction)
-        {
-            Name = name;
-            Direction = direction;
-        }
+        public OrientedMsAnimation(string name) => Name = name;
 
         public string Name { get; }
-        public EDirection Direction { get; }
 
-        public override string ToString() => $"{Name} {Direction}";
+        public override string ToString() => Name;
     }
 
     /// <summary>
-    /// Plays a unit's animations: one played once over a loop. Animations have no frames here, so
-    /// one played once is current for the frame it starts in, then the loop is current again.
+    /// Plays a character part's animations frame by frame; here an animation ends at once.
     /// </summary>
     public class CharacterAnimPlayer : MonoBehaviour
     {
         [SerializeField] private SpriteRenderer _renderer;
 
-        private OrientedMsAnimation _loop;
-        private OrientedMsAnimation _once;
-        private int _onceFrame = -1;
-
-        public OrientedMsAnimation Current => _once != null && Time.frameCount == _onceFrame ? _once : _loop;
         public SpriteRenderer Renderer => _renderer;
+        public OrientedMsAnimation Current { get; private set; }
+        public bool Looping { get; private set; }
+        public bool Flip { get; private set; }
+        public bool Ticking { get; private set; }
+
+        public void InitTick() => Ticking = true;
+
+        public void StopTick() => Ticking = false;
+
+        public void Loop(OrientedMsAnimation animation, bool flip)
+        {
+            Current = animation;
+            Flip = flip;
+            Looping = true;
+        }
 
         public void PlayOnce(OrientedMsAnimation animation, bool flip)
         {
-            _once = animation;
-            _onceFrame = Time.frameCount;
+            Current = animation;
+            Flip = flip;
+            Looping = false;
         }
 
-        public void Loop(OrientedMsAnimation animation, bool flip) => _loop = animation;
+        /// <summary>
+        /// Stops the looping animation; one played once is left to end.
+        /// </summary>
+        public void CancelLoop()
+        {
+            if (Looping)
+            {
+                Current = null;
+                Looping = false;
+            }
+        }
 
-        public void CancelLoop() => _loop = null;
+        public IEnumerator PlayRoutine(OrientedMsAnimation animation, bool flip)
+        {
+            PlayOnce(animation, flip);
+            yield break;
+        }
 
         /// <summary>
-        /// Waits until another animation than this one is current.
+        /// Waits until the animation is no longer the one playing, or has ended.
         /// </summary>
         public IEnumerator WaitForCurrentChange(OrientedMsAnimation animation)
         {
-            while (Current == animation && animation != null)
+            while (Current == animation && Looping)
             {
                 yield return null;
             }
         }
+    }
 
-        /// <summary>
-        /// Starts and stops the ticking of the player's animations; they have no frames to tick.
-        /// </summary>
-        public void InitTick()
+    /// <summary>
+    /// The animation tables of the characters, loaded by prefix.
+    /// </summary>
+    public static class CharacterAnimationsTable
+    {
+        public static IEnumerator LoadAsync(string prefix)
         {
-        }
-
-        public void StopTick()
-        {
+            yield break;
         }
     }
 }

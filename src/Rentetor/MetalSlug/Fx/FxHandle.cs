@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -13,7 +14,7 @@ namespace Rentetor.MetalSlug.Fx
         /// <summary>
         /// Where and how to play the effect.
         /// </summary>
-        public FxConfig Get(Vector3 position, bool flip, int sortingOrder, string sortingLayer, Transform parent = null,
+        public FxConfig Get(Vector3 position, bool flip = false, int sortingOrder = 0, string sortingLayer = null, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
     }
@@ -26,6 +27,9 @@ namespace Rentetor.MetalSlug.Fx
             Position = position;
             SortingLayer = sortingLayer;
             SortingOrder = sortingOrder;
+            worldPos = position;
+            this.sortingLayer = sortingLayer;
+            this.sortingOrder = sortingOrder;
         }
 
         public FxHandle Handle { get; }
@@ -33,16 +37,18 @@ namespace Rentetor.MetalSlug.Fx
         public string SortingLayer { get; }
         public int SortingOrder { get; }
 
+        public Vector3 worldPos;
+        public string sortingLayer;
+        public int sortingOrder;
+
+        public IEnumerator Play() => FxPlayer.Play(this);
+
         /// <summary>
         /// Starts the effect and ends once it has played the frames.
         /// </summary>
         public IEnumerator PlayAfter(int frames)
         {
-            var play = FxPlayer.Play(this);
-            while (play.MoveNext())
-            {
-                yield return play.Current;
-            }
+            yield return Play();
             for (int frame = 0; frame < frames; frame++)
             {
                 yield return null;
@@ -56,7 +62,7 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
-        private static readonly System.Collections.Generic.Dictionary<FxHandle, Characters.OrientedMsAnimation> _animations = new();
+        private static readonly Dictionary<FxHandle, Characters.OrientedMsAnimation> _animations = new();
 
         /// <summary>
         /// The effect as an animation a unit's animation player can play; the same one each time.
@@ -69,9 +75,17 @@ namespace Rentetor.MetalSlug.Fx
             }
             if (!_animations.TryGetValue(handle, out var animation))
             {
-                _animations[handle] = animation = new Characters.OrientedMsAnimation(handle.name, Pathfinding.EDirection.None);
+                _animations[handle] = animation = new Characters.OrientedMsAnimation(handle.name);
             }
             return animation;
+        }
+
+        public static IEnumerator PlayParallel(List<FxConfig> configs)
+        {
+            foreach (var config in configs)
+            {
+                yield return Play(config);
+            }
         }
 
         public static IEnumerator Play(FxConfig config)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
@@ -16,7 +17,7 @@ namespace Rentetor.MetalSlug.LevelBuilding
     }
 
     /// <summary>
-    /// The sheet of a boss: its characteristics, abilities and footprint.
+    /// The sheet of a boss: its characteristics, abilities, footprint and health gauge step.
     /// </summary>
     [CreateAssetMenu(fileName = "BossSheet", menuName = "MetalSlug/BossSheet")]
     public class BossSheet : ScriptableObject
@@ -33,8 +34,21 @@ namespace Rentetor.MetalSlug.LevelBuilding
         [SerializeField] private SPatron _patron = new();
         [SerializeField] private List<SCharacteristicValue> _characteristics = new();
         [SerializeField] private List<Ability> _abilities = new();
+        [SerializeField] private int _healthStep;
+
+        [SerializeField] private string _animationPrefix;
+
+        /// <summary>
+        /// The prefix of the boss's animation table.
+        /// </summary>
+        public string AnimationPrefix => _animationPrefix;
 
         public SPatron GetPatron() => _patron;
+
+        /// <summary>
+        /// The health between two markers of the boss's health gauge; 0 for no markers.
+        /// </summary>
+        public int HealthStep => _healthStep;
 
         public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
 
@@ -47,5 +61,8 @@ namespace Rentetor.MetalSlug.LevelBuilding
     [CreateAssetMenu(fileName = "BossModuleSheet", menuName = "MetalSlug/BossModuleSheet")]
     public class BossModuleSheet : ScriptableObject
     {
+        [SerializeField] private List<WeaponSheet> _weapons = new();
+
+        public List<WeaponSheet> Weapons => _weapons;
     }
 }

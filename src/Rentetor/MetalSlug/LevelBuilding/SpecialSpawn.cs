@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
@@ -6,25 +5,14 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.LevelBuilding
 {
     /// <summary>
-    /// A kind of special spawn point that a level designer places on a map, such as the tiles a
-    /// boss may teleport or jump to.
+    /// A special spawn point of the map, at its cell, with its id, the ids of the points it leads
+    /// to and the direction a unit faces there.
     /// </summary>
-    [CreateAssetMenu(fileName = "SpecialSpawnData", menuName = "MetalSlug/LevelBuilding/SpecialSpawnData")]
-    public class SpecialSpawnData : ScriptableObject
-    {
-    }
-
-    /// <summary>
-    /// A special spawn point of a room: its kind, its id, the ids of the points it leads to, its
-    /// cell and the direction a unit faces there (OMNI when any).
-    /// </summary>
-    [Serializable]
     public class SpecialSpawn
     {
-        public SpecialSpawnData data;
+        public Vector3Int position;
         public int id;
         public List<int> nextIds = new();
-        public Vector3Int position;
-        public EDirection direction = EDirection.OMNI;
+        public EDirection direction;
     }
 }

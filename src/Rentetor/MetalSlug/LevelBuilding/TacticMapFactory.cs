@@ -36,13 +36,13 @@ namespace Rentetor.MetalSlug.LevelBuilding
         }
 
         /// <summary>
-        /// After the frames, shows the unit and plays the animation, then its idle loop.
+        /// Shows the unit and plays the animation after the delay in frames.
         /// </summary>
-        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delayFrames)
+        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delay = 0)
         {
-            yield return Tick.WaitForFrames(delayFrames);
-            unit.View.Reveal();
-            yield return unit.PlayAnimThenIdle(anim);
+            yield return Tick.WaitForFrames(delay);
+            unit.View.SetVisible();
+            yield return unit.PlayAnim(anim, unit.CurrentDirection);
         }
     }
 }

@@ -27,6 +27,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public Node From { get; private set; }
         public Node Pivot { get; private set; }
         public EDirection Direction { get; private set; }
+        public TacticMapRoom GetPivotRoom() => Graph.GetRoom(Pivot);
+
         public AoeContext AoeContext { get; } = new();
         public TargetsContext TargetsContext { get; }
         public List<HitContext> Hits { get; } = new();
@@ -53,6 +55,21 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetCost(int cost) => Cost = cost;
 
         public void SetIsDummy(bool isDummy, bool recompute = false) => IsDummy = isDummy;
+
+        /// <summary>
+        /// Takes the boss out of every hit of the attack.
+        /// </summary>
+        public void RemoveTarget(BossInstance boss)
+        {
+            foreach (var hit in Hits)
+            {
+                foreach (var target in hit.Targets.FindAll(t => t.Boss == boss && boss != null))
+                {
+                    hit.Targets.Remove(target);
+                    hit.Damages.Remove(target);
+                }
+            }
+        }
 
         public void Dispose()
         {

@@ -14,6 +14,12 @@ namespace Rentetor.MetalSlug.TacticMap
         public Vector3Int position;
         public EDirection direction;
         public AbulAbbasData abulAbbas;
+        /// <summary>
+        /// The step a boss that goes through a cycle of steps is at.
+        /// </summary>
+        public int state;
+        public MayaTotemData mayaTotem;
+        public JupiterKingData jupiterKing;
 
         public BossData(BossInstance boss)
         {

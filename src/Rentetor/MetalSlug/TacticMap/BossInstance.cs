@@ -25,6 +25,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
         private Node _currentNode;
+        private TacticMapGraph _graph;
         private int _healthPoints;
         private Action _onUpdate;
 
@@ -77,6 +78,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
 
+        public void FillNodes(TacticMapGraph graph, List<Node> nodes) => nodes.AddRange(_nodes);
+
         public virtual NodeList GetNodes(TacticMapGraph graph)
         {
             var nodes = NodeList.Get();
@@ -90,8 +93,24 @@ namespace Rentetor.MetalSlug.TacticMap
             return footprint.Pool(out nodes);
         }
 
+        /// <summary>
+        /// Places the boss on the node of its map, footprint included; null takes it off the map.
+        /// </summary>
+        public virtual void SetNode(Node node)
+        {
+            if (node != null)
+            {
+                SetNode(_graph, node);
+                return;
+            }
+            _currentNode = null;
+            _dummy.SetNode(null);
+            ClearNodes(_graph);
+        }
+
         private void SetNode(TacticMapGraph graph, Node node)
         {
+            _graph = graph;
             _currentNode = node;
             transform.position = node.ElevatedPosition;
             _dummy.SetNode(node);
@@ -174,6 +193,47 @@ namespace Rentetor.MetalSlug.TacticMap
         protected virtual void StopMove() => _view.BossLoopAnim(false, CurrentDirection);
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
+
+        public virtual IEnumerator PlayHit() => _view.HitBlink(0.1f);
+
+        public IEnumerator PerformMove(TacticMapGraph graph, Node target, float speed) => Move(graph, target, speed);
+
+        /// <summary>
+        /// Moves to the position at speed units per second, leaving the nodes as they are.
+        /// </summary>
+        public IEnumerator PerformMove(Vector3 target, float speed)
+        {
+            float duration = Vector3.Distance(transform.position, target) / Mathf.Max(0.01f, speed);
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, target);
+        }
+
+        public void Hide() => _view.Hide();
+
+        public void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
+
+        /// <summary>
+        /// Changes the boss's sheet, keeping its health, facing the direction.
+        /// </summary>
+        public IEnumerator SetSheet(BossSheet sheet, EDirection direction, bool resetHealth)
+        {
+            Sheet = sheet;
+            if (resetHealth)
+            {
+                _healthPoints = MaxHealthPoints;
+            }
+            SetDirection(direction);
+            yield break;
+        }
+
+        public void TryCallUpdateCallbackOrDelay() => CallUpdateCallback();
+
+        public void ClearNodesCache() => _nodes.Clear();
+
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            _nodes.Clear();
+            SetupNodes(graph);
+        }
 
         public IEnumerator PlayAnim(string anim, string loop)
         {

@@ -11,20 +11,22 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         public static IEnumerator Feedback(LocalizedStringHandler text, CharacterInstance target, object[] args = null)
         {
-            if (text != null && !text.IsEmpty && target != null)
+            if (!string.IsNullOrEmpty(text?.key) && target != null)
             {
-                Debug.Log($"feedback over {target.name}: {text.GetString(args)}");
+                Debug.Log($"feedback over {target.name}: {Format(text, args)}");
             }
             yield break;
         }
 
         public static IEnumerator Feedback(LocalizedStringHandler text, Vector3 position, object[] args = null)
         {
-            if (text != null && !text.IsEmpty)
+            if (!string.IsNullOrEmpty(text?.key))
             {
-                Debug.Log($"feedback at {position}: {text.GetString(args)}");
+                Debug.Log($"feedback at {position}: {Format(text, args)}");
             }
             yield break;
         }
+
+        private static string Format(LocalizedStringHandler text, object[] args) => args == null || args.Length == 0 ? text.key : string.Format(text.key, args);
     }
 }

@@ -19,7 +19,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private readonly Dictionary<(string, EDirection), OrientedMsAnimation> _animations = new();
 
-        public bool Visible { get; private set; } = true;
+        public bool Visible { get; protected set; } = true;
         public string CurrentAnim { get; private set; }
         public SpriteRenderer Renderer => _renderer;
 
@@ -27,8 +27,56 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetVisible() => Visible = true;
 
+        public void Show() => Visible = true;
+
+        public int SortingOrder { get; private set; }
+        public bool Corpse { get; private set; }
+
+        public void SetSortingOrder(int order) => SortingOrder = order;
+
+        public void ShowCorpse(EDirection direction) => Corpse = true;
+
+        /// <summary>
+        /// Stands the unit up facing the direction; a value that is no grid direction keeps the
+        /// facing.
+        /// </summary>
+        public void ResetDirection(EDirection direction)
+        {
+            Corpse = false;
+            if (direction < EDirection.MAX)
+            {
+                CurrentDirection = direction;
+            }
+        }
+
+        public void ForceSetColor(Color color)
+        {
+            if (_renderer != null)
+            {
+                _renderer.color = color;
+            }
+        }
+
+        public virtual void CancelLoop()
+        {
+            Loop = null;
+            if (_animPlayer.IsNotNull())
+            {
+                _animPlayer.CancelLoop();
+            }
+        }
+
+        /// <summary>
+        /// The sprites face right: they are flipped to face left.
+        /// </summary>
+        public static bool GetFlip(EDirection direction) => direction is EDirection.LEFT or EDirection.UP_LEFT or EDirection.DOWN_LEFT;
+
         public IEnumerator LerpColor(Color color, float duration)
         {
+            if (_renderer == null)
+            {
+                yield break;
+            }
             Color start = _renderer.color;
             for (float time = 0; time < duration; time += Time.deltaTime)
             {
@@ -60,7 +108,7 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             if (!_animations.TryGetValue((anim, direction), out var animation))
             {
-                _animations[(anim, direction)] = animation = new OrientedMsAnimation(anim, direction);
+                _animations[(anim, direction)] = animation = new OrientedMsAnimation($"{anim} {direction}");
             }
             return animation;
         }
@@ -88,26 +136,6 @@ namespace Rentetor.MetalSlug.TacticMap
             }
         }
 
-        public void CancelLoop()
-        {
-            Loop = null;
-            if (_animPlayer.IsNotNull())
-            {
-                _animPlayer.CancelLoop();
-            }
-        }
-
-        /// <summary>
-        /// Faces the direction; a value that is no grid direction keeps the facing.
-        /// </summary>
-        public void ResetDirection(EDirection direction)
-        {
-            if (direction < EDirection.MAX)
-            {
-                CurrentDirection = direction;
-            }
-        }
-
         /// <summary>
         /// Stops the loop and the animation playing.
         /// </summary>
@@ -120,8 +148,6 @@ namespace Rentetor.MetalSlug.TacticMap
         #endregion
 
         #region Visibility
-
-        public void Show() => Visible = true;
 
         /// <summary>
         /// Shows the unit and its shadow, as when it comes into the fight.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
-using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
@@ -9,72 +8,20 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
-    /// What the bosses ask the map: free nodes, areas around a node, world offsets and the special
-    /// spawn points of the revealed rooms.
+    /// What the bosses ask the map: areas around a node, neighbours, reinforcement nodes and the
+    /// special spawn points with their ids.
     /// </summary>
     public static class TacticMapGraphQueries
     {
-        /// <summary>
-        /// A revealed walkable node with no unit, body, boss or prop on it.
-        /// </summary>
-        public static bool IsNodeFree(this TacticMapGraph graph, Node node)
-        {
-            if (node == null || !graph.IsRevealed(node) || !node.Walkable || node.Extended
-                || graph.HasPropModule<PropModule>(node) || graph.TryFindCharacterOnNode(node, out _))
-            {
-                return false;
-            }
-            if (graph.TryGetBoss(out var boss))
-            {
-                using var bossNodes = boss.GetNodes(graph);
-                return !bossNodes.Contains(node);
-            }
-            return true;
-        }
-
         /// <summary>
         /// The revealed nodes of the pattern laid from the pivot towards the direction.
         /// </summary>
         public static PoolableList<Node> PoolAoeNodes(this TacticMapGraph graph, AoEPatron patron, Node pivot, EDirection direction, out List<Node> nodes)
         {
             var poolable = PoolableList<Node>.Pool(out nodes);
-            if (pivot == null)
+            if (pivot != null)
             {
-                return poolable;
-            }
-            using (PoolableList<Vector2Int>.Pool(out var cells))
-            {
-                patron.FillCells(pivot.Cell, direction, cells);
-                foreach (var cell in cells)
-                {
-                    var node = graph.GetNode(new Vector3Int(cell.x, cell.y, 0));
-                    if (node != null && !nodes.Contains(node))
-                    {
-                        nodes.Add(node);
-                    }
-                }
-            }
-            return poolable;
-        }
-
-        /// <summary>
-        /// One grid step towards the direction, in world units.
-        /// </summary>
-        public static Vector3 GetWorldDirectionOffset(this TacticMapGraph graph, EDirection direction)
-        {
-            var offset = direction.ToOffset();
-            return new Vector3(offset.x, offset.y, 0);
-        }
-
-        /// <summary>
-        /// The revealed walkable nodes of the map.
-        /// </summary>
-        public static PoolableList<Node> PoolAllNodes(this TacticMapGraph graph, out List<Node> nodes)
-        {
-            var poolable = PoolableList<Node>.Pool(out nodes);
-            foreach (var room in graph.RevealedRoomsContext.RevealedRooms)
-            {
-                nodes.AddRange(room.Nodes.FindAll(node => node.Walkable && !node.Extended));
+                graph.FillAoeNodes(patron, pivot, direction, nodes);
             }
             return poolable;
         }
@@ -115,25 +62,6 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// The prop modules of that kind on the revealed nodes.
-        /// </summary>
-        public static PoolableList<T> PoolPropModules<T>(this TacticMapGraph graph, out List<T> modules) where T : PropModule
-        {
-            var poolable = PoolableList<T>.Pool(out modules);
-            foreach (var room in graph.RevealedRoomsContext.RevealedRooms)
-            {
-                foreach (var node in room.Nodes)
-                {
-                    if (graph.TryFindPropModule<T>(node, out var module))
-                    {
-                        modules.Add(module);
-                    }
-                }
-            }
-            return poolable;
-        }
-
-        /// <summary>
         /// The free nodes where reinforcements come in: the map's exits.
         /// </summary>
         public static PoolableList<Node> PoolAvailableReinforcementNodes(this TacticMapGraph graph, out List<Node> nodes)
@@ -147,60 +75,27 @@ namespace Rentetor.MetalSlug.TacticMap
             return poolable;
         }
 
-        #region Special spawns
-
         /// <summary>
-        /// The nodes of the special spawn points of that kind in the revealed rooms.
+        /// The special spawn points of that kind by node, with their ids and the ids they lead to;
+        /// those of the revealed rooms only when revealedOnly.
         /// </summary>
-        public static PoolableList<Node> PoolSpecialSpawnPoints(this TacticMapGraph graph, SpecialSpawnData data, bool includeOccupied, out List<Node> nodes)
-        {
-            var poolable = PoolableList<Node>.Pool(out nodes);
-            using (graph.PoolSpecialSpawnDatas(data, includeOccupied, out var spawns))
-            {
-                nodes.AddRange(spawns.Keys);
-            }
-            return poolable;
-        }
-
-        /// <summary>
-        /// The special spawn points of that kind in the revealed rooms, by node; those a unit or a
-        /// body stands on only when includeOccupied.
-        /// </summary>
-        public static PoolableDictionary<Node, SpecialSpawn> PoolSpecialSpawnDatas(this TacticMapGraph graph, SpecialSpawnData data,
-            bool includeOccupied, out Dictionary<Node, SpecialSpawn> spawns)
+        public static PoolableDictionary<Node, SpecialSpawn> PoolSpecialSpawnDatas(this TacticMapGraph graph, SpecialSpawnData type,
+            bool revealedOnly, out Dictionary<Node, SpecialSpawn> spawns)
         {
             var poolable = PoolableDictionary<Node, SpecialSpawn>.Pool(out spawns);
-            foreach (var room in graph.RevealedRoomsContext.RevealedRooms)
+            foreach (var room in revealedOnly ? graph.RevealedRoomsContext.RevealedRooms : graph.Rooms)
             {
                 foreach (var spawn in room.SpecialSpawns)
                 {
-                    var node = graph.GetNode(spawn.position);
-                    if (spawn.data == data && node != null && (includeOccupied || !graph.TryFindCharacterOnNode(node, out _)))
+                    var cell = room.Origin + spawn.position;
+                    var node = graph.GetNode(new Vector3Int(cell.x, cell.y, 0), true);
+                    if (spawn.type == type && node != null)
                     {
-                        spawns[node] = spawn;
+                        spawns[node] = new SpecialSpawn { position = node.Coordinates, id = spawn.id, nextIds = spawn.nextIds, direction = spawn.direction };
                     }
                 }
             }
             return poolable;
         }
-
-        /// <summary>
-        /// The direction a unit faces on each special spawn point of that kind.
-        /// </summary>
-        public static PoolableDictionary<Node, EDirection> PoolSpecialSpawnPointDirections(this TacticMapGraph graph, SpecialSpawnData data,
-            bool includeOccupied, out Dictionary<Node, EDirection> directions)
-        {
-            var poolable = PoolableDictionary<Node, EDirection>.Pool(out directions);
-            using (graph.PoolSpecialSpawnDatas(data, includeOccupied, out var spawns))
-            {
-                foreach (var (node, spawn) in spawns)
-                {
-                    directions[node] = spawn.direction;
-                }
-            }
-            return poolable;
-        }
-
-        #endregion
     }
 }

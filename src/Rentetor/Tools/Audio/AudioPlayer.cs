@@ -7,9 +7,7 @@ namespace Rentetor.Tools.Audio
     public interface IAudioEventPlayer
     {
         void Stop();
-
         void Pause();
-
         void Resume();
     }
 
@@ -41,15 +39,26 @@ namespace Rentetor.Tools.Audio
 
         public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Transform transform) => Play(audioEvent, transform);
 
-        public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Component component) => Play(audioEvent, component != null ? component.transform : null);
-
         /// <summary>
         /// A null event plays nothing and still gives a player, so callers can stop it safely.
         /// </summary>
         public IAudioEventPlayer Play(AudioEvent audioEvent, Transform transform = null, Vector3 position = default,
             float delay = 0, Dictionary<string, float> sfxParams = null) => new EventPlayer();
 
-        public void PlayMusic(AudioEvent music, bool loop) => Play(music);
+        public void PlayMusic(AudioEvent music, bool loop = true) => Play(music);
+
+        public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Component target) => Play(audioEvent, target != null ? target.transform : null);
+
+        public void SafeStop(IAudioEventPlayer player) => player?.Stop();
+
+        public void Stop(AudioEvent audioEvent)
+        {
+        }
+
+        /// <summary>
+        /// No new sound starts while the scope is open.
+        /// </summary>
+        public IDisposable LockScope() => new SDisposableDummy();
 
         public IDisposable UnlockScope() => new SDisposableDummy();
     }

@@ -3,10 +3,15 @@ using UnityEngine;
 namespace Rentetor.Tools.References
 {
     /// <summary>
-    /// An asset through which code reaches an object of the scene that registers itself in it.
+    /// An asset that holds a reference to an object set at run time, so that the assets that
+    /// share it all see the same object.
     /// </summary>
-    public abstract class Reference<T> : ScriptableObject where T : Object
+    public abstract class Reference<T> : ScriptableObject where T : class
     {
-        internal T Value { get; set; }
+        [SerializeField] private T _object;
+
+        public T Object => _object;
+
+        public void SafeSetObject(T value) => _object = value;
     }
 }
