@@ -27,7 +27,7 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// While in the sand the boss is hidden, holds no node, and Show does nothing until it is
         /// ready to exit.
         /// </summary>
-        public IEnumerator DiveInSand(TacticMapGraph tacticMap, bool playAnim)
+        public IEnumerator DiveInSand(TacticMapGraph tacticMap, bool playAnim = true)
         {
             if (playAnim)
             {
@@ -50,7 +50,7 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// InSand is cleared so the view can be set up, then set again with the ready flag so that
         /// Show works while the boss stays underground.
         /// </summary>
-        public IEnumerator HiddenOut(TacticMapGraph tacticMap, Node currentNode, EDirection direction, bool restore)
+        public IEnumerator HiddenOut(TacticMapGraph tacticMap, Node currentNode, EDirection direction, bool restore = false)
         {
             ClearNodesCache();
             _view.SetNode(currentNode, true);
@@ -70,7 +70,7 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
             SetNode(null);
         }
 
-        public IEnumerator ExitSand(TacticMapGraph tacticMap, Node currentNode, bool playAnim)
+        public IEnumerator ExitSand(TacticMapGraph tacticMap, Node currentNode, bool playAnim = true)
         {
             ClearNodesCache();
             _view.SetNode(currentNode, true);

@@ -35,10 +35,9 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// </summary>
         internal Node Node => Stack.Count > 0 ? Stack.Peek() : null;
         /// <summary>
-        /// Always false, so IsActive always returns false and the detection post processor never
-        /// runs.
+        /// Set by SetActive; IsActive answers false while it is off.
         /// </summary>
-        internal bool Active => false;
+        internal bool Active => _active;
 
         internal IEnumerator SetActive(bool active)
         {

@@ -13,7 +13,14 @@ namespace Rentetor
 
         public static bool IsNotNull<T>(this T value) where T : class => !value.IsNull();
 
+        /// <summary>
+        /// The object, or a real null when it is destroyed, so that ?. can follow.
+        /// </summary>
+        public static T Safe<T>(this T value) where T : Object => value == null ? null : value;
+
         public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
+
+        public static bool IsNullOrEmpty<T>(this Stack<T> stack) => stack == null || stack.Count == 0;
 
         /// <summary>
         /// Adds the item unless it is null or already in the list.

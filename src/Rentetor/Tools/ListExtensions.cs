@@ -93,7 +93,73 @@ namespace Rentetor.Tools
             }
         }
 
-        public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+        /// <summary>
+        /// True when the list holds every item of the other list.
+        /// </summary>
+        public static bool Contains<T>(this List<T> list, List<T> items)
+        {
+            foreach (var item in items)
+            {
+                if (!list.Contains(item))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Adds the value unless it is already in the list.
+        /// </summary>
+        public static void AddNotNullNoDuplicate<T>(this List<T> list, T item) where T : struct
+        {
+            if (!list.Contains(item))
+            {
+                list.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// A random item, each drawn with a chance in proportion to its weight; items weighing zero
+        /// or less are never drawn. Default when nothing weighs anything.
+        /// </summary>
+        public static T Random<T>(this List<T> list, Func<T, float> weight)
+        {
+            float total = 0;
+            foreach (var item in list)
+            {
+                total += Mathf.Max(0, weight(item));
+            }
+            if (total <= 0)
+            {
+                return default;
+            }
+            float draw = UnityEngine.Random.Range(0f, total);
+            foreach (var item in list)
+            {
+                float w = Mathf.Max(0, weight(item));
+                if (w > 0 && draw < w)
+                {
+                    return item;
+                }
+                draw -= w;
+            }
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                if (weight(list[i]) > 0)
+                {
+                    return list[i];
+                }
+            }
+            return default;
+        }
+
+        /// <summary>
+        /// The items' texts one after the other, the separator between them.
+        /// </summary>
+        public static string ConcatToString<T>(this List<T> list, string separator) => string.Join(separator, list);
+
+                public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => key != null && dictionary.Remove(key);
     }
 
@@ -104,6 +170,8 @@ namespace Rentetor.Tools
         /// </summary>
         public static int RandomRange(Vector2Int range, bool inclusive)
             => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
+
+        public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
     }
 
     public static class Tick

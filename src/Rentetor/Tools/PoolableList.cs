@@ -21,6 +21,16 @@ namespace Rentetor.Tools
             return poolable;
         }
 
+        /// <summary>
+        /// A pooled list holding the items.
+        /// </summary>
+        public static PoolableList<T> Pool(IEnumerable<T> items, out List<T> list)
+        {
+            var poolable = Pool(out list);
+            list.AddRange(items);
+            return poolable;
+        }
+
         public void Dispose()
         {
             if (_free)
@@ -95,6 +105,15 @@ namespace Rentetor.Tools
                 _pool.Push(item);
             }
         }
+    }
+
+    /// <summary>
+    /// An object a pool hands out: prepared when taken, reset when given back.
+    /// </summary>
+    public interface IPoolable
+    {
+        void Prepare();
+        void ResetElement();
     }
 
     /// <summary>

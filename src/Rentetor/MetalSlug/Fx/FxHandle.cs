@@ -16,6 +16,9 @@ namespace Rentetor.MetalSlug.Fx
         public FxConfig Get(Vector3 position, bool flip, int sortingOrder, string sortingLayer, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
+
+        public FxConfig Get(Vector3 position, bool flip = false, int order = 0, string layer = null)
+            => new(this, position, layer, order);
     }
 
     public class FxConfig : IDisposable
@@ -33,6 +36,8 @@ namespace Rentetor.MetalSlug.Fx
         public string SortingLayer { get; }
         public int SortingOrder { get; }
 
+        public IEnumerator Play() => FxPlayer.Play(this);
+
         public void Dispose()
         {
         }
@@ -43,6 +48,28 @@ namespace Rentetor.MetalSlug.Fx
         public static IEnumerator Play(FxConfig config)
         {
             config?.Dispose();
+            yield break;
+        }
+
+        /// <summary>
+        /// Plays the effects side by side and ends when all have.
+        /// </summary>
+        public static IEnumerator PlayParallel(System.Collections.Generic.List<FxConfig> configs)
+        {
+            foreach (var config in configs)
+            {
+                yield return Play(config);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Shakes the camera. A plain stand-in for the rendering camera: it ends at once.
+    /// </summary>
+    public static class CamShake
+    {
+        public static IEnumerator Shake(float intensity, float duration, bool x = true, bool y = true)
+        {
             yield break;
         }
     }

@@ -24,5 +24,32 @@ namespace Rentetor.MetalSlug.LevelBuilding
             _enemyParty.Add(unit);
             yield break;
         }
+
+        /// <summary>
+        /// Makes the room of the handle and puts it on the map, moved by the offset, as a revealed
+        /// room of its own (joined to no other); it shows at once only when asked, otherwise the
+        /// caller shows it.
+        /// </summary>
+        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, Missions.RoomHandle handle, Vector2Int offset, bool show)
+        {
+            var room = Object.Instantiate(handle.room);
+            room.Move(offset);
+            graph.AddRoom(room);
+            graph.Reveal(room);
+            if (show)
+            {
+                room.Show(false);
+            }
+            yield break;
+        }
+
+        /// <summary>
+        /// Takes the room off the map and destroys it.
+        /// </summary>
+        public void DestroyRoom(TacticMapGraph graph, TacticMapRoom room)
+        {
+            graph.RemoveRoom(room);
+            Object.Destroy(room.gameObject);
+        }
     }
 }

@@ -23,6 +23,11 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public bool Extended { get; }
 
+        /// <summary>
+        /// Set once the node's room has left the map.
+        /// </summary>
+        public bool Deactivated { get; internal set; }
+
         public Vector3 Position => new(Coordinates.x, Coordinates.y, 0);
         public Vector3 ElevatedPosition => new(Coordinates.x, Coordinates.y, Coordinates.z);
 
@@ -43,6 +48,22 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// axis when the two are not aligned.
         /// </summary>
         public EDirection DirectionFromNotAligned(Node from) => NodeExtensions.DirectionTo(from, this);
+
+        /// <summary>
+        /// The grid direction that leads from this node towards the other one, along the longer
+        /// axis when the two are not aligned.
+        /// </summary>
+        public EDirection DirectionToNotAligned(Node to) => NodeExtensions.DirectionTo(this, to);
+
+        /// <summary>
+        /// The node's height above the ground.
+        /// </summary>
+        public int Elevation() => Coordinates.z;
+
+        /// <summary>
+        /// On the same cell as the other node, whatever the heights.
+        /// </summary>
+        public bool Match2D(Node other) => other != null && Cell == other.Cell;
 
         public override string ToString() => $"({Coordinates.x}, {Coordinates.y})";
     }

@@ -19,16 +19,19 @@ namespace Rentetor.MetalSlug.TacticMap
         public AttackContext()
         {
             TargetsContext = new TargetsContext(Hits);
+            RangeContext = new RangeContext(this);
         }
 
         public TacticMapGraph Graph { get; private set; }
         public CharacterInstance User { get; private set; }
         public WeaponSheet Weapon { get; private set; }
         public Node From { get; private set; }
+        public Node Origin => From;
         public Node Pivot { get; private set; }
         public EDirection Direction { get; private set; }
         public AoeContext AoeContext { get; } = new();
         public TargetsContext TargetsContext { get; }
+        public RangeContext RangeContext { get; }
         public List<HitContext> Hits { get; } = new();
         public int Cost { get; private set; }
         /// <summary>

@@ -13,6 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public int healthPoints;
         public Vector3Int position;
         public EDirection direction;
+        public AeshiNeroData aeshiNero;
 
         public BossData(BossInstance boss)
         {

@@ -21,6 +21,8 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] protected BossInstanceView _view;
         [SerializeField] private SpriteRenderer _renderer;
         [SerializeField] private DummyCharacterInstance _dummy;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioPlayer _audioPlayer;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioEvent _sfxDeath;
 
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
@@ -51,6 +53,10 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual void Show() => _view.Show();
 
+        public virtual void Hide() => _view.Hide();
+
+        public virtual void SetDirection(EDirection direction) => _view.BossSetDirection(direction);
+
         #region Nodes
 
         /// <summary>
@@ -76,6 +82,33 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
+
+        /// <summary>
+        /// Forgets the footprint, which SetupNodes lays again from the current node.
+        /// </summary>
+        public void ClearNodesCache() => _nodes.Clear();
+
+        /// <summary>
+        /// Lays the footprint again from the current node and facing.
+        /// </summary>
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            ClearNodes(graph);
+            SetupNodes(graph);
+        }
+
+        /// <summary>
+        /// Puts the boss on the node, or on none, without touching its footprint.
+        /// </summary>
+        public void SetNode(Node node)
+        {
+            _currentNode = node;
+            if (node != null)
+            {
+                transform.position = node.ElevatedPosition;
+                _dummy.SetNode(node);
+            }
+        }
 
         public virtual NodeList GetNodes(TacticMapGraph graph)
         {
@@ -175,6 +208,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
 
+        public virtual IEnumerator PlayHit() => _view.TakeDamage(CurrentDirection, null);
+
         public IEnumerator PlayAnim(string anim, string loop)
         {
             yield return _view.PlayAnimRoutine(anim, CurrentDirection);
@@ -204,6 +239,14 @@ namespace Rentetor.MetalSlug.TacticMap
                 _view.BossLoopAnim(false, data.direction);
                 SetNode(graph, node);
             }
+            yield return OnRestore(data, graph);
+        }
+
+        /// <summary>
+        /// What a boss puts back of its own once its health, node and facing are back.
+        /// </summary>
+        protected virtual IEnumerator OnRestore(BossData data, TacticMapGraph graph)
+        {
             yield break;
         }
 

@@ -17,7 +17,52 @@ namespace Rentetor.MetalSlug.TacticMap
         public string CurrentAnim { get; private set; }
         public string Loop { get; private set; }
 
+        public SpriteRenderer Renderer => _renderer;
+
         public void Show() => Visible = true;
+
+        public void Hide() => Visible = false;
+
+        /// <summary>
+        /// Turns the boss to the direction, keeping the animation that plays.
+        /// </summary>
+        public void BossSetDirection(EDirection direction)
+        {
+            CurrentDirection = direction;
+            if (_renderer != null)
+            {
+                _renderer.flipX = GetFlipLocal(direction);
+            }
+        }
+
+        /// <summary>
+        /// Puts the view, and so the boss, on the node.
+        /// </summary>
+        public void SetNode(Node node, bool immediate)
+        {
+            GetComponent<BossInstance>()?.SetNode(node);
+        }
+
+        /// <summary>
+        /// Plays the animation, then loops the other one when given.
+        /// </summary>
+        public IEnumerator BossPlay(string anim, string loop = null)
+        {
+            yield return PlayAnimRoutine(anim, CurrentDirection);
+            if (loop != null)
+            {
+                LoopAnim(loop);
+            }
+        }
+
+        /// <summary>
+        /// Goes back to the idle loop.
+        /// </summary>
+        public void SetFallbackIdle()
+        {
+            CurrentAnim = null;
+            Loop = "Idle";
+        }
 
         /// <summary>
         /// Loops the move or idle animation facing the direction.

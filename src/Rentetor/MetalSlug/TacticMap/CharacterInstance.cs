@@ -72,6 +72,11 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetDirection(EDirection direction) => CurrentDirection = direction;
 
+        /// <summary>
+        /// A unit of the players: one with a sheet that is no enemy's.
+        /// </summary>
+        public bool IsPlayer() => _sheet != null && EnemySheet == null;
+
         public void Hide() => _view.Hide();
 
         #region Health
@@ -157,5 +162,19 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class DummyCharacterInstance : CharacterInstance
     {
+        /// <summary>
+        /// Turns the dummy the way the boss faces, so its attacks are laid that way.
+        /// </summary>
+        public void BossSetDirection(EDirection direction) => SetDirection(direction);
+    }
+
+    /// <summary>
+    /// A vehicle on the map; none takes part in the boss fights of this module.
+    /// </summary>
+    public class VehicleInstance : MonoBehaviour
+    {
+        public Node CurrentNode { get; private set; }
+
+        public void SetNode(Node node) => CurrentNode = node;
     }
 }

@@ -20,6 +20,22 @@ namespace Rentetor.MetalSlug.TacticMap
 
     public static class CharacterPartyExtensions
     {
+        /// <summary>
+        /// The living units of the party that stand on the nodes.
+        /// </summary>
+        public static int UnitsInZoneCount(this CharacterParty party, List<Pathfinding.Node> zone)
+        {
+            int count = 0;
+            foreach (var unit in party.AllInstances)
+            {
+                if (unit.IsNotNull() && unit.Alive && unit.CurrentNode != null && zone.Contains(unit.CurrentNode))
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+
         public static PoolableList<CharacterInstance> PoolActualPlayerUnitsAlive(this CharacterParty party,
             out List<CharacterInstance> units)
         {

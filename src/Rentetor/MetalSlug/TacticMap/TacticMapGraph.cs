@@ -65,12 +65,22 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             foreach (var node in room.Nodes)
             {
+                node.Deactivated = true;
                 TilemapGraph.Remove(node);
                 _rooms.Remove(node);
                 _props.Remove(node);
             }
             Rooms.Remove(room);
             RevealedRoomsContext.RevealedRooms.Remove(room);
+        }
+
+        /// <summary>
+        /// Puts a new room and its nodes and props on the map, not revealed yet.
+        /// </summary>
+        public void AddRoom(TacticMapRoom room)
+        {
+            Rooms.Add(room);
+            AddNodes(room);
         }
 
         private void AddNodes(TacticMapRoom room)
@@ -95,6 +105,7 @@ namespace Rentetor.MetalSlug.TacticMap
                         var prop = Object.Instantiate(tile.prop);
                         prop.transform.position = node.ElevatedPosition;
                         _props[node] = new List<PropModule>(prop.GetComponents<PropModule>());
+                        prop.GetComponent<Destructible>()?.Nodes.Add(node);
                     }
                 }
             }
@@ -267,6 +278,33 @@ namespace Rentetor.MetalSlug.TacticMap
                 module = modules.Find(m => m is T && m.IsNotNull()) as T;
             }
             return module != null;
+        }
+
+        #endregion
+
+        #region Moves
+
+        private System.Action<int> _canceledMovement;
+
+        /// <summary>
+        /// Calls the listener with the path's hash code each time a move is canceled.
+        /// </summary>
+        public void ListenCanceledMovement(System.Action<int> listener, bool listen)
+        {
+            _canceledMovement -= listener;
+            if (listen)
+            {
+                _canceledMovement += listener;
+            }
+        }
+
+        /// <summary>
+        /// Undoes a move: the unit goes back to the path's first node and the listeners are told.
+        /// </summary>
+        public void CancelMovement(PathContext path)
+        {
+            path.Owner.SetNode(path.path.Nodes.SafeGet(0));
+            _canceledMovement?.Invoke(path.GetHashCode());
         }
 
         #endregion

@@ -37,8 +37,10 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private Vector2Int _size;
         [SerializeField] private List<STile> _tiles = new();
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
+        [SerializeField] private List<SpecialSpawn> _specialSpawns = new();
+        [SerializeField] private List<Vector2Int> _playerSpawns = new();
 
-        public int Id => _id;
+        public string Id => _id.ToString();
         /// <summary>
         /// The room's nodes, once a map is built with it.
         /// </summary>
@@ -47,6 +49,26 @@ namespace Rentetor.MetalSlug.TacticMap
         internal Vector2Int Origin => _origin;
         internal Vector2Int Size => _size;
         internal List<STile> Tiles => _tiles;
+        internal List<SpecialSpawn> SpecialSpawns => _specialSpawns;
+        /// <summary>
+        /// The cells where players are put when they arrive in the room.
+        /// </summary>
+        internal List<Vector2Int> PlayerSpawns => _playerSpawns;
+        public bool Shown { get; private set; } = true;
+        public bool Shadows { get; private set; } = true;
+
+        /// <summary>
+        /// Shows the room's tiles, at once or by their appear animation (a placeholder that ends at
+        /// once).
+        /// </summary>
+        public void Show(bool animate) => Shown = true;
+
+        public void SetShadows(bool shadows) => Shadows = shadows;
+
+        /// <summary>
+        /// Moves the room before it is put on a map.
+        /// </summary>
+        internal void Move(Vector2Int offset) => _origin += offset;
 
         public bool TryGetBossSpawnPoints(BossSheet boss, out SBossSpawn spawn, out EDirection direction)
         {

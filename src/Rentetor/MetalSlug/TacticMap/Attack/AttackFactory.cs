@@ -87,6 +87,13 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                     AddTarget(hit, new Target(boss), damage);
                 }
             }
+            foreach (var node in attack.AoeContext.Nodes)
+            {
+                if (attack.Graph.TryFindPropModule<Props.PropModule>(node, out var prop))
+                {
+                    AddTarget(hit, new Target(node, prop), damage);
+                }
+            }
             attack.Hits.Add(hit);
         }
 

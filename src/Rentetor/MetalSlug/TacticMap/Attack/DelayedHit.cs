@@ -16,6 +16,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     {
         public WeaponSheet weaponSheet;
         public List<Node> nodes = new();
+        public Node origin;
+        public EDirection direction = EDirection.None;
         private Node _pivot;
 
         public CharacterInstance User { get; private set; }
@@ -41,6 +43,22 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         }
 
         /// <summary>
+        /// A hit of the weapon from the origin on the pivot, turned to the direction, over the nodes.
+        /// </summary>
+        public static DelayedHit Pool(CharacterInstance user, Node origin, Node pivot, EDirection direction, List<Node> nodes,
+            WeaponSheet weapon)
+        {
+            var hit = StaticPooler<DelayedHit>.Get();
+            hit.User = user;
+            hit.origin = origin;
+            hit.pivot = pivot;
+            hit.direction = direction;
+            hit.weaponSheet = weapon;
+            hit.nodes.AddRange(nodes);
+            return hit;
+        }
+
+        /// <summary>
         /// A hit that follows the target unit.
         /// </summary>
         public static DelayedHit Pool(CharacterInstance user, CharacterInstance target, WeaponSheet weapon)
@@ -58,6 +76,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             weaponSheet = null;
             nodes.Clear();
             _pivot = null;
+            origin = null;
+            direction = EDirection.None;
             User = null;
             Target = null;
             StaticPooler<DelayedHit>.Release(this);
@@ -73,6 +93,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         private readonly List<DelayedHit> _hits = new();
 
         public List<DelayedHit> Hits => _hits;
+
+        public void Add(DelayedHit hit) => _hits.Add(hit);
 
         public IEnumerator AnnounceDelayedHit(DelayedHit hit)
         {

@@ -6,17 +6,55 @@ using Rentetor.Tools;
 
 namespace Rentetor.MetalSlug.TacticMap.Attack
 {
+    public enum ETargetType
+    {
+        Character,
+        Boss,
+        Prop,
+    }
+
     /// <summary>
-    /// What an attack can hit: a unit or the boss.
+    /// What an attack can hit: a unit, the boss or a prop.
     /// </summary>
     public class Target
     {
+        private readonly Node _propNode;
+
         public Target(CharacterInstance character) => Character = character;
 
         public Target(BossInstance boss) => Boss = boss;
 
+        public Target(Node node, Props.PropModule prop)
+        {
+            _propNode = node;
+            Prop = prop;
+        }
+
         public CharacterInstance Character { get; }
         public BossInstance Boss { get; }
+        public Props.PropModule Prop { get; }
+
+        public ETargetType TargetType => Prop.IsNotNull() ? ETargetType.Prop : Boss.IsNotNull() ? ETargetType.Boss : ETargetType.Character;
+
+        public Node GetNode() => Character.IsNotNull() ? Character.CurrentNode : Boss.IsNotNull() ? Boss.CurrentNode : _propNode;
+
+        public bool IsPlayer() => Character.IsNotNull() && Character.IsPlayer();
+
+        public bool TryGetTransform(ref UnityEngine.Transform transform)
+        {
+            UnityEngine.Component component = Character.IsNotNull() ? Character : Boss.IsNotNull() ? Boss : Prop;
+            if (component.IsNull())
+            {
+                return false;
+            }
+            transform = component.transform;
+            return true;
+        }
+
+        /// <summary>
+        /// There are no vehicles in this module: a target is never one.
+        /// </summary>
+        public bool TryGetVehicleTarget(ref VehicleInstance vehicle) => false;
 
         public bool TryGetCharacterTarget(ref CharacterInstance character)
         {
@@ -40,7 +78,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             }
         }
 
-        public override string ToString() => Character.IsNotNull() ? Character.name : Boss.name;
+        public override string ToString() => Character.IsNotNull() ? Character.name : Boss.IsNotNull() ? Boss.name : Prop.name;
     }
 
     /// <summary>
@@ -58,6 +96,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     public class AoeContext
     {
         public List<Node> Nodes { get; } = new();
+
+        public bool Contains(Node node) => Nodes.Contains(node);
     }
 
     /// <summary>
@@ -65,6 +105,15 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     /// </summary>
     public class TargetsContext
     {
+        /// <summary>
+        /// Which targets a list holds: units and bosses by default, or props.
+        /// </summary>
+        public enum ETargetFilter
+        {
+            Default = 0,
+            Prop,
+        }
+
         private readonly List<HitContext> _hits;
 
         public TargetsContext(List<HitContext> hits) => _hits = hits;
@@ -90,16 +139,21 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         }
 
         /// <summary>
-        /// Every target of every hit once; dispose the list when done.
+        /// Every unit and boss target of every hit once; dispose the list when done.
         /// </summary>
-        public TargetList GetPoolableTargetList()
+        public TargetList GetPoolableTargetList() => GetPoolableTargetList(ETargetFilter.Default);
+
+        /// <summary>
+        /// Every target of every hit that passes the filter, once; dispose the list when done.
+        /// </summary>
+        public TargetList GetPoolableTargetList(ETargetFilter filter)
         {
             var list = new TargetList(PoolableList<Target>.Pool(out var targets), targets);
             foreach (var hit in _hits)
             {
                 foreach (var target in hit.Targets)
                 {
-                    if (!targets.Contains(target))
+                    if (!targets.Contains(target) && (target.TargetType == ETargetType.Prop) == (filter == ETargetFilter.Prop))
                     {
                         targets.Add(target);
                     }
@@ -130,5 +184,17 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public void Dispose() => _poolable.Dispose();
+    }
+}
+
+namespace Rentetor.MetalSlug.TacticMap.Attack
+{
+    public static class TargetExtensions
+    {
+        public static bool TryGetCharacterTarget(this Target target, out CharacterInstance character)
+        {
+            character = null;
+            return target.TryGetCharacterTarget(ref character);
+        }
     }
 }

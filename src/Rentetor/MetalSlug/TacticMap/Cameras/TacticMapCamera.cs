@@ -24,6 +24,24 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         }
 
         /// <summary>
+        /// Looks at the node, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusNode(Node node, Vector2 offset)
+        {
+            if (node != null)
+            {
+                Focus = node.ElevatedPosition + (Vector3)offset;
+            }
+            yield break;
+        }
+
+        public IEnumerator FocusPosition(Vector3 position)
+        {
+            Focus = position;
+            yield break;
+        }
+
+        /// <summary>
         /// Follows the transform until the scope is disposed.
         /// </summary>
         public FollowScope FollowTargetScope(Transform target, Vector2 offset, bool clamp)

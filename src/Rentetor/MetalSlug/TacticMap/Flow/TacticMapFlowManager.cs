@@ -20,6 +20,27 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
 
+        /// <summary>
+        /// Looks at the map's boss, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusBoss(Vector2 offset) => Camera.FocusNode(TacticMap.Boss.IsNotNull() ? TacticMap.Boss.CurrentNode : null, offset);
+
+        public IEnumerator FocusMissionCenter() => FocusMissionCenter(Vector3.zero);
+
+        /// <summary>
+        /// Looks at the middle of the revealed rooms, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusMissionCenter(Vector3 offset)
+        {
+            using (TacticMap.PoolAllNodes(out var nodes))
+            {
+                BoundsInt bounds = default;
+                nodes.GetBounds(ref bounds);
+                var center = (Vector3)(bounds.min + bounds.max - Vector3Int.one) * 0.5f;
+                yield return Camera.FocusPosition(center + offset);
+            }
+        }
+
         public IEnumerator FocusTargets(List<AttackContext> attacks)
         {
             if (attacks.Count > 0)
