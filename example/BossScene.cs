@@ -38,6 +38,10 @@ namespace Example
             public List<Vector2Int> path = new();
             public bool attack;
             public Vector2Int target;
+            /// <summary>
+            /// The player takes the move back once it is made.
+            /// </summary>
+            public bool cancel;
         }
 
         public List<TacticMapRoom> rooms = new();
@@ -59,6 +63,10 @@ namespace Example
         public AttackManager attackManager;
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
+        /// <summary>
+        /// Assets whose state the board shows (what a boss's map sign or tutorial shows).
+        /// </summary>
+        public List<UnityEngine.Object> watched = new();
         public BaseAdminInterface admin;
     }
 }

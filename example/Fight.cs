@@ -151,6 +151,10 @@ namespace Example
                 path.SetGraph(Graph);
                 unit.SetNode(path.Target);
                 yield return Scene.pathPostProcess.PostProcess(path);
+                if (action.cancel)
+                {
+                    Graph.CancelMovement(path);
+                }
             }
             if (action.attack)
             {
@@ -206,6 +210,11 @@ namespace Example
             {
                 var follows = hit.Target != null ? $" following {hit.Target.name}" : "";
                 text.AppendLine($"  hit {hit.weaponSheet?.name}{follows}: {string.Join(" ", hit.nodes)}");
+            }
+            foreach (var watched in Scene.watched)
+            {
+                var shows = watched is Rentetor.Tools.Tutorials.TutorialCondition condition ? $"met {condition.IsMet()}" : watched.ToString();
+                text.AppendLine($"  {watched.name}: {shows}");
             }
             var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());
             text.Append($"  rooms: {string.Join(", ", rooms)}");

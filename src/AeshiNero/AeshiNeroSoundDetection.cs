@@ -139,6 +139,11 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
             _sign.SetAlpha(1);
         }
 
+        /// <summary>
+        /// The current point of interest and how many are stacked, as the map's sign shows them.
+        /// </summary>
+        public override string ToString() => Node == null ? "no point of interest" : $"point of interest {Node} ({Stack.Count} stacked)";
+
         internal void Clear()
         {
             Stack.Clear();

@@ -24,9 +24,16 @@ namespace Rentetor.Tools.IMGUI
         protected abstract void DrawTool(int windowID);
 
         /// <summary>
-        /// Runs what a button started, on this panel.
+        /// Runs what a button started, on this panel; a button that did its work at once gives
+        /// nothing to run.
         /// </summary>
-        protected virtual void Run(IEnumerator routine) => StartCoroutine(routine);
+        protected virtual void Run(IEnumerator routine)
+        {
+            if (routine != null)
+            {
+                StartCoroutine(routine);
+            }
+        }
     }
 
     public static class RentetorGUIStyles

@@ -9,7 +9,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 {
     /// <summary>
     /// Makes attacks: the user's weapon area laid from the pivot in the attack's direction, and one
-    /// hit on every living unit and the boss in it, each taking the weapon's damage.
+    /// hit on every living unit, prop and the boss in it (the boss not by its own dummy), each taking the weapon's damage.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackFactory", menuName = "MetalSlug/Attack/AttackFactory")]
     public class AttackFactory : ScriptableObject
@@ -79,7 +79,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                     }
                 }
             }
-            if (attack.Graph.TryGetBoss(out var boss))
+            if (attack.Graph.TryGetBoss(out var boss) && attack.User != boss.DummyCharacter)
             {
                 using var bossNodes = boss.GetNodes(attack.Graph);
                 if (bossNodes.ContainsAny(attack.AoeContext.Nodes))
