@@ -21,7 +21,8 @@ namespace Bosses.Tests
         }
 
         private static bool InPool(string pool, TacticMapRoom room)
-            => Resources.Load<MissionRoomPool>(pool).Contains(room.Id);
+            => ((MissionRoomPool)typeof(AnRoomSpawner).GetField(pool, BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(Controller.RoomSpawner)).Contains(room.Id);
 
         [Fact]
         public void ThreeTurnCycleOfAttackDeathRayAndRoomSwap()
@@ -46,7 +47,7 @@ namespace Bosses.Tests
             Assert.Equal(6, marco.HP);
             Assert.False(Controller.Instance.ChargingLaser);
             var room = Assert.Single(scene.Graph.RevealedRoomsContext.RevealedRooms);
-            Assert.True(InPool("AeshiNeroPoolB", room));
+            Assert.True(InPool("_poolB", room));
             Assert.DoesNotContain(scene.Graph.Rooms, r => r.Id == "10");
             using (scene.Graph.PoolPlayerSpawns(out var spawns))
             {
@@ -63,7 +64,7 @@ namespace Bosses.Tests
             fight.PlayTurn(4);
             fight.PlayTurn(5);
             fight.PlayTurn(6);
-            Assert.True(InPool("AeshiNeroPoolA", scene.Graph.RevealedRoomsContext.RevealedRooms.Single()));
+            Assert.True(InPool("_poolA", scene.Graph.RevealedRoomsContext.RevealedRooms.Single()));
             Assert.Empty(scene.Errors);
         }
 
@@ -160,7 +161,7 @@ namespace Bosses.Tests
             using var scene = new Scene("AeshiNero");
             Start(scene);
             scene.Fight.Admin("Replace Room");
-            Assert.True(InPool("AeshiNeroPoolB", scene.Graph.RevealedRoomsContext.RevealedRooms.Single()));
+            Assert.True(InPool("_poolB", scene.Graph.RevealedRoomsContext.RevealedRooms.Single()));
 
             scene.Fight.Admin("12");
             Assert.Equal("12", scene.Graph.RevealedRoomsContext.RevealedRooms.Single().Id);

@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 
 namespace Rentetor.Extensions
@@ -10,20 +9,6 @@ namespace Rentetor.Extensions
             var color = renderer.color;
             color.a = alpha;
             renderer.color = color;
-        }
-
-        /// <summary>
-        /// Fades the renderer to the alpha over the duration.
-        /// </summary>
-        public static IEnumerator LerpAlpha(this SpriteRenderer renderer, float alpha, float duration)
-        {
-            float start = renderer.color.a;
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                renderer.SetAlpha(Mathf.Lerp(start, alpha, time / duration));
-                yield return null;
-            }
-            renderer.SetAlpha(alpha);
         }
     }
 }

@@ -94,72 +94,11 @@ namespace Rentetor.Tools
         }
 
         /// <summary>
-        /// True when the list holds every item of the other list.
-        /// </summary>
-        public static bool Contains<T>(this List<T> list, List<T> items)
-        {
-            foreach (var item in items)
-            {
-                if (!list.Contains(item))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Adds the value unless it is already in the list.
-        /// </summary>
-        public static void AddNotNullNoDuplicate<T>(this List<T> list, T item) where T : struct
-        {
-            if (!list.Contains(item))
-            {
-                list.Add(item);
-            }
-        }
-
-        /// <summary>
-        /// A random item, each drawn with a chance in proportion to its weight; items weighing zero
-        /// or less are never drawn. Default when nothing weighs anything.
-        /// </summary>
-        public static T Random<T>(this List<T> list, Func<T, float> weight)
-        {
-            float total = 0;
-            foreach (var item in list)
-            {
-                total += Mathf.Max(0, weight(item));
-            }
-            if (total <= 0)
-            {
-                return default;
-            }
-            float draw = UnityEngine.Random.Range(0f, total);
-            foreach (var item in list)
-            {
-                float w = Mathf.Max(0, weight(item));
-                if (w > 0 && draw < w)
-                {
-                    return item;
-                }
-                draw -= w;
-            }
-            for (int i = list.Count - 1; i >= 0; i--)
-            {
-                if (weight(list[i]) > 0)
-                {
-                    return list[i];
-                }
-            }
-            return default;
-        }
-
-        /// <summary>
         /// The items' texts one after the other, the separator between them.
         /// </summary>
         public static string ConcatToString<T>(this List<T> list, string separator) => string.Join(separator, list);
 
-                public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+        public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => key != null && dictionary.Remove(key);
     }
 
@@ -176,12 +115,21 @@ namespace Rentetor.Tools
 
     public static class Tick
     {
-        public static System.Collections.IEnumerator WaitForFrames(int frames)
+        /// <summary>
+        /// The frame count of the player loop.
+        /// </summary>
+        public static int CurrentFrame => Time.frameCount;
+
+        public static System.Collections.IEnumerator WaitForFrames(this int frames) => WaitForFrames(frames, 0);
+
+        private static System.Collections.IEnumerator WaitForFrames(int frames, int done)
         {
-            for (int i = 0; i < frames; i++)
+            for (int i = done; i < frames; i++)
             {
                 yield return null;
             }
         }
+
+
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Collections;
 using UnityEngine;
@@ -13,11 +14,11 @@ namespace Rentetor.MetalSlug.Fx
         /// <summary>
         /// Where and how to play the effect.
         /// </summary>
-        public FxConfig Get(Vector3 position, bool flip, int sortingOrder, string sortingLayer, Transform parent = null,
+        public FxConfig Get(Vector3 position, bool flip = false, int sortingOrder = 0, string sortingLayer = null, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
 
-        public FxConfig Get(Vector3 position, bool flip = false, int order = 0, string layer = null)
+        public FxConfig Get(Vector3 position, bool flip, int order = 0, string layer = null)
             => new(this, position, layer, order);
     }
 
@@ -29,12 +30,19 @@ namespace Rentetor.MetalSlug.Fx
             Position = position;
             SortingLayer = sortingLayer;
             SortingOrder = sortingOrder;
+            worldPos = position;
+            this.sortingLayer = sortingLayer;
+            this.sortingOrder = sortingOrder;
         }
 
         public FxHandle Handle { get; }
         public Vector3 Position { get; }
         public string SortingLayer { get; }
         public int SortingOrder { get; }
+
+        public Vector3 worldPos;
+        public string sortingLayer;
+        public int sortingOrder;
 
         public IEnumerator Play() => FxPlayer.Play(this);
 
@@ -45,21 +53,18 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
-        public static IEnumerator Play(FxConfig config)
-        {
-            config?.Dispose();
-            yield break;
-        }
-
-        /// <summary>
-        /// Plays the effects side by side and ends when all have.
-        /// </summary>
-        public static IEnumerator PlayParallel(System.Collections.Generic.List<FxConfig> configs)
+        public static IEnumerator PlayParallel(List<FxConfig> configs)
         {
             foreach (var config in configs)
             {
                 yield return Play(config);
             }
+        }
+
+        public static IEnumerator Play(FxConfig config)
+        {
+            config?.Dispose();
+            yield break;
         }
     }
 

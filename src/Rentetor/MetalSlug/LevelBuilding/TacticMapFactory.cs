@@ -30,10 +30,11 @@ namespace Rentetor.MetalSlug.LevelBuilding
         /// room of its own (joined to no other); it shows at once only when asked, otherwise the
         /// caller shows it.
         /// </summary>
-        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, Missions.RoomHandle handle, Vector2Int offset, bool show)
+        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector2Int offset, bool show)
         {
-            var room = Object.Instantiate(handle.room);
-            room.Move(offset);
+            yield return handle.Load();
+            var room = Object.Instantiate(handle.LoadedPrefab).GetComponent<TacticMapRoom>();
+            room.SetOrigin(room.Origin + offset);
             graph.AddRoom(room);
             graph.Reveal(room);
             if (show)

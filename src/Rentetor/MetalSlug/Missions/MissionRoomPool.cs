@@ -1,28 +1,16 @@
 using System;
 using System.Collections.Generic;
-using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.Tools;
-using UnityEngine;
 
 namespace Rentetor.MetalSlug.Missions
 {
     /// <summary>
-    /// A room that a mission can add to the map: the room's prefab.
+    /// A named pool of rooms a mission may connect to the map. An override, while set, is drawn
+    /// instead of a random room.
     /// </summary>
     [Serializable]
-    public class RoomHandle
-    {
-        public TacticMapRoom room;
-
-        public string Id => room != null ? room.Id : null;
-    }
-
-    /// <summary>
-    /// The rooms a mission draws from. Each room is drawn once until the picks are reset; an
-    /// override, while set, is drawn instead.
-    /// </summary>
-    [CreateAssetMenu(fileName = "MissionRoomPool", menuName = "MetalSlug/Missions/MissionRoomPool")]
-    public class MissionRoomPool : ScriptableObject
+    public class MissionRoomPool
     {
         /// <summary>
         /// Every room listed so far by a pool, by id, so that an override can name a room of
@@ -30,9 +18,10 @@ namespace Rentetor.MetalSlug.Missions
         /// </summary>
         private static readonly Dictionary<string, RoomHandle> s_listed = new();
 
-        [SerializeField] private List<RoomHandle> _rooms = new();
+        public string poolName;
+        public List<RoomHandle> pool = new();
 
-        private readonly List<RoomHandle> _picks = new();
+        [NonSerialized] private readonly List<string> _picked = new();
 
         /// <summary>
         /// The id of the room to draw instead of a random one; null for none.
@@ -44,38 +33,55 @@ namespace Rentetor.MetalSlug.Missions
         /// </summary>
         public void FillRooms(List<string> rooms)
         {
-            foreach (var room in _rooms)
+            foreach (var handle in pool)
             {
-                s_listed[room.Id] = room;
-                rooms.Add(room.Id);
+                s_listed[handle.Id] = handle;
+                rooms.Add(handle.Id);
             }
         }
 
-        public bool Contains(string id) => id != null && _rooms.Exists(room => room.Id == id);
+        public bool Contains(string id) => GetHandle(id) != null;
+
+        public RoomHandle GetHandle(string id) => pool.Find(handle => handle.Id == id);
 
         /// <summary>
-        /// Puts every room of the pool back in the draw.
+        /// The ids of the pool's rooms that were not picked since the last reset.
         /// </summary>
-        public void ResetPick()
+        public PoolableList<string> PoolRooms(out List<string> rooms)
         {
-            _picks.Clear();
-            _picks.AddRange(_rooms);
+            var poolable = PoolableList<string>.Pool(out rooms);
+            foreach (var handle in pool)
+            {
+                if (!_picked.Contains(handle.Id))
+                {
+                    rooms.AddNotNullNoDuplicate(handle.Id);
+                }
+            }
+            return poolable;
         }
 
         /// <summary>
-        /// The override room if one is set, otherwise a room drawn from those not drawn yet.
+        /// The override room if one is set, otherwise a room picked at random among those not
+        /// picked since the last reset.
         /// </summary>
         public RoomHandle GetRandom()
         {
             if (Override != null)
             {
-                var room = _rooms.Find(r => r.Id == Override);
+                var room = GetHandle(Override);
                 if (room != null || s_listed.TryGetValue(Override, out room))
                 {
                     return room;
                 }
             }
-            return _picks.PopRandom();
+            using (PoolRooms(out var rooms))
+            {
+                var id = rooms.Random();
+                _picked.Add(id);
+                return GetHandle(id);
+            }
         }
+
+        public void ResetPick() => _picked.Clear();
     }
 }

@@ -29,6 +29,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public Node Origin => From;
         public Node Pivot { get; private set; }
         public EDirection Direction { get; private set; }
+        public TacticMapRoom GetPivotRoom() => Graph.GetRoom(Pivot);
+
         public AoeContext AoeContext { get; } = new();
         public TargetsContext TargetsContext { get; }
         public RangeContext RangeContext { get; }

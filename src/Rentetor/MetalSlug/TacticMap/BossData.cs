@@ -14,6 +14,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public Vector3Int position;
         public EDirection direction;
         public AeshiNeroData aeshiNero;
+        public JupiterKingData jupiterKing;
 
         public BossData(BossInstance boss)
         {

@@ -8,7 +8,8 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
-    /// Map queries the bosses use: neighbours, areas, spawn points and the map's view.
+    /// Map queries the bosses use: neighbours, areas and spawn points; extensions on the map's
+    /// nodes and the attacks on it.
     /// </summary>
     public static class TacticMapGraphExtensions
     {
@@ -17,29 +18,6 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public static Node Neighbour(this TacticMapGraph graph, Node node, EDirection direction)
             => graph.DistantNeighbour(node, direction, 1);
-
-        /// <summary>
-        /// The last revealed node reached by walking from the node in the direction; false when the
-        /// first step already leaves the map.
-        /// </summary>
-        public static bool GetFarthestAlignedNode(this TacticMapGraph graph, Node node, EDirection direction, out Node farthest)
-        {
-            farthest = null;
-            for (var next = graph.Neighbour(node, direction); next != null; next = graph.Neighbour(next, direction))
-            {
-                farthest = next;
-            }
-            return farthest != null;
-        }
-
-        /// <summary>
-        /// Every node of the revealed rooms.
-        /// </summary>
-        public static PoolableList<Node> PoolAllNodes(this TacticMapGraph graph, out List<Node> nodes)
-        {
-            nodes = null;
-            return graph.RevealedRoomsContext.RevealedRooms.PoolNodes(ref nodes);
-        }
 
         /// <summary>
         /// The revealed nodes the patron covers from the pivot, turned to the direction.
@@ -58,6 +36,57 @@ namespace Rentetor.MetalSlug.TacticMap
                     {
                         nodes.Add(node);
                     }
+                }
+            }
+            return poolable;
+        }
+
+        /// <summary>
+        /// The average position of the nodes.
+        /// </summary>
+        public static Vector3 Barycentre(this List<Node> nodes)
+        {
+            Vector3 sum = Vector3.zero;
+            foreach (var node in nodes)
+            {
+                sum += node.Position;
+            }
+            return nodes.Count > 0 ? sum * (1f / nodes.Count) : sum;
+        }
+
+        /// <summary>
+        /// The nodes of the list on the line through the position along the axis.
+        /// </summary>
+        public static PoolableList<Node> PoolNodesAt(this List<Node> nodes, SnapAxis axis, Vector3Int position, out List<Node> result)
+        {
+            var poolable = PoolableList<Node>.Pool(out result);
+            foreach (var node in nodes)
+            {
+                if (axis == SnapAxis.X ? node.Cell.x == position.x : node.Cell.y == position.y)
+                {
+                    result.Add(node);
+                }
+            }
+            return poolable;
+        }
+
+        public static PoolableList<CharacterInstance> PoolUnitsOnNodes(this TacticMapGraph graph, List<Node> nodes, out List<CharacterInstance> units)
+        {
+            units = null;
+            return graph.PoolUnitsOnNodes(nodes, ref units);
+        }
+
+        /// <summary>
+        /// The nodes of the attacks' areas, each once.
+        /// </summary>
+        public static PoolableList<Node> PoolAoeNodes(this List<AttackContext> attacks, out List<Node> nodes)
+        {
+            var poolable = PoolableList<Node>.Pool(out nodes);
+            foreach (var attack in attacks)
+            {
+                foreach (var node in attack.AoeContext.Nodes)
+                {
+                    nodes.AddNotNullNoDuplicate(node);
                 }
             }
             return poolable;
@@ -93,22 +122,7 @@ namespace Rentetor.MetalSlug.TacticMap
             {
                 foreach (var spawn in room.SpecialSpawns)
                 {
-                    nodes.AddNotNullNoDuplicate(graph.GetNode(spawn.position));
-                }
-            }
-            return poolable;
-        }
-
-        /// <summary>
-        /// The player spawn nodes of the revealed rooms.
-        /// </summary>
-        public static PoolableList<Node> PoolPlayerSpawns(this TacticMapGraph graph, out List<Node> nodes)
-        {
-            var poolable = PoolableList<Node>.Pool(out nodes);
-            foreach (var room in graph.RevealedRoomsContext.RevealedRooms)
-            {
-                foreach (var cell in room.PlayerSpawns)
-                {
+                    var cell = room.Origin + spawn.position;
                     nodes.AddNotNullNoDuplicate(graph.GetNode(new Vector3Int(cell.x, cell.y, 0)));
                 }
             }
@@ -147,17 +161,5 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             return false;
         }
-
-        /// <summary>
-        /// Takes every highlight and warning off the tiles; the console shows none.
-        /// </summary>
-        public static void ClearAllView(this TacticMapGraph graph)
-        {
-        }
-
-        /// <summary>
-        /// Takes the highlights off the tiles and redraws the warnings; the console shows none.
-        /// </summary>
-        public static void ClearView(this TacticMapGraph graph) => graph.RedrawView();
     }
 }

@@ -71,6 +71,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             return hit;
         }
 
+        public void Free() => Dispose();
+
         public void Dispose()
         {
             weaponSheet = null;
@@ -121,6 +123,15 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         /// <summary>
         /// Takes off and frees the user's hits, only those of the weapon when one is given.
         /// </summary>
+        public void ClearAll()
+        {
+            foreach (var hit in _hits)
+            {
+                hit.Dispose();
+            }
+            _hits.Clear();
+        }
+
         public void ClearHits(CharacterInstance user, WeaponSheet weapon = null)
         {
             for (int i = _hits.Count - 1; i >= 0; i--)
