@@ -35,10 +35,9 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// </summary>
         internal Node Node => Stack.Count > 0 ? Stack.Peek() : null;
         /// <summary>
-        /// Always false, so IsActive always returns false and the detection post processor never
-        /// runs.
+        /// Set by SetActive; IsActive answers false while it is off.
         /// </summary>
-        internal bool Active => false;
+        internal bool Active => _active;
 
         internal IEnumerator SetActive(bool active)
         {
@@ -139,6 +138,11 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
             _sign.transform.position = Node.ElevatedPosition;
             _sign.SetAlpha(1);
         }
+
+        /// <summary>
+        /// The current point of interest and how many are stacked, as the map's sign shows them.
+        /// </summary>
+        public override string ToString() => Node == null ? "no point of interest" : $"point of interest {Node} ({Stack.Count} stacked)";
 
         internal void Clear()
         {

@@ -17,6 +17,9 @@ namespace Rentetor.MetalSlug.Fx
         public FxConfig Get(Vector3 position, bool flip = false, int sortingOrder = 0, string sortingLayer = null, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
+
+        public FxConfig Get(Vector3 position, bool flip, int order = 0, string layer = null)
+            => new(this, position, layer, order);
     }
 
     public class FxConfig : IDisposable

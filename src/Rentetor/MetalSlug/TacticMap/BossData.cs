@@ -18,6 +18,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public int state;
         public MayaTotemData mayaTotem;
+        public AeshiNeroData aeshiNero;
         public JupiterKingData jupiterKing;
 
         public BossData(BossInstance boss)

@@ -21,6 +21,8 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] protected BossInstanceView _view;
         [SerializeField] private SpriteRenderer _renderer;
         [SerializeField] private DummyCharacterInstance _dummy;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioPlayer _audioPlayer;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioEvent _sfxDeath;
 
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
@@ -52,6 +54,10 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual void Show() => _view.Show();
 
+        public virtual void Hide() => _view.Hide();
+
+        public virtual void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
+
         #region Nodes
 
         /// <summary>
@@ -79,6 +85,20 @@ namespace Rentetor.MetalSlug.TacticMap
         public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
 
         public void FillNodes(TacticMapGraph graph, List<Node> nodes) => nodes.AddRange(_nodes);
+
+        /// <summary>
+        /// Forgets the footprint, which SetupNodes lays again from the current node.
+        /// </summary>
+        public void ClearNodesCache() => _nodes.Clear();
+
+        /// <summary>
+        /// Lays the footprint again from the current node and facing.
+        /// </summary>
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            ClearNodes(graph);
+            SetupNodes(graph);
+        }
 
         public virtual NodeList GetNodes(TacticMapGraph graph)
         {
@@ -194,7 +214,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
 
-        public virtual IEnumerator PlayHit() => _view.HitBlink(0.1f);
+        public virtual IEnumerator PlayHit() => _view.TakeDamage(CurrentDirection, null);
 
         public IEnumerator PerformMove(TacticMapGraph graph, Node target, float speed) => Move(graph, target, speed);
 
@@ -206,10 +226,6 @@ namespace Rentetor.MetalSlug.TacticMap
             float duration = Vector3.Distance(transform.position, target) / Mathf.Max(0.01f, speed);
             yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, target);
         }
-
-        public void Hide() => _view.Hide();
-
-        public void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
 
         /// <summary>
         /// Changes the boss's sheet, keeping its health, facing the direction.
@@ -226,14 +242,6 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void TryCallUpdateCallbackOrDelay() => CallUpdateCallback();
-
-        public void ClearNodesCache() => _nodes.Clear();
-
-        public void ResetNodes(TacticMapGraph graph)
-        {
-            _nodes.Clear();
-            SetupNodes(graph);
-        }
 
         public IEnumerator PlayAnim(string anim, string loop)
         {
@@ -264,6 +272,14 @@ namespace Rentetor.MetalSlug.TacticMap
                 _view.BossLoopAnim(false, data.direction);
                 SetNode(graph, node);
             }
+            yield return OnRestore(data, graph);
+        }
+
+        /// <summary>
+        /// What a boss puts back of its own once its health, node and facing are back.
+        /// </summary>
+        protected virtual IEnumerator OnRestore(BossData data, TacticMapGraph graph)
+        {
             yield break;
         }
 

@@ -73,6 +73,11 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetDirection(EDirection direction) => CurrentDirection = direction;
 
+        /// <summary>
+        /// A unit of the players: one with a sheet that is no enemy's.
+        /// </summary>
+        public bool IsPlayer() => _sheet != null && EnemySheet == null;
+
         public void Hide() => _view.Hide();
 
         /// <summary>
@@ -253,6 +258,18 @@ namespace Rentetor.MetalSlug.TacticMap
     /// the boss attacks from.
     /// </summary>
     public class DummyCharacterInstance : CharacterInstance
+    {
+        /// <summary>
+        /// Turns the dummy the way the boss faces, so its attacks are laid that way.
+        /// </summary>
+        public void BossSetDirection(EDirection direction) => SetDirection(direction);
+    }
+
+    /// <summary>
+    /// A vehicle on the map, a unit of its own (the one a unit's Vehicle gives); none takes part
+    /// in the boss fights of this module.
+    /// </summary>
+    public class VehicleInstance : CharacterInstance
     {
     }
 }

@@ -13,7 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private SpriteRenderer _renderer;
 
         public bool Visible { get; protected set; } = true;
-        public string CurrentAnim { get; private set; }
+        public string CurrentAnim { get; protected set; }
         public SpriteRenderer Renderer => _renderer;
 
         public void Hide() => Visible = false;

@@ -169,6 +169,23 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
 
+        public IEnumerator FocusMissionCenter() => FocusMissionCenter(Vector3.zero);
+
+        /// <summary>
+        /// Looks at the middle of the revealed rooms, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusMissionCenter(Vector3 offset)
+        {
+            using (TacticMap.PoolAllNodes(out var nodes))
+            {
+                BoundsInt bounds = default;
+                nodes.GetBounds(ref bounds);
+                var center = (Vector3)(bounds.min + bounds.max - Vector3Int.one) * 0.5f;
+                Camera.Focus(center + offset, false);
+            }
+            yield break;
+        }
+
         public IEnumerator FocusTargets(List<AttackContext> attacks)
         {
             if (attacks.Count > 0)
