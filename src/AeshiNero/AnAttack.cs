@@ -299,7 +299,6 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
                 using (attack)
                 {
                     attack.IgnoreCameraFocus = true;
-                    attack.SetIsDummy(false);
                     // Limits the ray to the single direction it faces.
                     attack.RangeContext.ClearOtherDirections(attack.Direction);
                     Debug.Log("AN ATTACK", aeshiNero);
