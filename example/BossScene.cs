@@ -40,6 +40,10 @@ namespace Example
             public List<Vector2Int> path = new();
             public bool attack;
             public Vector2Int target;
+            /// <summary>
+            /// The player takes the move back once it is made.
+            /// </summary>
+            public bool cancel;
         }
 
         public List<TacticMapRoom> rooms = new();
@@ -61,6 +65,10 @@ namespace Example
         public AttackManager attackManager;
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
+        /// <summary>
+        /// Assets whose state the board shows (what a boss's map sign or tutorial shows).
+        /// </summary>
+        public List<UnityEngine.Object> watched = new();
         public BaseAdminInterface admin;
         /// <summary>
         /// Objects the scene holds besides the map and the units, such as the announcement player.

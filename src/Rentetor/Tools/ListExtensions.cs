@@ -93,6 +93,11 @@ namespace Rentetor.Tools
             }
         }
 
+        /// <summary>
+        /// The items' texts one after the other, the separator between them.
+        /// </summary>
+        public static string ConcatToString<T>(this List<T> list, string separator) => string.Join(separator, list);
+
         public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => key != null && dictionary.Remove(key);
 

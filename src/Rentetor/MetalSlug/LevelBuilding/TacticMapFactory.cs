@@ -44,5 +44,33 @@ namespace Rentetor.MetalSlug.LevelBuilding
             unit.View.SetVisible();
             yield return unit.PlayAnim(anim, unit.CurrentDirection);
         }
+
+        /// <summary>
+        /// Makes the room of the handle and puts it on the map, moved by the offset, as a revealed
+        /// room of its own (joined to no other); it shows at once only when asked, otherwise the
+        /// caller shows it.
+        /// </summary>
+        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector2Int offset, bool show)
+        {
+            yield return handle.Load();
+            var room = Object.Instantiate(handle.LoadedPrefab).GetComponent<TacticMapRoom>();
+            room.SetOrigin(room.Origin + offset);
+            graph.AddRoom(room);
+            graph.Reveal(room);
+            if (show)
+            {
+                room.Show(false);
+            }
+            yield break;
+        }
+
+        /// <summary>
+        /// Takes the room off the map and destroys it.
+        /// </summary>
+        public void DestroyRoom(TacticMapGraph graph, TacticMapRoom room)
+        {
+            graph.RemoveRoom(room);
+            Object.Destroy(room.gameObject);
+        }
     }
 }

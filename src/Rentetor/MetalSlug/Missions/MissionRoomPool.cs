@@ -6,15 +6,39 @@ using Rentetor.Tools;
 namespace Rentetor.MetalSlug.Missions
 {
     /// <summary>
-    /// A named pool of rooms a mission may connect to the map.
+    /// A named pool of rooms a mission may connect to the map. An override, while set, is drawn
+    /// instead of a random room.
     /// </summary>
     [Serializable]
     public class MissionRoomPool
     {
+        /// <summary>
+        /// Every room listed so far by a pool, by id, so that an override can name a room of
+        /// another pool.
+        /// </summary>
+        private static readonly Dictionary<string, RoomHandle> s_listed = new();
+
         public string poolName;
         public List<RoomHandle> pool = new();
 
         [NonSerialized] private readonly List<string> _picked = new();
+
+        /// <summary>
+        /// The id of the room to draw instead of a random one; null for none.
+        /// </summary>
+        public string Override { get; set; }
+
+        /// <summary>
+        /// Adds the ids of the pool's rooms to the list.
+        /// </summary>
+        public void FillRooms(List<string> rooms)
+        {
+            foreach (var handle in pool)
+            {
+                s_listed[handle.Id] = handle;
+                rooms.Add(handle.Id);
+            }
+        }
 
         public bool Contains(string id) => GetHandle(id) != null;
 
@@ -37,10 +61,19 @@ namespace Rentetor.MetalSlug.Missions
         }
 
         /// <summary>
-        /// A room picked at random among those not picked since the last reset.
+        /// The override room if one is set, otherwise a room picked at random among those not
+        /// picked since the last reset.
         /// </summary>
         public RoomHandle GetRandom()
         {
+            if (Override != null)
+            {
+                var room = GetHandle(Override);
+                if (room != null || s_listed.TryGetValue(Override, out room))
+                {
+                    return room;
+                }
+            }
             using (PoolRooms(out var rooms))
             {
                 var id = rooms.Random();

@@ -5,17 +5,11 @@ namespace Rentetor.MetalSlug.Pathfinding
     public static class TilemapGraphComputer
     {
         /// <summary>
-        /// The four grid directions a unit can step or face: up, right, down, left.
+        /// The four grid directions an attack can be turned to.
         /// </summary>
-        public static IEnumerable<EDirection> AllDirections
+        public static IEnumerable<EDirection> AllDirections { get; } = new[]
         {
-            get
-            {
-                yield return EDirection.UP;
-                yield return EDirection.RIGHT;
-                yield return EDirection.DOWN;
-                yield return EDirection.LEFT;
-            }
-        }
+            EDirection.UP, EDirection.RIGHT, EDirection.DOWN, EDirection.LEFT,
+        };
     }
 }

@@ -14,6 +14,27 @@ namespace Rentetor.MetalSlug.TacticMap
         public string Loop { get; private set; }
 
         /// <summary>
+        /// Turns the boss to the direction, keeping the animation that plays.
+        /// </summary>
+        public void BossSetDirection(EDirection direction)
+        {
+            CurrentDirection = direction;
+            if (Renderer != null)
+            {
+                Renderer.flipX = GetFlipLocal(direction);
+            }
+        }
+
+        /// <summary>
+        /// Goes back to the idle loop.
+        /// </summary>
+        public void SetFallbackIdle()
+        {
+            CurrentAnim = null;
+            Loop = "Idle";
+        }
+
+        /// <summary>
         /// Loops the move or idle animation facing the direction.
         /// </summary>
         public void BossLoopAnim(bool moving, EDirection direction)
@@ -37,9 +58,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public void BossLoopAnim(string loop) => Loop = loop;
 
         /// <summary>
-        /// Plays the animation, then loops the loop one.
+        /// Plays the animation, then loops the loop one when given.
         /// </summary>
-        public IEnumerator BossPlay(string anim, string loop)
+        public IEnumerator BossPlay(string anim, string loop = null)
         {
             yield return PlayAnimRoutine(anim, CurrentDirection);
             if (loop != null)
@@ -72,11 +93,16 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// Places the view on the node; performEndMove ends a move there.
+        /// Puts the view, and so the boss it shows, on the node; performEndMove ends a move there.
         /// </summary>
         public void SetNode(Pathfinding.Node node, bool performEndMove)
         {
-            if (node != null)
+            var boss = GetComponent<BossInstance>();
+            if (boss != null)
+            {
+                boss.SetNode(node);
+            }
+            else if (node != null)
             {
                 transform.position = node.ElevatedPosition;
             }

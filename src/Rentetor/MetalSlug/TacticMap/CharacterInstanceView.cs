@@ -20,7 +20,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly Dictionary<(string, EDirection), OrientedMsAnimation> _animations = new();
 
         public bool Visible { get; protected set; } = true;
-        public string CurrentAnim { get; private set; }
+        public string CurrentAnim { get; protected set; }
         public SpriteRenderer Renderer => _renderer;
 
         public void Hide() => Visible = false;

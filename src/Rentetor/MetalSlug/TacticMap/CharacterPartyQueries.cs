@@ -111,12 +111,12 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>
         /// The nodes the props stand on.
         /// </summary>
-        public static PoolableList<Node> PoolNodes<T>(this List<T> props, out List<Node> nodes) where T : PropModule
+        public static PoolableList<Node> PoolNodes(this List<Destructible> props, out List<Node> nodes)
         {
             var poolable = PoolableList<Node>.Pool(out nodes);
             foreach (var prop in props)
             {
-                nodes.AddNotNullNoDuplicate(prop.Node);
+                nodes.AddRangeNotNullNoDuplicate(prop.Nodes);
             }
             return poolable;
         }

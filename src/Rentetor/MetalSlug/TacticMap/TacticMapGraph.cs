@@ -28,7 +28,6 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly Dictionary<Node, TacticMapRoom> _rooms = new();
         private readonly Dictionary<Node, List<PropModule>> _props = new();
         private readonly HashSet<Node> _exitZone = new();
-        private readonly List<Node> _playerSpawns = new();
         private readonly CharacterParty _playerParty;
         private readonly CharacterParty _enemyParty;
 
@@ -82,6 +81,7 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             foreach (var node in room.Nodes)
             {
+                node.Deactivated = true;
                 TilemapGraph.Remove(node);
                 _rooms.Remove(node);
                 _props.Remove(node);
@@ -226,16 +226,12 @@ namespace Rentetor.MetalSlug.TacticMap
                         var prop = Object.Instantiate(tile.prop);
                         prop.transform.position = node.ElevatedPosition;
                         _props[node] = new List<PropModule>(prop.GetComponents<PropModule>());
-                        _props[node].ForEach(module => module.Node = node);
+                        prop.GetComponent<Destructible>()?.Nodes.Add(node);
                         foreach (var splitter in prop.GetComponents<DeathRaySplitter>())
                         {
                             splitter.Origin = node;
                             splitter.Graph = this;
                         }
-                    }
-                    if (tile != null && tile.playerSpawn)
-                    {
-                        _playerSpawns.Add(node);
                     }
                 }
             }
@@ -270,21 +266,17 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsExtendedNode(Node node) => node.Extended;
 
         /// <summary>
-        /// The last revealed node in the direction from the node (the node itself if there is
-        /// none further); false when the node is null.
+        /// The last revealed node reached by walking from the node in the direction; false when the
+        /// node is null or the first step already leaves the map.
         /// </summary>
         public bool GetFarthestAlignedNode(Node from, EDirection direction, out Node farthest)
         {
-            farthest = from;
-            if (from == null)
-            {
-                return false;
-            }
+            farthest = null;
             for (var next = DistantNeighbour(from, direction, 1); next != null; next = DistantNeighbour(next, direction, 1))
             {
                 farthest = next;
             }
-            return true;
+            return farthest != null;
         }
 
         public Vector3 GetNodeGroundPositionForCoordinates(Vector3Int coordinates) => new(coordinates.x, coordinates.y, 0);
@@ -365,10 +357,20 @@ namespace Rentetor.MetalSlug.TacticMap
             return poolable;
         }
 
+        /// <summary>
+        /// The player spawn nodes of the revealed rooms, room by room in reveal order.
+        /// </summary>
         public PoolableList<Node> PoolPlayerSpawns(out List<Node> nodes)
         {
             var poolable = PoolableList<Node>.Pool(out nodes);
-            nodes.AddRange(_playerSpawns.FindAll(IsRevealed));
+            foreach (var room in RevealedRoomsContext.RevealedRooms)
+            {
+                foreach (var spawn in room.PlayerSpawns)
+                {
+                    var cell = room.Origin + spawn;
+                    nodes.AddNotNullNoDuplicate(GetNode(new Vector3Int(cell.x, cell.y, 0)));
+                }
+            }
             return poolable;
         }
 
@@ -561,6 +563,33 @@ namespace Rentetor.MetalSlug.TacticMap
                 module = modules.Find(m => m is T && m.IsNotNull()) as T;
             }
             return module != null;
+        }
+
+        #endregion
+
+        #region Moves
+
+        private System.Action<int> _canceledMovement;
+
+        /// <summary>
+        /// Calls the listener with the path's hash code each time a move is canceled.
+        /// </summary>
+        public void ListenCanceledMovement(System.Action<int> listener, bool listen)
+        {
+            _canceledMovement -= listener;
+            if (listen)
+            {
+                _canceledMovement += listener;
+            }
+        }
+
+        /// <summary>
+        /// Undoes a move: the unit goes back to the path's first node and the listeners are told.
+        /// </summary>
+        public void CancelMovement(PathContext path)
+        {
+            path.Owner.SetNode(path.path.Nodes.SafeGet(0));
+            _canceledMovement?.Invoke(path.GetHashCode());
         }
 
         #endregion

@@ -1,31 +1,17 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
-using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
-    /// What the bosses ask the map: areas around a node, neighbours, reinforcement nodes and the
-    /// special spawn points with their ids.
+    /// What the bosses ask the map: neighbours, reinforcement nodes and the special spawn points
+    /// with their ids.
     /// </summary>
     public static class TacticMapGraphQueries
     {
-        /// <summary>
-        /// The revealed nodes of the pattern laid from the pivot towards the direction.
-        /// </summary>
-        public static PoolableList<Node> PoolAoeNodes(this TacticMapGraph graph, AoEPatron patron, Node pivot, EDirection direction, out List<Node> nodes)
-        {
-            var poolable = PoolableList<Node>.Pool(out nodes);
-            if (pivot != null)
-            {
-                graph.FillAoeNodes(patron, pivot, direction, nodes);
-            }
-            return poolable;
-        }
-
         /// <summary>
         /// The revealed nodes one step from the node.
         /// </summary>

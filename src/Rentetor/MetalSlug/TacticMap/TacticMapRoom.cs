@@ -22,7 +22,6 @@ namespace Rentetor.MetalSlug.TacticMap
             public bool extended;
             public bool exit;
             public GameObject prop;
-            public bool playerSpawn;
         }
 
         /// <summary>
@@ -52,6 +51,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private List<STile> _tiles = new();
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
         [SerializeField] private List<SSpecialSpawn> _specialSpawns = new();
+        [SerializeField] private List<Vector2Int> _playerSpawns = new();
 
         private static int _instantReveals;
         private static int _showBossLocks;
@@ -65,6 +65,10 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public IEnumerable<RoomTilemap> Tilemaps => TryGetComponent(out Room room) ? room.AllTilemaps : new List<RoomTilemap>();
         internal List<SSpecialSpawn> SpecialSpawns => _specialSpawns;
+        /// <summary>
+        /// The cells (from the room's origin) where players are put when they arrive in the room.
+        /// </summary>
+        internal List<Vector2Int> PlayerSpawns => _playerSpawns;
 
         /// <summary>
         /// Rooms reveal at once, without their drop, while the scope is open.
@@ -139,6 +143,13 @@ namespace Rentetor.MetalSlug.TacticMap
         internal Vector2Int Origin => _origin;
         internal Vector2Int Size => _size;
         internal List<STile> Tiles => _tiles;
+        public bool Shown { get; private set; } = true;
+
+        /// <summary>
+        /// Shows the room's tiles, at once or by their appear animation (a placeholder that ends at
+        /// once).
+        /// </summary>
+        public void Show(bool animate) => Shown = true;
 
         public bool TryGetBossSpawnPoints(BossSheet boss, out SBossSpawn spawn, out EDirection direction)
         {

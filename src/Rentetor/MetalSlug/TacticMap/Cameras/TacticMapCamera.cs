@@ -32,13 +32,13 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         }
 
         /// <summary>
-        /// Looks at the node moved by the world offset.
+        /// Looks at the node, moved by the offset.
         /// </summary>
-        public IEnumerator FocusNode(Node node, Vector3 offset)
+        public IEnumerator FocusNode(Node node, Vector2 offset)
         {
             if (node != null)
             {
-                Focus(node.ElevatedPosition + offset, false);
+                Focus(node.ElevatedPosition + (Vector3)offset, false);
             }
             yield break;
         }

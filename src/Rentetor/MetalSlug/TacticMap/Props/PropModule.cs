@@ -10,10 +10,6 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     /// </summary>
     public abstract class PropModule : MonoBehaviour
     {
-        /// <summary>
-        /// The node the prop stands on, once the map has placed it.
-        /// </summary>
-        public Rentetor.MetalSlug.Pathfinding.Node Node { get; internal set; }
     }
 
     /// <summary>
@@ -27,6 +23,20 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     /// A prop that attacks can break; bosses avoid wasting hits on it.
     /// </summary>
     public class Destructible : PropModule
+    {
+        /// <summary>
+        /// The nodes the prop stands on, set by the map.
+        /// </summary>
+        internal System.Collections.Generic.List<Pathfinding.Node> Nodes { get; } = new();
+
+        public Tools.PoolableList<Pathfinding.Node> PoolNodes(out System.Collections.Generic.List<Pathfinding.Node> nodes)
+            => Tools.ListExtensions.Pool(Nodes, out nodes);
+    }
+
+    /// <summary>
+    /// A prop that blocks the way.
+    /// </summary>
+    public class Obstacle : PropModule
     {
     }
 

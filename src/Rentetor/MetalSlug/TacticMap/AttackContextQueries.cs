@@ -5,7 +5,7 @@ using Rentetor.Tools;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
-    public static class AttackContextExtensions
+    public static class AttackContextQueries
     {
         /// <summary>
         /// The pivot of each attack, once.
