@@ -71,6 +71,14 @@ namespace Example
         public List<UnityEngine.Object> watched = new();
         public BaseAdminInterface admin;
         /// <summary>
+        /// Objects the scene holds besides the map and the units, such as the announcement player.
+        /// </summary>
+        public List<GameObject> sceneObjects = new();
+        /// <summary>
+        /// The flow step run once the players' actions of a turn are done, before the boss ends it.
+        /// </summary>
+        public FlowPostProcess afterActions;
+        /// <summary>
         /// The boss HUD: prefabs holding boss UI elements, shown with the boss once it is set up.
         /// </summary>
         public List<GameObject> ui = new();

@@ -179,6 +179,12 @@ namespace Rentetor.Tools
             }
         }
 
+        /// <summary>
+        /// Whether the game's tick is paused, as while an announcement plays over the fight.
+        /// </summary>
+        public static bool Paused { get; private set; }
+
+        public static void Pause(bool pause) => Paused = pause;
 
     }
 }

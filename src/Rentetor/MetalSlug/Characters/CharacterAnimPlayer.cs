@@ -20,6 +20,9 @@ namespace Rentetor.MetalSlug.Characters
     /// </summary>
     public class CharacterAnimPlayer : MonoBehaviour
     {
+        [SerializeField] private SpriteRenderer _renderer;
+
+        public SpriteRenderer Renderer => _renderer;
         public OrientedMsAnimation Current { get; private set; }
         public bool Looping { get; private set; }
         public bool Flip { get; private set; }
@@ -41,6 +44,18 @@ namespace Rentetor.MetalSlug.Characters
             Current = animation;
             Flip = flip;
             Looping = false;
+        }
+
+        /// <summary>
+        /// Stops the looping animation; one played once is left to end.
+        /// </summary>
+        public void CancelLoop()
+        {
+            if (Looping)
+            {
+                Current = null;
+                Looping = false;
+            }
         }
 
         public IEnumerator PlayRoutine(OrientedMsAnimation animation, bool flip)

@@ -46,6 +46,18 @@ namespace Rentetor.MetalSlug.Fx
 
         public IEnumerator Play() => FxPlayer.Play(this);
 
+        /// <summary>
+        /// Starts the effect and ends once it has played the frames.
+        /// </summary>
+        public IEnumerator PlayAfter(int frames)
+        {
+            yield return Play();
+            for (int frame = 0; frame < frames; frame++)
+            {
+                yield return null;
+            }
+        }
+
         public void Dispose()
         {
         }
@@ -53,6 +65,24 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
+        private static readonly Dictionary<FxHandle, Characters.OrientedMsAnimation> _animations = new();
+
+        /// <summary>
+        /// The effect as an animation a unit's animation player can play; the same one each time.
+        /// </summary>
+        public static Characters.OrientedMsAnimation GetAnimation(FxHandle handle)
+        {
+            if (handle == null)
+            {
+                return null;
+            }
+            if (!_animations.TryGetValue(handle, out var animation))
+            {
+                _animations[handle] = animation = new Characters.OrientedMsAnimation(handle.name);
+            }
+            return animation;
+        }
+
         public static IEnumerator PlayParallel(List<FxConfig> configs)
         {
             foreach (var config in configs)

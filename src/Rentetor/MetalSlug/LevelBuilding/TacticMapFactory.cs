@@ -27,6 +27,15 @@ namespace Rentetor.MetalSlug.LevelBuilding
         }
 
         /// <summary>
+        /// The same, at the given enemy level.
+        /// </summary>
+        public IEnumerator SpawnEnemy(TacticMapGraph graph, EnemySheet sheet, Node node, EDirection direction, int level)
+        {
+            yield return SpawnEnemy(graph, sheet, node, direction);
+            _enemyParty.AllInstances[^1].SetEnemyLevel(level);
+        }
+
+        /// <summary>
         /// Shows the unit and plays the animation after the delay in frames.
         /// </summary>
         public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delay = 0)

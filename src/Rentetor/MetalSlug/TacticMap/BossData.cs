@@ -13,6 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public int healthPoints;
         public Vector3Int position;
         public EDirection direction;
+        public AbulAbbasData abulAbbas;
         /// <summary>
         /// The step a boss that goes through a cycle of steps is at.
         /// </summary>

@@ -21,6 +21,13 @@ namespace Rentetor.MetalSlug.TacticMap
             return units.Count > 0 ? sum * (1f / units.Count) : sum;
         }
 
+        /// <summary>
+        /// Adds one stack of the status with no source, or takes it off when add is false. An
+        /// extension, so that AddStatus(null, status) keeps calling the unit's own method: a status
+        /// converts to bool.
+        /// </summary>
+        public static void AddStatus(this CharacterInstance unit, Status status, bool add = true) => unit.AddStatus(null, status, add);
+
         public static void KillAllImmediate(this List<CharacterInstance> units, bool playAnim)
         {
             foreach (var unit in units)

@@ -33,6 +33,8 @@ namespace Rentetor.MetalSlug.TacticMap
             public SpecialSpawnData type;
             public Vector2Int position;
             public EDirection direction;
+            public int id;
+            public List<int> nextIds = new();
         }
 
         [Serializable]
