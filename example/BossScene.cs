@@ -45,6 +45,10 @@ namespace Example
             /// boss's warnings are out) instead of after its turn start.
             /// </summary>
             public bool afterTurnEnd;
+            /// <summary>
+            /// The player takes the move back once it is made.
+            /// </summary>
+            public bool cancel;
         }
 
         public List<TacticMapRoom> rooms = new();
@@ -66,7 +70,19 @@ namespace Example
         public AttackManager attackManager;
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
+        /// <summary>
+        /// Assets whose state the board shows (what a boss's map sign or tutorial shows).
+        /// </summary>
+        public List<UnityEngine.Object> watched = new();
         public BaseAdminInterface admin;
+        /// <summary>
+        /// Objects the scene holds besides the map and the units, such as the announcement player.
+        /// </summary>
+        public List<GameObject> sceneObjects = new();
+        /// <summary>
+        /// The flow step run once the players' actions of a turn are done, before the boss ends it.
+        /// </summary>
+        public FlowPostProcess afterActions;
         /// <summary>
         /// The boss HUD: prefabs holding boss UI elements, shown with the boss once it is set up.
         /// </summary>

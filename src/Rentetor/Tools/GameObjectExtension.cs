@@ -5,5 +5,6 @@ namespace Rentetor.Tools
     /// </summary>
     public static class GameObjectExtension
     {
+        public static bool IsNotNull(UnityEngine.Object value) => value != null;
     }
 }

@@ -20,6 +20,11 @@ namespace Rentetor.Tools
         }
 
         /// <summary>
+        /// A pooled copy of any collection's items.
+        /// </summary>
+        public static PoolableList<T> Pool<T>(IEnumerable<T> items, out List<T> copy) => items.Pool(out copy);
+
+        /// <summary>
         /// An item at random, or the default one when the list is empty.
         /// </summary>
         public static T Random<T>(this List<T> list)

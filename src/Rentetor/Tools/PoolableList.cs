@@ -23,6 +23,16 @@ namespace Rentetor.Tools
             return poolable;
         }
 
+        /// <summary>
+        /// A pooled list holding the items.
+        /// </summary>
+        public static PoolableList<T> Pool(IEnumerable<T> items, out List<T> list)
+        {
+            var poolable = Pool(out list);
+            list.AddRange(items);
+            return poolable;
+        }
+
         public void Dispose()
         {
             if (_free)
@@ -33,6 +43,11 @@ namespace Rentetor.Tools
             _list.Clear();
             _pool.Push(this);
         }
+    }
+
+    public static class PoolableList
+    {
+        public static PoolableList<T> Pool<T>(out List<T> list) => PoolableList<T>.Pool(out list);
     }
 
     /// <summary>
@@ -62,6 +77,19 @@ namespace Rentetor.Tools
             _free = true;
             _set.Clear();
             _pool.Push(this);
+        }
+    }
+
+    public static class PoolableHashSet
+    {
+        /// <summary>
+        /// A pooled set holding the items.
+        /// </summary>
+        public static PoolableHashSet<T> Pool<T>(IEnumerable<T> items, out HashSet<T> set)
+        {
+            var poolable = PoolableHashSet<T>.Pool(out set);
+            set.UnionWith(items);
+            return poolable;
         }
     }
 
@@ -127,6 +155,15 @@ namespace Rentetor.Tools
                 _pool.Push(item);
             }
         }
+    }
+
+    /// <summary>
+    /// An object a pool hands out: prepared when taken, reset when given back.
+    /// </summary>
+    public interface IPoolable
+    {
+        void Prepare();
+        void ResetElement();
     }
 
     /// <summary>

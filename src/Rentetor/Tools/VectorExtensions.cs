@@ -10,11 +10,6 @@ namespace Rentetor.Tools
 
         public static Vector3 AddY(this Vector3 vector, float y) => new(vector.x, vector.y + y, vector.z);
 
-        /// <summary>
-        /// Between x and y, both included.
-        /// </summary>
-        public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;
-
         public static Color SetAlpha(this Color color, float alpha) => new(color.r, color.g, color.b, alpha);
     }
 }

@@ -18,6 +18,9 @@ namespace Rentetor.MetalSlug.Fx
         public FxConfig Get(Vector3 position, bool flip = false, int sortingOrder = 0, string sortingLayer = null, Transform parent = null,
             int layer = 0, Vector3 offset = default, int delay = 0)
             => new(this, position + offset, sortingLayer, sortingOrder);
+
+        public FxConfig Get(Vector3 position, bool flip, int order = 0, string layer = null)
+            => new(this, position, layer, order);
     }
 
     public class FxConfig : IDisposable
@@ -44,6 +47,18 @@ namespace Rentetor.MetalSlug.Fx
 
         public IEnumerator Play() => FxPlayer.Play(this);
 
+        /// <summary>
+        /// Starts the effect and ends once it has played the frames.
+        /// </summary>
+        public IEnumerator PlayAfter(int frames)
+        {
+            yield return Play();
+            for (int frame = 0; frame < frames; frame++)
+            {
+                yield return null;
+            }
+        }
+
         public void Dispose()
         {
         }
@@ -51,6 +66,24 @@ namespace Rentetor.MetalSlug.Fx
 
     public static class FxPlayer
     {
+        private static readonly Dictionary<FxHandle, Characters.OrientedMsAnimation> _animations = new();
+
+        /// <summary>
+        /// The effect as an animation a unit's animation player can play; the same one each time.
+        /// </summary>
+        public static Characters.OrientedMsAnimation GetAnimation(FxHandle handle)
+        {
+            if (handle == null)
+            {
+                return null;
+            }
+            if (!_animations.TryGetValue(handle, out var animation))
+            {
+                _animations[handle] = animation = new Characters.OrientedMsAnimation(handle.name);
+            }
+            return animation;
+        }
+
         public static IEnumerator PlayParallel(List<FxConfig> configs)
         {
             foreach (var config in configs)
@@ -62,17 +95,6 @@ namespace Rentetor.MetalSlug.Fx
         public static IEnumerator Play(FxConfig config)
         {
             config?.Dispose();
-            yield break;
-        }
-    }
-
-    /// <summary>
-    /// Shakes the map camera; a placeholder for the device, it ends at once.
-    /// </summary>
-    public static class CamShake
-    {
-        public static IEnumerator Shake(float intensity, float duration)
-        {
             yield break;
         }
     }

@@ -1,6 +1,7 @@
 using System.Collections;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
@@ -26,31 +27,50 @@ namespace Rentetor.MetalSlug.LevelBuilding
         }
 
         /// <summary>
-        /// Shows the unit playing the animation, after the delay in frames.
+        /// The same, at the given enemy level.
         /// </summary>
-        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delay)
+        public IEnumerator SpawnEnemy(TacticMapGraph graph, EnemySheet sheet, Node node, EDirection direction, int level)
         {
-            yield return Rentetor.Tools.Tick.WaitForFrames(delay);
-            yield return unit.Show(0, true);
+            yield return SpawnEnemy(graph, sheet, node, direction);
+            _enemyParty.AllInstances[^1].SetEnemyLevel(level);
+        }
+
+        /// <summary>
+        /// Shows the unit and plays the animation after the delay in frames.
+        /// </summary>
+        public IEnumerator RevealEnemyWithAnim(CharacterInstance unit, string anim, int delay = 0)
+        {
+            yield return Tick.WaitForFrames(delay);
+            unit.View.SetVisible();
             yield return unit.PlayAnim(anim, unit.CurrentDirection);
         }
 
         /// <summary>
-        /// Loads the handle's room and puts it on the map where its own origin says, apart from
-        /// the rooms it touches (it may stand over one), drawn moved by the offset; then reveals it.
+        /// Makes the room of the handle and puts it on the map on its own cells, drawn moved by the
+        /// offset, as a revealed room of its own (joined to no other; it may stand over another);
+        /// it shows at once only when asked, otherwise the caller shows it.
         /// </summary>
-        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector3 offset, bool drop)
+        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector3 offset, bool show)
         {
             yield return handle.Load();
-            var room = Object.Instantiate(handle.LoadedPrefab, graph.Grid.transform).GetComponent<TacticMapRoom>();
-            room.name = handle.Id;
+            var room = Object.Instantiate(handle.LoadedPrefab).GetComponent<TacticMapRoom>();
             room.transform.position = offset;
             graph.AddRoom(room);
             graph.Reveal(room);
-            if (drop && !TacticMapRoom.InstantReveal)
+            if (show)
             {
-                RoomReveal.TilemapDropped();
+                room.Show(false);
             }
+            yield break;
+        }
+
+        /// <summary>
+        /// Takes the room off the map and destroys it.
+        /// </summary>
+        public void DestroyRoom(TacticMapGraph graph, TacticMapRoom room)
+        {
+            graph.RemoveRoom(room);
+            Object.Destroy(room.gameObject);
         }
     }
 }

@@ -23,6 +23,11 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public bool Extended { get; }
 
+        /// <summary>
+        /// Set once the node's room has left the map.
+        /// </summary>
+        public bool Deactivated { get; internal set; }
+
         public Vector3 Position => new(Coordinates.x, Coordinates.y, 0);
         public Vector3 ElevatedPosition => new(Coordinates.x, Coordinates.y, Coordinates.z);
 
@@ -50,10 +55,8 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public Vector3Int BaseCoordinates => new(Coordinates.x, Coordinates.y, 0);
         /// <summary>
-        /// A deactivated node stays on the map but takes no part in the fight (a boss stands over it).
+        /// Takes the node out of the fight; it stays on the map (a boss stands over it).
         /// </summary>
-        public bool Deactivated { get; private set; }
-
         public void Deactivate(bool redraw) => Deactivated = true;
 
         /// <summary>
@@ -62,6 +65,15 @@ namespace Rentetor.MetalSlug.Pathfinding
         public bool Check2DCoordinates(Vector3Int coordinates) => Coordinates.x == coordinates.x && Coordinates.y == coordinates.y;
 
         public EDirection DirectionToNotAligned(Node target) => NodeExtensions.DirectionTo(this, target);
+        /// <summary>
+        /// The node's height above the ground.
+        /// </summary>
+        public int Elevation() => Coordinates.z;
+
+        /// <summary>
+        /// On the same cell as the other node, whatever the heights.
+        /// </summary>
+        public bool Match2D(Node other) => other != null && Cell == other.Cell;
 
         public override string ToString() => $"({Coordinates.x}, {Coordinates.y})";
     }

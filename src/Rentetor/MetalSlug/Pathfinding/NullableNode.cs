@@ -1,10 +1,11 @@
 using System;
+using Rentetor.MetalSlug.TacticMap;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Pathfinding
 {
     /// <summary>
-    /// A node as a save keeps it: its coordinates, or nothing.
+    /// A node kept in save data by its coordinates, or no node.
     /// </summary>
     [Serializable]
     public struct NullableNode
@@ -17,5 +18,11 @@ namespace Rentetor.MetalSlug.Pathfinding
             hasNode = node != null;
             coordinates = node?.Coordinates ?? default;
         }
+
+        /// <summary>
+        /// The node of the map at the coordinates, rooms not revealed included; null when no node
+        /// was kept.
+        /// </summary>
+        public Node GetNode(TacticMapGraph graph) => hasNode ? graph.GetNode(coordinates, true) : null;
     }
 }

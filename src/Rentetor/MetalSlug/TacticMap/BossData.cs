@@ -17,6 +17,13 @@ namespace Rentetor.MetalSlug.TacticMap
         public EDirection direction;
         public BigShieeData bigShiee;
         public DragonNosukeData dragonNosuke;
+        public AbulAbbasData abulAbbas;
+        /// <summary>
+        /// The step a boss that goes through a cycle of steps is at.
+        /// </summary>
+        public int state;
+        public MayaTotemData mayaTotem;
+        public AeshiNeroData aeshiNero;
         public JupiterKingData jupiterKing;
 
         public BossData(BossInstance boss)

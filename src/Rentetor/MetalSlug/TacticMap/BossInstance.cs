@@ -6,9 +6,7 @@ using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.Weapons;
-using Rentetor.Helpers.Coroutines;
 using Rentetor.Tools;
-using Rentetor.Tools.Audio;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -23,11 +21,12 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] protected BossInstanceView _view;
         [SerializeField] private SpriteRenderer _renderer;
         [SerializeField] private DummyCharacterInstance _dummy;
-        [SerializeField] protected AudioPlayer _audioPlayer;
-        [SerializeField] protected AudioEvent _sfxDeath;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioPlayer _audioPlayer;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioEvent _sfxDeath;
 
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
+        private Node _currentNode;
         private TacticMapGraph _graph;
         private int _healthPoints;
         private Action _onUpdate;
@@ -36,12 +35,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public SpriteRenderer Renderer => _renderer;
         public CharacterInstance DummyCharacter => _dummy;
 
+        public virtual Node CurrentNode => _currentNode;
         /// <summary>
-        /// The node the view stands the boss on.
-        /// </summary>
-        public virtual Node CurrentNode => _view.Node;
-        /// <summary>
-        /// While set (the boss is off the grid), the boss takes no node.
+        /// While set, the footprint is not taken (the boss is off the grid).
         /// </summary>
         public bool BlockNodesComputing { get; set; }
         public virtual EDirection CurrentDirection => _view.CurrentDirection;
@@ -55,13 +51,16 @@ namespace Rentetor.MetalSlug.TacticMap
         public virtual IEnumerator Init(BossSheet sheet, TacticMapGraph graph, Node node)
         {
             Sheet = sheet;
-            _graph = graph;
             _healthPoints = MaxHealthPoints;
             SetNode(graph, node);
             yield break;
         }
 
         public virtual void Show() => _view.Show();
+
+        public virtual void Hide() => _view.Hide();
+
+        public virtual void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
 
         #region Nodes
 
@@ -71,7 +70,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public virtual void SetupNodes(TacticMapGraph graph)
         {
             _nodes.Clear();
-            if (BlockNodesComputing || CurrentNode == null)
+            if (BlockNodesComputing || _currentNode == null)
             {
                 return;
             }
@@ -82,7 +81,7 @@ namespace Rentetor.MetalSlug.TacticMap
             {
                 for (int width = 0; width < size.x; width++)
                 {
-                    var node = graph.TilemapGraph.GetNode(CurrentNode.Cell + back * length + across * width);
+                    var node = graph.TilemapGraph.GetNode(_currentNode.Cell + back * length + across * width);
                     if (node != null)
                     {
                         _nodes.Add(node);
@@ -92,6 +91,30 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
+
+        public void FillNodes(TacticMapGraph graph, List<Node> nodes) => nodes.AddRange(_nodes);
+
+        /// <summary>
+        /// Forgets the footprint, which SetupNodes lays again from the current node.
+        /// </summary>
+        public void ClearNodesCache() => _nodes.Clear();
+
+        /// <summary>
+        /// Lays the footprint again from the current node and facing.
+        /// </summary>
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            ClearNodes(graph);
+            SetupNodes(graph);
+            CallUpdateCallback();
+        }
+
+        public PoolableHashSet<Node> PoolNodesHash(TacticMapGraph graph, out HashSet<Node> nodes)
+        {
+            var poolable = PoolableHashSet<Node>.Pool(out nodes);
+            nodes.UnionWith(_nodes);
+            return poolable;
+        }
 
         public virtual NodeList GetNodes(TacticMapGraph graph)
         {
@@ -107,34 +130,27 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// Clears the footprint and takes it again where the boss stands now, then tells the
-        /// boss's interface.
+        /// Places the boss on the node of its map, footprint included; null takes it off the map.
         /// </summary>
-        public void ResetNodes(TacticMapGraph graph)
-        {
-            ClearNodes(graph);
-            SetupNodes(graph);
-            CallUpdateCallback();
-        }
-
-        public void ClearNodesCache() => _nodes.Clear();
-
-        public PoolableHashSet<Node> PoolNodesHash(TacticMapGraph graph, out HashSet<Node> nodes)
-        {
-            var poolable = PoolableHashSet<Node>.Pool(out nodes);
-            nodes.UnionWith(_nodes);
-            return poolable;
-        }
+        public virtual void SetNode(Node node) => StandOn(node);
 
         /// <summary>
-        /// Stands the boss on the node (none while it is off the grid); the footprint is taken by
-        /// SetupNodes.
+        /// What SetNode does before a boss adds its own: the view stands the boss through it, so a
+        /// boss's SetNode may set the view's node without coming back to itself.
         /// </summary>
-        public virtual void SetNode(Node node) => _view.SetNode(node, true);
+        internal void StandOn(Node node)
+        {
+            if (node != null)
+            {
+                SetNode(_graph, node);
+                return;
+            }
+            _currentNode = null;
+            _dummy.SetNode(null);
+            ClearNodes(_graph);
+        }
 
         public void SetPosition(Vector3 position) => transform.position = position;
-
-        public void SetDirection(EDirection direction) => _view.SetDirection(direction);
 
         /// <summary>
         /// Puts the dummy that attacks for the boss on the node, as if the boss stood there.
@@ -146,7 +162,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public IEnumerator LerpTo(Node node, float duration)
         {
-            yield return transform.LerpPosition(duration, node.ElevatedPosition);
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, node.ElevatedPosition);
             SetNode(_graph, node);
         }
 
@@ -157,7 +173,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private void SetNode(TacticMapGraph graph, Node node)
         {
-            SetNode(node);
+            _graph = graph;
+            _currentNode = node;
+            transform.position = node.ElevatedPosition;
             _dummy.SetNode(node);
             ClearNodes(graph);
             SetupNodes(graph);
@@ -239,7 +257,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
 
-        public virtual IEnumerator PlayHit() => _view.HitBlink(0.1f);
+        public virtual IEnumerator PlayHit() => _view.TakeDamage(CurrentDirection, null);
 
         public IEnumerator PerformMove(TacticMapGraph graph, Node target, float speed) => Move(graph, target, speed);
 
@@ -251,8 +269,6 @@ namespace Rentetor.MetalSlug.TacticMap
             float duration = Vector3.Distance(transform.position, target) / Mathf.Max(0.01f, speed);
             yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, target);
         }
-
-        public void Hide() => _view.Hide();
 
         /// <summary>
         /// Changes the boss's sheet, keeping its health, facing the direction.
@@ -303,7 +319,7 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// What the boss puts back of its own once the save's health and node are restored.
+        /// What a boss puts back of its own once its health, node and facing are back.
         /// </summary>
         protected virtual IEnumerator OnRestore(BossData data, TacticMapGraph graph)
         {

@@ -19,8 +19,27 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
         public string Loop { get; private set; }
-        public Node Node { get; private set; }
-        public int SortingLayerId { get; private set; }
+
+        /// <summary>
+        /// Turns the boss to the direction, keeping the animation that plays.
+        /// </summary>
+        public void BossSetDirection(EDirection direction)
+        {
+            CurrentDirection = direction;
+            if (Renderer != null)
+            {
+                Renderer.flipX = GetFlipLocal(direction);
+            }
+        }
+
+        /// <summary>
+        /// Goes back to the idle loop.
+        /// </summary>
+        public void SetFallbackIdle()
+        {
+            CurrentAnim = null;
+            Loop = "Idle";
+        }
 
         /// <summary>
         /// Loops the move or idle animation facing the direction.
@@ -28,7 +47,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public void BossLoopAnim(bool moving, EDirection direction)
         {
             CurrentDirection = direction;
-            Loop = ResolveAnim(moving ? "Move" : "Idle", direction);
+            Loop = moving ? "Move" : "Idle";
             if (Renderer != null)
             {
                 Renderer.flipX = GetFlipLocal(direction);
@@ -43,10 +62,12 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public bool Frozen { get; private set; }
 
+        public void BossLoopAnim(string loop) => Loop = loop;
+
         /// <summary>
-        /// Plays the animation, then loops the loop one.
+        /// Plays the animation, then loops the loop one when given.
         /// </summary>
-        public IEnumerator BossPlay(string anim, string loop)
+        public IEnumerator BossPlay(string anim, string loop = null)
         {
             yield return PlayAnimRoutine(anim, CurrentDirection);
             if (loop != null)
@@ -69,24 +90,30 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void CopyAnims(BossInstanceView view) => Loop = view.Loop;
 
-        /// <summary>
-        /// Plays the animation, then loops the given one if any; the current loop stops first when
-        /// cancelLoop is set.
-        /// </summary>
-        public IEnumerator PlayAnimRoutine(string anim, EDirection direction, string loop, bool cancelLoop)
+        public void SetLayerOrder(int layerId, int order)
         {
-            if (cancelLoop)
+            SetSortingOrder(order);
+            if (_sortingGroup != null)
             {
-                CancelLoop();
-            }
-            yield return PlayAnimRoutine(anim, direction);
-            if (loop != null)
-            {
-                PlayLoop(loop, direction);
+                _sortingGroup.sortingOrder = order;
             }
         }
 
-        public IEnumerator BossPlay(string anim) => PlayAnimRoutine(anim, CurrentDirection);
+        /// <summary>
+        /// Puts the view, and so the boss it shows, on the node; performEndMove ends a move there.
+        /// </summary>
+        public void SetNode(Pathfinding.Node node, bool performEndMove)
+        {
+            var boss = GetComponent<BossInstance>();
+            if (boss != null)
+            {
+                boss.StandOn(node);
+            }
+            else if (node != null)
+            {
+                transform.position = node.ElevatedPosition;
+            }
+        }
 
         public void PlayLoop(string loop, EDirection direction)
         {
@@ -94,49 +121,15 @@ namespace Rentetor.MetalSlug.TacticMap
             Loop = ResolveAnim(loop, direction);
         }
 
-        public void BossLoopAnim(string loop) => Loop = ResolveAnim(loop, CurrentDirection);
-
-        public void SetDirection(EDirection direction)
-        {
-            CurrentDirection = direction;
-            if (Renderer != null)
-            {
-                Renderer.flipX = GetFlipLocal(direction);
-            }
-        }
+        public void SetDirection(EDirection direction) => BossSetDirection(direction);
 
         public virtual IEnumerator Attack(EDirection direction) => PlayAnimRoutine("attack", direction);
-
-        public virtual IEnumerator Die(EDirection direction, string attackerWeapon) => PlayAnimRoutine("Death", direction);
-
-        /// <summary>
-        /// Stands the view on the node (none while the boss is off the grid); performEndMove ends a
-        /// move there.
-        /// </summary>
-        public void SetNode(Node node, bool performEndMove)
-        {
-            Node = node;
-            if (node != null)
-            {
-                transform.position = node.ElevatedPosition;
-            }
-        }
 
         public void SetMaterialIgnoreDepth(Material material)
         {
             if (Renderer != null)
             {
                 Renderer.material = material;
-            }
-        }
-
-        public void SetLayerOrder(int sortingLayerId, int sortingOrder)
-        {
-            SortingLayerId = sortingLayerId;
-            SetSortingOrder(sortingOrder);
-            if (_sortingGroup != null)
-            {
-                _sortingGroup.sortingOrder = sortingOrder;
             }
         }
 

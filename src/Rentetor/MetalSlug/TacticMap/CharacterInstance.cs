@@ -46,6 +46,10 @@ namespace Rentetor.MetalSlug.TacticMap
             CurrentDirection = direction;
             EquippedWeapon = sheet.Weapon != null ? new WeaponInstance(sheet.Weapon) : null;
             SetNode(node);
+            if (_view != null)
+            {
+                _view.ResetDirection(direction);
+            }
         }
 
         /// <summary>
@@ -81,6 +85,11 @@ namespace Rentetor.MetalSlug.TacticMap
             yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, node.ElevatedPosition);
             SetNode(node);
         }
+
+        /// <summary>
+        /// A unit of the players: one with a sheet that is no enemy's.
+        /// </summary>
+        public bool IsPlayer() => _sheet != null && EnemySheet == null;
 
         public void Hide() => _view.Hide();
 
@@ -118,10 +127,11 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetSheet(CharacterSheet sheet) => _sheet = sheet;
 
         /// <summary>
-        /// A new turn for the unit (nothing carries over in this module).
+        /// A new turn for the unit: it may attack again.
         /// </summary>
         public IEnumerator NewTurn()
         {
+            AttackPoints = 1;
             yield break;
         }
 
@@ -134,10 +144,18 @@ namespace Rentetor.MetalSlug.TacticMap
             yield break;
         }
 
-        public void LoopAnim(string anim, EDirection direction)
+        /// <summary>
+        /// Loops the animation facing the direction; a value that is no grid direction keeps the
+        /// facing.
+        /// </summary>
+        public void LoopAnim(string anim, EDirection view = EDirection.None)
         {
-            CurrentDirection = direction;
-            _view.PlayAnimRoutine(anim, direction).MoveNext();
+            if (view < EDirection.MAX)
+            {
+                CurrentDirection = view;
+            }
+            _view.PlayAnimRoutine(anim, view).MoveNext();
+            _view.LoopAnim(anim, view);
         }
 
         /// <summary>
@@ -193,11 +211,16 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// Kills the unit at once; its body stays on its node.
+        /// Kills the unit at once; a player's body stays on its node.
         /// </summary>
         public void KillImmediate(bool playAnim)
         {
             HP = 0;
+            // An enemy leaves no body: only the players' units can be revived.
+            if (EnemySheet != null)
+            {
+                SetNode(null);
+            }
             CallUpdateCallback();
         }
 
@@ -255,6 +278,149 @@ namespace Rentetor.MetalSlug.TacticMap
         #endregion
 
         public IEnumerator PlayAnim(string anim, EDirection direction) => _view.PlayAnimRoutine(anim, direction);
+
+        #region Level and turn
+
+        /// <summary>
+        /// The level the enemy was spawned at; 0 for units placed with the map.
+        /// </summary>
+        public int EnemyLevel { get; private set; }
+        /// <summary>
+        /// Attacks the unit may still make this turn; its turn start gives it one.
+        /// </summary>
+        public int AttackPoints { get; private set; }
+
+        internal void SetEnemyLevel(int level) => EnemyLevel = level;
+
+        #endregion
+
+        #region Weapons and animations
+
+        public void EquipWeapon(WeaponSheet weapon) => SetWeapon(weapon != null ? new WeaponInstance(weapon) : null);
+
+        public void ShowShadow(bool show, bool implyConditions = true) => _view.ShowShadow(show);
+
+        /// <summary>
+        /// Plays the animation; a direction that is no grid direction keeps the facing.
+        /// </summary>
+        public IEnumerator PlayAnim(string anim) => _view.PlayAnimRoutine(anim, EDirection.None, string.Empty);
+
+        public IEnumerator PlayAnimThenLoop(string anim, string loop, EDirection view = EDirection.None)
+        {
+            yield return _view.PlayAnimRoutine(anim, view, string.Empty);
+            _view.LoopAnim(loop, view);
+        }
+
+        public IEnumerator PlayAnimThenIdle(string anim, EDirection view = EDirection.None) => PlayAnimThenLoop(anim, "idle", view);
+
+
+        #endregion
+
+        #region Death
+
+        /// <summary>
+        /// Hides the body left on the node.
+        /// </summary>
+        public IEnumerator HideDead()
+        {
+            _view.Hide();
+            _view.ShowShadow(false);
+            yield break;
+        }
+
+        /// <summary>
+        /// The unit dies and leaves the fight: it plays its death, keeps no node and is removed.
+        /// </summary>
+        public IEnumerator Die()
+        {
+            HP = 0;
+            yield return _view.Die(CurrentDirection, string.Empty);
+            SetNode(null);
+            CallUpdateCallback();
+            Destroy(gameObject);
+        }
+
+        /// <summary>
+        /// The health the unit has lost from its value of the characteristic.
+        /// </summary>
+        public int LostHP(Characteristic health) => GetCharacterValueIgnoreVehicle(health) - HP;
+
+        #endregion
+
+        #region Statuses and modifiers
+
+        public void AddStatuses(List<Status> statuses, bool add)
+        {
+            foreach (var status in statuses)
+            {
+                AddStatus(null, status, add);
+            }
+        }
+
+        public bool TryGetStatusStack(Status status, out int stack) => _statuses.TryGetValue(status, out stack);
+
+        private readonly List<(Modifiers modifiers, EChargeType charge)> _modifiers = new();
+
+        /// <summary>
+        /// Adds the modifiers for good, or takes them all off when add is false.
+        /// </summary>
+        public void AddModifiers(Modifiers modifiers, bool add)
+        {
+            if (modifiers == null)
+            {
+                return;
+            }
+            if (add)
+            {
+                _modifiers.Add((modifiers, EChargeType.PERMANENT));
+            }
+            else
+            {
+                _modifiers.RemoveAll(entry => entry.modifiers == modifiers);
+            }
+            CallUpdateCallback();
+        }
+
+        public void AddModifiers(List<Modifiers> modifiers, bool add)
+        {
+            foreach (var modifier in modifiers)
+            {
+                AddModifiers(modifier, add);
+            }
+        }
+
+        /// <summary>
+        /// Adds the modifiers that many times, to last as the charge type says.
+        /// </summary>
+        public void AddModifiers(Modifiers modifiers, EChargeType charge, int count)
+        {
+            for (int i = 0; i < count && modifiers != null; i++)
+            {
+                _modifiers.Add((modifiers, charge));
+            }
+            CallUpdateCallback();
+        }
+
+        /// <summary>
+        /// Takes off every modifier of that charge type.
+        /// </summary>
+        public void ConsumeModifiers(EChargeType charge)
+        {
+            _modifiers.RemoveAll(entry => entry.charge == charge);
+            CallUpdateCallback();
+        }
+
+        public PoolableList<Modifiers> PoolModifiers(out List<Modifiers> modifiers)
+        {
+            var poolable = PoolableList<Modifiers>.Pool(out modifiers);
+            foreach (var entry in _modifiers)
+            {
+                modifiers.Add(entry.modifiers);
+            }
+            return poolable;
+        }
+
+        #endregion
     }
 
     /// <summary>
@@ -262,6 +428,18 @@ namespace Rentetor.MetalSlug.TacticMap
     /// the boss attacks from.
     /// </summary>
     public class DummyCharacterInstance : CharacterInstance
+    {
+        /// <summary>
+        /// Turns the dummy the way the boss faces, so its attacks are laid that way.
+        /// </summary>
+        public void BossSetDirection(EDirection direction) => SetDirection(direction);
+    }
+
+    /// <summary>
+    /// A vehicle on the map, a unit of its own (the one a unit's Vehicle gives); none takes part
+    /// in the boss fights of this module.
+    /// </summary>
+    public class VehicleInstance : CharacterInstance
     {
     }
 }

@@ -22,10 +22,11 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// Adds one stack of the status with no source, or takes it all off. An extension, so the
-        /// unit's own AddStatus(source, status) keeps its calls with a null source.
+        /// Adds one stack of the status with no source, or takes it off when add is false. An
+        /// extension, so that AddStatus(null, status) keeps calling the unit's own method: a status
+        /// converts to bool.
         /// </summary>
-        public static void AddStatus(this CharacterInstance unit, Status status, bool add) => unit.AddStatus(null, status, add);
+        public static void AddStatus(this CharacterInstance unit, Status status, bool add = true) => unit.AddStatus(null, status, add);
 
         public static void KillAllImmediate(this List<CharacterInstance> units, bool playAnim)
         {

@@ -9,7 +9,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 {
     /// <summary>
     /// Makes attacks: the user's weapon area laid from the pivot in the attack's direction, and one
-    /// hit on every living unit and the boss in it, each taking the weapon's damage.
+    /// hit on every living unit, prop and the boss in it (the boss not by its own dummy), each taking the weapon's damage.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackFactory", menuName = "MetalSlug/Attack/AttackFactory")]
     public class AttackFactory : ScriptableObject
@@ -17,15 +17,12 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         [SerializeField] private Characteristic _damage;
         [SerializeField] private int _cost = 1;
 
-        /// <summary>
-        /// Attacks made by a boss's dummy are dummies (previews) until told otherwise.
-        /// </summary>
         public AttackContext CreateAttack(TacticMapGraph graph, CharacterInstance user, Node from, Node pivot)
         {
             var attack = StaticPooler<AttackContext>.Get();
             var weapon = user.EquippedWeapon?.Sheet;
             var direction = from != null && pivot != null && from != pivot ? NodeExtensions.DirectionTo(from, pivot) : user.CurrentDirection;
-            attack.Set(graph, user, weapon, from, pivot, direction, _cost, user is DummyCharacterInstance);
+            attack.Set(graph, user, weapon, from, pivot, direction, _cost, false);
             FillAoe(attack);
             FillHits(attack);
             return attack;
@@ -56,7 +53,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                 foreach (var cell in cells)
                 {
                     var node = attack.Graph.GetNode(new Vector3Int(cell.x, cell.y, 0));
-                    if (node != null)
+                    if (node != null && !attack.Weapon.Aoe.IsForbidden(node))
                     {
                         nodes.Add(node);
                     }
@@ -85,6 +82,13 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                 if (bossNodes.ContainsAny(attack.AoeContext.Nodes))
                 {
                     AddTarget(hit, new Target(boss), damage);
+                }
+            }
+            foreach (var node in attack.AoeContext.Nodes)
+            {
+                if (attack.Graph.TryFindPropModule<Props.PropModule>(node, out var prop))
+                {
+                    AddTarget(hit, new Target(node, prop), damage);
                 }
             }
             attack.Hits.Add(hit);

@@ -127,6 +127,23 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
 
+        public IEnumerator FocusMissionCenter() => FocusMissionCenter(Vector3.zero);
+
+        /// <summary>
+        /// Looks at the middle of the revealed rooms, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusMissionCenter(Vector3 offset)
+        {
+            using (TacticMap.PoolAllNodes(out var nodes))
+            {
+                BoundsInt bounds = default;
+                nodes.GetBounds(ref bounds);
+                var center = (Vector3)(bounds.min + bounds.max - Vector3Int.one) * 0.5f;
+                Camera.Focus(center + offset, false);
+            }
+            yield break;
+        }
+
         public IEnumerator FocusTargets(List<AttackContext> attacks)
         {
             if (attacks.Count > 0)
@@ -177,18 +194,6 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         }
 
         public IEnumerator FocusRoom(TacticMapRoom room) => Camera.FocusNode(room.GetFocusNode(TacticMap));
-
-        /// <summary>
-        /// Looks at the middle of the revealed rooms, moved by the offset.
-        /// </summary>
-        public IEnumerator FocusMissionCenter(Vector3 offset)
-        {
-            using (RevealedNodes(out var nodes))
-            {
-                Camera.FocusImmediate(nodes.Barycentre() + offset);
-            }
-            yield break;
-        }
 
         public IEnumerator FocusTargets(List<AttackContext> attacks, bool ignoreFocused) => FocusTargets(attacks);
 
@@ -288,6 +293,18 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private DelayedHitsListValue _delayedHits;
 
         public IEnumerator FocusBoss(CharacterInstance unit) => _flow.FocusUnit(unit);
+
+        public IEnumerator FocusBoss(BossInstance boss) => _flow.Camera.FocusNode(boss.CurrentNode);
+
+        /// <summary>
+        /// Puts the hit among the map's announced hits, with the camera on its pivot.
+        /// </summary>
+        public IEnumerator AnnounceDelayedHit(TacticMapGraph graph, DelayedHit hit)
+        {
+            yield return _flow.Camera.FocusNode(hit.pivot);
+            yield return _delayedHits.AnnounceDelayedHit(hit);
+            graph.RedrawView();
+        }
 
         /// <summary>
         /// Announces the hits on the map: they go in the delayed hits the bosses read back.
