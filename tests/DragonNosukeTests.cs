@@ -178,5 +178,22 @@ namespace Bosses.Tests
             Assert.Equal(new[] { 9, 4 }, slots.Skip(1).Select(slot => slot.coordinates.y));
             Assert.Empty(scene.Errors);
         }
+
+        [Fact]
+        public void TheViewFallsBackToTheClipOfItsTurretAndFlamethrowerDirections()
+        {
+            using var scene = new Scene("DragonNosuke");
+            var boss = scene.Fight.BossInstance;
+            var view = boss.GetComponent<DragonNosukeInstanceView>();
+            var table = ScriptableObject.CreateInstance<Rentetor.MetalSlug.Characters.CharacterAnimationsTable>();
+            var turret = view.turretDirection.ToString();
+            JsonUtility.FromJsonOverwrite("{\"_animations\":[{\"name\":\"cannonStart" + turret + "\",\"orientations\":[\"Front\"]},"
+                + "{\"name\":\"idle\",\"orientations\":[\"Front\"]}]}", table);
+            typeof(BossInstanceView).GetField("_animations", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(view, table);
+            scene.Run(boss.PlayAnim("cannonStart"));
+            Assert.Equal("cannonStart" + turret + "Front", view.CurrentAnim);
+            scene.Run(boss.PlayAnim("idle"));
+            Assert.Equal("idleFront", view.CurrentAnim);
+        }
     }
 }
