@@ -41,6 +41,11 @@ namespace Example
             public bool attack;
             public Vector2Int target;
             /// <summary>
+            /// The action is played in the players' turn that follows the boss's turn end (when the
+            /// boss's warnings are out) instead of after its turn start.
+            /// </summary>
+            public bool afterTurnEnd;
+            /// <summary>
             /// The player takes the move back once it is made.
             /// </summary>
             public bool cancel;

@@ -142,7 +142,7 @@ namespace Example
         {
             Scene.flow.Turns = turn;
             Step($"turn {turn} start", Scene.table.TurnStart(Ai, Graph, BossInstance));
-            foreach (var action in Scene.actions.Where(action => action.turn == turn))
+            foreach (var action in Scene.actions.Where(action => action.turn == turn && !action.afterTurnEnd))
             {
                 Step($"turn {turn} {action.unit}", PlayAction(action));
             }
@@ -151,6 +151,10 @@ namespace Example
                 Step($"turn {turn} after actions", Wait(Scene.afterActions.PostProcess()));
             }
             Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
+            foreach (var action in Scene.actions.Where(action => action.turn == turn && action.afterTurnEnd))
+            {
+                Step($"turn {turn} after end {action.unit}", PlayAction(action));
+            }
         }
 
         /// <summary>
@@ -320,6 +324,13 @@ namespace Example
                     }
                 }
                 lines.Add($"  ui {element.GetType().Name}: {string.Join(", ", shows)}");
+            }
+            // The views of node ranges on the map, with the number each shows.
+            foreach (var view in Ui.SelectMany(root => root.GetComponentsInChildren<Rentetor.MetalSlug.TacticMap.NodeRangeUIView>()))
+            {
+                var number = view.GetComponent<Rentetor.Tools.ValueTarget.IntTarget>();
+                var at = view.Current != null && view.Current.Count > 0 ? view.Current[0].ToString() : "-";
+                lines.Add($"  ui {view.GetType().Name} at {at}: {(number != null ? number.Value.ToString() : "-")}");
             }
             return string.Join(Environment.NewLine, lines);
         }

@@ -36,6 +36,57 @@ namespace Rentetor.Tools
 
         public static T Last<T>(this List<T> list) => list[list.Count - 1];
 
+        public static T First<T>(this List<T> list) => list[0];
+
+        /// <summary>
+        /// Takes the last item off the list and gives it.
+        /// </summary>
+        public static T RemoveAndGetLast<T>(this List<T> list)
+        {
+            var item = list[list.Count - 1];
+            list.RemoveAt(list.Count - 1);
+            return item;
+        }
+
+        /// <summary>
+        /// An item at random other than the excluded one; the default one when there is none.
+        /// </summary>
+        public static T RandomExcluding<T>(this List<T> list, T excluded)
+        {
+            using (list.Pool(out var candidates))
+            {
+                candidates.RemoveAll(item => Equals(item, excluded));
+                return candidates.Random();
+            }
+        }
+
+        /// <summary>
+        /// An item at random among those the predicate does not exclude; the default one when
+        /// there is none.
+        /// </summary>
+        public static T RandomExcluding<T>(this List<T> list, System.Func<T, bool> excluded)
+        {
+            using (list.Pool(out var candidates))
+            {
+                candidates.RemoveAll(item => excluded(item));
+                return candidates.Random();
+            }
+        }
+
+        /// <summary>
+        /// Adds up to count distinct items of the list, drawn at random, to the result.
+        /// </summary>
+        public static void FillRandoms<T>(this List<T> list, int count, List<T> result)
+        {
+            using (list.Pool(out var candidates))
+            {
+                for (int i = 0; i < count && candidates.Count > 0; i++)
+                {
+                    result.Add(candidates.PopRandom());
+                }
+            }
+        }
+
         /// <summary>
         /// Disposes every item, then empties the list.
         /// </summary>
@@ -156,7 +207,7 @@ namespace Rentetor.Tools
         /// <summary>
         /// A random number between range.x and range.y, range.y included when inclusive.
         /// </summary>
-        public static int RandomRange(Vector2Int range, bool inclusive)
+        public static int RandomRange(this Vector2Int range, bool inclusive)
             => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
 
         public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
@@ -164,6 +215,11 @@ namespace Rentetor.Tools
 
     public static class Tick
     {
+        /// <summary>
+        /// The seconds one frame lasts.
+        /// </summary>
+        public static float FrameDuration => Time.unscaledDeltaTime;
+
         /// <summary>
         /// The frame count of the player loop.
         /// </summary>

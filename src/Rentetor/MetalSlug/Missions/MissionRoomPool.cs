@@ -2,15 +2,16 @@ using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.Tools;
+using UnityEngine;
 
 namespace Rentetor.MetalSlug.Missions
 {
     /// <summary>
-    /// A named pool of rooms a mission may connect to the map. An override, while set, is drawn
-    /// instead of a random room.
+    /// A named pool of rooms a mission may connect to the map; an asset, so that callers can tell
+    /// pools apart by reference. An override, while set, is drawn instead of a random room.
     /// </summary>
-    [Serializable]
-    public class MissionRoomPool
+    [CreateAssetMenu(fileName = "MissionRoomPool", menuName = "MetalSlug/Missions/MissionRoomPool")]
+    public class MissionRoomPool : ScriptableObject
     {
         /// <summary>
         /// Every room listed so far by a pool, by id, so that an override can name a room of

@@ -49,6 +49,22 @@ namespace Rentetor.MetalSlug.Pathfinding
         /// </summary>
         public EDirection DirectionFromNotAligned(Node from) => NodeExtensions.DirectionTo(from, this);
 
+        public int z => Coordinates.z;
+        /// <summary>
+        /// The cell at ground height, the same for every node stacked on it.
+        /// </summary>
+        public Vector3Int BaseCoordinates => new(Coordinates.x, Coordinates.y, 0);
+        /// <summary>
+        /// Takes the node out of the fight; it stays on the map (a boss stands over it).
+        /// </summary>
+        public void Deactivate(bool redraw) => Deactivated = true;
+
+        /// <summary>
+        /// On the same cell as the coordinates, whatever the heights.
+        /// </summary>
+        public bool Check2DCoordinates(Vector3Int coordinates) => Coordinates.x == coordinates.x && Coordinates.y == coordinates.y;
+
+        public EDirection DirectionToNotAligned(Node target) => NodeExtensions.DirectionTo(this, target);
         /// <summary>
         /// The node's height above the ground.
         /// </summary>
@@ -86,18 +102,9 @@ namespace Rentetor.MetalSlug.Pathfinding
         }
 
         /// <summary>
-        /// The smallest cell box holding every node; flat drops the heights.
+        /// The node's height above the ground.
         /// </summary>
-        public static BoundsInt GetBounds(this List<Node> nodes, bool withHeight)
-        {
-            BoundsInt bounds = default;
-            nodes.GetBounds(ref bounds);
-            if (!withHeight)
-            {
-                bounds = new BoundsInt(new Vector3Int(bounds.xMin, bounds.yMin, 0), new Vector3Int(bounds.size.x, bounds.size.y, 1));
-            }
-            return bounds;
-        }
+        public static int Elevation(this Node node) => node.Coordinates.z;
 
         public static EDirection DirectionToNotAligned(this Node from, Node to) => DirectionTo(from, to);
 

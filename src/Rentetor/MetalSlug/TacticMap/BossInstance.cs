@@ -15,7 +15,7 @@ namespace Rentetor.MetalSlug.TacticMap
     /// The boss on the map: its sheet, health, node and footprint, its view, and the dummy unit that
     /// uses its weapons.
     /// </summary>
-    public abstract class BossInstance : MonoBehaviour
+    public abstract class BossInstance : MonoBehaviour, IEntity
     {
         [SerializeField] protected Characteristic _health;
         [SerializeField] protected BossInstanceView _view;
@@ -36,6 +36,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public CharacterInstance DummyCharacter => _dummy;
 
         public virtual Node CurrentNode => _currentNode;
+        /// <summary>
+        /// While set, the footprint is not taken (the boss is off the grid).
+        /// </summary>
+        public bool BlockNodesComputing { get; set; }
         public virtual EDirection CurrentDirection => _view.CurrentDirection;
         public virtual bool Alive => HealthPoints > 0;
         public virtual int HealthPoints => _healthPoints;
@@ -66,6 +70,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public virtual void SetupNodes(TacticMapGraph graph)
         {
             _nodes.Clear();
+            if (BlockNodesComputing || _currentNode == null)
+            {
+                return;
+            }
             var size = Sheet.GetPatron().Size;
             var back = CurrentDirection.Reverse().ToOffset();
             var across = new Vector2Int(back.y, -back.x);
@@ -98,6 +106,14 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             ClearNodes(graph);
             SetupNodes(graph);
+            CallUpdateCallback();
+        }
+
+        public PoolableHashSet<Node> PoolNodesHash(TacticMapGraph graph, out HashSet<Node> nodes)
+        {
+            var poolable = PoolableHashSet<Node>.Pool(out nodes);
+            nodes.UnionWith(_nodes);
+            return poolable;
         }
 
         public virtual NodeList GetNodes(TacticMapGraph graph)
@@ -116,7 +132,13 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>
         /// Places the boss on the node of its map, footprint included; null takes it off the map.
         /// </summary>
-        public virtual void SetNode(Node node)
+        public virtual void SetNode(Node node) => StandOn(node);
+
+        /// <summary>
+        /// What SetNode does before a boss adds its own: the view stands the boss through it, so a
+        /// boss's SetNode may set the view's node without coming back to itself.
+        /// </summary>
+        internal void StandOn(Node node)
         {
             if (node != null)
             {
@@ -127,6 +149,27 @@ namespace Rentetor.MetalSlug.TacticMap
             _dummy.SetNode(null);
             ClearNodes(_graph);
         }
+
+        public void SetPosition(Vector3 position) => transform.position = position;
+
+        /// <summary>
+        /// Puts the dummy that attacks for the boss on the node, as if the boss stood there.
+        /// </summary>
+        public void Simulate(Node node) => _dummy.SetNode(node);
+
+        /// <summary>
+        /// Slides the boss onto the node over the duration and stands it there.
+        /// </summary>
+        public IEnumerator LerpTo(Node node, float duration)
+        {
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, node.ElevatedPosition);
+            SetNode(_graph, node);
+        }
+
+        /// <summary>
+        /// A boss with a second footprint uses it while this answers true.
+        /// </summary>
+        protected virtual bool UseAlternativePatron() => false;
 
         private void SetNode(TacticMapGraph graph, Node node)
         {
@@ -243,7 +286,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void TryCallUpdateCallbackOrDelay() => CallUpdateCallback();
 
-        public IEnumerator PlayAnim(string anim, string loop)
+        public IEnumerator PlayAnim(string anim, string loop = null)
         {
             yield return _view.PlayAnimRoutine(anim, CurrentDirection);
             if (loop != null)

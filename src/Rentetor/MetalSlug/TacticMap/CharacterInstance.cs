@@ -16,7 +16,7 @@ namespace Rentetor.MetalSlug.TacticMap
     /// A unit on the map: its sheet, health, node, facing, weapon and statuses. A dead unit stays
     /// on its node as a body.
     /// </summary>
-    public class CharacterInstance : MonoBehaviour
+    public class CharacterInstance : MonoBehaviour, IEntity
     {
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private Characteristic _health;
@@ -76,6 +76,15 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void SetDirection(EDirection direction) => CurrentDirection = direction;
+
+        /// <summary>
+        /// Slides the unit onto the node over the duration and stands it there.
+        /// </summary>
+        public IEnumerator LerpTo(Node node, float duration)
+        {
+            yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, node.ElevatedPosition);
+            SetNode(node);
+        }
 
         /// <summary>
         /// A unit of the players: one with a sheet that is no enemy's.

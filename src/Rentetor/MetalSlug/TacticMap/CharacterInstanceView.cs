@@ -88,9 +88,14 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public IEnumerator PlayAnimRoutine(string anim, EDirection direction)
         {
-            CurrentAnim = anim;
+            CurrentAnim = ResolveAnim(anim, direction);
             yield break;
         }
+
+        /// <summary>
+        /// The clip name the view plays for the animation.
+        /// </summary>
+        protected virtual string ResolveAnim(string anim, EDirection direction) => anim;
 
         #region Facing and animations
 

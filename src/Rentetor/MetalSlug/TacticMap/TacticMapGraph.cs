@@ -14,9 +14,33 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class RevealedRoomsContext
     {
-        public List<TacticMapRoom> RevealedRooms { get; } = new();
+        /// <summary>
+        /// A revealed room and the side of the room it was connected to (None for a room revealed
+        /// in place).
+        /// </summary>
+        public class SEntry
+        {
+            public TacticMapRoom room;
+            public EDirection direction;
+        }
 
-        public void Remove(TacticMapRoom room) => RevealedRooms.Remove(room);
+        public List<TacticMapRoom> RevealedRooms { get; } = new();
+        /// <summary>
+        /// One entry per revealed room, in the same order as RevealedRooms.
+        /// </summary>
+        public List<SEntry> Rooms { get; } = new();
+
+        public bool TryGetEntry(TacticMapRoom room, out SEntry entry)
+        {
+            entry = Rooms.Find(e => e.room == room);
+            return entry != null;
+        }
+
+        public void Remove(TacticMapRoom room)
+        {
+            RevealedRooms.Remove(room);
+            Rooms.RemoveAll(entry => entry.room == room);
+        }
     }
 
     /// <summary>
@@ -47,6 +71,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public TilemapGraph TilemapGraph { get; } = new();
         public BossInstance Boss { get; set; }
         public TacticMapFlowManager Flow { get; set; }
+        /// <summary>
+        /// The nodes that only extend the rooms' edges.
+        /// </summary>
+        public ExtendGraph ExtendGraph => new(this);
 
         /// <summary>
         /// The scene object the rooms are placed under.
@@ -61,11 +89,12 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #region Rooms
 
-        public void Reveal(TacticMapRoom room)
+        public void Reveal(TacticMapRoom room, EDirection direction = EDirection.None)
         {
-            if (Rooms.Contains(room))
+            if (Rooms.Contains(room) && !RevealedRoomsContext.RevealedRooms.Contains(room))
             {
                 RevealedRoomsContext.RevealedRooms.AddNotNullNoDuplicate(room);
+                RevealedRoomsContext.Rooms.Add(new RevealedRoomsContext.SEntry { room = room, direction = direction });
             }
         }
 
@@ -88,6 +117,7 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             Rooms.Remove(room);
             RevealedRoomsContext.RevealedRooms.Remove(room);
+            RevealedRoomsContext.Rooms.RemoveAll(entry => entry.room == room);
         }
 
         /// <summary>

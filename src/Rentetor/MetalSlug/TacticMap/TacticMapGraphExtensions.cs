@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
@@ -54,21 +55,6 @@ namespace Rentetor.MetalSlug.TacticMap
             return nodes.Count > 0 ? sum * (1f / nodes.Count) : sum;
         }
 
-        /// <summary>
-        /// The nodes of the list on the line through the position along the axis.
-        /// </summary>
-        public static PoolableList<Node> PoolNodesAt(this List<Node> nodes, SnapAxis axis, Vector3Int position, out List<Node> result)
-        {
-            var poolable = PoolableList<Node>.Pool(out result);
-            foreach (var node in nodes)
-            {
-                if (axis == SnapAxis.X ? node.Cell.x == position.x : node.Cell.y == position.y)
-                {
-                    result.Add(node);
-                }
-            }
-            return poolable;
-        }
 
         public static PoolableList<CharacterInstance> PoolUnitsOnNodes(this TacticMapGraph graph, List<Node> nodes, out List<CharacterInstance> units)
         {
@@ -160,6 +146,144 @@ namespace Rentetor.MetalSlug.TacticMap
                 }
             }
             return false;
+        }
+
+        public static bool TryGetBoss(this TacticMapGraph graph, BossSheet sheet, out BossInstance boss)
+            => graph.TryGetBoss(out boss) && boss.Sheet == sheet;
+
+        /// <summary>
+        /// The room of the map with that id.
+        /// </summary>
+        public static bool TryGetRoom(this TacticMapGraph graph, string id, ref TacticMapRoom room)
+        {
+            var found = graph.Rooms.Find(r => r.Id == id);
+            if (found.IsNull())
+            {
+                return false;
+            }
+            room = found;
+            return true;
+        }
+
+        /// <summary>
+        /// Units of either party standing on the room, dead bodies included.
+        /// </summary>
+        public static PoolableList<CharacterInstance> PoolUnitsInRoom(this TacticMapGraph graph, TacticMapRoom room, out List<CharacterInstance> units)
+        {
+            List<CharacterInstance> found = default;
+            using (graph.PoolUnitsOnNodes(room.Nodes, ref found))
+            {
+                return found.Pool(out units);
+            }
+        }
+
+        /// <summary>
+        /// The ground point of the cell; cells with no node are at height 0 too.
+        /// </summary>
+        public static Vector3 GetNodeGroundPositionForCoordinates(this TacticMapGraph graph, Vector3Int coordinates)
+            => new(coordinates.x, coordinates.y, 0);
+
+        /// <summary>
+        /// Forgets the path costs cached around the boss once it leaves or takes nodes; paths here
+        /// are given by the scene, so there is nothing cached.
+        /// </summary>
+        public static void ClearPathModifiers(this TacticMapGraph graph)
+        {
+        }
+
+        /// <summary>
+        /// Stops the map from redrawing until the scope is disposed; the console map has no view to
+        /// hold.
+        /// </summary>
+        public static IDisposable BlockViewScope(this TacticMapGraph graph) => new SDisposableDummy();
+
+        /// <summary>
+        /// Adds the revealed nodes the predicate accepts.
+        /// </summary>
+        public static void FillNodesPredicate(this TacticMapGraph graph, Func<Node, bool> predicate, List<Node> nodes)
+        {
+            using (graph.PoolAllNodes(out var all))
+            {
+                nodes.AddRange(all.FindAll(node => predicate(node)));
+            }
+        }
+
+        /// <summary>
+        /// Adds every revealed node.
+        /// </summary>
+        public static void FillAllNodes(this TacticMapGraph graph, List<Node> nodes)
+        {
+            using (graph.PoolAllNodes(out var all))
+            {
+                nodes.AddRange(all);
+            }
+        }
+
+        /// <summary>
+        /// The free revealed nodes raised above the ground.
+        /// </summary>
+        public static void FillAvailableElevatedNodes(this TacticMapGraph graph, List<Node> nodes)
+        {
+            List<Node> available = null;
+            using (graph.PoolAllNodesAvailable(ref available))
+            {
+                nodes.AddRange(available.FindAll(node => node.Elevation() > 0));
+            }
+        }
+
+        /// <summary>
+        /// The node on the coordinates, height included, among the nodes stacked on that cell.
+        /// </summary>
+        public static Node GetNodeByCoordinates(this TacticMapGraph graph, Vector3Int coordinates)
+        {
+            foreach (var node in graph.TilemapGraph.GetStack(new Vector2Int(coordinates.x, coordinates.y)))
+            {
+                if (node.Coordinates == coordinates)
+                {
+                    return node;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Whether a unit could go on the node: revealed, walkable, with no unit, body, boss or
+        /// prop on it.
+        /// </summary>
+        public static bool IsNodeFree(this TacticMapGraph graph, Node node)
+        {
+            List<Node> available = null;
+            using (graph.PoolAllNodesAvailable(ref available))
+            {
+                return available.Contains(node);
+            }
+        }
+
+        /// <summary>
+        /// Kills the living unit on the node, if any.
+        /// </summary>
+        public static bool TryKillEntityOnNode(this TacticMapGraph graph, Node node)
+        {
+            if (graph.TryFindCharacterOnNode(node, out var unit) && unit.Alive)
+            {
+                unit.KillImmediate(false);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Adds the units of either party standing on the room, dead bodies included.
+        /// </summary>
+        public static void FillEntitiesInRoom(this TacticMapGraph graph, TacticMapRoom room, List<IEntity> entities)
+        {
+            using (graph.PoolUnitsInRoom(room, out var units))
+            {
+                foreach (var unit in units)
+                {
+                    entities.AddNotNullNoDuplicate(unit);
+                }
+            }
         }
     }
 }

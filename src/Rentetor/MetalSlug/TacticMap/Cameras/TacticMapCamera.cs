@@ -120,13 +120,15 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         /// <summary>
         /// Follows the transform until the scope is disposed.
         /// </summary>
-        public FollowScope FollowTargetScope(Transform target, Vector2 offset, bool clamp)
+        public FollowScope FollowTargetScope(Transform target, Vector2 offset, bool lockCamera)
         {
             Followed = target;
             return new FollowScope(this);
         }
 
         internal void StopFollow() => Followed = null;
+
+        public void FocusImmediate(Vector3 position) => Focus(position, true);
     }
 
     public sealed class FollowScope : IDisposable
