@@ -40,6 +40,10 @@ namespace Example
             public List<Vector2Int> path = new();
             public bool attack;
             public Vector2Int target;
+            /// <summary>
+            /// Played before the boss's turn start, while its announced attack still waits.
+            /// </summary>
+            public bool beforeBoss;
         }
 
         public List<TacticMapRoom> rooms = new();

@@ -137,8 +137,12 @@ namespace Example
         public void PlayTurn(int turn)
         {
             Scene.flow.Turns = turn;
+            foreach (var action in Scene.actions.Where(action => action.turn == turn && action.beforeBoss))
+            {
+                Step($"turn {turn} {action.unit} (before the boss)", PlayAction(action));
+            }
             Step($"turn {turn} start", Scene.table.TurnStart(Ai, Graph, BossInstance));
-            foreach (var action in Scene.actions.Where(action => action.turn == turn))
+            foreach (var action in Scene.actions.Where(action => action.turn == turn && !action.beforeBoss))
             {
                 Step($"turn {turn} {action.unit}", PlayAction(action));
             }

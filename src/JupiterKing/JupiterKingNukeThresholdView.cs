@@ -52,10 +52,12 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             int damage = attackDamage.damage + attackDamage.syncAttacksDamage;
             if (Mathf.Max(0, hpCurrent - damage) <= threshold)
             {
+                _notBroken.FreeOrGetCount(0);
                 DrawSteps(_willBreak, hpMax, threshold);
             }
             else
             {
+                _willBreak.FreeOrGetCount(0);
                 DrawSteps(_notBroken, hpMax, threshold);
             }
         }

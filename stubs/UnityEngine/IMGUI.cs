@@ -29,12 +29,20 @@ namespace UnityEngine
 
         internal static void Record(string line) => (s_Rows.Count > 0 ? s_Rows.Peek() : Lines).Add(line);
 
-        /// <summary>True if this control is the one pressed (the press is consumed); a disabled GUI is never pressed.</summary>
+        /// <summary>True if this control is the one pressed (the press is consumed); a disabled GUI is never pressed.
+        /// "Row/Button" presses the button of that text in the horizontal group that has a label "Row".</summary>
         internal static bool Consume(string label)
         {
-            bool pressed = s_Pending != null && s_Pending == label && GUI.enabled;
+            bool pressed = s_Pending != null && (s_Pending == label || IsInRow(label)) && GUI.enabled;
             (s_Pending, Pressed) = pressed ? (null, true) : (s_Pending, Pressed);
             return pressed;
+        }
+
+        private static bool IsInRow(string label)
+        {
+            int slash = s_Pending.LastIndexOf('/');
+            return slash > 0 && s_Pending.Substring(slash + 1) == label && s_Rows.Count > 0
+                && s_Rows.Peek().Contains("Label: " + s_Pending.Substring(0, slash));
         }
 
         internal static void BeginRow() => s_Rows.Push(new List<string>());

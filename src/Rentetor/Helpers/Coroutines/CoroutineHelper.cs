@@ -67,7 +67,7 @@ namespace Rentetor.Helpers.Coroutines
         public static bool IsNullOrStopped(WaitForRentetorCoroutine routine) => routine == null || routine.IsDone;
 
         /// <summary>
-        /// Runs the routine, then the next one.
+        /// Runs the routine, then the next one; a routine never started counts as done.
         /// </summary>
         public static IEnumerator Append(this WaitForRentetorCoroutine routine, IEnumerator next)
         {
@@ -174,10 +174,6 @@ namespace Rentetor.Helpers.Coroutines
         /// Stops the routine at its next step.
         /// </summary>
         public void Stop() => _stopped = true;
-
-        public IEnumerator Append(IEnumerator next) => CoroutineHelper.Append(this, next);
-
-        public IEnumerator Append(System.Action next) => CoroutineHelper.Append(this, next);
 
         internal IEnumerator Wrap(IEnumerator routine)
         {

@@ -9,7 +9,7 @@ namespace Rentetor.MetalSlug.TacticMap
     /// forced turns, the rooms dropped so far and each phase's picks.
     /// </summary>
     [Serializable]
-    public class JupiterKingData
+    public struct JupiterKingData
     {
         [Serializable]
         public class P1Attack
@@ -36,15 +36,15 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public string latestWeaponPick;
         public int turnOffset;
-        public List<string> droppedRooms = new();
-        public P1Attack p1Attack = new();
-        public P1Move p1Move = new();
-        public JkP2Attack p2Attack = new();
-        public P2Move p2Move = new();
-        public JkP3Attack p3Attack = new();
+        public List<string> droppedRooms;
+        public P1Attack p1Attack;
+        public P1Move p1Move;
+        public JkP2Attack p2Attack;
+        public P2Move p2Move;
+        public JkP3Attack p3Attack;
 
         /// <summary>
-        /// Fills what a fresh or loaded save may lack.
+        /// Fills what a fresh (default) or loaded save lacks.
         /// </summary>
         public void Init()
         {
