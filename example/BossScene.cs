@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Bosses;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
@@ -66,6 +67,14 @@ namespace Example
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
         public BaseAdminInterface admin;
+        /// <summary>
+        /// Prefabs holding the transition views the mission's flow plays when the boss dies.
+        /// </summary>
+        public List<GameObject> transitions = new();
+        /// <summary>
+        /// The controller whose phase transition the mission's flow plays when a phase's boss dies.
+        /// </summary>
+        public BaseBossController phaseController;
         /// <summary>
         /// The boss HUD: prefabs holding boss UI elements, shown with the boss once it is set up.
         /// </summary>

@@ -10,6 +10,7 @@ using Rentetor.MetalSlug.TacticMap.Flow;
 using Rentetor.MetalSlug.TacticMap.UI;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
+using Rentetor.Tools.FSM;
 using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 
@@ -40,6 +41,14 @@ namespace Example
         /// The boss HUD's instances of the scene's UI prefabs.
         /// </summary>
         public List<GameObject> Ui { get; } = new();
+        /// <summary>
+        /// The scene's transition views, played when the boss dies.
+        /// </summary>
+        public List<TransitionView> Transitions { get; } = new();
+        /// <summary>
+        /// Set once the last boss died: no turn is played after it.
+        /// </summary>
+        public bool Over { get; private set; }
 
         /// <summary>
         /// Loads the scene afresh and builds the map, the units and the boss, as a level load does.
@@ -77,6 +86,9 @@ namespace Example
             Graph.Boss = BossInstance;
             Ui.Clear();
             Ui.AddRange(Scene.ui.Select(UnityEngine.Object.Instantiate));
+            Transitions.Clear();
+            Transitions.AddRange(Scene.transitions.Select(UnityEngine.Object.Instantiate).SelectMany(root => root.GetComponentsInChildren<TransitionView>()));
+            Over = false;
         }
 
         /// <summary>
@@ -92,7 +104,7 @@ namespace Example
                 _print($"music: {EventName(Scene.music)}");
             }
             Step("start (prepare, turn 0)", Wait(Scene.start.PostProcess()));
-            for (int turn = 1; turn <= turns; turn++)
+            for (int turn = 1; turn <= turns && !Over; turn++)
             {
                 PlayTurn(turn);
             }
@@ -145,8 +157,46 @@ namespace Example
             foreach (var action in Scene.actions.Where(action => action.turn == turn && !action.beforeBoss))
             {
                 Step($"turn {turn} {action.unit}", PlayAction(action));
+                if (!BossInstance.Alive)
+                {
+                    BossDeath();
+                    return;
+                }
             }
             Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
+        }
+
+        /// <summary>
+        /// The boss died: the mission's flow plays the scene's transition views (the death
+        /// cinematics), then the phase transition, which may bring the next phase's boss. Without a
+        /// new boss the fight is over. The save is shown as it stands after the change.
+        /// </summary>
+        public void BossDeath()
+        {
+            Step("boss dies", PlayBossDeath());
+            var next = Graph.Boss;
+            if (next != null && next != BossInstance && next.Alive)
+            {
+                BossInstance = next;
+                Step("next phase (prepare, turn 0)", ThenShowBoss(Wait(Scene.start.PostProcess())));
+            }
+            else
+            {
+                Over = true;
+            }
+            _print($"save: {JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance))}");
+        }
+
+        private IEnumerator PlayBossDeath()
+        {
+            foreach (var view in Transitions)
+            {
+                yield return view.Run();
+            }
+            if (Scene.phaseController is Rentetor.MetalSlug.Bosses.JupiterKing.JupiterKingController phases)
+            {
+                yield return phases.PhaseTransition();
+            }
         }
 
         /// <summary>
@@ -256,7 +306,9 @@ namespace Example
                 {
                     var state = unit.Alive ? "" : " dead";
                     var shown = unit.View != null && !unit.View.Visible ? " hidden" : "";
-                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}");
+                    var weapon = unit.EquippedWeapon;
+                    var ammo = weapon != null && (weapon.Ammo > 0 || weapon.Magazines > 0) ? $" ammo {weapon.Ammo} mags {weapon.Magazines}" : "";
+                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown}{ammo} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}");
                 }
             }
             foreach (var hit in Scene.delayedHits.Hits)

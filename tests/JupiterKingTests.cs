@@ -53,15 +53,15 @@ namespace Bosses.Tests
         public void PhaseOneSpawnsThePlatformsAndPlaysEachAttack()
         {
             var output = new StringBuilder();
-            var save = new Fight("JupiterKing", line => output.AppendLine(line)).Play(8);
+            var save = new Fight("JupiterKing", line => output.AppendLine(line)).Play(7);
             var text = output.ToString();
 
             Assert.Contains("rooms: room JupiterKingCenter (revealed), room JupiterKingNorth (revealed), room JupiterKingSouth (revealed), room JupiterKingPlatform2 (revealed), room JupiterKingPlatform1 (revealed), room JupiterKingPlatform3 (revealed)", text);
             // Turn 0 prepares the laser: Tarma, in its column, takes 3 at turn 1's start.
-            Assert.Contains("== turn 1 start ==\nturn 1 | boss JupiterKing at (3, 4) facing WEST on (3, 4), HP 40/40\n  Marco        (1, 4)    HP 10/10 statuses: -\n  Eri          (1, 5)    HP 8/8 statuses: -\n  Tarma        (0, 3)    HP 9/12", text);
+            Assert.Contains("== turn 1 start ==\nturn 1 | boss JupiterKing at (3, 4) facing WEST on (3, 4), HP 16/16\n  Marco        (1, 4)    HP 10/10 statuses: -\n  Eri          (1, 5)    HP 8/8 statuses: -\n  Tarma        (0, 3)    HP 9/12", text);
             // The crush drops the north-east platform with Tarma on it; her body is moved off it.
             Assert.Contains("hit JupiterKingCrush: (4, 8) (5, 8) (6, 8) (4, 7) (5, 7) (6, 7) (4, 6) (5, 6) (6, 6)", text);
-            Assert.Contains("== turn 2 start ==\nturn 2 | boss JupiterKing at (3, 7) facing WEST on (3, 7), HP 40/40\n  Marco        (1, 4)    HP 10/10 statuses: -\n  Eri          (1, 5)    HP 8/8 statuses: -\n  Tarma        (0, 2)    HP 0/12 dead", text);
+            Assert.Contains("== turn 2 start ==\nturn 2 | boss JupiterKing at (3, 7) facing WEST on (3, 7), HP 16/16\n  Marco        (1, 4)    HP 10/10 statuses: -\n  Eri          (1, 5)    HP 8/8 statuses: -\n  Tarma        (0, 2)    HP 0/12 dead", text);
             // The missing platform comes back when the next attack is prepared.
             Assert.Contains("== turn 2 end ==", text);
             Assert.Contains("hit JupiterKingMissiles following Marco: (1, 4)", text);
@@ -78,9 +78,9 @@ namespace Bosses.Tests
             var turn4 = text[text.IndexOf("== turn 3 end ==")..text.IndexOf("== turn 4 end ==")];
 
             Assert.Contains("hit JupiterKingNukeDestroyRoom: (4, 6)", turn4);
-            Assert.Contains("ui JupiterKingNukeThresholdView: NotBroken 36, WillBreak -", turn4);
-            // Eri's 2 damage would bring the boss from 38 to the threshold 36.
-            Assert.Contains("-- Eri aims at (3, 1):\n  ui JupiterKingNukeThresholdView: NotBroken -, WillBreak 36", turn4);
+            Assert.Contains("ui JupiterKingNukeThresholdView: NotBroken 12, WillBreak -", turn4);
+            // Eri's 2 damage would bring the boss from 14 to the threshold 12.
+            Assert.Contains("-- Eri aims at (3, 1):\n  ui JupiterKingNukeThresholdView: NotBroken -, WillBreak 12", turn4);
             var afterEri = turn4[turn4.IndexOf("== turn 4 Eri (before the boss) ==")..];
             Assert.DoesNotContain("JupiterKingNuke", afterEri[..afterEri.IndexOf("  ui ")]);
             Assert.Contains("hit JupiterKingCrush: (4, 6) (4, 7) (4, 8)", afterEri);
@@ -205,7 +205,7 @@ namespace Bosses.Tests
             scene.Run(attack.NukePrepare());
             var pivot = scene.Data.delayedHits.Hits.First().pivot;
             Assert.True(Controller.TryGetNukeCancelThreshold(boss, out var threshold));
-            Assert.Equal(36, threshold);
+            Assert.Equal(12, threshold);
 
             // 2 damage of the 4 required: the nuke stays.
             Attack(scene, "Marco", bossCell.x, bossCell.y);
@@ -219,7 +219,7 @@ namespace Bosses.Tests
             Assert.False(Controller.TryGetNukeCancelThreshold(boss, out _));
 
             // A boss with no more health than the cost shows no threshold.
-            scene.Run(boss.TakeDamage(36, Rentetor.MetalSlug.Pathfinding.EDirection.LEFT, null));
+            scene.Run(boss.TakeDamage(12, Rentetor.MetalSlug.Pathfinding.EDirection.LEFT, null));
             scene.Run(attack.NukePrepare());
             Assert.False(Controller.TryGetNukeCancelThreshold(boss, out _));
             Assert.Empty(scene.Errors);
@@ -267,13 +267,13 @@ namespace Bosses.Tests
             var save = fight.Play(3);
 
             Assert.Contains("\"latestWeaponPick\":\"JupiterKingNuke\"", save);
-            Assert.Contains("\"hpBeforeNuke\":40", save);
+            Assert.Contains("\"hpBeforeNuke\":16", save);
             // The restored fight reads the saved data: the nuke still waits.
             Assert.Equal("JupiterKingNuke", Controller.Weapon);
             Assert.Equal(2, Data.p1Move.pickedIndexes.Count);
-            Assert.Equal(40, Data.p1Attack.hpBeforeNuke);
-            Assert.Equal(JsonUtility.ToJson(fight.Scene.table.Save(fight.Graph, fight.BossInstance)).Replace("\"healthPoints\":40,\"position\":{\"x\":3,\"y\":4", ""),
-                save.Replace("\"healthPoints\":40,\"position\":{\"x\":3,\"y\":1", ""));
+            Assert.Equal(16, Data.p1Attack.hpBeforeNuke);
+            Assert.Equal(JsonUtility.ToJson(fight.Scene.table.Save(fight.Graph, fight.BossInstance)).Replace("\"healthPoints\":16,\"position\":{\"x\":3,\"y\":4", ""),
+                save.Replace("\"healthPoints\":16,\"position\":{\"x\":3,\"y\":1", ""));
         }
     }
 }

@@ -541,9 +541,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                         FxConfig fx = ammoFx.Get(unit.transform.position, sortingOrder: _supplies.sortingOrder, sortingLayer: _supplies.sortingLayer);
                         StartCoroutine(Tint(unit, _supplies.ammoTint));
                         yield return fx.Play();
-                        // This uses healRatio and not ammoRatio, e.g. 0.5 of 9 gives 5 rounds. The
-                        // name asks for a ratio per effect, which the code does not apply.
-                        int ammoPerFlames = Mathf.CeilToInt(maxAmmo * _supplies.healRatio);
+                        // Rounds up, e.g. 0.5 of 9 gives 5 rounds.
+                        int ammoPerFlames = Mathf.CeilToInt(maxAmmo * _supplies.ammoRatio);
                         // One magazine is added before the reload tops the weapon up to at most
                         // maxAmmo.
                         weapon.AddMagazines(1);

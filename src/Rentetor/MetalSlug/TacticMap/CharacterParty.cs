@@ -63,10 +63,21 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// The living units of the party that the player can select (assists included).
+        /// The party's own units that the player can select, the dead ones too (to be revived);
+        /// assists left out.
         /// </summary>
         public static PoolableList<CharacterInstance> PoolAllSelectablePlayerUnits(this CharacterParty party, out List<CharacterInstance> units)
-            => party.PoolActualPlayerUnitsAlive(out units);
+        {
+            var poolable = PoolableList<CharacterInstance>.Pool(out units);
+            foreach (var unit in party.AllInstances)
+            {
+                if (unit.IsNotNull() && !party.IsAssist(unit))
+                {
+                    units.Add(unit);
+                }
+            }
+            return poolable;
+        }
 
         public static PoolableList<CharacterInstance> PoolUnitsAliveWithSheet(this CharacterParty party, EnemySheet sheet, out List<CharacterInstance> units)
         {
