@@ -90,7 +90,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
                 EDirection.LEFT => from.Origin - new Vector2Int(room.Size.x, 0),
                 _ => from.Origin,
             };
-            room.SetOrigin(origin);
+            room.SetOrigin(FreeOrigin(from, room, origin, direction));
             TacticMap.AddRoom(room);
             TacticMap.Reveal(room);
             if (drop && !appearTilemapInstantly && !TacticMapRoom.InstantReveal)
@@ -98,6 +98,38 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
                 RoomReveal.TilemapDropped();
             }
         }
+
+        /// <summary>
+        /// A side holds several connections: when the place lined up on the from room's first row
+        /// (or column) is taken by another room, the room slides along that side to the nearest
+        /// free place that still touches the from room.
+        /// </summary>
+        private Vector2Int FreeOrigin(TacticMapRoom from, TacticMapRoom room, Vector2Int origin, EDirection direction)
+        {
+            bool vertical = direction is EDirection.UP or EDirection.DOWN;
+            var step = vertical ? new Vector2Int(1, 0) : new Vector2Int(0, 1);
+            int fromSpan = vertical ? from.Size.x : from.Size.y;
+            int roomSpan = vertical ? room.Size.x : room.Size.y;
+            for (int k = 0; k < Mathf.Max(fromSpan, roomSpan); k++)
+            {
+                if (k < fromSpan && IsFree(room, origin + step * k))
+                {
+                    return origin + step * k;
+                }
+                if (k > 0 && k < roomSpan && IsFree(room, origin - step * k))
+                {
+                    return origin - step * k;
+                }
+            }
+            return origin;
+        }
+
+        private bool IsFree(TacticMapRoom room, Vector2Int origin)
+            => !TacticMap.Rooms.Exists(other => other != room && Overlaps(other, origin, room.Size));
+
+        private static bool Overlaps(TacticMapRoom other, Vector2Int origin, Vector2Int size)
+            => origin.x < other.Origin.x + other.Size.x && other.Origin.x < origin.x + size.x
+            && origin.y < other.Origin.y + other.Size.y && other.Origin.y < origin.y + size.y;
 
         /// <summary>
         /// Takes the room off the map; focus moves the camera to it first.
