@@ -168,6 +168,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             // reports nothing after any attack is cleaned, because HP 0 fails its check.
             Context.saveableData.p2Attack.hpBeforeNuke = 0;
             Context.RemoveStatus(_nuke.status);
+            Context.RemoveStatus(_laser.status);
             Context.Graph.RedrawView();
             yield return null;
         }

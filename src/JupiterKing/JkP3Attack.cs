@@ -152,14 +152,16 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             {
                 candidates.TryRandomDictionary(weights, out AttackConfig attack, out _);
 
-                // Picking one of the two weighted attacks resets the other attack's pick counter.
-                // The counters themselves are only reset here, never incremented.
+                // Picking one of the two weighted attacks counts it and resets the other attack's
+                // pick counter.
                 if (attack == _laser)
                 {
+                    ++Context.saveableData.p3Attack.laserPicks;
                     Context.saveableData.p3Attack.bombsPicks = 0;
                 }
                 else
                 {
+                    ++Context.saveableData.p3Attack.bombsPicks;
                     Context.saveableData.p3Attack.laserPicks = 0;
                 }
 
@@ -812,11 +814,11 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             
             yield return Context.delayedHits.AnnounceDelayedHits(hits);
 
-            if (_combustion.enemyReinforcementsContext.IsNotNull())
+            if (_crush.enemyReinforcementsContext.IsNotNull())
             {
-                int previousReinforcements = _combustion.enemyReinforcementsContext.Object.SpawnsNextTurn;
-                int nextReinforcements = previousReinforcements + _combustion.reinforcementBoost >= _combustion.reinforcementCap ? _combustion.reinforcementCap : previousReinforcements + _combustion.reinforcementBoost;
-                _combustion.enemyReinforcementsContext.Object.SetSpawnsForNextTurn(nextReinforcements);
+                int previousReinforcements = _crush.enemyReinforcementsContext.Object.SpawnsNextTurn;
+                int nextReinforcements = previousReinforcements + _crush.reinforcementBoost >= _crush.reinforcementCap ? _crush.reinforcementCap : previousReinforcements + _crush.reinforcementBoost;
+                _crush.enemyReinforcementsContext.Object.SetSpawnsForNextTurn(nextReinforcements);
             }
             
             var reaction = Context.margaretReactions.Crush;

@@ -164,7 +164,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                     using (PoolEligibleP1P3Connections(p1.Id,
                                _platform2RoomPools,
                                _platform3,
-                               _platform,
+                               _platform3,
                                out var eligibleRooms))
                     {
                         yield return Context.Spawn(p1,
