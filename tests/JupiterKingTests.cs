@@ -275,5 +275,228 @@ namespace Bosses.Tests
             Assert.Equal(JsonUtility.ToJson(fight.Scene.table.Save(fight.Graph, fight.BossInstance)).Replace("\"healthPoints\":16,\"position\":{\"x\":3,\"y\":4", ""),
                 save.Replace("\"healthPoints\":16,\"position\":{\"x\":3,\"y\":1", ""));
         }
+
+        private static string PlayAll(List<string> log = null)
+        {
+            var output = new StringBuilder();
+            void OnLog(string line, string stack, LogType type) => log?.Add(line);
+            Application.logMessageReceived += OnLog;
+            try
+            {
+                new Fight("JupiterKing", line => output.AppendLine(line)).Play(24);
+            }
+            finally
+            {
+                Application.logMessageReceived -= OnLog;
+            }
+            return output.ToString();
+        }
+
+        /// <summary>
+        /// The start and the scripted turns up to the turn whose player actions kill the phase's
+        /// boss, so the next phase has just begun.
+        /// </summary>
+        private static Scene PlayTo(int turns)
+        {
+            var scene = new Scene("JupiterKing");
+            Start(scene);
+            for (int turn = 1; turn <= turns; turn++)
+            {
+                scene.Fight.PlayTurn(turn);
+            }
+            return scene;
+        }
+
+        /// <summary>
+        /// The boss's turn alone: its turn start and turn end, with no player action between.
+        /// </summary>
+        private static void BossTurn(Scene scene, int turn)
+        {
+            var fight = scene.Fight;
+            scene.Data.flow.Turns = turn;
+            scene.Run(scene.Data.table.TurnStart(fight.Ai, scene.Graph, fight.BossInstance));
+            scene.Run(scene.Data.table.TurnEnd(fight.Ai, scene.Graph, fight.BossInstance));
+        }
+
+        private static string Section(string text, string from, string to)
+        {
+            int start = text.IndexOf(from);
+            return text[start..text.IndexOf(to, start)];
+        }
+
+        [Fact]
+        public void PhaseTwoMarchesOverTheLavaAndAttacks()
+        {
+            var text = PlayAll();
+            var phase2 = Section(text, "== next phase (prepare, turn 0) ==", "== boss dies ==");
+
+            Assert.Contains("boss JupiterKingP2 at (1, 1)", phase2);
+            Assert.Contains("hit JupiterKingP2DestroyRoom: (0, 3) (0, 4) (0, 5) (1, 3) (1, 4) (1, 5) (2, 3) (2, 4) (2, 5)", phase2);
+            Assert.Contains("hit JupiterKingP2LaserStatus following Eri: (1, 4)", phase2);
+            // The boss steps forward onto the lava that replaced the dropped spawn platform.
+            Assert.Contains("== turn 9 start ==\nturn 9 | boss JupiterKingP2 at (1, 4)", phase2);
+            Assert.Contains("rooms: room JupiterKingBossLava (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingLava (revealed)\n", phase2);
+            // The laser's column hits Marco; its status is gone once the laser is performed.
+            Assert.Contains("Marco        (0, 7)    HP 7/10", phase2);
+            Assert.Contains("hit JupiterKingP2Nuke following", phase2);
+            Assert.DoesNotContain("JupiterKingP2LaserMark", Section(phase2, "== turn 9 start ==", "== turn 9 end =="));
+        }
+
+        [Fact]
+        public void PhaseThreeFightsWithCombustionBombsLaserCrushAndPods()
+        {
+            var text = PlayAll();
+            var phase3 = text[text.IndexOf("boss JupiterKingP3")..];
+
+            Assert.Contains("rooms: room JupiterKingP3Jk1 (revealed), room JupiterKingP3Platform1 (revealed), room JupiterKingP3Jk23 (revealed), room JupiterKingP3Platform2 (revealed), room JupiterKingP3Platform3 (revealed), room JupiterKingP3Jk4 (revealed), room JupiterKingPodX (revealed), room JupiterKingPodX (revealed), room JupiterKingPodY (revealed), room JupiterKingPodY (revealed)", phase3);
+            foreach (var weapon in new[] { "JupiterKingBombs", "JupiterKingOneilBombs", "JupiterKingCombustion", "JupiterKingP3Laser", "JupiterKingP3Crush", "JupiterKingPodGun" })
+            {
+                Assert.Contains($"hit {weapon}", phase3);
+            }
+            Assert.Contains("JupiterKingPod (", phase3);
+            // The crushed platform comes back at the end of the list.
+            Assert.Contains("room JupiterKingPodY (revealed), room JupiterKingP3Platform3 (revealed)", phase3);
+        }
+
+        [Fact]
+        public void EachPhaseEndsInItsTransitionOrDeathCinematicsAndTheFightEnds()
+        {
+            var log = new List<string>();
+            var text = PlayAll(log);
+
+            Assert.Equal(3, text.Split("== boss dies ==").Length - 1);
+            Assert.Equal(2, text.Split("== next phase (prepare, turn 0) ==").Length - 1);
+            Assert.Contains("Margaret (Marco): He's not done yet!", log);
+            Assert.Equal(new[] { "Morden (Dummy): You haven't seen the last of me!", "Morden (Dummy): O'Neil: get in, sir!", "Morden (Dummy): Ha ha ha!",
+                "Morden (Dummy): This isn't over...", "Morden (Dummy): My laboratory!", "Morden (Dummy): Nooo!" }, log.Where(line => line.StartsWith("Morden")));
+            // The P3 death kills the pods; no turn is played after it.
+            var end = text[text.LastIndexOf("== boss dies ==")..text.IndexOf("== restore ==")];
+            Assert.Matches("JupiterKingPod .* HP 0/2 dead", end);
+            Assert.DoesNotContain("== turn 16 start ==", text);
+            Assert.Contains("save: {\"healthPoints\":0", text);
+        }
+
+        [Fact]
+        public void TheSuppliesHealReviveAndRefillByTheirRatios()
+        {
+            using var scene = PlayTo(8);
+            var marco = scene.Unit("Marco");
+            var tarma = scene.Unit("Tarma");
+
+            Assert.IsType<JupiterKingPhase2Instance>(scene.Fight.BossInstance);
+            // Marco had 5 of 10: half his maximum is healed. Tarma, dead, comes back with half of 12.
+            Assert.Equal(10, marco.HP);
+            Assert.True(tarma.Alive);
+            Assert.Equal(6, tarma.HP);
+            // The ammo ratio is 1: a whole magazine of 6, and one magazine more.
+            Assert.Equal(6, marco.EquippedWeapon.Ammo);
+            Assert.Equal(1, marco.EquippedWeapon.Magazines);
+            // The players stand on the three spawns of the phase 2 map.
+            Assert.Equal(new[] { "(0, 4)", "(1, 4)", "(2, 4)" }, new[] { "Marco", "Eri", "Tarma" }.Select(name => scene.Unit(name).CurrentNode.ToString()));
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void ThePhaseTwoMarchAlternatesSideAndForwardMovesAndDropsThePlatformBehind()
+        {
+            using var scene = PlayTo(8);
+            var boss = scene.Fight.BossInstance;
+
+            // Forward at turn start: the spawn platform with the players on it sinks, and lava
+            // takes its place.
+            BossTurn(scene, 9);
+            Assert.Equal("(1, 4)", boss.CurrentNode.ToString());
+            Assert.Equal("JupiterKingLava", scene.Graph.GetNodeRoom(scene.Node(1, 4)).Id);
+            Assert.All(new[] { "Marco", "Eri", "Tarma" }, name => Assert.False(scene.Unit(name).Alive));
+            Assert.Equal(EDirectionOf("UP"), Data.p2Move.latestDirection);
+            Assert.False(Data.p2Move.movedAtTurnStart);
+            // The next turn, a side move at turn end, and the next platform to drop is announced.
+            BossTurn(scene, 10);
+            Assert.Equal(4, boss.CurrentNode.Cell.y);
+            Assert.NotEqual(1, boss.CurrentNode.Cell.x);
+            Assert.Contains("JupiterKingP2DestroyRoom", Hits(scene));
+            // Then forward again.
+            BossTurn(scene, 11);
+            Assert.Equal(7, boss.CurrentNode.Cell.y);
+            Assert.Equal("JupiterKingLava", scene.Graph.GetNodeRoom(boss.CurrentNode).Id);
+            Assert.Empty(scene.Errors);
+        }
+
+        private static Rentetor.MetalSlug.Pathfinding.EDirection EDirectionOf(string name) => System.Enum.Parse<Rentetor.MetalSlug.Pathfinding.EDirection>(name);
+
+        [Fact]
+        public void PhaseThreeAttacksFollowTheTurnAndTheBossKeepsOffTheForbiddenPositions()
+        {
+            using var scene = PlayTo(10);
+            var attack = Controller.P3Attack;
+            var move = Controller.P3Move;
+            Assert.IsType<JupiterKingPhase3Instance>(scene.Fight.BossInstance);
+
+            scene.Data.flow.Turns = 3;
+            attack.Pick();
+            Assert.Equal("JupiterKingCombustion", Controller.Weapon);
+            for (int i = 0; i < 4; i++)
+            {
+                scene.Run(move.Move());
+                Assert.Contains(move.Position, new[] { EJkP3Position.P1, EJkP3Position.P4 });
+            }
+
+            scene.Data.flow.Turns = 1;
+            attack.Pick();
+            Assert.Equal("JupiterKingP3Crush", Controller.Weapon);
+            Assert.Single(Data.p3Attack.crushPickedIndexes);
+            // Its prepare raises the reinforcements by the crush's own boost (1), up to its cap (4).
+            var reinforcements = Resources.Load<Rentetor.MetalSlug.TacticMap.EnemyReinforcements.EnemyReinforcementsContext>("JupiterKingEnemyReinforcements");
+            reinforcements.SetSpawnsForNextTurn(2);
+            scene.Run(attack.Prepare());
+            Assert.Equal(3, reinforcements.SpawnsNextTurn);
+            scene.Run(attack.Prepare());
+            scene.Run(attack.Prepare());
+            Assert.Equal(4, reinforcements.SpawnsNextTurn);
+
+            // Even turns weigh laser and bombs; each pick counts and makes that attack less likely.
+            scene.Data.flow.Turns = 2;
+            attack.Pick();
+            var first = Controller.Weapon;
+            Assert.Equal(1, first == "JupiterKingP3Laser" ? Data.p3Attack.laserPicks : Data.p3Attack.bombsPicks);
+            if (first == "JupiterKingP3Laser")
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    scene.Run(move.Move());
+                    Assert.Contains(move.Position, new[] { EJkP3Position.P2, EJkP3Position.P3 });
+                }
+            }
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void SavesOfPhasesTwoAndThreeRestoreTheirData()
+        {
+            using (var scene = PlayTo(8))
+            {
+                var fight = scene.Fight;
+                var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
+                Assert.Contains("\"latestWeaponPick\":\"JupiterKingP2Laser\"", save);
+                Assert.Contains("\"laserPicks\":1", save);
+                Data.p2Attack.laserPicks = 0;
+                scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(save)));
+                Assert.Equal(1, Data.p2Attack.laserPicks);
+                Assert.Equal("JupiterKingP2Laser", Controller.Weapon);
+                // Phase 2's restore puts the decor room back under the map.
+                Assert.Contains(scene.Graph.Grid.GetComponentsInChildren<Rentetor.MetalSlug.LevelBuilding.Room>(), room => room.name.Contains("JupiterKingRoom1"));
+            }
+            using (var scene = PlayTo(13))
+            {
+                var fight = scene.Fight;
+                var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
+                Assert.Contains("\"crushPickedIndexes\":[3]", save);
+                Data.p3Attack.crushPickedIndexes.Clear();
+                scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(save)));
+                Assert.Equal(new[] { 3 }, Data.p3Attack.crushPickedIndexes);
+                Assert.Equal("JupiterKingP3Crush", Controller.Weapon);
+                Assert.Equal(3, Controller.CurrentPhase);
+            }
+        }
     }
 }
