@@ -42,9 +42,17 @@ namespace Example
             public bool attack;
             public Vector2Int target;
             /// <summary>
+            /// The player takes the move back once it is made.
+            /// </summary>
+            public bool cancel;
+            /// <summary>
             /// Played before the boss's turn start, while its announced attack still waits.
             /// </summary>
             public bool beforeBoss;
+            /// <summary>
+            /// The attack aims at the boss's node, wherever it stands then.
+            /// </summary>
+            public bool atBoss;
         }
 
         public List<TacticMapRoom> rooms = new();
@@ -66,7 +74,19 @@ namespace Example
         public AttackManager attackManager;
         public AttackPostProcess attackPostProcess;
         public List<SAction> actions = new();
+        /// <summary>
+        /// Assets whose state the board shows (what a boss's map sign or tutorial shows).
+        /// </summary>
+        public List<UnityEngine.Object> watched = new();
         public BaseAdminInterface admin;
+        /// <summary>
+        /// Objects the scene holds besides the map and the units, such as the announcement player.
+        /// </summary>
+        public List<GameObject> sceneObjects = new();
+        /// <summary>
+        /// The flow step run once the players' actions of a turn are done, before the boss ends it.
+        /// </summary>
+        public FlowPostProcess afterActions;
         /// <summary>
         /// Prefabs holding the transition views the mission's flow plays when the boss dies.
         /// </summary>

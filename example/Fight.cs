@@ -77,6 +77,10 @@ namespace Example
             {
                 Run(Scene.factory.SpawnEnemy(Graph, (Rentetor.MetalSlug.LevelBuilding.EnemySheet)enemy.sheet, Node(enemy.cell), enemy.direction));
             }
+            foreach (var sceneObject in Scene.sceneObjects)
+            {
+                UnityEngine.Object.Instantiate(sceneObject);
+            }
             Ai = UnityEngine.Object.Instantiate(Scene.ai);
             BossRoom = rooms.Find(room => room.TryGetBossSpawnPoints(Scene.bossSheet, out _, out _));
             BossRoom.TryGetBossSpawnPoints(Scene.bossSheet, out var spawn, out var direction);
@@ -163,6 +167,10 @@ namespace Example
                     return;
                 }
             }
+            if (Scene.afterActions != null)
+            {
+                Step($"turn {turn} after actions", Wait(Scene.afterActions.PostProcess()));
+            }
             Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
         }
 
@@ -219,15 +227,20 @@ namespace Example
                 path.SetGraph(Graph);
                 unit.SetNode(path.Target);
                 yield return Scene.pathPostProcess.PostProcess(path);
+                if (action.cancel)
+                {
+                    Graph.CancelMovement(path);
+                }
             }
             if (action.attack)
             {
-                using var attack = Scene.attackFactory.CreateAttack(Graph, unit, unit.CurrentNode, Node(action.target));
+                var target = action.atBoss ? BossInstance.CurrentNode : Node(action.target);
+                using var attack = Scene.attackFactory.CreateAttack(Graph, unit, unit.CurrentNode, target);
                 var preview = Scene.damagePreview;
                 if (preview != null)
                 {
                     preview.Preview(attack);
-                    _print($"-- {unit.name} aims at {action.target}:");
+                    _print($"-- {unit.name} aims at {target}:");
                     _print(UiText());
                 }
                 yield return Scene.attackManager.Attack(attack);
@@ -303,18 +316,25 @@ namespace Example
             foreach (var unit in Scene.playerParty.AllInstances.Concat(Scene.enemyParty.AllInstances))
             {
                 using (unit.PoolStatuses(out var statuses))
+                using (unit.PoolModifiers(out var modifiers))
                 {
                     var state = unit.Alive ? "" : " dead";
                     var shown = unit.View != null && !unit.View.Visible ? " hidden" : "";
                     var weapon = unit.EquippedWeapon;
                     var ammo = weapon != null && (weapon.Ammo > 0 || weapon.Magazines > 0) ? $" ammo {weapon.Ammo} mags {weapon.Magazines}" : "";
-                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown}{ammo} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}");
+                    var modified = modifiers.Count > 0 ? $" modifiers: {string.Join(", ", modifiers)}" : "";
+                    text.AppendLine($"  {unit.name,-12} {unit.CurrentNode?.ToString() ?? "-",-9} HP {unit.HP}/{unit.MaxHP}{state}{shown}{ammo} statuses: {(statuses.Count > 0 ? string.Join(", ", statuses.Select(s => s.name)) : "-")}{modified}");
                 }
             }
             foreach (var hit in Scene.delayedHits.Hits)
             {
                 var follows = hit.Target != null ? $" following {hit.Target.name}" : "";
                 text.AppendLine($"  hit {hit.weaponSheet?.name}{follows}: {string.Join(" ", hit.nodes)}");
+            }
+            foreach (var watched in Scene.watched)
+            {
+                var shows = watched is Rentetor.Tools.Tutorials.TutorialCondition condition ? $"met {condition.IsMet()}" : watched.ToString();
+                text.AppendLine($"  {watched.name}: {shows}");
             }
             var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());
             text.Append($"  rooms: {string.Join(", ", rooms)}");

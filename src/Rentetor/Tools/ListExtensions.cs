@@ -93,8 +93,62 @@ namespace Rentetor.Tools
             }
         }
 
+        /// <summary>
+        /// The items' texts one after the other, the separator between them.
+        /// </summary>
+        public static string ConcatToString<T>(this List<T> list, string separator) => string.Join(separator, list);
+
         public static bool SafeRemove<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
             => key != null && dictionary.Remove(key);
+
+        public static T SafeGetWithDefault<T>(this List<T> list, int index, T defaultValue)
+            => list != null && index >= 0 && index < list.Count ? list[index] : defaultValue;
+
+        public static int SafeCount<T>(this ICollection<T> collection) => collection?.Count ?? 0;
+
+        /// <summary>
+        /// Removes a random item from the list; false when the list is empty.
+        /// </summary>
+        public static bool TryRandomPop<T>(this List<T> list, out T item)
+        {
+            if (list.IsNullOrEmpty())
+            {
+                item = default;
+                return false;
+            }
+            item = list.PopRandom();
+            return true;
+        }
+
+        /// <summary>
+        /// A random item, each item as likely as its weight; false when no item has a positive
+        /// weight.
+        /// </summary>
+        public static bool TryRandom<T>(this List<T> list, Func<T, int> getWeight, out T item, out int index)
+        {
+            item = default;
+            index = -1;
+            int total = 0;
+            foreach (var element in list ?? new List<T>())
+            {
+                total += Math.Max(0, getWeight(element));
+            }
+            if (total <= 0)
+            {
+                return false;
+            }
+            int pick = UnityEngine.Random.Range(0, total);
+            for (index = 0; index < list.Count; index++)
+            {
+                pick -= Math.Max(0, getWeight(list[index]));
+                if (pick < 0)
+                {
+                    break;
+                }
+            }
+            item = list[index];
+            return true;
+        }
     }
 
     public static class RandomHelper
@@ -125,6 +179,12 @@ namespace Rentetor.Tools
             }
         }
 
+        /// <summary>
+        /// Whether the game's tick is paused, as while an announcement plays over the fight.
+        /// </summary>
+        public static bool Paused { get; private set; }
+
+        public static void Pause(bool pause) => Paused = pause;
 
     }
 }

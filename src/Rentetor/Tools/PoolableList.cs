@@ -23,6 +23,16 @@ namespace Rentetor.Tools
             return poolable;
         }
 
+        /// <summary>
+        /// A pooled list holding the items.
+        /// </summary>
+        public static PoolableList<T> Pool(IEnumerable<T> items, out List<T> list)
+        {
+            var poolable = Pool(out list);
+            list.AddRange(items);
+            return poolable;
+        }
+
         public void Dispose()
         {
             if (_free)
@@ -32,6 +42,54 @@ namespace Rentetor.Tools
             _free = true;
             _list.Clear();
             _pool.Push(this);
+        }
+    }
+
+    public static class PoolableList
+    {
+        public static PoolableList<T> Pool<T>(out List<T> list) => PoolableList<T>.Pool(out list);
+    }
+
+    /// <summary>
+    /// A pooled set: the handle gives the set back, emptied, when disposed.
+    /// </summary>
+    public sealed class PoolableHashSet<T> : IDisposable
+    {
+        private static readonly Stack<PoolableHashSet<T>> _pool = new();
+
+        private HashSet<T> _set = new();
+        private bool _free;
+
+        public static PoolableHashSet<T> Pool(out HashSet<T> set)
+        {
+            var poolable = _pool.Count > 0 ? _pool.Pop() : new PoolableHashSet<T>();
+            poolable._free = false;
+            set = poolable._set;
+            return poolable;
+        }
+
+        public void Dispose()
+        {
+            if (_free)
+            {
+                return;
+            }
+            _free = true;
+            _set.Clear();
+            _pool.Push(this);
+        }
+    }
+
+    public static class PoolableHashSet
+    {
+        /// <summary>
+        /// A pooled set holding the items.
+        /// </summary>
+        public static PoolableHashSet<T> Pool<T>(IEnumerable<T> items, out HashSet<T> set)
+        {
+            var poolable = PoolableHashSet<T>.Pool(out set);
+            set.UnionWith(items);
+            return poolable;
         }
     }
 
@@ -97,6 +155,15 @@ namespace Rentetor.Tools
                 _pool.Push(item);
             }
         }
+    }
+
+    /// <summary>
+    /// An object a pool hands out: prepared when taken, reset when given back.
+    /// </summary>
+    public interface IPoolable
+    {
+        void Prepare();
+        void ResetElement();
     }
 
     /// <summary>

@@ -19,18 +19,21 @@ namespace Rentetor.MetalSlug.TacticMap
         public AttackContext()
         {
             TargetsContext = new TargetsContext(Hits);
+            RangeContext = new RangeContext(this);
         }
 
         public TacticMapGraph Graph { get; private set; }
         public CharacterInstance User { get; private set; }
         public WeaponSheet Weapon { get; private set; }
         public Node From { get; private set; }
+        public Node Origin => From;
         public Node Pivot { get; private set; }
         public EDirection Direction { get; private set; }
         public TacticMapRoom GetPivotRoom() => Graph.GetRoom(Pivot);
 
         public AoeContext AoeContext { get; } = new();
         public TargetsContext TargetsContext { get; }
+        public RangeContext RangeContext { get; }
         public List<HitContext> Hits { get; } = new();
         public int Cost { get; private set; }
         /// <summary>
@@ -55,6 +58,21 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetCost(int cost) => Cost = cost;
 
         public void SetIsDummy(bool isDummy, bool recompute = false) => IsDummy = isDummy;
+
+        /// <summary>
+        /// Takes the boss out of every hit of the attack.
+        /// </summary>
+        public void RemoveTarget(BossInstance boss)
+        {
+            foreach (var hit in Hits)
+            {
+                foreach (var target in hit.Targets.FindAll(t => t.Boss == boss && boss != null))
+                {
+                    hit.Targets.Remove(target);
+                    hit.Damages.Remove(target);
+                }
+            }
+        }
 
         public void Dispose()
         {

@@ -21,10 +21,13 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] protected BossInstanceView _view;
         [SerializeField] private SpriteRenderer _renderer;
         [SerializeField] private DummyCharacterInstance _dummy;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioPlayer _audioPlayer;
+        [SerializeField] protected Rentetor.Tools.Audio.AudioEvent _sfxDeath;
 
         private readonly List<Node> _nodes = new();
         private readonly Dictionary<WeaponSheet, WeaponInstance> _weapons = new();
         private Node _currentNode;
+        private TacticMapGraph _graph;
         private int _healthPoints;
         private Action _onUpdate;
 
@@ -50,6 +53,10 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public virtual void Show() => _view.Show();
+
+        public virtual void Hide() => _view.Hide();
+
+        public virtual void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
 
         #region Nodes
 
@@ -77,6 +84,22 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void ClearNodes(TacticMapGraph graph) => _nodes.Clear();
 
+        public void FillNodes(TacticMapGraph graph, List<Node> nodes) => nodes.AddRange(_nodes);
+
+        /// <summary>
+        /// Forgets the footprint, which SetupNodes lays again from the current node.
+        /// </summary>
+        public void ClearNodesCache() => _nodes.Clear();
+
+        /// <summary>
+        /// Lays the footprint again from the current node and facing.
+        /// </summary>
+        public void ResetNodes(TacticMapGraph graph)
+        {
+            ClearNodes(graph);
+            SetupNodes(graph);
+        }
+
         public virtual NodeList GetNodes(TacticMapGraph graph)
         {
             var nodes = NodeList.Get();
@@ -90,8 +113,24 @@ namespace Rentetor.MetalSlug.TacticMap
             return footprint.Pool(out nodes);
         }
 
+        /// <summary>
+        /// Places the boss on the node of its map, footprint included; null takes it off the map.
+        /// </summary>
+        public virtual void SetNode(Node node)
+        {
+            if (node != null)
+            {
+                SetNode(_graph, node);
+                return;
+            }
+            _currentNode = null;
+            _dummy.SetNode(null);
+            ClearNodes(_graph);
+        }
+
         private void SetNode(TacticMapGraph graph, Node node)
         {
+            _graph = graph;
             _currentNode = node;
             transform.position = node.ElevatedPosition;
             _dummy.SetNode(node);
@@ -175,7 +214,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual IEnumerator PlayDeath() => _view.PlayAnimRoutine("Death", CurrentDirection);
 
-        public virtual IEnumerator PlayHit() => _view.HitBlink(0.1f);
+        public virtual IEnumerator PlayHit() => _view.TakeDamage(CurrentDirection, null);
 
         public IEnumerator PerformMove(TacticMapGraph graph, Node target, float speed) => Move(graph, target, speed);
 
@@ -187,10 +226,6 @@ namespace Rentetor.MetalSlug.TacticMap
             float duration = Vector3.Distance(transform.position, target) / Mathf.Max(0.01f, speed);
             yield return Helpers.Coroutines.CoroutineHelper.LerpPosition(transform, duration, target);
         }
-
-        public void Hide() => _view.Hide();
-
-        public void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
 
         /// <summary>
         /// Changes the boss's sheet, keeping its health, facing the direction.
@@ -207,14 +242,6 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void TryCallUpdateCallbackOrDelay() => CallUpdateCallback();
-
-        public void ClearNodesCache() => _nodes.Clear();
-
-        public void ResetNodes(TacticMapGraph graph)
-        {
-            _nodes.Clear();
-            SetupNodes(graph);
-        }
 
         public IEnumerator PlayAnim(string anim, string loop)
         {
@@ -245,6 +272,14 @@ namespace Rentetor.MetalSlug.TacticMap
                 _view.BossLoopAnim(false, data.direction);
                 SetNode(graph, node);
             }
+            yield return OnRestore(data, graph);
+        }
+
+        /// <summary>
+        /// What a boss puts back of its own once its health, node and facing are back.
+        /// </summary>
+        protected virtual IEnumerator OnRestore(BossData data, TacticMapGraph graph)
+        {
             yield break;
         }
 

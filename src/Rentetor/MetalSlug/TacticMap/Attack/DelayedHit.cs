@@ -16,6 +16,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     {
         public WeaponSheet weaponSheet;
         public List<Node> nodes = new();
+        public Node origin;
+        public EDirection direction = EDirection.None;
         private Node _pivot;
 
         public CharacterInstance User { get; private set; }
@@ -41,6 +43,22 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         }
 
         /// <summary>
+        /// A hit of the weapon from the origin on the pivot, turned to the direction, over the nodes.
+        /// </summary>
+        public static DelayedHit Pool(CharacterInstance user, Node origin, Node pivot, EDirection direction, List<Node> nodes,
+            WeaponSheet weapon)
+        {
+            var hit = StaticPooler<DelayedHit>.Get();
+            hit.User = user;
+            hit.origin = origin;
+            hit.pivot = pivot;
+            hit.direction = direction;
+            hit.weaponSheet = weapon;
+            hit.nodes.AddRange(nodes);
+            return hit;
+        }
+
+        /// <summary>
         /// A hit that follows the target unit.
         /// </summary>
         public static DelayedHit Pool(CharacterInstance user, CharacterInstance target, WeaponSheet weapon)
@@ -53,20 +71,6 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             return hit;
         }
 
-        /// <summary>
-        /// A hit by the user's weapon on the nodes, around the pivot, launched from origin facing
-        /// the direction.
-        /// </summary>
-        public static DelayedHit Pool(CharacterInstance user, Node origin, Node pivot, EDirection direction, List<Node> nodes, WeaponSheet weapon)
-        {
-            var hit = StaticPooler<DelayedHit>.Get();
-            hit.User = user;
-            hit.weaponSheet = weapon;
-            hit.pivot = pivot;
-            hit.nodes.AddRange(nodes);
-            return hit;
-        }
-
         public void Free() => Dispose();
 
         public void Dispose()
@@ -74,6 +78,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             weaponSheet = null;
             nodes.Clear();
             _pivot = null;
+            origin = null;
+            direction = EDirection.None;
             User = null;
             Target = null;
             StaticPooler<DelayedHit>.Release(this);
@@ -90,6 +96,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 
         public List<DelayedHit> Hits => _hits;
 
+        public void Add(DelayedHit hit) => _hits.Add(hit);
+
         public IEnumerator AnnounceDelayedHit(DelayedHit hit)
         {
             _hits.Add(hit);
@@ -100,6 +108,17 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         {
             _hits.AddRange(hits);
             yield break;
+        }
+
+        /// <summary>
+        /// Takes off and frees the hit.
+        /// </summary>
+        public void Remove(DelayedHit hit)
+        {
+            if (_hits.Remove(hit))
+            {
+                hit.Dispose();
+            }
         }
 
         /// <summary>

@@ -32,6 +32,18 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         }
 
         /// <summary>
+        /// Looks at the node, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusNode(Node node, Vector2 offset)
+        {
+            if (node != null)
+            {
+                Focus(node.ElevatedPosition + (Vector3)offset, false);
+            }
+            yield break;
+        }
+
+        /// <summary>
         /// Moves the focus to the position, unless the camera is locked.
         /// </summary>
         public void Focus(Vector3 position, bool instant)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Cameras;
 using Rentetor.Tools;
 using UnityEngine;
@@ -200,6 +201,23 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
 
+        public IEnumerator FocusMissionCenter() => FocusMissionCenter(Vector3.zero);
+
+        /// <summary>
+        /// Looks at the middle of the revealed rooms, moved by the offset.
+        /// </summary>
+        public IEnumerator FocusMissionCenter(Vector3 offset)
+        {
+            using (TacticMap.PoolAllNodes(out var nodes))
+            {
+                BoundsInt bounds = default;
+                nodes.GetBounds(ref bounds);
+                var center = (Vector3)(bounds.min + bounds.max - Vector3Int.one) * 0.5f;
+                Camera.Focus(center + offset, false);
+            }
+            yield break;
+        }
+
         public IEnumerator FocusTargets(List<AttackContext> attacks)
         {
             if (attacks.Count > 0)
@@ -263,8 +281,21 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
     public class AiController : MonoBehaviour
     {
         [SerializeField] private TacticMapFlowManager _flow;
+        [SerializeField] private DelayedHitsListValue _delayedHits;
 
         public IEnumerator FocusBoss(CharacterInstance unit) => _flow.FocusUnit(unit);
+
+        public IEnumerator FocusBoss(BossInstance boss) => _flow.Camera.FocusNode(boss.CurrentNode);
+
+        /// <summary>
+        /// Puts the hit among the map's announced hits, with the camera on its pivot.
+        /// </summary>
+        public IEnumerator AnnounceDelayedHit(TacticMapGraph graph, DelayedHit hit)
+        {
+            yield return _flow.Camera.FocusNode(hit.pivot);
+            yield return _delayedHits.AnnounceDelayedHit(hit);
+            graph.RedrawView();
+        }
 
         public AiExecutionContext GetExecutionContext(CharacterInstance unit) => new(unit);
     }
