@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text;
 using Example;
 using Rentetor.MetalSlug.Bosses.JupiterKing;
+using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using UnityEngine;
 using Xunit;
@@ -219,7 +220,7 @@ namespace Bosses.Tests
             Assert.False(Controller.TryGetNukeCancelThreshold(boss, out _));
 
             // A boss with no more health than the cost shows no threshold.
-            scene.Run(boss.TakeDamage(12, Rentetor.MetalSlug.Pathfinding.EDirection.LEFT, null));
+            scene.Run(boss.TakeDamage(12, EDirection.LEFT, null));
             scene.Run(attack.NukePrepare());
             Assert.False(Controller.TryGetNukeCancelThreshold(boss, out _));
             Assert.Empty(scene.Errors);
@@ -408,7 +409,7 @@ namespace Bosses.Tests
             Assert.Equal("(1, 4)", boss.CurrentNode.ToString());
             Assert.Equal("JupiterKingLava", scene.Graph.GetNodeRoom(scene.Node(1, 4)).Id);
             Assert.All(new[] { "Marco", "Eri", "Tarma" }, name => Assert.False(scene.Unit(name).Alive));
-            Assert.Equal(EDirectionOf("UP"), Data.p2Move.latestDirection);
+            Assert.Equal(EDirection.UP, Data.p2Move.latestDirection);
             Assert.False(Data.p2Move.movedAtTurnStart);
             // The next turn, a side move at turn end, and the next platform to drop is announced.
             BossTurn(scene, 10);
@@ -421,8 +422,6 @@ namespace Bosses.Tests
             Assert.Equal("JupiterKingLava", scene.Graph.GetNodeRoom(boss.CurrentNode).Id);
             Assert.Empty(scene.Errors);
         }
-
-        private static Rentetor.MetalSlug.Pathfinding.EDirection EDirectionOf(string name) => System.Enum.Parse<Rentetor.MetalSlug.Pathfinding.EDirection>(name);
 
         [Fact]
         public void PhaseThreeAttacksFollowTheTurnAndTheBossKeepsOffTheForbiddenPositions()
