@@ -244,11 +244,11 @@ namespace Example
                     _print(UiText());
                 }
                 yield return Scene.attackManager.Attack(attack);
+                yield return Scene.attackPostProcess.PostProcess(attack);
                 if (preview != null)
                 {
                     preview.Preview(null);
                 }
-                yield return Scene.attackPostProcess.PostProcess(attack);
             }
         }
 
