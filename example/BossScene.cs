@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Bosses;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
@@ -49,6 +50,14 @@ namespace Example
             /// The player takes the move back once it is made.
             /// </summary>
             public bool cancel;
+            /// <summary>
+            /// Played before the boss's turn start, while its announced attack still waits.
+            /// </summary>
+            public bool beforeBoss;
+            /// <summary>
+            /// The attack aims at the boss's node, wherever it stands then.
+            /// </summary>
+            public bool atBoss;
         }
 
         public List<TacticMapRoom> rooms = new();
@@ -83,6 +92,14 @@ namespace Example
         /// The flow step run once the players' actions of a turn are done, before the boss ends it.
         /// </summary>
         public FlowPostProcess afterActions;
+        /// <summary>
+        /// Prefabs holding the transition views the mission's flow plays when the boss dies.
+        /// </summary>
+        public List<GameObject> transitions = new();
+        /// <summary>
+        /// The controller whose phase transition the mission's flow plays when a phase's boss dies.
+        /// </summary>
+        public BaseBossController phaseController;
         /// <summary>
         /// The boss HUD: prefabs holding boss UI elements, shown with the boss once it is set up.
         /// </summary>
