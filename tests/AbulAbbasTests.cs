@@ -28,18 +28,6 @@ namespace Bosses.Tests
 
         private static AbulAbbasData SaveData(Scene scene) => scene.Data.table.Save(scene.Graph, scene.Fight.BossInstance).abulAbbas;
 
-        private static void Start(Scene scene)
-        {
-            var fight = scene.Fight;
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            fight.Step("start", Wait(scene.Data.start.PostProcess()));
-        }
-
-        private static System.Collections.IEnumerator Wait(object handle)
-        {
-            yield return handle;
-        }
-
         private static void Press(Scene scene, string action, bool prepare)
         {
             using (Controller.PoolActions(out var actions))
@@ -58,7 +46,7 @@ namespace Bosses.Tests
             Assert.Equal("(4, 6)", Abul(scene).CurrentNode.ToString());
             Assert.False(Abul(scene).View.Visible);
 
-            fight.Step("start", Wait(scene.Data.start.PostProcess()));
+            fight.Step("start", scene.Data.start.PostProcess().Wait());
             Assert.True(Abul(scene).View.Visible);
             Assert.Equal(2, Hits(scene, "AbulAbbasWhirlwind").Count);
             Assert.True(Units(scene, "AbulAbbasSoldier")[0].HasStatus(Resources.Load<Status>("AbulAbbasBerserkerPreview")));
@@ -86,7 +74,7 @@ namespace Bosses.Tests
             IntroAnnoncement.onPlay += played.Add;
             try
             {
-                Start(scene);
+                scene.Start();
             }
             finally
             {
@@ -102,7 +90,7 @@ namespace Bosses.Tests
         public void PlayersCanBeRevivedOnlyWhileHeLiesDeadOnTheMapThenHeLeaves()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             var canRevive = Resources.Load<CanReviveComputer>("AbulAbbasCanReviveComputer");
             var marco = scene.Unit("Marco");
             marco.KillImmediate(false);
@@ -111,7 +99,7 @@ namespace Bosses.Tests
             Abul(scene).TakeDamage(100);
             Assert.True(canRevive.CanRevive(marco));
 
-            scene.Fight.Step("after actions", Wait(scene.Data.afterActions.PostProcess()));
+            scene.Fight.Step("after actions", scene.Data.afterActions.PostProcess().Wait());
             Assert.False(canRevive.CanRevive(marco));
             Assert.Null(Abul(scene).CurrentNode);
             Assert.True(Abul(scene) == null);
@@ -123,7 +111,7 @@ namespace Bosses.Tests
         public void TheAdminPanelForcesATurnAndRunsTheButtonItNames()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             scene.Fight.Admin("Force Turn");
             Assert.Equal(1, SaveData(scene).turnOffset);
             Assert.Equal(1, Controller.Turns);
@@ -144,7 +132,7 @@ namespace Bosses.Tests
         public void OddTurnsAlsoPrepareTheTeleportAndTheOffsetShiftsThePlan()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             var fight = scene.Fight;
             Assert.Empty(Hits(scene, "AbulAbbasTeleportStrike"));
 
@@ -169,7 +157,7 @@ namespace Bosses.Tests
         public void BuffsAlternateAndPickTheLeastBuffedOrTheMostHurtSoldiers()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             var buffs = Scene.Field<AbulBuffs>(Controller, "_buffs");
             var first = SaveData(scene).latestBonus;
             scene.Run(buffs.Prepare());
@@ -208,7 +196,7 @@ namespace Bosses.Tests
         public void TheTeleportMarksReachableSpawnsFirstAndLandsOnAMarkedOne()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             var teleport = Controller.Teleportation;
             using (teleport.PoolTargets(true, out var reachable))
             using (teleport.PoolTargets(false, out var all))
@@ -236,7 +224,7 @@ namespace Bosses.Tests
         public void SoldiersComeOnlyWhileTheArmyIsNotOverItsCap()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             var soldier = Resources.Load<EnemySheet>("AbulAbbasSoldier");
             scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, soldier, scene.Node(0, 0), default));
             scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, soldier, scene.Node(1, 0), default));
@@ -255,7 +243,7 @@ namespace Bosses.Tests
         public void SaveThenRestoreKeepsTheTurnOffsetAndTheBonusToPerform()
         {
             using var scene = new Scene("AbulAbbas");
-            Start(scene);
+            scene.Start();
             scene.Run(Controller.ForceTurn());
             var save = scene.Data.table.Save(scene.Graph, scene.Fight.BossInstance);
 

@@ -25,18 +25,6 @@ namespace Bosses.Tests
 
         private static Status Status(string name) => Resources.Load<Status>(name);
 
-        private static void Start(Scene scene)
-        {
-            var fight = scene.Fight;
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            fight.Step("start", Wait(scene.Data.start.PostProcess()));
-        }
-
-        private static System.Collections.IEnumerator Wait(object handle)
-        {
-            yield return handle;
-        }
-
         private static void Attack(Scene scene, string player, int x, int y)
         {
             var unit = scene.Unit(player);
@@ -49,7 +37,7 @@ namespace Bosses.Tests
         public void HisSupportersComeAndCheerWhileMachineGunAndJumpSalvoAlternate()
         {
             using var scene = new Scene("AllenONeil");
-            Start(scene);
+            scene.Start();
             var oneil = Unit(scene, "AllenONeilUnit");
             Assert.True(oneil.View.Visible);
             Assert.Equal("(1, 1)", Unit(scene, "AllenONeilRebel").CurrentNode.ToString());
@@ -83,7 +71,7 @@ namespace Bosses.Tests
         public void KillingACheeringSupporterTakesHisBonusOff()
         {
             using var scene = new Scene("AllenONeil");
-            Start(scene);
+            scene.Start();
             scene.Fight.PlayTurn(1);
             var oneil = Unit(scene, "AllenONeilUnit");
 
@@ -106,7 +94,7 @@ namespace Bosses.Tests
         public void AfterDyingHeLeavesByHelicopterAndOnlyThenAreRevivesBlockedAgain()
         {
             using var scene = new Scene("AllenONeil");
-            Start(scene);
+            scene.Start();
             var canRevive = Resources.Load<CanReviveComputer>("AllenONeilCanReviveComputer");
             var marco = scene.Unit("Marco");
             marco.KillImmediate(false);
@@ -116,7 +104,7 @@ namespace Bosses.Tests
 
             oneil.TakeDamage(100);
             Assert.True(canRevive.CanRevive(marco));
-            scene.Fight.Step("after actions", Wait(scene.Data.afterActions.PostProcess()));
+            scene.Fight.Step("after actions", scene.Data.afterActions.PostProcess().Wait());
             Assert.False(canRevive.CanRevive(marco));
             Assert.True(oneil == null);
             Assert.Equal(0f, helicopter.Renderer.color.a);
@@ -129,7 +117,7 @@ namespace Bosses.Tests
         public void TheAdminPanelForcesATurnAndJumpsWhereAsked()
         {
             using var scene = new Scene("AllenONeil");
-            Start(scene);
+            scene.Start();
             scene.Fight.Admin("Force Turn");
             Assert.True(Unit(scene, "AllenONeilUnit").HasStatus(Status("AllenONeilCheered")));
             Assert.Equal(3, Hits(scene, "AllenONeilMachineGun").Count);
@@ -145,7 +133,7 @@ namespace Bosses.Tests
         public void TheMachineGunSparesHisSupportersAndFiresMoreWhenCheered()
         {
             using var scene = new Scene("AllenONeil");
-            Start(scene);
+            scene.Start();
             var oneil = Unit(scene, "AllenONeilUnit");
             var rebel = Units(scene, "AllenONeilRebel")[0];
             rebel.SetNode(scene.Node(4, 3));
@@ -172,7 +160,7 @@ namespace Bosses.Tests
         public void TheTeamRunsBothBossesEachStepWithTheirOwnBodies()
         {
             using var scene = new Scene("AbulAllen");
-            Start(scene);
+            scene.Start();
             var abul = Unit(scene, "AbulAbbasUnit");
             var oneil = Unit(scene, "AllenONeilUnit");
             Assert.True(abul.View.Visible && oneil.View.Visible);

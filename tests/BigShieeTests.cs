@@ -10,19 +10,12 @@ namespace Bosses.Tests
 {
     public class BigShieeTests
     {
-        private static void Start(Scene scene)
-        {
-            var fight = scene.Fight;
-            fight.Step("init", fight.ThenShowBoss(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance)));
-            fight.Step("start", scene.Data.start.PostProcess().Wait());
-        }
-
         [Fact]
         public void SideRoomsSpawnCounterClockwiseAndTheOldestSideRoomDrops()
         {
             using var scene = new Scene("BigShiee");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             var entries = scene.Graph.RevealedRoomsContext.Rooms;
             Assert.Equal(new[] { EDirection.None, EDirection.UP, EDirection.LEFT }, entries.Select(e => e.direction));
 
@@ -45,7 +38,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("BigShiee");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             // Turn 1 (scripted): Eri hits once (HP 58), the cannon comes out with four rooms standing,
             // then the three players hit it 2 each after the turn end: 6 from 58 cancels it.
             fight.PlayTurn(1);
@@ -62,7 +55,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("BigShiee");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             var controller = Scene.Field<BigShieeController>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_bigShieeController");
             var boss = fight.BossInstance;
             scene.Run(boss.TakeDamage(10, EDirection.UP, ""));
@@ -87,7 +80,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("BigShiee");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             fight.Admin("Spawn All Rooms");
             Assert.Equal(5, scene.Graph.RevealedRoomsContext.RevealedRooms.Count);
             var controller = Scene.Field<BigShieeController>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_bigShieeController");
@@ -107,7 +100,7 @@ namespace Bosses.Tests
         public void TheAttackPickNeverRepeatsTakesTheCannonOnlyWithFourRoomsAndWeighsByParity()
         {
             using var scene = new Scene("BigShiee");
-            Start(scene);
+            scene.Start();
             var controller = Resources.Load<BigShieeController>("BigShieeController");
             var picks = new List<string> { Pick(scene) };
             for (int i = 0; i < 6; i++)
@@ -140,7 +133,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("BigShiee");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             fight.PlayTurn(1);
             fight.PlayTurn(2);
             fight.PlayTurn(3);
@@ -154,14 +147,6 @@ namespace Bosses.Tests
             // The cannon was out when saved: the restore brings it out again.
             Assert.True(((BigShieeInstance)fight.BossInstance).UberCannonOut);
             Assert.Empty(scene.Errors);
-        }
-    }
-
-    internal static class RoutineExtensions
-    {
-        public static System.Collections.IEnumerator Wait(this object handle)
-        {
-            yield return handle;
         }
     }
 }

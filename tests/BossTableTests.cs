@@ -72,18 +72,14 @@ namespace Bosses.Tests
             scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
 
             scene.Graph.Boss = null;
-            fight.Step("no boss", Wait(scene.Data.start.PostProcess()));
+            fight.Step("no boss", scene.Data.start.PostProcess().Wait());
             Assert.Empty(scene.Data.delayedHits.Hits);
 
             scene.Graph.Boss = fight.BossInstance;
-            fight.Step("boss", Wait(scene.Data.start.PostProcess()));
+            fight.Step("boss", scene.Data.start.PostProcess().Wait());
             Assert.Single(scene.Data.delayedHits.Hits);
             Assert.Empty(scene.Errors);
         }
 
-        private static System.Collections.IEnumerator Wait(object handle)
-        {
-            yield return handle;
-        }
     }
 }

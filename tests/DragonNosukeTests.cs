@@ -11,13 +11,6 @@ namespace Bosses.Tests
     {
         private static DragonNosukeController Controller => Resources.Load<DragonNosukeController>("DragonNosukeController");
 
-        private static void Start(Scene scene)
-        {
-            var fight = scene.Fight;
-            fight.Step("init", fight.ThenShowBoss(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance)));
-            fight.Step("start", scene.Data.start.PostProcess().Wait());
-        }
-
         private static string[] Warned(Scene scene) => scene.Data.delayedHits.Hits.Select(hit => hit.weaponSheet.name).Distinct().ToArray();
 
         private static string[] Picks(Scene scene)
@@ -31,7 +24,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("DragonNosuke");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             var picks = Picks(scene);
             Assert.Equal(new[] { picks[0] }, Warned(scene));
             fight.PlayTurn(1);
@@ -52,7 +45,7 @@ namespace Bosses.Tests
         public void TheTwoPickedAttacksDifferAndNeverAreTheCrush()
         {
             using var scene = new Scene("DragonNosuke");
-            Start(scene);
+            scene.Start();
             var seen = new HashSet<string>();
             for (int i = 0; i < 20; i++)
             {
@@ -68,7 +61,7 @@ namespace Bosses.Tests
         public void TheRoomFallWarnsRaisedTilesWithNowhereToLandAndEnemiesThenDropsTheOthers()
         {
             using var scene = new Scene("DragonNosuke");
-            Start(scene);
+            scene.Start();
             var drone = scene.SpawnEnemy(1, 1);
             var marco = scene.Unit("Marco");
             var tarma = scene.Unit("Tarma");
@@ -96,7 +89,7 @@ namespace Bosses.Tests
         public void TheCrushDealsItsDamageOnItsWarnedTiles()
         {
             using var scene = new Scene("DragonNosuke");
-            Start(scene);
+            scene.Start();
             scene.Run(Controller.Attack.CrushPrepare());
             var crush = scene.Data.delayedHits.Hits.Single(hit => hit.weaponSheet.name == "DragonNosukeCrush");
             var falls = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "DragonNosukeFall").Select(hit => hit.pivot).ToList();
@@ -111,7 +104,7 @@ namespace Bosses.Tests
         public void TheFlamethrowerFiresUpToTheTopOfItsCount()
         {
             using var scene = new Scene("DragonNosuke");
-            Start(scene);
+            scene.Start();
             var counts = new HashSet<int>();
             for (int i = 0; i < 8; i++)
             {
@@ -127,7 +120,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("DragonNosuke");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             fight.PlayTurn(1);
             fight.PlayTurn(2);
             fight.PlayTurn(3);
@@ -148,7 +141,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("DragonNosuke");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             fight.Admin("Spawn drones");
             Assert.NotEmpty(scene.Data.enemyParty.AllInstances);
             Assert.All(scene.Data.enemyParty.AllInstances, drone => Assert.True(drone.CurrentNode.z > 0));
@@ -165,7 +158,7 @@ namespace Bosses.Tests
             var fight = scene.Fight;
             // Five tiles north of (7, 9) is off the room: the north slot stays empty.
             scene.Run(fight.BossInstance.Move(scene.Graph, scene.Node(7, 9), 100));
-            Start(scene);
+            scene.Start();
             Controller.Attack.PickAttacks();
             scene.Run(Controller.Attack.GatlingWalkPrepare());
             // From the middle spot the walk heads for the only other one, south.

@@ -23,18 +23,6 @@ namespace Bosses.Tests
         /// <summary>
         /// Init, then the start (Prepare and Turn0), as the start runs them.
         /// </summary>
-        private static void Start(Scene scene)
-        {
-            var fight = scene.Fight;
-            fight.Step("init", fight.ThenShowBoss(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance)));
-            scene.Run(Wait(scene.Data.start.PostProcess()));
-        }
-
-        private static System.Collections.IEnumerator Wait(object handle)
-        {
-            yield return handle;
-        }
-
         /// <summary>
         /// A player's attack on the cell, through the scene's attack manager and post-process.
         /// </summary>
@@ -114,7 +102,7 @@ namespace Bosses.Tests
         public void TheAttackFollowsTheTurnAndNoRandomPickRepeatsPastTheLimit()
         {
             using var scene = new Scene("JupiterKing");
-            Start(scene);
+            scene.Start();
             var attack = Controller.P1Attack;
 
             scene.Data.flow.Turns = 1;
@@ -150,7 +138,7 @@ namespace Bosses.Tests
         public void CrushAndNukeTargetAPlatformNotInFrontOfTheBossAndDropIt()
         {
             using var scene = new Scene("JupiterKing");
-            Start(scene);
+            scene.Start();
             var attack = Controller.P1Attack;
             var boss = scene.Fight.BossInstance;
 
@@ -198,7 +186,7 @@ namespace Bosses.Tests
         public void TheNukeIsCancelledOnceTheBossLostTheRequiredDamage()
         {
             using var scene = new Scene("JupiterKing");
-            Start(scene);
+            scene.Start();
             var attack = Controller.P1Attack;
             var boss = scene.Fight.BossInstance;
             var bossCell = boss.CurrentNode.Cell;
@@ -230,7 +218,7 @@ namespace Bosses.Tests
         public void MovesAvoidTheSpotsPickedMostAndStartOverOnceEachWasPicked()
         {
             using var scene = new Scene("JupiterKing");
-            Start(scene);
+            scene.Start();
             var move = Controller.P1Move;
             var boss = scene.Fight.BossInstance;
 
@@ -300,7 +288,7 @@ namespace Bosses.Tests
         private static Scene PlayTo(int turns)
         {
             var scene = new Scene("JupiterKing");
-            Start(scene);
+            scene.Start();
             for (int turn = 1; turn <= turns; turn++)
             {
                 scene.Fight.PlayTurn(turn);

@@ -35,6 +35,15 @@ namespace Bosses.Tests
         public void Run(System.Collections.IEnumerator routine) => Fight.Run(routine);
 
         /// <summary>
+        /// Init, then the flow's start (Prepare and Turn0), as the start runs them.
+        /// </summary>
+        public void Start()
+        {
+            Fight.Step("init", Fight.ThenShowBoss(Data.table.Init(Fight.Ai, Graph, Fight.BossRoom, Fight.BossInstance)));
+            Fight.Step("start", Data.start.PostProcess().Wait());
+        }
+
+        /// <summary>
         /// An enemy of a new sheet with 5 HP, spawned on the cell through the game's factory.
         /// </summary>
         public CharacterInstance SpawnEnemy(int x, int y)
@@ -57,5 +66,16 @@ namespace Bosses.Tests
         }
 
         public void Dispose() => Application.logMessageReceived -= OnLog;
+    }
+
+    internal static class RoutineExtensions
+    {
+        /// <summary>
+        /// A routine that waits on the handle (a started step).
+        /// </summary>
+        public static System.Collections.IEnumerator Wait(this object handle)
+        {
+            yield return handle;
+        }
     }
 }
