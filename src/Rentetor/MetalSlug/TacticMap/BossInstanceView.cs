@@ -154,7 +154,7 @@ namespace Rentetor.MetalSlug.TacticMap
             string attackerWeapon, string vehicle, string direction, bool onlyAuthorizedFallbacks = false)
             => table.GetAnim(requestedAnim)?.GetOrientedAnim(direction);
 
-        public virtual IEnumerator TakeDamage(EDirection direction, string weapon)
+        public override IEnumerator TakeDamage(EDirection direction, string weapon)
         {
             yield return HitBlink(0.1f);
         }

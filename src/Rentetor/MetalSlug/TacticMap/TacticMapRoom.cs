@@ -76,7 +76,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public static IDisposable ForceInstantRevealScope()
         {
             _instantReveals++;
-            return new Scope(() => _instantReveals--);
+            return new ActionScope(() => _instantReveals--);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public static IDisposable LockShowBossScope()
         {
             _showBossLocks++;
-            return new Scope(() => _showBossLocks--);
+            return new ActionScope(() => _showBossLocks--);
         }
 
         public static bool InstantReveal => _instantReveals > 0;
@@ -123,18 +123,6 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         internal void SetOrigin(Vector2Int origin) => _origin = origin;
 
-        private sealed class Scope : IDisposable
-        {
-            private Action _dispose;
-
-            public Scope(Action dispose) => _dispose = dispose;
-
-            public void Dispose()
-            {
-                _dispose?.Invoke();
-                _dispose = null;
-            }
-        }
         /// <summary>
         /// The room's nodes, once a map is built with it.
         /// </summary>

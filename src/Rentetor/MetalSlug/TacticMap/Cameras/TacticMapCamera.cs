@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.Cameras
@@ -77,7 +78,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         {
             float previous = _lerpDuration;
             _lerpDuration = duration;
-            return new Scope(() => _lerpDuration = previous);
+            return new ActionScope(() => _lerpDuration = previous);
         }
 
         /// <summary>
@@ -86,7 +87,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         public IDisposable LockScope()
         {
             _locks++;
-            return new Scope(() => _locks--);
+            return new ActionScope(() => _locks--);
         }
 
         public IEnumerator PPURoutine(int ppu)
@@ -103,19 +104,6 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         /// Forgets the target followed before a reveal, so the next focus is not pulled back to it.
         /// </summary>
         public void ResetTargetBeforeReveal() => Followed = null;
-
-        private sealed class Scope : IDisposable
-        {
-            private Action _dispose;
-
-            public Scope(Action dispose) => _dispose = dispose;
-
-            public void Dispose()
-            {
-                _dispose?.Invoke();
-                _dispose = null;
-            }
-        }
 
         /// <summary>
         /// Follows the transform until the scope is disposed.
