@@ -616,7 +616,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar
         /// </summary>
         private bool TryGetTotemTilemap(Node node, out Tilemap tilemap)
         {
-            int altitude = node.GetAltitude();
+            int altitude = node.Elevation();
             while (altitude >= 0)
             {
                 var tilemapName = _spawn.totemTilemapName + altitude;

@@ -149,6 +149,16 @@ namespace Rentetor.Tools
             item = list[index];
             return true;
         }
+
+        /// <summary>
+        /// Takes the last element off the list.
+        /// </summary>
+        public static void RemoveLast<T>(this List<T> list) => list.RemoveAt(list.Count - 1);
+
+        /// <summary>
+        /// The element at the index wrapped into the list, negative indices included.
+        /// </summary>
+        public static T GetModulo<T>(this List<T> list, int index) => list[index.PositiveModulo(list.Count)];
     }
 
     public static class RandomHelper
@@ -160,6 +170,16 @@ namespace Rentetor.Tools
             => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
 
         public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
+
+        /// <summary>
+        /// A random number from min included to max excluded.
+        /// </summary>
+        public static int RandomRange(int min, int max) => UnityEngine.Random.Range(min, max);
+
+        /// <summary>
+        /// A random number from range.x included to range.y excluded.
+        /// </summary>
+        public static int RandomRange(Vector2Int range) => RandomRange(range, false);
     }
 
     public static class Tick

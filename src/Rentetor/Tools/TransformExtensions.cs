@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Rentetor.Tools
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace Rentetor.Tools
     /// </summary>
     public static class TransformExtensions
     {
+        /// <summary>
+        /// Puts the component's object at the position.
+        /// </summary>
+        public static void SetPosition(this Component component, Vector3 position) => component.transform.position = position;
     }
 }

@@ -6,7 +6,7 @@ namespace Rentetor.MetalSlug.LevelBuilding
     /// A tile asset of a tilemap.
     /// </summary>
     [CreateAssetMenu(fileName = "MsTile", menuName = "MetalSlug/LevelBuilding/MsTile")]
-    public class MsTile : ScriptableObject
+    public class MsTile : UnityEngine.Tilemaps.TileBase
     {
     }
 }

@@ -1,8 +1,10 @@
 using System.Collections;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.Tools;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 
 namespace Rentetor.MetalSlug.LevelBuilding
 {
@@ -62,6 +64,66 @@ namespace Rentetor.MetalSlug.LevelBuilding
                 room.Show(false);
             }
             yield break;
+        }
+
+        /// <summary>
+        /// Makes a prop of the tile on the node: the tile is drawn on the tilemap over the tile
+        /// there (kept as its fallback) and the prop takes the node. The module settings are the
+        /// game's and are not read here.
+        /// </summary>
+        public Prop SpawnProp(TacticMapGraph graph, PropModuleConfigTable configTable, Tilemap tilemap, MsTile tile, Node node)
+        {
+            var prop = new GameObject(tile.name).AddComponent<Prop>();
+            prop.transform.position = node.ElevatedPosition;
+            prop.Origin = node;
+            prop.Tile = tile;
+            prop.Tilemap = tilemap;
+            prop.Active = true;
+            prop.Nodes.Add(node);
+            var cell = TacticMapGraph.TilemapCell(node);
+            prop.Fallbacks.Add(tilemap.GetTile(cell));
+            tilemap.SetTile(cell, tile);
+            graph.AddProp(prop);
+            return prop;
+        }
+
+        /// <summary>
+        /// Gives the prop standing on the saved nodes the tiles it covered when it was saved.
+        /// </summary>
+        public void RestorePropFallbacks(TacticMapGraph graph, PropData data)
+        {
+            if (!TryFindSavedProp(graph, data, out var prop))
+            {
+                return;
+            }
+            prop.Fallbacks.Clear();
+            prop.Fallbacks.AddRange(data.fallbacks);
+        }
+
+        /// <summary>
+        /// Puts the prop standing on the saved nodes back on all of them, as it was saved.
+        /// </summary>
+        public IEnumerator RestoreProp(TacticMapGraph graph, PropData data)
+        {
+            if (!TryFindSavedProp(graph, data, out var prop))
+            {
+                yield break;
+            }
+            for (int i = prop.Nodes.Count; i < data.nodes.Count; i++)
+            {
+                var node = graph.GetNode(data.nodes[i], true);
+                if (node != null)
+                {
+                    prop.Nodes.Add(node);
+                }
+            }
+            graph.AddProp(prop);
+        }
+
+        private static bool TryFindSavedProp(TacticMapGraph graph, PropData data, out Prop prop)
+        {
+            prop = null;
+            return data.nodes.Count > 0 && graph.TryFindPropModule(graph.GetNode(data.nodes[0], true), out prop);
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public MayaTotemData mayaTotem;
         public AeshiNeroData aeshiNero;
         public JupiterKingData jupiterKing;
+        public PaqarData paqar;
 
         public BossData(BossInstance boss)
         {

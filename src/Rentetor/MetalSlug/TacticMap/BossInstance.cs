@@ -243,7 +243,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void TryCallUpdateCallbackOrDelay() => CallUpdateCallback();
 
-        public IEnumerator PlayAnim(string anim, string loop)
+        public IEnumerator PlayAnim(string anim, string loop = null)
         {
             yield return _view.PlayAnimRoutine(anim, CurrentDirection);
             if (loop != null)
@@ -253,6 +253,11 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void LoopAnim(string loop) => _view.LoopAnim(loop);
+
+        /// <summary>
+        /// Plays the death sound.
+        /// </summary>
+        protected void DeathSfx() => _audioPlayer.SafePlay(_sfxDeath);
 
         public void CancelLoop() => _view.CancelLoop();
 

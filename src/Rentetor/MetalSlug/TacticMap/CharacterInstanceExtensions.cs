@@ -28,6 +28,23 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public static void AddStatus(this CharacterInstance unit, Status status, bool add = true) => unit.AddStatus(null, status, add);
 
+        /// <summary>
+        /// The units that have lost some of the characteristic (their health), in list order.
+        /// </summary>
+        public static Rentetor.Tools.PoolableList<CharacterInstance> PoolUnitsWithDamage(this IEnumerable<CharacterInstance> units,
+            Characteristics.Characteristic health, out List<CharacterInstance> damaged)
+        {
+            var poolable = Rentetor.Tools.PoolableList<CharacterInstance>.Pool(out damaged);
+            foreach (var unit in units)
+            {
+                if (unit.IsNotNull() && unit.LostHP(health) > 0)
+                {
+                    damaged.Add(unit);
+                }
+            }
+            return poolable;
+        }
+
         public static void KillAllImmediate(this List<CharacterInstance> units, bool playAnim)
         {
             foreach (var unit in units)

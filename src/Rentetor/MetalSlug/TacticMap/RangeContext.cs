@@ -82,6 +82,40 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
+        /// The enemy units and the boss among the attack's targets.
+        /// </summary>
+        public static int CountEnemiesOrBossHit(this AttackContext attack)
+        {
+            int count = 0;
+            using (var targets = attack.TargetsContext.GetPoolableTargetList())
+            {
+                foreach (var target in targets)
+                {
+                    if (target.Boss.IsNotNull() || target.Character.IsNotNull() && target.Character.EnemySheet != null)
+                    {
+                        count++;
+                    }
+                }
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// Every target of the attack, units, boss and props.
+        /// </summary>
+        public static PoolableList<Target> PoolAllTargets(this AttackContext attack, ref List<Target> targets)
+        {
+            var poolable = PoolableList<Target>.Pool(out targets);
+            using (var units = attack.TargetsContext.GetPoolableTargetList(TargetsContext.ETargetFilter.Default))
+            using (var props = attack.TargetsContext.GetPoolableTargetList(TargetsContext.ETargetFilter.Prop))
+            {
+                targets.AddRange(units);
+                targets.AddRange(props);
+            }
+            return poolable;
+        }
+
+        /// <summary>
         /// True when the two attacks' areas share a node.
         /// </summary>
         public static bool AoesOverlap(this AttackContext attack, AttackContext other)

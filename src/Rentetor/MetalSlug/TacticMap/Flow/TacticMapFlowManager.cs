@@ -52,6 +52,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             yield break;
         }
 
+        public IEnumerator FocusBoss() => FocusBoss(Vector3.zero);
+
         public IEnumerator FocusNode(Node node) => Camera.FocusNode(node);
 
         public IEnumerator FocusMultipleTargets(List<CharacterInstance> units, bool instant)
