@@ -248,7 +248,7 @@ namespace Example
         private Node Node(Vector2Int cell) => Graph.GetNode(new Vector3Int(cell.x, cell.y, 0), true);
 
         /// <summary>
-        /// The board: the boss, each unit, each announced hit and the rooms.
+        /// The board: the boss, each unit, each announced hit, the props put from tiles and the rooms.
         /// </summary>
         public string Board()
         {
@@ -273,6 +273,13 @@ namespace Example
             {
                 var follows = hit.Target != null ? $" following {hit.Target.name}" : "";
                 text.AppendLine($"  hit {hit.weaponSheet?.name}{follows}: {string.Join(" ", hit.nodes)}");
+            }
+            using (Graph.PoolPropModules<Rentetor.MetalSlug.TacticMap.Props.Prop>(out var props))
+            {
+                foreach (var prop in props.Distinct())
+                {
+                    text.AppendLine($"  prop {prop.Tile?.name}: {string.Join(" ", prop.Nodes)}");
+                }
             }
             foreach (var watched in Scene.watched)
             {

@@ -67,13 +67,16 @@ namespace Rentetor.MetalSlug.LevelBuilding
         }
 
         /// <summary>
-        /// Makes a prop of the tile on the node: the tile is drawn on the tilemap over the tile
-        /// there (kept as its fallback) and the prop takes the node. The module settings are the
-        /// game's and are not read here.
+        /// Makes a prop of the tile on the node, with the modules of the tile's prop object: the
+        /// tile is drawn on the tilemap over the tile there (kept as its fallback) and the prop
+        /// takes the node. The module settings are the game's and are not read here.
         /// </summary>
         public Prop SpawnProp(TacticMapGraph graph, PropModuleConfigTable configTable, Tilemap tilemap, MsTile tile, Node node)
         {
-            var prop = new GameObject(tile.name).AddComponent<Prop>();
+            var instance = tile.Prop != null ? Object.Instantiate(tile.Prop) : new GameObject();
+            instance.name = tile.name;
+            var prop = instance.AddComponent<Prop>();
+            instance.GetComponent<Destructible>()?.Nodes.Add(node);
             prop.transform.position = node.ElevatedPosition;
             prop.Origin = node;
             prop.Tile = tile;
@@ -115,6 +118,7 @@ namespace Rentetor.MetalSlug.LevelBuilding
                 if (node != null)
                 {
                     prop.Nodes.Add(node);
+                    prop.GetComponent<Destructible>()?.Nodes.Add(node);
                 }
             }
             graph.AddProp(prop);
