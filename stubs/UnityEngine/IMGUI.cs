@@ -30,7 +30,8 @@ namespace UnityEngine
         internal static void Record(string line) => (s_Rows.Count > 0 ? s_Rows.Peek() : Lines).Add(line);
 
         /// <summary>True if this control is the one pressed (the press is consumed); a disabled GUI is never pressed.
-        /// "Row/Button" presses the button of that text in the horizontal group that has a label "Row".</summary>
+        /// "Row/Button" presses the button of that text in the horizontal group that has a label "Row"
+        /// (or, for a group without a label, a button "Row" drawn before it).</summary>
         internal static bool Consume(string label)
         {
             bool pressed = s_Pending != null && (s_Pending == label || IsInRow(label)) && GUI.enabled;
@@ -42,7 +43,8 @@ namespace UnityEngine
         {
             int slash = s_Pending.LastIndexOf('/');
             return slash > 0 && s_Pending.Substring(slash + 1) == label && s_Rows.Count > 0
-                && s_Rows.Peek().Contains("Label: " + s_Pending.Substring(0, slash));
+                && (s_Rows.Peek().Contains("Label: " + s_Pending.Substring(0, slash))
+                    || s_Rows.Peek().Contains("Button: " + s_Pending.Substring(0, slash)));
         }
 
         internal static void BeginRow() => s_Rows.Push(new List<string>());
