@@ -4,18 +4,6 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.Characters
 {
     /// <summary>
-    /// An animation of a character's table for one facing. Animations are named placeholders.
-    /// </summary>
-    public class OrientedMsAnimation
-    {
-        public OrientedMsAnimation(string name) => Name = name;
-
-        public string Name { get; }
-
-        public override string ToString() => Name;
-    }
-
-    /// <summary>
     /// Plays a character part's animations frame by frame; here an animation ends at once.
     /// </summary>
     public class CharacterAnimPlayer : MonoBehaviour
@@ -73,17 +61,6 @@ namespace Rentetor.MetalSlug.Characters
             {
                 yield return null;
             }
-        }
-    }
-
-    /// <summary>
-    /// The animation tables of the characters, loaded by prefix.
-    /// </summary>
-    public static class CharacterAnimationsTable
-    {
-        public static IEnumerator LoadAsync(string prefix)
-        {
-            yield break;
         }
     }
 }

@@ -48,15 +48,15 @@ namespace Rentetor.MetalSlug.LevelBuilding
         }
 
         /// <summary>
-        /// Makes the room of the handle and puts it on the map, moved by the offset, as a revealed
-        /// room of its own (joined to no other); it shows at once only when asked, otherwise the
-        /// caller shows it.
+        /// Makes the room of the handle and puts it on the map on its own cells, drawn moved by the
+        /// offset, as a revealed room of its own (joined to no other; it may stand over another);
+        /// it shows at once only when asked, otherwise the caller shows it.
         /// </summary>
-        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector2Int offset, bool show)
+        public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector3 offset, bool show)
         {
             yield return handle.Load();
             var room = Object.Instantiate(handle.LoadedPrefab).GetComponent<TacticMapRoom>();
-            room.SetOrigin(room.Origin + offset);
+            room.transform.position = offset;
             graph.AddRoom(room);
             graph.Reveal(room);
             if (show)

@@ -1,4 +1,6 @@
 using System;
+using Rentetor.MetalSlug.Bosses.BigShiee;
+using Rentetor.MetalSlug.Bosses.DragonNosuke;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
@@ -13,6 +15,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public int healthPoints;
         public Vector3Int position;
         public EDirection direction;
+        public BigShieeData bigShiee;
+        public DragonNosukeData dragonNosuke;
         public AbulAbbasData abulAbbas;
         /// <summary>
         /// The step a boss that goes through a cycle of steps is at.
@@ -28,6 +32,7 @@ namespace Rentetor.MetalSlug.TacticMap
             healthPoints = boss.HealthPoints;
             position = boss.CurrentNode?.Coordinates ?? default;
             direction = boss.CurrentDirection;
+            bigShiee = default;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections;
+using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
@@ -10,6 +11,12 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class BossInstanceView : CharacterInstanceView
     {
+        [SerializeField] private CharacterAnimationsTable _animations;
+        /// <summary>
+        /// The weapon the boss holds, for the views whose animations depend on it.
+        /// </summary>
+        protected string _weapon;
+
         public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
         public string Loop { get; private set; }
 
@@ -100,13 +107,52 @@ namespace Rentetor.MetalSlug.TacticMap
             var boss = GetComponent<BossInstance>();
             if (boss != null)
             {
-                boss.SetNode(node);
+                boss.StandOn(node);
             }
             else if (node != null)
             {
                 transform.position = node.ElevatedPosition;
             }
         }
+
+        public void PlayLoop(string loop, EDirection direction)
+        {
+            CurrentDirection = direction;
+            Loop = ResolveAnim(loop, direction);
+        }
+
+        public void SetDirection(EDirection direction) => BossSetDirection(direction);
+
+        public virtual IEnumerator Attack(EDirection direction) => PlayAnimRoutine("attack", direction);
+
+        public void SetMaterialIgnoreDepth(Material material)
+        {
+            if (Renderer != null)
+            {
+                Renderer.material = material;
+            }
+        }
+
+        /// <summary>
+        /// The clip name the view plays for the animation: the table's oriented clip when the view
+        /// has a table, the view's name for it otherwise.
+        /// </summary>
+        protected override string ResolveAnim(string anim, EDirection direction)
+        {
+            var name = GetAnimName(anim);
+            if (_animations == null)
+            {
+                return name;
+            }
+            var oriented = GetAnimLocal(_animations, name, _weapon, null, null, IsFrontLocal(direction) ? "Front" : "Back");
+            return oriented?.ToString() ?? name;
+        }
+
+        protected virtual string GetAnimName(string animName) => animName;
+
+        protected virtual OrientedMsAnimation GetAnimLocal(CharacterAnimationsTable table, string requestedAnim, string equippedWeapon,
+            string attackerWeapon, string vehicle, string direction, bool onlyAuthorizedFallbacks = false)
+            => table.GetAnim(requestedAnim)?.GetOrientedAnim(direction);
 
         public virtual IEnumerator TakeDamage(EDirection direction, string weapon)
         {

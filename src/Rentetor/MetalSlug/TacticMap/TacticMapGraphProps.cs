@@ -102,11 +102,6 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// The node on the cell of the coordinates, revealed or not; the height is not compared.
-        /// </summary>
-        public Node GetNodeByCoordinates(Vector3Int coordinates) => GetNode(coordinates, true);
-
-        /// <summary>
         /// The revealed node on the cell of the coordinates, whatever its height.
         /// </summary>
         public Node GetNodeAt2DCoordinates(Vector3Int coordinates) => GetNode(coordinates);

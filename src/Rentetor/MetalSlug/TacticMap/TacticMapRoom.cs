@@ -149,7 +149,9 @@ namespace Rentetor.MetalSlug.TacticMap
         /// Shows the room's tiles, at once or by their appear animation (a placeholder that ends at
         /// once).
         /// </summary>
-        public void Show(bool animate) => Shown = true;
+        public void Show(bool animate = false) => Shown = true;
+
+        public void Hide() => Shown = false;
 
         public bool TryGetBossSpawnPoints(BossSheet boss, out SBossSpawn spawn, out EDirection direction)
         {
@@ -157,6 +159,7 @@ namespace Rentetor.MetalSlug.TacticMap
             direction = spawn?.direction ?? EDirection.None;
             return spawn != null;
         }
+
 
         public override string ToString() => $"room {_id}";
     }

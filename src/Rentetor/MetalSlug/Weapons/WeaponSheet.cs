@@ -70,11 +70,18 @@ namespace Rentetor.MetalSlug.Weapons
     {
         public WeaponInstance(WeaponSheet sheet) => Sheet = sheet;
 
+        private readonly List<SCharacteristicValue> _modifiers = new();
+
         public WeaponSheet Sheet { get; }
         public int Ammo { get; private set; }
         public int Magazines { get; private set; }
 
-        public int GetValue(Characteristic characteristic) => Sheet.GetValue(characteristic);
+        /// <summary>
+        /// The sheet's value plus the modifiers the weapon carries.
+        /// </summary>
+        public int GetValue(Characteristic characteristic) => Sheet.GetValue(characteristic) + _modifiers.GetValue(characteristic);
+
+        public void ClearCharacteristicModifiers() => _modifiers.Clear();
 
         public void AddMagazines(int count) => Magazines += count;
 

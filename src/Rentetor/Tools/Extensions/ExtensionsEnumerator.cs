@@ -7,18 +7,21 @@ namespace Rentetor.Tools.Extensions
     public static class ExtensionsEnumerator
     {
         /// <summary>
+        /// Runs the routine, then the action.
+        /// </summary>
+        public static IEnumerator Append(this IEnumerator routine, System.Action action)
+        {
+            yield return routine;
+            action?.Invoke();
+        }
+
+        /// <summary>
         /// Runs the routine, then the next one.
         /// </summary>
         public static IEnumerator Append(this IEnumerator routine, IEnumerator next)
         {
             yield return routine;
             yield return next;
-        }
-
-        public static IEnumerator Append(this IEnumerator routine, System.Action next)
-        {
-            yield return routine;
-            next?.Invoke();
         }
 
         /// <summary>

@@ -77,48 +77,6 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         }
 
         /// <summary>
-        /// Loads the room and puts it on the map against the from room on the direction's side
-        /// (lined up on its first row or column), then reveals it.
-        /// </summary>
-        public IEnumerator ConnectRoom(TacticMapRoom from, string fromPoolId, RoomHandle handle, EDirection direction, bool drop, bool appearTilemapInstantly = false)
-        {
-            yield return handle.Load();
-            var room = Object.Instantiate(handle.LoadedPrefab, TacticMap.Grid.transform).GetComponent<TacticMapRoom>();
-            room.name = handle.Id;
-            var origin = direction switch
-            {
-                EDirection.UP => from.Origin + new Vector2Int(0, from.Size.y),
-                EDirection.DOWN => from.Origin - new Vector2Int(0, room.Size.y),
-                EDirection.RIGHT => from.Origin + new Vector2Int(from.Size.x, 0),
-                EDirection.LEFT => from.Origin - new Vector2Int(room.Size.x, 0),
-                _ => from.Origin,
-            };
-            room.SetOrigin(origin);
-            TacticMap.AddRoom(room);
-            TacticMap.Reveal(room);
-            if (drop && !appearTilemapInstantly && !TacticMapRoom.InstantReveal)
-            {
-                RoomReveal.TilemapDropped();
-            }
-        }
-
-        /// <summary>
-        /// Takes the room off the map; focus moves the camera to it first.
-        /// </summary>
-        public void RemoveRoom(TacticMapRoom room, bool focus)
-        {
-            if (focus)
-            {
-                Camera.FocusNode(room.GetFocusNode(TacticMap)).MoveNext();
-            }
-            TacticMap.RemoveRoom(room);
-            if (room != null)
-            {
-                Object.Destroy(room.gameObject);
-            }
-        }
-
-        /// <summary>
         /// Empties the map before the next one is built: every room leaves, destroyed when asked.
         /// </summary>
         public void ClearAll(bool destroyRooms)
@@ -220,6 +178,89 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             yield break;
         }
 
+        public IEnumerator FocusBoss(Vector2 offset)
+        {
+            if (TacticMap.TryGetBoss(out var boss))
+            {
+                yield return FocusNode(boss.CurrentNode, offset);
+            }
+        }
+
+        public IEnumerator FocusNode(Node node, Vector2 offset)
+        {
+            if (node != null)
+            {
+                Camera.FocusImmediate(node.ElevatedPosition + (Vector3)offset);
+            }
+            yield break;
+        }
+
+        public IEnumerator FocusRoom(TacticMapRoom room) => Camera.FocusNode(room.GetFocusNode(TacticMap));
+
+        public IEnumerator FocusTargets(List<AttackContext> attacks, bool ignoreFocused) => FocusTargets(attacks);
+
+        /// <summary>
+        /// Loads the handle's room and reveals it against the side of the room in the direction,
+        /// centred along that side.
+        /// </summary>
+        public IEnumerator ConnectRoom(TacticMapRoom from, string poolName, RoomHandle handle, EDirection direction,
+            bool dropTilemaps, bool focus = false, bool appearTilemapInstantly = false)
+        {
+            yield return handle.Load();
+            var room = Object.Instantiate(handle.LoadedPrefab, TacticMap.Grid.transform).GetComponent<TacticMapRoom>();
+            room.name = handle.Id;
+            var size = room.Size;
+            var origin = direction switch
+            {
+                EDirection.UP => new Vector2Int(from.Origin.x + (from.Size.x - size.x) / 2, from.Origin.y + from.Size.y),
+                EDirection.DOWN => new Vector2Int(from.Origin.x + (from.Size.x - size.x) / 2, from.Origin.y - size.y),
+                EDirection.RIGHT => new Vector2Int(from.Origin.x + from.Size.x, from.Origin.y + (from.Size.y - size.y) / 2),
+                _ => new Vector2Int(from.Origin.x - size.x, from.Origin.y + (from.Size.y - size.y) / 2),
+            };
+            room.SetOrigin(origin);
+            TacticMap.AddRoom(room);
+            TacticMap.Reveal(room, direction);
+            if (dropTilemaps && !appearTilemapInstantly && !TacticMapRoom.InstantReveal)
+            {
+                RoomReveal.TilemapDropped();
+            }
+            if (focus)
+            {
+                yield return FocusRoom(room);
+            }
+        }
+
+        /// <summary>
+        /// Takes the room off the map; the units on it die first when killUnits is set. Their
+        /// bodies keep their last node until they are moved.
+        /// </summary>
+        public void RemoveRoom(TacticMapRoom room, bool killUnits = false)
+        {
+            if (killUnits)
+            {
+                List<CharacterInstance> units = default;
+                using (TacticMap.PoolUnitsOnNodes(room.Nodes, ref units))
+                {
+                    foreach (var unit in units)
+                    {
+                        unit.KillImmediate(false);
+                    }
+                }
+            }
+            TacticMap.RemoveRoom(room);
+            room.Hide();
+            Object.Destroy(room.gameObject);
+        }
+
+        private PoolableList<Node> RevealedNodes(out List<Node> nodes)
+        {
+            List<Node> all = default;
+            using (TacticMap.RevealedRoomsContext.RevealedRooms.PoolNodes(ref all))
+            {
+                return all.Pool(out nodes);
+            }
+        }
+
         /// <summary>
         /// Reveals every hidden room that touches a revealed one on that side.
         /// </summary>
@@ -266,6 +307,11 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             yield return _delayedHits.AnnounceDelayedHit(hit);
             graph.RedrawView();
         }
+
+        /// <summary>
+        /// Announces the hits on the map: they go in the delayed hits the bosses read back.
+        /// </summary>
+        public IEnumerator AnnounceDelayedHits(TacticMapGraph graph, List<DelayedHit> hits) => _delayedHits.AnnounceDelayedHits(hits);
 
         public AiExecutionContext GetExecutionContext(CharacterInstance unit) => new(unit);
     }
