@@ -11,13 +11,6 @@ namespace Bosses.Tests
     {
         private static PaqarController Controller => Resources.Load<PaqarController>("PaqarController");
 
-        private static void Start(Scene scene)
-        {
-            var fight = scene.Fight;
-            fight.Step("init", scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            scene.Run(scene.Data.start.PostProcess());
-        }
-
         private static string[] Totems(Scene scene, string tile)
         {
             using (scene.Graph.PoolPropModules<Prop>(out var props))
@@ -46,7 +39,7 @@ namespace Bosses.Tests
         public void StartSpawnsTheFirstTotemsAndWarnsOfTheCrushAndTheCanines()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
 
             Assert.Equal(new[] { "(0, 7)", "(9, 0)" }, Totems(scene, "PaqarCanineTile"));
             // Turn 0 is even: the crush (the only reachable spawn whose blow spares the soldier), one
@@ -62,7 +55,7 @@ namespace Bosses.Tests
         public void CrushKillsWhatStandsUnderTheLandingAndCaninesBite()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
             var tarma = scene.Unit("Tarma");
             var marked = scene.Data.playerParty.AllInstances.Where(unit => unit.HasStatus(Resources.Load<Status>("PaqarCanineMark"))).ToList();
 
@@ -84,7 +77,7 @@ namespace Bosses.Tests
         public void CrushAndThunderAlternateWithTheTurnOffset()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
             Assert.Single(Pivots(scene, "PaqarCrush"));
 
             // A forced turn lands the crush and raises the offset: turn 0 of the flow now prepares
@@ -129,7 +122,7 @@ namespace Bosses.Tests
         public void TotemsSpawnUpToTheirCapAndKillWhatStandsThere()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
             var marco = scene.Unit("Marco");
             marco.SetNode(scene.Node(4, 3));
 
@@ -149,7 +142,7 @@ namespace Bosses.Tests
         public void SwapTurnsEveryTotemIntoTheOtherTypeOnItsNode()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
 
             scene.Run(Controller.Totems.Swap());
             Assert.Empty(Totems(scene, "PaqarCanineTile"));
@@ -166,7 +159,7 @@ namespace Bosses.Tests
         public void PhoenixesActOnTheDamagedEnemyFirst()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
             scene.Run(Controller.Totems.Swap());
             var fresh = new[] { scene.SpawnEnemy(5, 6), scene.SpawnEnemy(6, 6) };
             var soldier = scene.Data.enemyParty.AllInstances[0];
@@ -184,7 +177,7 @@ namespace Bosses.Tests
         {
             using var scene = new Scene("Paqar");
             var fight = scene.Fight;
-            Start(scene);
+            scene.Start();
             fight.PlayTurn(1);
             fight.PlayTurn(2);
             var saved = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
@@ -204,7 +197,7 @@ namespace Bosses.Tests
         public void AdminPanelCrushesOnAChosenTargetAndForcesATurn()
         {
             using var scene = new Scene("Paqar");
-            Start(scene);
+            scene.Start();
 
             scene.Fight.Admin("1");
             Assert.Equal(new[] { "(2, 5)" }, Pivots(scene, "PaqarCrush"));
