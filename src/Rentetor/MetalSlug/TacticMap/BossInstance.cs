@@ -297,6 +297,11 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void LoopAnim(string loop) => _view.LoopAnim(loop);
 
+        /// <summary>
+        /// Plays the death sound.
+        /// </summary>
+        protected void DeathSfx() => _audioPlayer.SafePlay(_sfxDeath);
+
         public void CancelLoop() => _view.CancelLoop();
 
         #endregion
