@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Rentetor.MetalSlug.Bosses.AeshiNero;
+using Rentetor.MetalSlug.Bosses.Annoncement;
 using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.TacticMap;
 using UnityEngine;
@@ -23,6 +24,24 @@ namespace Bosses.Tests
         private static bool InPool(string pool, TacticMapRoom room)
             => ((MissionRoomPool)typeof(AnRoomSpawner).GetField(pool, BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(Controller.RoomSpawner)).Contains(room.Id);
+
+        [Fact]
+        public void HerAnnouncementPlaysHerIntroWhenTheSceneLoads()
+        {
+            var played = new List<bool>();
+            IntroAnnoncement.onPlay += played.Add;
+            try
+            {
+                using var scene = new Scene("AeshiNero");
+                scene.Start();
+                Assert.Equal(new[] { true, false }, played);
+                Assert.Empty(scene.Errors);
+            }
+            finally
+            {
+                IntroAnnoncement.onPlay -= played.Add;
+            }
+        }
 
         [Fact]
         public void ThreeTurnCycleOfAttackDeathRayAndRoomSwap()
