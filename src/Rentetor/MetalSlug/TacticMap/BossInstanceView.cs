@@ -17,8 +17,6 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         protected string _weapon;
 
-        public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
-        public string Loop { get; private set; }
 
         /// <summary>
         /// Turns the boss to the direction, keeping the animation that plays.
@@ -76,15 +74,13 @@ namespace Rentetor.MetalSlug.TacticMap
             }
         }
 
-        public Characters.OrientedMsAnimation GetAnimation(string anim, EDirection direction) => new(anim);
-
         public void Freeze() => Frozen = true;
 
         public void Resume() => Frozen = false;
 
-        public void ClearAll()
+        public override void ClearAll()
         {
-            Loop = null;
+            base.ClearAll();
             Frozen = false;
         }
 

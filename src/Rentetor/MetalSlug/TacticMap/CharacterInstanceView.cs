@@ -99,12 +99,12 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #region Facing and animations
 
-        public EDirection CurrentDirection { get; private set; } = EDirection.DOWN;
+        public EDirection CurrentDirection { get; protected set; } = EDirection.DOWN;
         public Node CurrentNode => GetComponent<CharacterInstance>()?.CurrentNode;
         /// <summary>
         /// The animation looping under the ones played once; null when none loops.
         /// </summary>
-        public string Loop { get; private set; }
+        public string Loop { get; protected set; }
 
         /// <summary>
         /// The animation of that name facing the direction; the same object each time it is asked.
@@ -144,7 +144,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>
         /// Stops the loop and the animation playing.
         /// </summary>
-        public void ClearAll()
+        public virtual void ClearAll()
         {
             CancelLoop();
             CurrentAnim = null;
