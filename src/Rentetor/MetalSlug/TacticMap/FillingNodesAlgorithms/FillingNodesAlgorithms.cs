@@ -1,9 +1,4 @@
+// The boss files import this namespace; nothing of it is called in this module.
 namespace Rentetor.MetalSlug.TacticMap.FillingNodesAlgorithms
 {
-    /// <summary>
-    /// The map's node-filling algorithms; the bosses import the namespace and call none of them.
-    /// </summary>
-    public static class FillingNodesAlgorithm
-    {
-    }
 }

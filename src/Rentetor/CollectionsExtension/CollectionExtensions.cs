@@ -1,9 +1,0 @@
-namespace Rentetor.CollectionsExtension
-{
-    /// <summary>
-    /// Extensions on collections.
-    /// </summary>
-    public static class CollectionExtensions
-    {
-    }
-}

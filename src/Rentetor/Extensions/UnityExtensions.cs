@@ -1,9 +1,0 @@
-namespace Rentetor.Extensions
-{
-    /// <summary>
-    /// Extensions on engine types.
-    /// </summary>
-    public static class UnityExtensions
-    {
-    }
-}

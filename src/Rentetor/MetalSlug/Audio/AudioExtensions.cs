@@ -1,9 +1,0 @@
-namespace Rentetor.MetalSlug.Audio
-{
-    /// <summary>
-    /// Helpers for sounds.
-    /// </summary>
-    public static class AudioExtensions
-    {
-    }
-}

@@ -1,4 +1,0 @@
-// The game's missions namespace: boss files import it, and nothing of it is used in this module.
-namespace Rentetor.MetalSlug.Missions
-{
-}

@@ -1,9 +1,0 @@
-namespace Rentetor.MetalSlug.Rendering
-{
-    /// <summary>
-    /// Helpers for renderers and sorting.
-    /// </summary>
-    public static class RenderingExtensions
-    {
-    }
-}

@@ -1,9 +1,0 @@
-namespace Rentetor.MetalSlug.TacticMap.Reactions
-{
-    /// <summary>
-    /// Helpers for reactions.
-    /// </summary>
-    public static class ReactionExtensions
-    {
-    }
-}

@@ -1,9 +1,0 @@
-namespace Rentetor.MetalSlug.Tutorials
-{
-    /// <summary>
-    /// Helpers for tutorials.
-    /// </summary>
-    public static class TutorialExtensions
-    {
-    }
-}

@@ -1,9 +1,0 @@
-namespace Rentetor.Tools.Asset
-{
-    /// <summary>
-    /// Helpers on assets.
-    /// </summary>
-    public static class AssetExtensions
-    {
-    }
-}

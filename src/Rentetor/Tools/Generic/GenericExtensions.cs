@@ -1,9 +1,0 @@
-namespace Rentetor.Tools.Generic
-{
-    /// <summary>
-    /// Generic helpers.
-    /// </summary>
-    public static class GenericExtensions
-    {
-    }
-}

@@ -1,9 +1,0 @@
-namespace Rentetor.Tools.ModuleSystem
-{
-    /// <summary>
-    /// Helpers for modules.
-    /// </summary>
-    public static class ModuleExtensions
-    {
-    }
-}

@@ -1,9 +1,0 @@
-namespace Rentetor.Tools.VariableFixing
-{
-    /// <summary>
-    /// Conversions between vector types.
-    /// </summary>
-    public static class VectorExtensions
-    {
-    }
-}
