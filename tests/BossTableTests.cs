@@ -21,8 +21,8 @@ namespace Bosses.Tests
             Assert.Equal("(4, 1)", fight.BossInstance.CurrentNode.ToString());
 
             var data = scene.Data.table.Save(scene.Graph, fight.BossInstance);
-            Assert.Equal(new Vector3Int(4, 1, 0), data.position);
-            data.position = new Vector3Int(2, 1, 0);
+            Assert.Equal(new Vector3Int(4, 1, 0), data.position.coordinates);
+            data.position = new NullableNode(scene.Node(2, 1));
             scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, data));
             Assert.Equal("(2, 1)", fight.BossInstance.CurrentNode.ToString());
             Assert.Empty(scene.Errors);

@@ -261,8 +261,8 @@ namespace Bosses.Tests
             Assert.Equal("JupiterKingNuke", Controller.Weapon);
             Assert.Equal(2, Data.p1Move.pickedIndexes.Count);
             Assert.Equal(16, Data.p1Attack.hpBeforeNuke);
-            Assert.Equal(JsonUtility.ToJson(fight.Scene.table.Save(fight.Graph, fight.BossInstance)).Replace("\"healthPoints\":16,\"position\":{\"x\":3,\"y\":4", ""),
-                save.Replace("\"healthPoints\":16,\"position\":{\"x\":3,\"y\":1", ""));
+            Assert.Equal(JsonUtility.ToJson(fight.Scene.table.Save(fight.Graph, fight.BossInstance)).Replace("\"healthPoints\":16,\"position\":{\"hasNode\":true,\"coordinates\":{\"x\":3,\"y\":4", ""),
+                save.Replace("\"healthPoints\":16,\"position\":{\"hasNode\":true,\"coordinates\":{\"x\":3,\"y\":1", ""));
         }
 
         private static string PlayAll(List<string> log = null)

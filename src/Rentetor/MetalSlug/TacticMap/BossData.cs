@@ -13,7 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap
     public struct BossData
     {
         public int healthPoints;
-        public Vector3Int position;
+        public NullableNode position;
         public EDirection direction;
         public BigShieeData bigShiee;
         public DragonNosukeData dragonNosuke;
@@ -30,7 +30,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public BossData(BossInstance boss)
         {
             healthPoints = boss.HealthPoints;
-            position = boss.CurrentNode?.Coordinates ?? default;
+            position = new NullableNode(boss.CurrentNode);
             direction = boss.CurrentDirection;
             bigShiee = default;
         }

@@ -314,7 +314,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerator Restore(BossData data, TacticMapGraph graph)
         {
             _healthPoints = data.healthPoints;
-            var node = graph.GetNode(data.position, true);
+            var node = data.position.GetNode(graph);
             if (node != null)
             {
                 _view.BossLoopAnim(false, data.direction);
