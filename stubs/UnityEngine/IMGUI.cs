@@ -29,12 +29,12 @@ namespace UnityEngine
 
         internal static void Record(string line) => (s_Rows.Count > 0 ? s_Rows.Peek() : Lines).Add(line);
 
-        /// <summary>True if this control is the one pressed (the press is consumed); a disabled GUI is never pressed.
+        /// <summary>True if this control is the one pressed (the press is consumed).
         /// "Row/Button" presses the button of that text in the horizontal group that has a label "Row"
         /// (or, for a group without a label, a button "Row" drawn before it).</summary>
         internal static bool Consume(string label)
         {
-            bool pressed = s_Pending != null && (s_Pending == label || IsInRow(label)) && GUI.enabled;
+            bool pressed = s_Pending != null && (s_Pending == label || IsInRow(label));
             (s_Pending, Pressed) = pressed ? (null, true) : (s_Pending, Pressed);
             return pressed;
         }
@@ -90,46 +90,15 @@ namespace UnityEngine
         LowerRight,
     }
 
-    public sealed class GUIStyleState
-    {
-        public Color textColor { get; set; } = Color.black;
-    }
-
     public sealed class GUIStyle
     {
-        public GUIStyle()
-        {
-        }
-
-        public GUIStyle(GUIStyle other)
-        {
-            (fontStyle, alignment, fontSize, richText) = (other.fontStyle, other.alignment, other.fontSize, other.richText);
-            normal.textColor = other.normal.textColor;
-        }
-
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public int fontSize { get; set; }
-        public bool richText { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
     }
 
     public sealed class GUISkin
     {
-        public GUIStyle label { get; set; } = new GUIStyle();
         public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
-        public GUIStyle toggle { get; set; } = new GUIStyle();
-        public GUIStyle box { get; set; } = new GUIStyle();
-        public GUIStyle window { get; set; } = new GUIStyle();
-    }
-
-    public class GUIContent(string text)
-    {
-        public GUIContent() : this(string.Empty)
-        {
-        }
-
-        public string text { get; set; } = text;
     }
 
     public sealed class GUILayoutOption;
@@ -138,8 +107,6 @@ namespace UnityEngine
     {
         public delegate void WindowFunction(int id);
 
-        public static bool enabled { get; set; } = true;
-        public static Color color { get; set; } = Color.white;
         public static GUISkin skin { get; set; } = new GUISkin();
 
         /// <summary>Records "Window: title" and calls the window's function at once.</summary>
@@ -149,23 +116,12 @@ namespace UnityEngine
             func?.Invoke(id);
             return clientRect;
         }
-
-        public static void DragWindow()
-        {
-        }
-
-        public static void DragWindow(Rect position)
-        {
-        }
     }
 
     public static class GUILayout
     {
         public static void Label(string text, params GUILayoutOption[] options) => GUIRecorder.Record("Label: " + text);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Label(text);
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => Button(text);
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) => Button(content.text);
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => Button(content.text);
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => Toggle(value, text);
 
         public static bool Button(string text, params GUILayoutOption[] options)
@@ -183,59 +139,17 @@ namespace UnityEngine
             return value ^ pressed;
         }
 
-        public static string TextField(string text, params GUILayoutOption[] options)
-        {
-            GUIRecorder.Record("TextField: " + text);
-            return text;
-        }
-
         public static void Space(float pixels)
-        {
-        }
-
-        public static void FlexibleSpace()
         {
         }
 
         public static void BeginHorizontal(params GUILayoutOption[] options) => GUIRecorder.BeginRow();
         public static void EndHorizontal() => GUIRecorder.EndRow();
 
-        public static void BeginVertical(params GUILayoutOption[] options)
-        {
-        }
-
-        public static void EndVertical()
-        {
-        }
-
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-
-        public static void EndScrollView()
-        {
-        }
-
-        public static GUILayoutOption Width(float width) => new GUILayoutOption();
-        public static GUILayoutOption Height(float height) => new GUILayoutOption();
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
-
         public class HorizontalScope : IDisposable
         {
             public HorizontalScope(params GUILayoutOption[] options) => BeginHorizontal(options);
-            public HorizontalScope(GUIStyle style, params GUILayoutOption[] options) => BeginHorizontal(options);
             public void Dispose() => EndHorizontal();
-        }
-
-        public class VerticalScope : IDisposable
-        {
-            public VerticalScope(params GUILayoutOption[] options) => BeginVertical(options);
-            public VerticalScope(GUIStyle style, params GUILayoutOption[] options) => BeginVertical(options);
-            public void Dispose() => EndVertical();
-        }
-
-        public class ScrollViewScope(Vector2 scrollPosition, params GUILayoutOption[] options) : IDisposable
-        {
-            public Vector2 scrollPosition { get; set; } = BeginScrollView(scrollPosition, options);
-            public void Dispose() => EndScrollView();
         }
     }
 }
