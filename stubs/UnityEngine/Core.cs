@@ -8,27 +8,20 @@ namespace UnityEngine
     {
         internal const float FrameSeconds = 1f / 60f;
         internal static double s_Time;
-        internal static double s_UnscaledTime;
 
-        public static float timeScale { get; set; } = 1f;
-        public static float deltaTime => FrameSeconds * timeScale;
+        public static float deltaTime => FrameSeconds;
         public static float unscaledDeltaTime => FrameSeconds;
         public static float time => (float)s_Time;
-        public static float unscaledTime => (float)s_UnscaledTime;
-        public static float realtimeSinceStartup => (float)s_UnscaledTime;
         public static int frameCount => PlayerLoop.Frame;
 
         internal static void Advance()
         {
             s_Time += deltaTime;
-            s_UnscaledTime += FrameSeconds;
         }
 
         internal static void ResetClock()
         {
             s_Time = 0;
-            s_UnscaledTime = 0;
-            timeScale = 1f;
         }
     }
 
@@ -60,7 +53,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", string.Empty, null);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? string.Empty, exception);
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
@@ -98,24 +90,14 @@ namespace UnityEngine
     public sealed class HideInInspector : Attribute;
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public abstract class PropertyAttribute : Attribute
-    {
-        public int order { get; set; }
-    }
+    public abstract class PropertyAttribute : Attribute;
 
     public class HeaderAttribute(string header) : PropertyAttribute
     {
         public readonly string header = header;
     }
 
-    public class SpaceAttribute(float height) : PropertyAttribute
-    {
-        public readonly float height = height;
-
-        public SpaceAttribute() : this(8f)
-        {
-        }
-    }
+    public class SpaceAttribute : PropertyAttribute;
 
     public class TextAreaAttribute(int minLines, int maxLines) : PropertyAttribute
     {
@@ -128,7 +110,6 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 }
 
