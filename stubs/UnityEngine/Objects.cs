@@ -32,7 +32,6 @@ namespace UnityEngine
         public static implicit operator bool(Object exists) => IsAlive(exists);
 
         public static void Destroy(Object obj) => Lifecycle.Destroy(obj);
-        public static void DestroyImmediate(Object obj) => Lifecycle.Destroy(obj);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays);
@@ -118,12 +117,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Lifecycle.Subtree(this).Where(go => includeInactive || go.activeInHierarchy).SelectMany(go => go.GetComponents<T>()).ToArray();
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
@@ -153,16 +146,14 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
     }
 
     /// <summary>World position = parent's world position + localPosition (no rotation or scale maths).</summary>
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
@@ -175,7 +166,6 @@ namespace UnityEngine
 
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public int childCount => m_Children.Count;
 
         public Vector3 position
@@ -185,45 +175,6 @@ namespace UnityEngine
         }
 
         public Transform GetChild(int index) => m_Children[index];
-        public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
-        public void SetParent(Transform parent, bool worldPositionStays)
-        {
-            if (ReferenceEquals(parent, m_Parent))
-            {
-                return;
-            }
-
-            for (Transform t = parent; t is not null; t = t.m_Parent)
-            {
-                if (ReferenceEquals(t, this))
-                {
-                    Debug.LogError($"SetParent: '{name}' cannot become a child of itself or of its own child");
-                    return;
-                }
-            }
-
-            Vector3 world = position;
-            Lifecycle.ChangeHierarchy(gameObject, () =>
-            {
-                m_Parent?.m_Children.Remove(this);
-                GameObject.s_Roots.Remove(gameObject);
-                m_Parent = parent;
-                if (parent is not null)
-                {
-                    parent.m_Children.Add(this);
-                }
-                else if (gameObject.m_Live)
-                {
-                    GameObject.s_Roots.Add(gameObject);
-                }
-            });
-            if (worldPositionStays)
-            {
-                position = world;
-            }
-        }
 
         /// <summary>Child by name, or by a path of names separated by '/'.</summary>
         public Transform Find(string path)
@@ -245,13 +196,10 @@ namespace UnityEngine
     /// <summary>anchoredPosition3D is the localPosition; the anchors are kept as set; no layout maths.</summary>
     public sealed class RectTransform : Transform
     {
-        [SerializeField] internal Vector2 m_SizeDelta;
         [SerializeField] internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField] internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 
         public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
         public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
     }
@@ -305,10 +253,6 @@ namespace UnityEngine
 
             return Scheduler.Start(routine, this);
         }
-
-        public void StopCoroutine(Coroutine routine) => Scheduler.Stop(routine);
-        public void StopCoroutine(IEnumerator routine) => Scheduler.StopAll(this, routine);
-        public void StopAllCoroutines() => Scheduler.StopAll(this, null);
 
         /// <summary>The object became live and active, or this behaviour got enabled: Awake once, then OnEnable.</summary>
         internal void Activate()
@@ -378,12 +322,10 @@ namespace UnityEngine
         [SerializeField] internal Sprite m_Sprite;
         [SerializeField] internal Color m_Color = Color.white;
         [SerializeField] internal bool m_FlipX;
-        [SerializeField] internal bool m_FlipY;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Color color { get => m_Color; set => m_Color = value; }
         public bool flipX { get => m_FlipX; set => m_FlipX = value; }
-        public bool flipY { get => m_FlipY; set => m_FlipY = value; }
     }
 
     /// <summary>Placeholder art: only a name.</summary>
@@ -407,14 +349,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         private Keyframe[] m_Keys = Array.Empty<Keyframe>();
-
-        public AnimationCurve()
-        {
-        }
-
-        public AnimationCurve(params Keyframe[] keys) => this.keys = keys;
-
-        public int length => m_Keys.Length;
 
         public Keyframe[] keys
         {

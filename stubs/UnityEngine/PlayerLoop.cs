@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 
@@ -20,8 +19,6 @@ namespace UnityEngine
         internal readonly float m_Seconds = seconds;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction;
-
     /// <summary>As in Unity, an IEnumerator whose MoveNext answers keepWaiting: checked once a frame.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -32,39 +29,6 @@ namespace UnityEngine
         public virtual void Reset()
         {
         }
-    }
-
-    /// <summary>Waits on the unscaled simulated clock.</summary>
-    public class WaitForSecondsRealtime(float time) : CustomYieldInstruction
-    {
-        private double m_WaitUntil = -1;
-
-        public float waitTime { get; set; } = time;
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0)
-                {
-                    m_WaitUntil = Time.s_UnscaledTime + waitTime;
-                }
-
-                bool waiting = Time.s_UnscaledTime + 1e-6 < m_WaitUntil;
-                m_WaitUntil = waiting ? m_WaitUntil : -1;
-                return waiting;
-            }
-        }
-    }
-
-    public sealed class WaitUntil(Func<bool> predicate) : CustomYieldInstruction
-    {
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile(Func<bool> predicate) : CustomYieldInstruction
-    {
-        public override bool keepWaiting => predicate();
     }
 
     /// <summary>A running routine: a stack of IEnumerators (nested ones run inline) and what it waits on.</summary>
@@ -81,7 +45,6 @@ namespace UnityEngine
         internal double m_ResumeTime = -1;
         internal Coroutine m_WaitFor;
         internal object m_WaitOn;
-        internal bool m_EndOfFrame;
 
         internal Coroutine(IEnumerator routine, MonoBehaviour owner)
         {
@@ -157,7 +120,7 @@ namespace UnityEngine
         /// <summary>Runs the coroutine until it waits on something or ends.</summary>
         internal static void Advance(Coroutine co)
         {
-            (co.m_WaitFor, co.m_WaitOn, co.m_ResumeTime, co.m_EndOfFrame) = (null, null, -1, false);
+            (co.m_WaitFor, co.m_WaitOn, co.m_ResumeTime) = (null, null, -1);
             while (!co.m_Done)
             {
                 IEnumerator top = co.m_Stack.Peek();
@@ -213,9 +176,6 @@ namespace UnityEngine
                 case WaitForSeconds seconds:
                     co.m_ResumeTime = Time.s_Time + seconds.m_Seconds;
                     return true;
-                case WaitForEndOfFrame:
-                    co.m_EndOfFrame = true;
-                    return true;
             }
 
             bool? waiting = yielded == null ? null : StillWaiting(yielded);
@@ -250,7 +210,7 @@ namespace UnityEngine
             co.m_WaitFor != null ? co.m_WaitFor.m_Done
             : co.m_ResumeTime >= 0 ? Time.s_Time + 1e-6 >= co.m_ResumeTime
             : co.m_WaitOn != null ? StillWaiting(co.m_WaitOn) != true
-            : !co.m_EndOfFrame && PlayerLoop.Frame >= co.m_ResumeFrame;
+            : PlayerLoop.Frame >= co.m_ResumeFrame;
 
         private static bool OwnerGone(Coroutine co) => co.m_Owner is not null && !(Object.IsAlive(co.m_Owner) && co.m_Owner.m_GameObject.IsRunning);
 
@@ -268,7 +228,6 @@ namespace UnityEngine
                 }
             }
 
-            s_Running.Where(co => !co.m_Done && co.m_EndOfFrame).ToList().ForEach(Advance);
             s_Running.RemoveAll(co => co.m_Done);
         }
     }
@@ -377,7 +336,7 @@ namespace UnityEngine
             DG.Tweening.DOTween.KillAllInternal();
             foreach (GameObject root in GameObject.s_Roots.ToArray())
             {
-                Object.DestroyImmediate(root);
+                Object.Destroy(root);
             }
 
             new List<Coroutine>(Scheduler.s_Running).ForEach(Scheduler.Stop);
