@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): vectors, colours, rects, bounds, Mathf and Random.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -25,7 +24,6 @@ namespace UnityEngine
 
         public static Vector2 zero => new Vector2(0, 0);
         public float magnitude => MathF.Sqrt(x * x + y * y);
-        public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -60,8 +58,6 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 down => new Vector3(0, -1, 0);
-        public static Vector3 left => new Vector3(-1, 0, 0);
-        public static Vector3 right => new Vector3(1, 0, 0);
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
@@ -106,7 +102,6 @@ namespace UnityEngine
         public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-        public static explicit operator Vector3Int(Vector2Int v) => new Vector3Int(v.x, v.y, 0);
 
         public bool Equals(Vector2Int o) => this == o;
         public override bool Equals(object o) => o is Vector2Int v && Equals(v);
@@ -140,7 +135,6 @@ namespace UnityEngine
         public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;
         public static bool operator !=(Vector3Int a, Vector3Int b) => !(a == b);
         public static implicit operator Vector3(Vector3Int v) => new Vector3(v.x, v.y, v.z);
-        public static explicit operator Vector2Int(Vector3Int v) => new Vector2Int(v.x, v.y);
 
         public bool Equals(Vector3Int o) => this == o;
         public override bool Equals(object o) => o is Vector3Int v && Equals(v);
@@ -166,8 +160,6 @@ namespace UnityEngine
 
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
-        public static Color red => new Color(1, 0, 0, 1);
 
         public static Color Lerp(Color x, Color y, float t)
         {
@@ -213,9 +205,7 @@ namespace UnityEngine
 
         public Vector3Int position { get; set; }
         public Vector3Int size { get; set; }
-        public int x { get => position.x; set => position = new Vector3Int(value, y, z); }
-        public int y { get => position.y; set => position = new Vector3Int(x, value, z); }
-        public int z { get => position.z; set => position = new Vector3Int(x, y, value); }
+        public int x => position.x;
 
         public Vector3Int min
         {
@@ -229,31 +219,12 @@ namespace UnityEngine
         }
 
         public Vector3Int max { get => position + size; set => size = value - position; }
-        public int xMin { get => min.x; set => min = new Vector3Int(value, min.y, min.z); }
-        public int yMin { get => min.y; set => min = new Vector3Int(min.x, value, min.z); }
+        public int xMin => min.x;
+        public int yMin => min.y;
         public int zMin => min.z;
-        public int xMax { get => max.x; set => max = new Vector3Int(value, max.y, max.z); }
-        public int yMax { get => max.y; set => max = new Vector3Int(max.x, value, max.z); }
+        public int xMax => max.x;
+        public int yMax => max.y;
         public int zMax => max.z;
-
-        public IEnumerable<Vector3Int> allPositionsWithin
-        {
-            get
-            {
-                for (int k = zMin; k < zMax; k++)
-                {
-                    for (int j = yMin; j < yMax; j++)
-                    {
-                        for (int i = xMin; i < xMax; i++)
-                        {
-                            yield return new Vector3Int(i, j, k);
-                        }
-                    }
-                }
-            }
-        }
-
-        public bool Contains(Vector3Int p) => p.x >= xMin && p.y >= yMin && p.z >= zMin && p.x < xMax && p.y < yMax && p.z < zMax;
 
         public static bool operator ==(BoundsInt a, BoundsInt b) => a.Equals(b);
         public static bool operator !=(BoundsInt a, BoundsInt b) => !a.Equals(b);
@@ -282,28 +253,20 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = MathF.PI;
-        public const float Infinity = float.PositiveInfinity;
-
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Abs(int v) => Math.Abs(v);
         public static float Abs(float v) => Math.Abs(v);
-        public static float Sign(float v) => v >= 0f ? 1f : -1f;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
-        public static float Sqrt(float v) => MathF.Sqrt(v);
-        public static int FloorToInt(float v) => (int)MathF.Floor(v);
         public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
         public static int RoundToInt(float v) => (int)MathF.Round(v, MidpointRounding.ToEven);
-        public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
     }
 
     /// <summary>Seeded with 0 at start (and by PlayerLoop.Reset) so every run repeats.</summary>
