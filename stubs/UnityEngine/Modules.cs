@@ -18,16 +18,9 @@ namespace UnityEngine.Playables
         private int m_PlayFrame = -1;
 
         public double time { get; set; }
-        public double duration => 0d;
 
         public PlayState state => m_State == PlayState.Playing && PlayerLoop.Frame > m_PlayFrame ? PlayState.Paused : m_State;
         public void Play() => (m_State, m_PlayFrame) = (PlayState.Playing, PlayerLoop.Frame);
-        public void Pause() => m_State = PlayState.Paused;
-        public void Stop() => (m_State, time) = (PlayState.Paused, 0d);
-
-        public void Evaluate()
-        {
-        }
     }
 }
 
@@ -43,12 +36,6 @@ namespace UnityEngine.Tilemaps
     }
 
     public abstract class TileBase : ScriptableObject;
-
-    public class Tile : TileBase
-    {
-        public Sprite sprite;
-        public Color color = Color.white;
-    }
 
     /// <summary>Cells of size 1: cell (x, y, z) sits at world transform.position + (x, y, z).</summary>
     public class Tilemap : Behaviour, ISerializationCallbackReceiver
@@ -93,12 +80,10 @@ namespace UnityEngine.Tilemaps
         }
 
         public TileBase GetTile(Vector3Int position) => m_Cells.TryGetValue(position, out TileBase tile) ? tile : null;
-        public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
         public bool HasTile(Vector3Int position) => m_Cells.ContainsKey(position);
         public Color GetColor(Vector3Int position) => m_CellColors.TryGetValue(position, out Color c) ? c : Color.white;
         public void SetColor(Vector3Int position, Color color) => m_CellColors[position] = color;
         public Vector3 CellToWorld(Vector3Int position) => transform.position + (Vector3)position;
-        public Vector3 GetCellCenterWorld(Vector3Int position) => CellToWorld(position) + new Vector3(0.5f, 0.5f, 0f);
         public void SetAnimationFlags(TileAnimationFlags flags) => m_AnimationFlags = flags;
         public void SetAnimationFrame(int frame) => m_AnimationFrame = frame;
 
@@ -112,12 +97,6 @@ namespace UnityEngine.Tilemaps
             {
                 m_Cells[position] = tile;
             }
-        }
-
-        public void ClearAllTiles()
-        {
-            m_Cells.Clear();
-            m_CellColors.Clear();
         }
 
         void ISerializationCallbackReceiver.OnBeforeSerialize() =>
@@ -138,10 +117,8 @@ namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        [SerializeField] internal string m_SortingLayerName = "Default";
         [SerializeField] internal int m_SortingOrder;
 
-        public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
     }
 }
