@@ -22,25 +22,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get; } = result;
         public AsyncOperationStatus Status { get; } = succeeded ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         public bool IsDone => m_Valid;
-        public bool IsValid() => m_Valid;
         public TObject WaitForCompletion() => Result;
-        object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => false;
-
-        void IEnumerator.Reset()
-        {
-        }
-
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.Result, handle.Status, handle.m_Valid);
-    }
-
-    public struct AsyncOperationHandle(object result, AsyncOperationStatus status, bool valid) : IEnumerator
-    {
-        public object Result { get; } = result;
-        public AsyncOperationStatus Status { get; } = status;
-        public bool IsDone => valid;
-        public bool IsValid() => valid;
-        public object WaitForCompletion() => Result;
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => false;
 
@@ -77,14 +59,6 @@ namespace UnityEngine.AddressableAssets
         {
         }
 
-        public static void Release(AsyncOperationHandle handle)
-        {
-        }
-
-        public static void Release<TObject>(TObject obj)
-        {
-        }
-
         /// <summary>Destroys the instance.</summary>
         public static bool ReleaseInstance(GameObject instance)
         {
@@ -94,7 +68,6 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static bool ReleaseInstance(AsyncOperationHandle<GameObject> handle) => ReleaseInstance(handle.Result);
-        public static bool ReleaseInstance(AsyncOperationHandle handle) => ReleaseInstance(handle.Result as GameObject);
     }
 
     /// <summary>Written in JSON as a plain string, the asset's name (also accepted: {"m_AssetGUID": "Name"}).</summary>
@@ -103,17 +76,8 @@ namespace UnityEngine.AddressableAssets
     {
         [SerializeField] internal string m_AssetGUID = string.Empty;
 
-        public AssetReference()
-        {
-        }
-
-        public AssetReference(string guid) => m_AssetGUID = guid ?? string.Empty;
-
         public virtual object RuntimeKey => m_AssetGUID;
-        public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
         public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>() => Addressables.LoadAssetAsync<TObject>(RuntimeKey);
-        public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false) => Addressables.InstantiateAsync(RuntimeKey, parent, instantiateInWorldSpace);
-        public virtual void ReleaseInstance(GameObject obj) => Addressables.ReleaseInstance(obj);
         public override string ToString() => "[" + m_AssetGUID + "]";
 
         public virtual void ReleaseAsset()
