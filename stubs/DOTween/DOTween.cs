@@ -10,7 +10,6 @@ namespace DG.Tweening
     public abstract class Tween
     {
         internal double m_Elapsed;
-        internal bool m_Playing = true;
         internal bool m_Active = true;
         internal bool m_Complete;
         internal Sequence m_Parent;
@@ -100,7 +99,7 @@ namespace DG.Tweening
         {
             foreach (Tween tween in s_Tweens.ToArray())
             {
-                if (tween.m_Active && tween.m_Playing)
+                if (tween.m_Active)
                 {
                     tween.m_Elapsed += Time.deltaTime;
                     try
@@ -124,19 +123,10 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        public static T Play<T>(this T t) where T : Tween
-        {
-            t.m_Playing = true;
-            return t;
-        }
+        public static T Play<T>(this T t) where T : Tween => t;
 
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
-            if (complete && t.m_Active)
-            {
-                t.Goto(t.Duration);
-            }
-
             t.m_Active = false;
             DOTween.s_Tweens.Remove(t);
         }
@@ -181,7 +171,7 @@ namespace DG.Tweening
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration) =>
             DOTween.Add(new Tweener<float>(() => target.color.a, a => target.color = new Color(target.color.r, target.color.g, target.color.b, a), endValue, duration, Mathf.LerpUnclamped));
 
-        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
+        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) =>
             DOTween.Add(new Tweener<Vector3>(() => target.localPosition, v => target.localPosition = v, endValue, duration, Vector3.LerpUnclamped));
     }
 }

@@ -39,10 +39,6 @@ namespace UnityEngine
         /// <summary>The asset of that name (or relative path, without ".json"); null if none or not of that type.</summary>
         public static Object Load(string name, Type type) => Coerce(LoadAsset(name), type);
 
-        /// <summary>Every asset (any subfolder) whose object is a T (for a component type: the prefabs that have one).</summary>
-        public static T[] LoadAll<T>() where T : Object =>
-            new List<string>(Index.Keys).FindAll(n => !n.Contains('/')).ConvertAll(n => Coerce(LoadAsset(n), typeof(T)) as T).FindAll(a => a is not null).ToArray();
-
         /// <summary>Forgets the cache (and the file index): the next Load reads the files again, as fresh instances.</summary>
         public static void UnloadAll()
         {
