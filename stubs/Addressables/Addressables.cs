@@ -17,11 +17,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     /// <summary>Already done when returned: yielding it lets the coroutine go on at once.</summary>
     public struct AsyncOperationHandle<TObject>(TObject result, bool succeeded) : IEnumerator
     {
-        private readonly bool m_Valid = true;
-
         public TObject Result { get; } = result;
         public AsyncOperationStatus Status { get; } = succeeded ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
-        public bool IsDone => m_Valid;
         public TObject WaitForCompletion() => Result;
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => false;

@@ -52,8 +52,6 @@ namespace UnityEngine.Tilemaps
         [SerializeField] private Color m_Color = Color.white;
         private readonly Dictionary<Vector3Int, TileBase> m_Cells = new Dictionary<Vector3Int, TileBase>();
         private readonly Dictionary<Vector3Int, Color> m_CellColors = new Dictionary<Vector3Int, Color>();
-        internal TileAnimationFlags m_AnimationFlags;
-        internal int m_AnimationFrame;
 
         public Color color { get => m_Color; set => m_Color = value; }
 
@@ -84,8 +82,14 @@ namespace UnityEngine.Tilemaps
         public Color GetColor(Vector3Int position) => m_CellColors.TryGetValue(position, out Color c) ? c : Color.white;
         public void SetColor(Vector3Int position, Color color) => m_CellColors[position] = color;
         public Vector3 CellToWorld(Vector3Int position) => transform.position + (Vector3)position;
-        public void SetAnimationFlags(TileAnimationFlags flags) => m_AnimationFlags = flags;
-        public void SetAnimationFrame(int frame) => m_AnimationFrame = frame;
+
+        public void SetAnimationFlags(TileAnimationFlags flags)
+        {
+        }
+
+        public void SetAnimationFrame(int frame)
+        {
+        }
 
         public void SetTile(Vector3Int position, TileBase tile)
         {
