@@ -469,7 +469,7 @@ namespace UnityEngine
                     else if (Object.IsAlive(behaviour))
                     {
                         behaviour.Deactivate();
-                        Scheduler.StopAll(behaviour, null);
+                        Scheduler.StopAll(behaviour);
                     }
                 }
             }
@@ -493,7 +493,7 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in components.OfType<MonoBehaviour>())
             {
                 behaviour.Deactivate();
-                Scheduler.StopAll(behaviour, null);
+                Scheduler.StopAll(behaviour);
             }
 
             foreach (Component c in components)

@@ -36,7 +36,6 @@ namespace UnityEngine
     {
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal readonly List<Coroutine> m_Waiters = new List<Coroutine>();
-        internal readonly IEnumerator m_Routine;
         internal readonly MonoBehaviour m_Owner;
         internal bool m_Done;
         internal bool m_Advancing;
@@ -48,7 +47,6 @@ namespace UnityEngine
 
         internal Coroutine(IEnumerator routine, MonoBehaviour owner)
         {
-            m_Routine = routine;
             m_Owner = owner;
             m_Stack.Push(routine);
         }
@@ -91,11 +89,11 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopAll(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine co in s_Running.ToArray())
             {
-                if (ReferenceEquals(co.m_Owner, owner) && (routine == null || ReferenceEquals(co.m_Routine, routine)))
+                if (ReferenceEquals(co.m_Owner, owner))
                 {
                     Stop(co);
                 }
