@@ -18,16 +18,9 @@ namespace UnityEngine.Playables
         private int m_PlayFrame = -1;
 
         public double time { get; set; }
-        public double duration => 0d;
 
         public PlayState state => m_State == PlayState.Playing && PlayerLoop.Frame > m_PlayFrame ? PlayState.Paused : m_State;
         public void Play() => (m_State, m_PlayFrame) = (PlayState.Playing, PlayerLoop.Frame);
-        public void Pause() => m_State = PlayState.Paused;
-        public void Stop() => (m_State, time) = (PlayState.Paused, 0d);
-
-        public void Evaluate()
-        {
-        }
     }
 }
 
@@ -44,12 +37,6 @@ namespace UnityEngine.Tilemaps
 
     public abstract class TileBase : ScriptableObject;
 
-    public class Tile : TileBase
-    {
-        public Sprite sprite;
-        public Color color = Color.white;
-    }
-
     /// <summary>Cells of size 1: cell (x, y, z) sits at world transform.position + (x, y, z).</summary>
     public class Tilemap : Behaviour, ISerializationCallbackReceiver
     {
@@ -65,8 +52,6 @@ namespace UnityEngine.Tilemaps
         [SerializeField] private Color m_Color = Color.white;
         private readonly Dictionary<Vector3Int, TileBase> m_Cells = new Dictionary<Vector3Int, TileBase>();
         private readonly Dictionary<Vector3Int, Color> m_CellColors = new Dictionary<Vector3Int, Color>();
-        internal TileAnimationFlags m_AnimationFlags;
-        internal int m_AnimationFrame;
 
         public Color color { get => m_Color; set => m_Color = value; }
 
@@ -93,14 +78,18 @@ namespace UnityEngine.Tilemaps
         }
 
         public TileBase GetTile(Vector3Int position) => m_Cells.TryGetValue(position, out TileBase tile) ? tile : null;
-        public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
         public bool HasTile(Vector3Int position) => m_Cells.ContainsKey(position);
         public Color GetColor(Vector3Int position) => m_CellColors.TryGetValue(position, out Color c) ? c : Color.white;
         public void SetColor(Vector3Int position, Color color) => m_CellColors[position] = color;
         public Vector3 CellToWorld(Vector3Int position) => transform.position + (Vector3)position;
-        public Vector3 GetCellCenterWorld(Vector3Int position) => CellToWorld(position) + new Vector3(0.5f, 0.5f, 0f);
-        public void SetAnimationFlags(TileAnimationFlags flags) => m_AnimationFlags = flags;
-        public void SetAnimationFrame(int frame) => m_AnimationFrame = frame;
+
+        public void SetAnimationFlags(TileAnimationFlags flags)
+        {
+        }
+
+        public void SetAnimationFrame(int frame)
+        {
+        }
 
         public void SetTile(Vector3Int position, TileBase tile)
         {
@@ -112,12 +101,6 @@ namespace UnityEngine.Tilemaps
             {
                 m_Cells[position] = tile;
             }
-        }
-
-        public void ClearAllTiles()
-        {
-            m_Cells.Clear();
-            m_CellColors.Clear();
         }
 
         void ISerializationCallbackReceiver.OnBeforeSerialize() =>
@@ -138,10 +121,8 @@ namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        [SerializeField] internal string m_SortingLayerName = "Default";
         [SerializeField] internal int m_SortingOrder;
 
-        public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
     }
 }
