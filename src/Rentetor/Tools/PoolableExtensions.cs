@@ -175,7 +175,5 @@ namespace Rentetor.Tools
             key = default;
             return false;
         }
-
-        public static bool IsNullOrEmpty<TKey, TValue>(this Dictionary<TKey, TValue> dictionary) => dictionary == null || dictionary.Count == 0;
     }
 }

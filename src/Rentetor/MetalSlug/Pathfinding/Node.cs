@@ -101,13 +101,6 @@ namespace Rentetor.MetalSlug.Pathfinding
             return default;
         }
 
-        /// <summary>
-        /// The node's height above the ground.
-        /// </summary>
-        public static int Elevation(this Node node) => node.Coordinates.z;
-
-        public static EDirection DirectionToNotAligned(this Node from, Node to) => DirectionTo(from, to);
-
         public static EDirection DirectionTo(Node from, Node to)
         {
             int dx = to.Coordinates.x - from.Coordinates.x;
