@@ -4,8 +4,6 @@ namespace Rentetor.Tools
 {
     public static class VectorExtensions
     {
-        public static Vector3 ToVector3(this Vector2 vector, float z) => new(vector.x, vector.y, z);
-
         public static Vector3Int Convert3D(this Vector2Int vector) => new(vector.x, vector.y, 0);
 
         public static Vector3 AddY(this Vector3 vector, float y) => new(vector.x, vector.y + y, vector.z);

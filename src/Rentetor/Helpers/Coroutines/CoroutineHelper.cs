@@ -66,18 +66,6 @@ namespace Rentetor.Helpers.Coroutines
 
         public static bool IsNullOrStopped(WaitForRentetorCoroutine routine) => routine == null || routine.IsDone;
 
-        /// <summary>
-        /// Runs the routine, then the next one; a routine never started counts as done.
-        /// </summary>
-        public static IEnumerator Append(this WaitForRentetorCoroutine routine, IEnumerator next)
-        {
-            if (routine != null)
-            {
-                yield return routine;
-            }
-            yield return next;
-        }
-
         public static IEnumerator Append(this WaitForRentetorCoroutine routine, System.Action next)
         {
             if (routine != null)

@@ -11,20 +11,6 @@ namespace Rentetor.MetalSlug.Pathfinding
     {
         private readonly Dictionary<Vector2Int, List<Node>> _nodes = new();
 
-        public IEnumerable<Node> Nodes
-        {
-            get
-            {
-                foreach (var stack in _nodes.Values)
-                {
-                    foreach (var node in stack)
-                    {
-                        yield return node;
-                    }
-                }
-            }
-        }
-
         public void Add(Node node)
         {
             if (!_nodes.TryGetValue(node.Cell, out var stack))

@@ -89,10 +89,5 @@ namespace Rentetor.MetalSlug.Weapons
         /// Adds the rounds, up to max.
         /// </summary>
         public void Reload(int amount, int max) => Ammo = Mathf.Min(Ammo + amount, max);
-
-        /// <summary>
-        /// Spends rounds, for the shots fired.
-        /// </summary>
-        public void Consume(int amount) => Ammo = Mathf.Max(0, Ammo - amount);
     }
 }
