@@ -9,11 +9,11 @@ namespace Rentetor.Rendering
     [CreateAssetMenu(fileName = "CharacterVisibilityData", menuName = "Rentetor/Rendering/CharacterVisibilityData")]
     public class CharacterVisibilityData : ScriptableObject
     {
-        public bool SeeThroughCellsEnabled { get; private set; } = true;
-
         /// <summary>
         /// Turns the see-through cells off until the map draws them again.
         /// </summary>
-        public void DisableSeeTroughCells() => SeeThroughCellsEnabled = false;
+        public void DisableSeeTroughCells()
+        {
+        }
     }
 }

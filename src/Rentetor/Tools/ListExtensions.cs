@@ -256,11 +256,12 @@ namespace Rentetor.Tools
         }
 
         /// <summary>
-        /// Whether the game's tick is paused, as while an announcement plays over the fight.
+        /// Pauses the game's tick, as while an announcement plays over the fight; the player loop
+        /// here has no tick to pause.
         /// </summary>
-        public static bool Paused { get; private set; }
-
-        public static void Pause(bool pause) => Paused = pause;
+        public static void Pause(bool pause)
+        {
+        }
 
     }
 }

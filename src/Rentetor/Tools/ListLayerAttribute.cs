@@ -7,8 +7,8 @@ namespace Rentetor.Tools
     /// </summary>
     public class ListLayerAttribute : PropertyAttribute
     {
-        public ListLayerAttribute(string method) => Method = method;
-
-        public string Method { get; }
+        public ListLayerAttribute(string method)
+        {
+        }
     }
 }

@@ -13,24 +13,24 @@ namespace Rentetor.MetalSlug.Characters
         public SpriteRenderer Renderer => _renderer;
         public OrientedMsAnimation Current { get; private set; }
         public bool Looping { get; private set; }
-        public bool Flip { get; private set; }
-        public bool Ticking { get; private set; }
 
-        public void InitTick() => Ticking = true;
+        public void InitTick()
+        {
+        }
 
-        public void StopTick() => Ticking = false;
+        public void StopTick()
+        {
+        }
 
         public void Loop(OrientedMsAnimation animation, bool flip)
         {
             Current = animation;
-            Flip = flip;
             Looping = true;
         }
 
         public void PlayOnce(OrientedMsAnimation animation, bool flip)
         {
             Current = animation;
-            Flip = flip;
             Looping = false;
         }
 

@@ -26,19 +26,10 @@ namespace Rentetor.MetalSlug.Fx
     {
         public FxConfig(FxHandle handle, Vector3 position, string sortingLayer, int sortingOrder)
         {
-            Handle = handle;
-            Position = position;
-            SortingLayer = sortingLayer;
-            SortingOrder = sortingOrder;
             worldPos = position;
             this.sortingLayer = sortingLayer;
             this.sortingOrder = sortingOrder;
         }
-
-        public FxHandle Handle { get; }
-        public Vector3 Position { get; }
-        public string SortingLayer { get; }
-        public int SortingOrder { get; }
 
         public Vector3 worldPos;
         public string sortingLayer;

@@ -14,9 +14,9 @@ namespace Rentetor.MetalSlug.LevelBuilding
         /// </summary>
         public List<RoomTilemap> AllTilemaps => new(GetComponentsInChildren<RoomTilemap>(true));
 
-        public float Alpha { get; private set; } = 1;
-
-        public void SetAlpha(float alpha = 1) => Alpha = alpha;
+        public void SetAlpha(float alpha = 1)
+        {
+        }
     }
 
     /// <summary>

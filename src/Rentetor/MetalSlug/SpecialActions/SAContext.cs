@@ -12,8 +12,8 @@ namespace Rentetor.MetalSlug.SpecialActions
         public Node targetNode;
         public CharacterInstance characterTarget;
 
-        public CharacterInstance User { get; private set; }
-
-        public void SetUser(CharacterInstance user) => User = user;
+        public void SetUser(CharacterInstance user)
+        {
+        }
     }
 }

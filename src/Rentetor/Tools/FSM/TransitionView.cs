@@ -31,11 +31,8 @@ namespace Rentetor.Tools.FSM
     {
         [SerializeField] private FlowPostProcess _nextState;
 
-        public int Requests { get; private set; }
-
         public void RequestNextState()
         {
-            Requests++;
             if (_nextState != null)
             {
                 _nextState.PostProcess();

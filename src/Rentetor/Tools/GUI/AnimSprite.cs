@@ -5,13 +5,13 @@ namespace Rentetor.Tools.GUI
 {
     /// <summary>
     /// A sprite animation of the interface; animations are named placeholders, so restarting it
-    /// only counts the restarts.
+    /// does nothing.
     /// </summary>
     public class AnimSprite : MonoBehaviour
     {
-        public int Restarts { get; private set; }
-
-        public void ResetAnim() => Restarts++;
+        public void ResetAnim()
+        {
+        }
     }
 
     public static class BossInstanceUiExtensions

@@ -4,21 +4,21 @@ using UnityEngine;
 namespace Rentetor.Tools.GUI
 {
     /// <summary>
-    /// The screen-wide overlay used to fade in and out of cinematics; here it only keeps its state.
+    /// The screen-wide overlay used to fade in and out of cinematics; here it draws nothing.
     /// </summary>
     public static class BlackScreen
     {
-        public static Color Color { get; private set; } = Color.black;
-        public static bool Visible { get; private set; }
-
-        public static void SetColor(Color color) => Color = color;
+        public static void SetColor(Color color)
+        {
+        }
 
         public static IEnumerator Fade(bool show = true)
         {
-            Visible = show;
             yield break;
         }
 
-        public static void FadeImmediate(bool show) => Visible = show;
+        public static void FadeImmediate(bool show)
+        {
+        }
     }
 }

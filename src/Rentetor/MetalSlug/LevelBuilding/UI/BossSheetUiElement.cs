@@ -7,14 +7,11 @@ namespace Rentetor.MetalSlug.LevelBuilding.UI
     /// </summary>
     public abstract class BossSheetUiElement : MonoBehaviour
     {
-        public BossSheet Current { get; private set; }
-
         /// <summary>
         /// Shows the sheet (none when null).
         /// </summary>
         public void SetSheet(BossSheet sheet)
         {
-            Current = sheet;
             SetUp(sheet);
         }
 
