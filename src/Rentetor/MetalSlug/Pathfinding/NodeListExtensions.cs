@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.TacticMap;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -96,6 +97,11 @@ namespace Rentetor.MetalSlug.Pathfinding
             }
             return poolable;
         }
+
+        /// <summary>
+        /// The nodes of the attacks' areas, each once, into the given list variable.
+        /// </summary>
+        public static PoolableList<Node> PoolAoeNodes(this List<AttackContext> attacks, ref List<Node> nodes) => attacks.PoolAoeNodes(out nodes);
     }
 
     /// <summary>

@@ -1,18 +1,4 @@
-using System.Collections.Generic;
-using Rentetor.MetalSlug.Pathfinding;
-using Rentetor.MetalSlug.TacticMap;
-using Rentetor.Tools;
-
+// The boss files import this namespace; nothing of it is called in this module.
 namespace Rentetor.MetalSlug.Utils
 {
-    /// <summary>
-    /// Helpers on lists of nodes.
-    /// </summary>
-    public static class NodeListExtensions
-    {
-        /// <summary>
-        /// The nodes of the attacks' areas, each once, into the given list variable.
-        /// </summary>
-        public static PoolableList<Node> PoolAoeNodes(this List<AttackContext> attacks, ref List<Node> nodes) => attacks.PoolAoeNodes(out nodes);
-    }
 }
