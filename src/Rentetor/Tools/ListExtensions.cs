@@ -9,12 +9,7 @@ namespace Rentetor.Tools
         /// <summary>
         /// Copies the items into a pooled list that the caller frees by disposing the handle.
         /// </summary>
-        public static PoolableList<T> Pool<T>(this IEnumerable<T> items, out List<T> list)
-        {
-            var poolable = PoolableList<T>.Pool(out list);
-            list.AddRange(items);
-            return poolable;
-        }
+        public static PoolableList<T> Pool<T>(this IEnumerable<T> items, out List<T> list) => PoolableList<T>.Pool(items, out list);
 
         /// <summary>
         /// Removes a random item from the list and returns it; default when the list is empty.
@@ -200,6 +195,12 @@ namespace Rentetor.Tools
             item = list[index];
             return true;
         }
+
+        /// <summary>
+        /// An item drawn with a chance proportional to its weight; items of weight 0 or less are
+        /// never drawn. Default when no item weighs anything.
+        /// </summary>
+        public static T Random<T>(this List<T> list, Func<T, int> weight) => list.TryRandom(weight, out var item, out _) ? item : default;
 
         /// <summary>
         /// Takes the last element off the list.

@@ -10,16 +10,6 @@ namespace Rentetor.Tools
     public static class PoolableExtensions
     {
         /// <summary>
-        /// A pooled copy of the items.
-        /// </summary>
-        public static PoolableList<T> Pool<T>(List<T> items, out List<T> copy)
-        {
-            var poolable = PoolableList<T>.Pool(out copy);
-            copy.AddRange(items);
-            return poolable;
-        }
-
-        /// <summary>
         /// A pooled copy of any collection's items.
         /// </summary>
         public static PoolableList<T> Pool<T>(IEnumerable<T> items, out List<T> copy) => items.Pool(out copy);
@@ -151,14 +141,6 @@ namespace Rentetor.Tools
             if (key != null)
             {
                 dictionary[key] = value;
-            }
-        }
-
-        public static void AddRangeNotNullNoDuplicate<T>(this List<T> list, List<T> items) where T : class
-        {
-            foreach (var item in items)
-            {
-                list.AddNotNullNoDuplicate(item);
             }
         }
 
