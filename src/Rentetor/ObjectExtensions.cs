@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.Extensions;
 using UnityEngine;
 
 namespace Rentetor
@@ -54,8 +55,7 @@ namespace Rentetor
         {
             if (renderer != null)
             {
-                var color = renderer.color;
-                renderer.color = new Color(color.r, color.g, color.b, alpha);
+                renderer.SetAlpha(alpha);
             }
         }
 

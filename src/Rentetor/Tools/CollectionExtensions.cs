@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.Extensions;
 using UnityEngine;
 
 namespace Rentetor.Tools
@@ -54,13 +55,7 @@ namespace Rentetor.Tools
         public static PoolableList<T> PoolRandoms<T>(this List<T> list, int count, out List<T> randoms)
         {
             var poolable = PoolableList<T>.Pool(out randoms);
-            using (list.Pool(out var candidates))
-            {
-                while (randoms.Count < count && candidates.Count > 0)
-                {
-                    randoms.Add(candidates.PopRandom());
-                }
-            }
+            list.FillRandoms(count, randoms);
             return poolable;
         }
 
@@ -85,12 +80,7 @@ namespace Rentetor.Tools
         /// <summary>
         /// Sets the renderer's colour alpha.
         /// </summary>
-        public static void SetColorAlpha(this SpriteRenderer renderer, float alpha)
-        {
-            var color = renderer.color;
-            color.a = alpha;
-            renderer.color = color;
-        }
+        public static void SetColorAlpha(this SpriteRenderer renderer, float alpha) => renderer.SetAlpha(alpha);
     }
 
     /// <summary>
