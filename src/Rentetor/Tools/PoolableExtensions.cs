@@ -10,16 +10,6 @@ namespace Rentetor.Tools
     public static class PoolableExtensions
     {
         /// <summary>
-        /// A pooled copy of the items.
-        /// </summary>
-        public static PoolableList<T> Pool<T>(List<T> items, out List<T> copy)
-        {
-            var poolable = PoolableList<T>.Pool(out copy);
-            copy.AddRange(items);
-            return poolable;
-        }
-
-        /// <summary>
         /// A pooled copy of any collection's items.
         /// </summary>
         public static PoolableList<T> Pool<T>(IEnumerable<T> items, out List<T> copy) => items.Pool(out copy);
@@ -154,14 +144,6 @@ namespace Rentetor.Tools
             }
         }
 
-        public static void AddRangeNotNullNoDuplicate<T>(this List<T> list, List<T> items) where T : class
-        {
-            foreach (var item in items)
-            {
-                list.AddNotNullNoDuplicate(item);
-            }
-        }
-
         public static bool TryGetKeyWithValue<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TValue value, out TKey key)
         {
             foreach (var pair in dictionary)
@@ -175,7 +157,5 @@ namespace Rentetor.Tools
             key = default;
             return false;
         }
-
-        public static bool IsNullOrEmpty<TKey, TValue>(this Dictionary<TKey, TValue> dictionary) => dictionary == null || dictionary.Count == 0;
     }
 }
