@@ -21,15 +21,6 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private readonly List<CharacterInstance> _assists = new();
 
-        /// <summary>
-        /// An assist joins the party for the fight only.
-        /// </summary>
-        public void AddAssist(CharacterInstance unit)
-        {
-            Add(unit);
-            _assists.Add(unit);
-        }
-
         public bool IsAssist(CharacterInstance unit) => _assists.Contains(unit);
 
         /// <summary>

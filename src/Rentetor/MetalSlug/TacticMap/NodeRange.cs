@@ -99,8 +99,6 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private readonly List<NodeRangeUIView> _views = new();
 
-        public List<NodeRangeUIView> Views => _views;
-
         private void OnEnable()
         {
             _ranges.RegisterUpdateCallback(Refresh, true);

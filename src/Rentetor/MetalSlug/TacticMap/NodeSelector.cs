@@ -48,14 +48,5 @@ namespace Rentetor.MetalSlug.TacticMap
                 module.ComputeHoveredNodes(context);
             }
         }
-
-        public int GetElevation(NodeSelectorContext context, int elevation)
-        {
-            foreach (var module in _modules)
-            {
-                elevation = module.ModifyElevation(context, elevation);
-            }
-            return elevation;
-        }
     }
 }

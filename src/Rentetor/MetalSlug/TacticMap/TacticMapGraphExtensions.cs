@@ -178,12 +178,6 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// The ground point of the cell; cells with no node are at height 0 too.
-        /// </summary>
-        public static Vector3 GetNodeGroundPositionForCoordinates(this TacticMapGraph graph, Vector3Int coordinates)
-            => new(coordinates.x, coordinates.y, 0);
-
-        /// <summary>
         /// Forgets the path costs cached around the boss once it leaves or takes nodes; paths here
         /// are given by the scene, so there is nothing cached.
         /// </summary>
@@ -244,19 +238,6 @@ namespace Rentetor.MetalSlug.TacticMap
                 }
             }
             return null;
-        }
-
-        /// <summary>
-        /// Whether a unit could go on the node: revealed, walkable, with no unit, body, boss or
-        /// prop on it.
-        /// </summary>
-        public static bool IsNodeFree(this TacticMapGraph graph, Node node)
-        {
-            List<Node> available = null;
-            using (graph.PoolAllNodesAvailable(ref available))
-            {
-                return available.Contains(node);
-            }
         }
 
         /// <summary>

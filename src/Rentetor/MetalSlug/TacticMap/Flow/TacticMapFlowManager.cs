@@ -284,15 +284,6 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             Object.Destroy(room.gameObject);
         }
 
-        private PoolableList<Node> RevealedNodes(out List<Node> nodes)
-        {
-            List<Node> all = default;
-            using (TacticMap.RevealedRoomsContext.RevealedRooms.PoolNodes(ref all))
-            {
-                return all.Pool(out nodes);
-            }
-        }
-
         /// <summary>
         /// Reveals every hidden room that touches a revealed one on that side.
         /// </summary>
