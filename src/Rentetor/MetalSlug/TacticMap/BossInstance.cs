@@ -203,17 +203,7 @@ namespace Rentetor.MetalSlug.TacticMap
             yield return _view.TakeDamage(direction, weapon);
         }
 
-        public void RegisterUpdateCallback(Action callback, bool register)
-        {
-            if (register)
-            {
-                _onUpdate += callback;
-            }
-            else
-            {
-                _onUpdate -= callback;
-            }
-        }
+        public void RegisterUpdateCallback(Action callback, bool register) => EntityExtensions.RegisterCallback(ref _onUpdate, callback, register);
 
         public void CallUpdateCallback() => _onUpdate?.Invoke();
 

@@ -261,17 +261,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #region Callbacks
 
-        public void RegisterUpdateCallback(Action callback, bool register)
-        {
-            if (register)
-            {
-                _onUpdate += callback;
-            }
-            else
-            {
-                _onUpdate -= callback;
-            }
-        }
+        public void RegisterUpdateCallback(Action callback, bool register) => EntityExtensions.RegisterCallback(ref _onUpdate, callback, register);
 
         public void CallUpdateCallback() => _onUpdate?.Invoke();
 

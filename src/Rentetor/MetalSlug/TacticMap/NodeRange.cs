@@ -50,17 +50,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public List<NodeRange> GetValue => _value;
 
-        public void RegisterUpdateCallback(Action callback, bool register)
-        {
-            if (register)
-            {
-                _onUpdate += callback;
-            }
-            else
-            {
-                _onUpdate -= callback;
-            }
-        }
+        public void RegisterUpdateCallback(Action callback, bool register) => EntityExtensions.RegisterCallback(ref _onUpdate, callback, register);
 
         /// <summary>
         /// Tells the views that the list changed.
