@@ -32,13 +32,7 @@ namespace Rentetor.MetalSlug.TacticMap
             return unit != null;
         }
 
-        public void KillAllImmediate()
-        {
-            foreach (var unit in _instances)
-            {
-                unit.KillImmediate(false);
-            }
-        }
+        public void KillAllImmediate() => _instances.KillAllImmediate(false);
     }
 
     public static class CharacterPartyExtensions
@@ -79,19 +73,6 @@ namespace Rentetor.MetalSlug.TacticMap
             foreach (var unit in party.AllInstances)
             {
                 if (unit.IsNotNull() && !party.IsAssist(unit))
-                {
-                    units.Add(unit);
-                }
-            }
-            return poolable;
-        }
-
-        public static PoolableList<CharacterInstance> PoolUnitsAliveWithSheet(this CharacterParty party, EnemySheet sheet, out List<CharacterInstance> units)
-        {
-            var poolable = PoolableList<CharacterInstance>.Pool(out units);
-            foreach (var unit in party.AllInstances)
-            {
-                if (unit.IsNotNull() && unit.Alive && unit.EnemySheet == sheet)
                 {
                     units.Add(unit);
                 }

@@ -62,15 +62,8 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public static PoolableList<Node> PoolNodes(this CharacterParty party, out List<Node> nodes)
         {
-            var poolable = PoolableList<Node>.Pool(out nodes);
-            foreach (var unit in party.AllInstances)
-            {
-                if (unit.IsNotNull() && unit.Alive && unit.CurrentNode != null)
-                {
-                    nodes.Add(unit.CurrentNode);
-                }
-            }
-            return poolable;
+            nodes = null;
+            return party.AllInstances.PoolNodes(ref nodes);
         }
 
         public static PoolableList<CharacterInstance> PoolUnitsWithStatus(this CharacterParty party, Status status, out List<CharacterInstance> units)
