@@ -116,8 +116,7 @@ namespace Rentetor.MetalSlug.TacticMap
                 _props.Remove(node);
             }
             Rooms.Remove(room);
-            RevealedRoomsContext.RevealedRooms.Remove(room);
-            RevealedRoomsContext.Rooms.RemoveAll(entry => entry.room == room);
+            RevealedRoomsContext.Remove(room);
         }
 
         /// <summary>
@@ -352,12 +351,10 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public List<Node> ReadOnlyNodes()
         {
-            var nodes = new List<Node>();
-            foreach (var room in RevealedRoomsContext.RevealedRooms)
+            using (PoolAllNodes(out var nodes))
             {
-                nodes.AddRange(room.Nodes);
+                return new List<Node>(nodes);
             }
-            return nodes;
         }
 
         /// <summary>
@@ -420,16 +417,11 @@ namespace Rentetor.MetalSlug.TacticMap
         public PoolableDictionary<Node, EDirection> PoolSpecialSpawnPointDirections(SpecialSpawnData type, bool revealedOnly, out Dictionary<Node, EDirection> directions)
         {
             var poolable = PoolableDictionary<Node, EDirection>.Pool(out directions);
-            foreach (var room in revealedOnly ? RevealedRoomsContext.RevealedRooms : Rooms)
+            using (this.PoolSpecialSpawnDatas(type, revealedOnly, out var spawns))
             {
-                foreach (var spawn in room.SpecialSpawns)
+                foreach (var spawn in spawns)
                 {
-                    var cell = room.Origin + spawn.position;
-                    var node = GetNode(new Vector3Int(cell.x, cell.y, 0), true);
-                    if (spawn.type == type && node != null)
-                    {
-                        directions[node] = spawn.direction;
-                    }
+                    directions[spawn.Key] = spawn.Value.direction;
                 }
             }
             return poolable;
@@ -489,7 +481,7 @@ namespace Rentetor.MetalSlug.TacticMap
             return boss.IsNotNull();
         }
 
-        public bool HasBoss(BossSheet sheet) => TryGetBoss(out var boss) && boss.Sheet == sheet;
+        public bool HasBoss(BossSheet sheet) => this.TryGetBoss(sheet, out _);
 
         public bool TryGetEnemyBySheet(EnemySheet sheet, out CharacterInstance unit)
         {
@@ -508,18 +500,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>
         /// A living enemy unit on the node.
         /// </summary>
-        public bool TryFindEnemyOnNode(Node node, ref CharacterInstance unit)
-        {
-            foreach (var enemy in _enemyParty.AllInstances)
-            {
-                if (enemy.IsNotNull() && enemy.Alive && enemy.CurrentNode == node)
-                {
-                    unit = enemy;
-                    return true;
-                }
-            }
-            return false;
-        }
+        public bool TryFindEnemyOnNode(Node node, ref CharacterInstance unit) => _enemyParty.ContainsNode(node, ref unit);
 
         /// <summary>
         /// Any unit of either party on the node, dead bodies included.

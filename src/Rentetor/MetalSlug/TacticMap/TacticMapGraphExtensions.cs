@@ -169,13 +169,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// Units of either party standing on the room, dead bodies included.
         /// </summary>
         public static PoolableList<CharacterInstance> PoolUnitsInRoom(this TacticMapGraph graph, TacticMapRoom room, out List<CharacterInstance> units)
-        {
-            List<CharacterInstance> found = default;
-            using (graph.PoolUnitsOnNodes(room.Nodes, ref found))
-            {
-                return found.Pool(out units);
-            }
-        }
+            => graph.PoolUnitsOnNodes(room.Nodes, out units);
 
         /// <summary>
         /// Forgets the path costs cached around the boss once it leaves or takes nodes; paths here
