@@ -35,7 +35,6 @@ namespace Rentetor.MetalSlug.TacticMap
         public TargetsContext TargetsContext { get; }
         public RangeContext RangeContext { get; }
         public List<HitContext> Hits { get; } = new();
-        public int Cost { get; private set; }
         /// <summary>
         /// A dummy attack only shows what it would do: it deals no damage.
         /// </summary>
@@ -51,11 +50,12 @@ namespace Rentetor.MetalSlug.TacticMap
             From = from;
             Pivot = pivot;
             Direction = direction;
-            Cost = cost;
             IsDummy = isDummy;
         }
 
-        public void SetCost(int cost) => Cost = cost;
+        public void SetCost(int cost)
+        {
+        }
 
         public void SetIsDummy(bool isDummy, bool recompute = false) => IsDummy = isDummy;
 

@@ -58,8 +58,6 @@ namespace Rentetor.MetalSlug.TacticMap
 
         [SerializeField] protected UnityEngine.Rendering.SortingGroup _sortingGroup;
 
-        public bool Frozen { get; private set; }
-
         public void BossLoopAnim(string loop) => Loop = loop;
 
         /// <summary>
@@ -74,14 +72,12 @@ namespace Rentetor.MetalSlug.TacticMap
             }
         }
 
-        public void Freeze() => Frozen = true;
-
-        public void Resume() => Frozen = false;
-
-        public override void ClearAll()
+        public void Freeze()
         {
-            base.ClearAll();
-            Frozen = false;
+        }
+
+        public void Resume()
+        {
         }
 
         public void CopyAnims(BossInstanceView view) => Loop = view.Loop;

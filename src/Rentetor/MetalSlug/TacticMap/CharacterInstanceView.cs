@@ -29,12 +29,13 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void Show() => Visible = true;
 
-        public int SortingOrder { get; private set; }
-        public bool Corpse { get; private set; }
+        public void SetSortingOrder(int order)
+        {
+        }
 
-        public void SetSortingOrder(int order) => SortingOrder = order;
-
-        public void ShowCorpse(EDirection direction) => Corpse = true;
+        public void ShowCorpse(EDirection direction)
+        {
+        }
 
         /// <summary>
         /// Stands the unit up facing the direction; a value that is no grid direction keeps the
@@ -42,7 +43,6 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public void ResetDirection(EDirection direction)
         {
-            Corpse = false;
             if (direction < EDirection.MAX)
             {
                 CurrentDirection = direction;

@@ -26,7 +26,6 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public CharacterInstance Owner { get; private set; }
         public TacticMapGraph Graph { get; private set; }
-        public bool IgnoreAnimations { get; private set; }
 
         /// <summary>
         /// Steps from the start node to the target.
@@ -43,7 +42,9 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public void AddLine(int from, int to, EDirection direction) => _lines.Add((from, to, direction));
 
-        public void SetIgnoreAnimations() => IgnoreAnimations = true;
+        public void SetIgnoreAnimations()
+        {
+        }
 
         public void Dispose()
         {
@@ -51,7 +52,6 @@ namespace Rentetor.MetalSlug.TacticMap
             _lines.Clear();
             Owner = null;
             Graph = null;
-            IgnoreAnimations = false;
             StaticPooler<PathContext>.Release(this);
         }
     }

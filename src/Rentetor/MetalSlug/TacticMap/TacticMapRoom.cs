@@ -54,11 +54,8 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private List<Vector2Int> _playerSpawns = new();
 
         private static int _instantReveals;
-        private static int _showBossLocks;
 
         public string Id => _id;
-        public bool UnitsHidden { get; private set; }
-        public bool Shadows { get; private set; } = true;
 
         /// <summary>
         /// The tilemaps of the room's drawn part.
@@ -84,8 +81,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public static IDisposable LockShowBossScope()
         {
-            _showBossLocks++;
-            return new ActionScope(() => _showBossLocks--);
+            return new SDisposableDummy();
         }
 
         public static bool InstantReveal => _instantReveals > 0;
@@ -108,15 +104,18 @@ namespace Rentetor.MetalSlug.TacticMap
             return graph.GetNode(new Vector3Int(center.x, center.y, 0), true) ?? Nodes.SafeGet(0);
         }
 
-        public void HideUnits() => UnitsHidden = true;
+        public void HideUnits()
+        {
+        }
 
         public System.Collections.IEnumerator RevealUnits()
         {
-            UnitsHidden = false;
             yield break;
         }
 
-        public void SetShadows(bool toggle) => Shadows = toggle;
+        public void SetShadows(bool toggle)
+        {
+        }
 
         /// <summary>
         /// Places the room on the map before its nodes are made.
@@ -131,15 +130,18 @@ namespace Rentetor.MetalSlug.TacticMap
         internal Vector2Int Origin => _origin;
         internal Vector2Int Size => _size;
         internal List<STile> Tiles => _tiles;
-        public bool Shown { get; private set; } = true;
 
         /// <summary>
         /// Shows the room's tiles, at once or by their appear animation (a placeholder that ends at
         /// once).
         /// </summary>
-        public void Show(bool animate = false) => Shown = true;
+        public void Show(bool animate = false)
+        {
+        }
 
-        public void Hide() => Shown = false;
+        public void Hide()
+        {
+        }
 
         public bool TryGetBossSpawnPoints(BossSheet boss, out SBossSpawn spawn, out EDirection direction)
         {

@@ -15,7 +15,6 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         public Vector3 FocusPosition { get; private set; }
         public Transform Followed { get; private set; }
         public int PPU { get; private set; } = DefaultPPU;
-        public bool BoundsExpanded { get; private set; }
         public bool HasMoveTarget => false;
 
         public const int DefaultPPU = 100;
@@ -65,9 +64,13 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
             yield break;
         }
 
-        public void ExpandBounds() => BoundsExpanded = true;
+        public void ExpandBounds()
+        {
+        }
 
-        public void ResetBounds() => BoundsExpanded = false;
+        public void ResetBounds()
+        {
+        }
 
         public IDisposable OverrideLerpDuration(float duration) => OverrideZoom(duration);
 

@@ -13,11 +13,12 @@ namespace Rentetor.MetalSlug.TacticMap.EnemyReinforcements
         [SerializeField] private int _spawnsNextTurn;
 
         public int SpawnsNextTurn => _spawnsNextTurn;
-        public bool ReplaceByIncubators { get; private set; }
 
         public void SetSpawnsForNextTurn(int count) => _spawnsNextTurn = count;
 
-        public void SetReplaceByIncubators(bool replace) => ReplaceByIncubators = replace;
+        public void SetReplaceByIncubators(bool replace)
+        {
+        }
     }
 
     [CreateAssetMenu(fileName = "EnemyReinforcementsContextReference", menuName = "MetalSlug/TacticMap/EnemyReinforcementsContextReference")]
