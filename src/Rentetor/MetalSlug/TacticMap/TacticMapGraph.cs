@@ -341,12 +341,8 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public PoolableList<Node> PoolAllNodes(out List<Node> nodes)
         {
-            var poolable = PoolableList<Node>.Pool(out nodes);
-            foreach (var room in RevealedRoomsContext.RevealedRooms)
-            {
-                nodes.AddRange(room.Nodes);
-            }
-            return poolable;
+            nodes = null;
+            return RevealedRoomsContext.RevealedRooms.PoolNodes(ref nodes);
         }
 
         public List<Node> ReadOnlyNodes()

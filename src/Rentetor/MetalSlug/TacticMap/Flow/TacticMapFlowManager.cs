@@ -166,13 +166,9 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         /// </summary>
         public IEnumerator DropAndRemoveRoom(TacticMapRoom room, bool tilt)
         {
-            List<CharacterInstance> units = default;
-            using (TacticMap.PoolUnitsOnNodes(room.Nodes, ref units))
+            using (TacticMap.PoolUnitsInRoom(room, out var units))
             {
-                foreach (var unit in units)
-                {
-                    unit.KillImmediate(false);
-                }
+                units.KillAllImmediate(false);
             }
             TacticMap.RemoveRoom(room);
             yield break;
@@ -270,13 +266,9 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         {
             if (killUnits)
             {
-                List<CharacterInstance> units = default;
-                using (TacticMap.PoolUnitsOnNodes(room.Nodes, ref units))
+                using (TacticMap.PoolUnitsInRoom(room, out var units))
                 {
-                    foreach (var unit in units)
-                    {
-                        unit.KillImmediate(false);
-                    }
+                    units.KillAllImmediate(false);
                 }
             }
             TacticMap.RemoveRoom(room);
