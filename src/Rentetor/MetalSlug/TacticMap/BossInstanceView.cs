@@ -113,8 +113,6 @@ namespace Rentetor.MetalSlug.TacticMap
             Loop = ResolveAnim(loop, direction);
         }
 
-        public void SetDirection(EDirection direction) => BossSetDirection(direction);
-
         public virtual IEnumerator Attack(EDirection direction) => PlayAnimRoutine("attack", direction);
 
         public void SetMaterialIgnoreDepth(Material material)

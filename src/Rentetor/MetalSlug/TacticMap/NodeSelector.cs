@@ -30,23 +30,11 @@ namespace Rentetor.MetalSlug.TacticMap
     }
 
     /// <summary>
-    /// Picks the hovered node on a cell: every node stacked there, then the modules of the fight
-    /// in list order.
+    /// The modules of a fight that pick the hovered node on a cell, in list order.
     /// </summary>
     [CreateAssetMenu(fileName = "NodeSelector", menuName = "MetalSlug/NodeSelector")]
     public class NodeSelector : ScriptableObject
     {
         [SerializeField] private List<NodeSelectorModule> _modules = new();
-
-        public void Select(NodeSelectorContext context, List<Node> cellNodes)
-        {
-            context.hoveredNodes.Clear();
-            context.hoveredNodes.AddRange(cellNodes);
-            context.hovered = cellNodes.Count > 0 ? cellNodes[Mathf.Clamp(context.currentIndex, 0, cellNodes.Count - 1)] : null;
-            foreach (var module in _modules)
-            {
-                module.ComputeHoveredNodes(context);
-            }
-        }
     }
 }

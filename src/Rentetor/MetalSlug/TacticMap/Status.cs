@@ -32,10 +32,12 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class AiExecutionContext : System.IDisposable
     {
-        public AiExecutionContext(CharacterInstance unit) => Unit = unit;
+        public AiExecutionContext(CharacterInstance unit)
+        {
+        }
 
-        public CharacterInstance Unit { get; private set; }
-
-        public void Dispose() => Unit = null;
+        public void Dispose()
+        {
+        }
     }
 }
