@@ -9,10 +9,6 @@ namespace Rentetor.MetalSlug.TacticMap
     [CreateAssetMenu(fileName = "CharacterInstanceFactory", menuName = "MetalSlug/TacticMap/CharacterInstanceFactory")]
     public class CharacterInstanceFactory : ScriptableObject
     {
-        /// <summary>
-        /// While locked, the player's party is kept as it is when the map is rebuilt.
-        /// </summary>
-        public int Locks { get; internal set; }
     }
 
     /// <summary>
@@ -20,28 +16,9 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class LockPlayerPartyScope : IDisposable
     {
-        private CharacterInstanceFactory _factory;
+        public static LockPlayerPartyScope Pool(CharacterInstanceFactory factory) => Tools.StaticPooler<LockPlayerPartyScope>.Get();
 
-        public static LockPlayerPartyScope Pool(CharacterInstanceFactory factory)
-        {
-            var scope = Tools.StaticPooler<LockPlayerPartyScope>.Get();
-            scope._factory = factory;
-            if (factory != null)
-            {
-                factory.Locks++;
-            }
-            return scope;
-        }
-
-        public void Dispose()
-        {
-            if (_factory != null)
-            {
-                _factory.Locks--;
-            }
-            _factory = null;
-            Tools.StaticPooler<LockPlayerPartyScope>.Release(this);
-        }
+        public void Dispose() => Tools.StaticPooler<LockPlayerPartyScope>.Release(this);
     }
 
     /// <summary>
