@@ -19,9 +19,10 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void Add(CharacterInstance unit) => _instances.AddNotNullNoDuplicate(unit);
 
-        private readonly List<CharacterInstance> _assists = new();
-
-        public bool IsAssist(CharacterInstance unit) => _assists.Contains(unit);
+        /// <summary>
+        /// No unit joins a party as an assist in this module.
+        /// </summary>
+        public bool IsAssist(CharacterInstance unit) => false;
 
         /// <summary>
         /// A living unit of the party on the node.
