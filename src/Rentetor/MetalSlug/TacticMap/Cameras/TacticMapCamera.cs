@@ -14,22 +14,13 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
     {
         public Vector3 FocusPosition { get; private set; }
         public Transform Followed { get; private set; }
-        public int PPU { get; private set; } = DefaultPPU;
         public bool HasMoveTarget => false;
 
         public const int DefaultPPU = 100;
 
         private int _locks;
-        private float _lerpDuration = -1;
 
-        public IEnumerator FocusNode(Node node)
-        {
-            if (node != null)
-            {
-                Focus(node.ElevatedPosition, false);
-            }
-            yield break;
-        }
+        public IEnumerator FocusNode(Node node) => FocusNode(node, Vector2.zero);
 
         /// <summary>
         /// Looks at the node, moved by the offset.
@@ -79,9 +70,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         /// </summary>
         public IDisposable OverrideZoom(float duration)
         {
-            float previous = _lerpDuration;
-            _lerpDuration = duration;
-            return new ActionScope(() => _lerpDuration = previous);
+            return new SDisposableDummy();
         }
 
         /// <summary>
@@ -95,7 +84,6 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
 
         public IEnumerator PPURoutine(int ppu)
         {
-            PPU = ppu;
             yield break;
         }
 
@@ -117,8 +105,6 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
             return new FollowScope(this);
         }
 
-        internal void StopFollow() => Followed = null;
-
         public void FocusImmediate(Vector3 position) => Focus(position, true);
     }
 
@@ -130,7 +116,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
 
         public void Dispose()
         {
-            _camera?.StopFollow();
+            _camera?.ResetTargetBeforeReveal();
             _camera = null;
         }
     }
