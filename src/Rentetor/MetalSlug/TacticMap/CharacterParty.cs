@@ -19,18 +19,10 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void Add(CharacterInstance unit) => _instances.AddNotNullNoDuplicate(unit);
 
-        private readonly List<CharacterInstance> _assists = new();
-
         /// <summary>
-        /// An assist joins the party for the fight only.
+        /// No unit joins a party as an assist in this module.
         /// </summary>
-        public void AddAssist(CharacterInstance unit)
-        {
-            Add(unit);
-            _assists.Add(unit);
-        }
-
-        public bool IsAssist(CharacterInstance unit) => _assists.Contains(unit);
+        public bool IsAssist(CharacterInstance unit) => false;
 
         /// <summary>
         /// A living unit of the party on the node.
@@ -41,13 +33,7 @@ namespace Rentetor.MetalSlug.TacticMap
             return unit != null;
         }
 
-        public void KillAllImmediate()
-        {
-            foreach (var unit in _instances)
-            {
-                unit.KillImmediate(false);
-            }
-        }
+        public void KillAllImmediate() => _instances.KillAllImmediate(false);
     }
 
     public static class CharacterPartyExtensions
@@ -88,19 +74,6 @@ namespace Rentetor.MetalSlug.TacticMap
             foreach (var unit in party.AllInstances)
             {
                 if (unit.IsNotNull() && !party.IsAssist(unit))
-                {
-                    units.Add(unit);
-                }
-            }
-            return poolable;
-        }
-
-        public static PoolableList<CharacterInstance> PoolUnitsAliveWithSheet(this CharacterParty party, EnemySheet sheet, out List<CharacterInstance> units)
-        {
-            var poolable = PoolableList<CharacterInstance>.Pool(out units);
-            foreach (var unit in party.AllInstances)
-            {
-                if (unit.IsNotNull() && unit.Alive && unit.EnemySheet == sheet)
                 {
                     units.Add(unit);
                 }

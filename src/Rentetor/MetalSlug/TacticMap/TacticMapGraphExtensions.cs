@@ -169,19 +169,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// Units of either party standing on the room, dead bodies included.
         /// </summary>
         public static PoolableList<CharacterInstance> PoolUnitsInRoom(this TacticMapGraph graph, TacticMapRoom room, out List<CharacterInstance> units)
-        {
-            List<CharacterInstance> found = default;
-            using (graph.PoolUnitsOnNodes(room.Nodes, ref found))
-            {
-                return found.Pool(out units);
-            }
-        }
-
-        /// <summary>
-        /// The ground point of the cell; cells with no node are at height 0 too.
-        /// </summary>
-        public static Vector3 GetNodeGroundPositionForCoordinates(this TacticMapGraph graph, Vector3Int coordinates)
-            => new(coordinates.x, coordinates.y, 0);
+            => graph.PoolUnitsOnNodes(room.Nodes, out units);
 
         /// <summary>
         /// Forgets the path costs cached around the boss once it leaves or takes nodes; paths here
@@ -244,19 +232,6 @@ namespace Rentetor.MetalSlug.TacticMap
                 }
             }
             return null;
-        }
-
-        /// <summary>
-        /// Whether a unit could go on the node: revealed, walkable, with no unit, body, boss or
-        /// prop on it.
-        /// </summary>
-        public static bool IsNodeFree(this TacticMapGraph graph, Node node)
-        {
-            List<Node> available = null;
-            using (graph.PoolAllNodesAvailable(ref available))
-            {
-                return available.Contains(node);
-            }
         }
 
         /// <summary>

@@ -14,23 +14,13 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
     {
         public Vector3 FocusPosition { get; private set; }
         public Transform Followed { get; private set; }
-        public int PPU { get; private set; } = DefaultPPU;
-        public bool BoundsExpanded { get; private set; }
         public bool HasMoveTarget => false;
 
         public const int DefaultPPU = 100;
 
         private int _locks;
-        private float _lerpDuration = -1;
 
-        public IEnumerator FocusNode(Node node)
-        {
-            if (node != null)
-            {
-                Focus(node.ElevatedPosition, false);
-            }
-            yield break;
-        }
+        public IEnumerator FocusNode(Node node) => FocusNode(node, Vector2.zero);
 
         /// <summary>
         /// Looks at the node, moved by the offset.
@@ -65,9 +55,13 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
             yield break;
         }
 
-        public void ExpandBounds() => BoundsExpanded = true;
+        public void ExpandBounds()
+        {
+        }
 
-        public void ResetBounds() => BoundsExpanded = false;
+        public void ResetBounds()
+        {
+        }
 
         public IDisposable OverrideLerpDuration(float duration) => OverrideZoom(duration);
 
@@ -76,9 +70,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
         /// </summary>
         public IDisposable OverrideZoom(float duration)
         {
-            float previous = _lerpDuration;
-            _lerpDuration = duration;
-            return new ActionScope(() => _lerpDuration = previous);
+            return new SDisposableDummy();
         }
 
         /// <summary>
@@ -92,7 +84,6 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
 
         public IEnumerator PPURoutine(int ppu)
         {
-            PPU = ppu;
             yield break;
         }
 
@@ -114,8 +105,6 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
             return new FollowScope(this);
         }
 
-        internal void StopFollow() => Followed = null;
-
         public void FocusImmediate(Vector3 position) => Focus(position, true);
     }
 
@@ -127,7 +116,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
 
         public void Dispose()
         {
-            _camera?.StopFollow();
+            _camera?.ResetTargetBeforeReveal();
             _camera = null;
         }
     }

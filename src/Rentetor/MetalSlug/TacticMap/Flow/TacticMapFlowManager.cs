@@ -166,13 +166,9 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         /// </summary>
         public IEnumerator DropAndRemoveRoom(TacticMapRoom room, bool tilt)
         {
-            List<CharacterInstance> units = default;
-            using (TacticMap.PoolUnitsOnNodes(room.Nodes, ref units))
+            using (TacticMap.PoolUnitsInRoom(room, out var units))
             {
-                foreach (var unit in units)
-                {
-                    unit.KillImmediate(false);
-                }
+                units.KillAllImmediate(false);
             }
             TacticMap.RemoveRoom(room);
             yield break;
@@ -270,27 +266,14 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         {
             if (killUnits)
             {
-                List<CharacterInstance> units = default;
-                using (TacticMap.PoolUnitsOnNodes(room.Nodes, ref units))
+                using (TacticMap.PoolUnitsInRoom(room, out var units))
                 {
-                    foreach (var unit in units)
-                    {
-                        unit.KillImmediate(false);
-                    }
+                    units.KillAllImmediate(false);
                 }
             }
             TacticMap.RemoveRoom(room);
             room.Hide();
             Object.Destroy(room.gameObject);
-        }
-
-        private PoolableList<Node> RevealedNodes(out List<Node> nodes)
-        {
-            List<Node> all = default;
-            using (TacticMap.RevealedRoomsContext.RevealedRooms.PoolNodes(ref all))
-            {
-                return all.Pool(out nodes);
-            }
         }
 
         /// <summary>
