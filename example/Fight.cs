@@ -118,10 +118,18 @@ namespace Example
             }
             var save = JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance));
             _print($"save: {save}");
+            Restore(save);
+            return save;
+        }
+
+        /// <summary>
+        /// A fresh load, Init, then the boss restored from the save, as loading a saved game does.
+        /// </summary>
+        public void Restore(string save)
+        {
             Load();
             Run(Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
             Step("restore", ThenShowBoss(Scene.table.Restore(Ai, Graph, BossInstance, JsonUtility.FromJson<BossData>(save))));
-            return save;
         }
 
         /// <summary>

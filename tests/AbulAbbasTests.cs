@@ -247,10 +247,7 @@ namespace Bosses.Tests
             scene.Run(Controller.ForceTurn());
             var save = scene.Data.table.Save(scene.Graph, scene.Fight.BossInstance);
 
-            scene.Fight.Load();
-            var fight = scene.Fight;
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, save));
+            scene.Fight.Restore(JsonUtility.ToJson(save));
             Assert.Equal(1, Controller.Turns);
             Assert.Equal(save.abulAbbas.latestBonus, SaveData(scene).latestBonus);
             Assert.NotNull(Scene.Field<AbulBuffs>(Controller, "_buffs").Perform());

@@ -206,9 +206,7 @@ namespace Bosses.Tests
             Assert.True(data.aeshiNero.chargingLaser);
             var saved = JsonUtility.ToJson(data);
 
-            fight.Load();
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(saved)));
+            fight.Restore(saved);
             Controller.Attack.GetSaveData(out var restoredWeapon, out var restoredBite, out var restoredMissiles);
             Assert.Equal((weapon, bite, missiles), (restoredWeapon, restoredBite, restoredMissiles));
             Assert.True(Controller.Instance.ChargingLaser);

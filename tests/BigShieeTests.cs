@@ -140,9 +140,7 @@ namespace Bosses.Tests
             var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
             Assert.Contains("\"latestWeaponPick\":\"BigShieeUberCannon\"", save);
 
-            fight.Load();
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<Rentetor.MetalSlug.TacticMap.BossData>(save)));
+            fight.Restore(save);
             Assert.Equal(save, JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance)));
             // The cannon was out when saved: the restore brings it out again.
             Assert.True(((BigShieeInstance)fight.BossInstance).UberCannonOut);

@@ -128,9 +128,7 @@ namespace Bosses.Tests
             var picks = Picks(scene);
             var position = fight.BossInstance.CurrentNode.Cell;
 
-            fight.Load();
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(save)));
+            fight.Restore(save);
             Assert.Equal(picks, Picks(scene));
             Assert.Equal(position, fight.BossInstance.CurrentNode.Cell);
             Assert.Equal(save, JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance)));

@@ -158,10 +158,8 @@ namespace Bosses.Tests
             var history = boss.JumpHistory.Select(n => n.ToString()).ToArray();
             var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, boss));
 
-            scene.Fight.Load();
-            Init(scene);
+            scene.Fight.Restore(save);
             boss = Boss(scene);
-            scene.Run(scene.Data.table.Restore(scene.Fight.Ai, scene.Graph, boss, JsonUtility.FromJson<BossData>(save)));
 
             Assert.Equal(strategiesRun - 1, boss.StrategyIndex);
             Assert.Equal(node, boss.CurrentNode?.ToString());

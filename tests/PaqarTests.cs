@@ -182,9 +182,7 @@ namespace Bosses.Tests
             fight.PlayTurn(2);
             var saved = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
 
-            fight.Load();
-            scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(saved)));
+            fight.Restore(saved);
 
             Assert.Equal(new[] { "(0, 7)", "(4, 3)", "(9, 0)" }, Totems(scene, "PaqarPhoenixTile"));
             Assert.False(scene.Graph.IsNodeFree(scene.Node(4, 3)));
