@@ -77,17 +77,14 @@ namespace Example
             {
                 Run(Scene.factory.SpawnEnemy(Graph, (Rentetor.MetalSlug.LevelBuilding.EnemySheet)enemy.sheet, Node(enemy.cell), enemy.direction));
             }
+            Ai = UnityEngine.Object.Instantiate(Scene.ai);
+            BossRoom = Scene.flow.FindBossRoom(Scene.bossSheet);
+            Run(Scene.flow.SpawnBoss(BossRoom, Scene.bossSheet, Scene.bossPrefab));
+            BossInstance = Graph.Boss;
             foreach (var sceneObject in Scene.sceneObjects)
             {
                 UnityEngine.Object.Instantiate(sceneObject);
             }
-            Ai = UnityEngine.Object.Instantiate(Scene.ai);
-            BossRoom = rooms.Find(room => room.TryGetBossSpawnPoints(Scene.bossSheet, out _, out _));
-            BossRoom.TryGetBossSpawnPoints(Scene.bossSheet, out var spawn, out var direction);
-            BossInstance = UnityEngine.Object.Instantiate(Scene.bossPrefab);
-            BossInstance.name = Scene.bossSheet.name;
-            Run(BossInstance.Init(Scene.bossSheet, Graph, Graph.GetNode(spawn.position, true)));
-            Graph.Boss = BossInstance;
             Ui.Clear();
             Ui.AddRange(Scene.ui.Select(UnityEngine.Object.Instantiate));
             Transitions.Clear();
@@ -164,25 +161,48 @@ namespace Example
             foreach (var action in Scene.actions.Where(action => action.turn == turn && action.beforeBoss))
             {
                 Step($"turn {turn} {action.unit} (before the boss)", PlayAction(action));
+                if (BossDied(turn))
+                {
+                    return;
+                }
             }
             Step($"turn {turn} start", Scene.table.TurnStart(Ai, Graph, BossInstance));
             foreach (var action in Scene.actions.Where(action => action.turn == turn && !action.afterTurnEnd && !action.beforeBoss))
             {
                 Step($"turn {turn} {action.unit}", PlayAction(action));
-                if (!BossInstance.Alive)
+                if (BossDied(turn))
                 {
-                    BossDeath();
                     return;
                 }
             }
-            if (Scene.afterActions != null)
-            {
-                Step($"turn {turn} after actions", Wait(Scene.afterActions.PostProcess()));
-            }
+            AfterActions(turn);
             Step($"turn {turn} end", Scene.table.TurnEnd(Ai, Graph, BossInstance));
             foreach (var action in Scene.actions.Where(action => action.turn == turn && action.afterTurnEnd))
             {
                 Step($"turn {turn} after end {action.unit}", PlayAction(action));
+            }
+        }
+
+        /// <summary>
+        /// Once the boss is dead, the after-actions step (where a boss leaves the map), then his
+        /// death.
+        /// </summary>
+        private bool BossDied(int turn)
+        {
+            if (BossInstance.Alive)
+            {
+                return false;
+            }
+            AfterActions(turn);
+            BossDeath();
+            return true;
+        }
+
+        private void AfterActions(int turn)
+        {
+            if (Scene.afterActions != null)
+            {
+                Step($"turn {turn} after actions", Wait(Scene.afterActions.PostProcess()));
             }
         }
 

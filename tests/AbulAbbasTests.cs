@@ -108,6 +108,20 @@ namespace Bosses.Tests
         }
 
         [Fact]
+        public void KilledBeforeHisTurnHeLeavesTheMapWithoutActing()
+        {
+            using var scene = new Scene("AbulAbbas");
+            scene.Start();
+            Abul(scene).TakeDamage(Abul(scene).HP - 1);
+            scene.Data.actions.Add(new Example.BossScene.SAction { turn = 1, unit = "Tarma", attack = true, atBoss = true, beforeBoss = true });
+            scene.Fight.PlayTurn(1);
+            Assert.True(scene.Fight.Over);
+            Assert.Null(Abul(scene).CurrentNode);
+            Assert.Empty(Hits(scene, "AbulAbbasTeleportStrike"));
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
         public void TheAdminPanelForcesATurnAndRunsTheButtonItNames()
         {
             using var scene = new Scene("AbulAbbas");

@@ -26,20 +26,27 @@ namespace Bosses.Tests
                 .GetValue(Controller.RoomSpawner)).Contains(room.Id);
 
         [Fact]
-        public void HerAnnouncementPlaysHerIntroWhenTheSceneLoads()
+        public void HerAnnouncementPlaysHerIntroWithHerStingAndMusicWhenTheSceneLoads()
         {
             var played = new List<bool>();
+            var logged = new List<string>();
+            Application.LogCallback log = (line, _, _) => logged.Add(line);
             IntroAnnoncement.onPlay += played.Add;
+            Application.logMessageReceived += log;
             try
             {
                 using var scene = new Scene("AeshiNero");
                 scene.Start();
+                PlayerLoop.RunUntilIdle();
                 Assert.Equal(new[] { true, false }, played);
+                Assert.Contains("sound: AeshiNeroSting", logged);
+                Assert.Contains("sound: AeshiNeroTheme", logged);
                 Assert.Empty(scene.Errors);
             }
             finally
             {
                 IntroAnnoncement.onPlay -= played.Add;
+                Application.logMessageReceived -= log;
             }
         }
 

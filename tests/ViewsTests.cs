@@ -50,7 +50,7 @@ namespace Bosses.Tests
         [Fact]
         public void TheStartPlaysTheMusicOfTheTruck()
         {
-            Assert.Contains("music: TruckMusic (all: TruckMusic, AbulAbbasTheme, AllenONeilTheme)\n", PlayTruck());
+            Assert.Contains("music: TruckMusic (all: TruckMusic, AbulAbbasTheme, AllenONeilTheme, AbulAllenTheme)\n", PlayTruck());
         }
 
         [Fact]

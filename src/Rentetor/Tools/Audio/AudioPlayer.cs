@@ -40,10 +40,18 @@ namespace Rentetor.Tools.Audio
         public IAudioEventPlayer SafePlay(AudioEvent audioEvent, Transform transform) => Play(audioEvent, transform);
 
         /// <summary>
-        /// A null event plays nothing and still gives a player, so callers can stop it safely.
+        /// A null event plays nothing and still gives a player, so callers can stop it safely. The
+        /// placeholder sound only says what it plays.
         /// </summary>
         public IAudioEventPlayer Play(AudioEvent audioEvent, Transform transform = null, Vector3 position = default,
-            float delay = 0, Dictionary<string, float> sfxParams = null) => new EventPlayer();
+            float delay = 0, Dictionary<string, float> sfxParams = null)
+        {
+            if (audioEvent != null)
+            {
+                Debug.Log($"sound: {audioEvent.name}");
+            }
+            return new EventPlayer();
+        }
 
         public void PlayMusic(AudioEvent music, bool loop = true) => Play(music);
 

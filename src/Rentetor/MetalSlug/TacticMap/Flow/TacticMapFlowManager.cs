@@ -113,18 +113,29 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
                 }
                 previous = room;
             }
-            foreach (var room in TacticMap.Rooms)
+            var bossRoom = FindBossRoom(mission.Boss);
+            if (bossRoom != null)
             {
-                if (room.TryGetBossSpawnPoints(mission.Boss, out var spawn, out _))
-                {
-                    var boss = Object.Instantiate(mission.BossPrefab);
-                    boss.name = mission.Boss.name;
-                    yield return boss.Init(mission.Boss, TacticMap, TacticMap.GetNode(spawn.position, true));
-                    TacticMap.SetBoss(boss);
-                    yield return _bossTable.Init(_ai, TacticMap, room, boss);
-                    break;
-                }
+                yield return SpawnBoss(bossRoom, mission.Boss, mission.BossPrefab);
+                yield return _bossTable.Init(_ai, TacticMap, bossRoom, TacticMap.Boss);
             }
+        }
+
+        /// <summary>
+        /// The first room that holds the boss sheet's spawn point, or null.
+        /// </summary>
+        public TacticMapRoom FindBossRoom(BossSheet sheet) => TacticMap.Rooms.Find(room => room.TryGetBossSpawnPoints(sheet, out _, out _));
+
+        /// <summary>
+        /// Instantiates the boss, sets it up on the room's boss spawn point and hands it to the map.
+        /// </summary>
+        public IEnumerator SpawnBoss(TacticMapRoom room, BossSheet sheet, BossInstance prefab)
+        {
+            room.TryGetBossSpawnPoints(sheet, out var spawn, out _);
+            var boss = Object.Instantiate(prefab);
+            boss.name = sheet.name;
+            yield return boss.Init(sheet, TacticMap, TacticMap.GetNode(spawn.position, true));
+            TacticMap.SetBoss(boss);
         }
 
         public IEnumerator FocusUnit(CharacterInstance unit) => Camera.FocusNode(unit.CurrentNode);
