@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rentetor.MetalSlug.Bosses;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Attack;
@@ -97,9 +98,13 @@ namespace Example
         /// </summary>
         public List<GameObject> transitions = new();
         /// <summary>
-        /// The controller whose phase transition the mission's flow plays when a phase's boss dies.
+        /// The flow step the mission plays when the boss dies (a phase's transition to the next).
         /// </summary>
-        public BaseBossController phaseController;
+        public FlowPostProcess bossDeath;
+        /// <summary>
+        /// The mission being played, once the flow has loaded one in place of the scene's rooms.
+        /// </summary>
+        public MissionSheetReference mission;
         /// <summary>
         /// The boss HUD: prefabs holding boss UI elements, shown with the boss once it is set up.
         /// </summary>

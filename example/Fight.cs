@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Rentetor.MetalSlug.LevelBuilding.UI;
+using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Flow;
@@ -41,10 +42,6 @@ namespace Example
         /// The boss HUD's instances of the scene's UI prefabs.
         /// </summary>
         public List<GameObject> Ui { get; } = new();
-        /// <summary>
-        /// The scene's transition views, played when the boss dies.
-        /// </summary>
-        public List<TransitionView> Transitions { get; } = new();
         /// <summary>
         /// Set once the last boss died: no turn is played after it.
         /// </summary>
@@ -87,8 +84,10 @@ namespace Example
             }
             Ui.Clear();
             Ui.AddRange(Scene.ui.Select(UnityEngine.Object.Instantiate));
-            Transitions.Clear();
-            Transitions.AddRange(Scene.transitions.Select(UnityEngine.Object.Instantiate).SelectMany(root => root.GetComponentsInChildren<TransitionView>()));
+            foreach (var transition in Scene.transitions)
+            {
+                UnityEngine.Object.Instantiate(transition);
+            }
             Over = false;
         }
 
@@ -121,11 +120,25 @@ namespace Example
 
         /// <summary>
         /// A fresh load, Init, then the boss restored from the save, as loading a saved game does.
+        /// When the flow had loaded a mission (a later phase), the map is that mission's, built by
+        /// the flow with its boss set up.
         /// </summary>
         public void Restore(string save)
         {
+            var mission = Scene.mission != null && Scene.mission.Object != null ? Scene.mission.Object.name : null;
             Load();
-            Run(Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
+            if (mission != null)
+            {
+                Scene.flow.ClearAll(true);
+                Scene.mission.SafeSetObject(Resources.Load<MissionSheet>(mission));
+                Run(Scene.flow.ComputeMissionGraph(null, false));
+                BossInstance = Graph.Boss;
+                BossRoom = Scene.flow.FindBossRoom(BossInstance.Sheet);
+            }
+            else
+            {
+                Run(Scene.table.Init(Ai, Graph, BossRoom, BossInstance));
+            }
             Step("restore", ThenShowBoss(Scene.table.Restore(Ai, Graph, BossInstance, JsonUtility.FromJson<BossData>(save))));
         }
 
@@ -151,7 +164,7 @@ namespace Example
                 _print($"no button \"{button}\" in the panel");
             }
             PlayerLoop.RunUntilIdle();
-            Step($"admin {button}", null);
+            Step($"admin {button}", NextBoss());
             admin.enabled = false;
         }
 
@@ -207,18 +220,18 @@ namespace Example
         }
 
         /// <summary>
-        /// The boss died: the mission's flow plays the scene's transition views (the death
-        /// cinematics), then the phase transition, which may bring the next phase's boss. Without a
-        /// new boss the fight is over. The save is shown as it stands after the change.
+        /// The boss died: the mission's flow plays its step after the boss's death (the transition
+        /// views, the phase transition and the next phase's start), which may bring the next
+        /// phase's boss. Without a new boss the fight is over. The save is shown as it stands after
+        /// the change.
         /// </summary>
         public void BossDeath()
         {
-            Step("boss dies", PlayBossDeath());
-            var next = Graph.Boss;
-            if (next != null && next != BossInstance && next.Alive)
+            Step("boss dies", Scene.bossDeath != null ? Wait(Scene.bossDeath.PostProcess()) : null);
+            var next = NextBoss();
+            if (next != null)
             {
-                BossInstance = next;
-                Step("next phase (prepare, turn 0)", ThenShowBoss(Wait(Scene.start.PostProcess())));
+                Step("next phase (prepare, turn 0)", next);
             }
             else
             {
@@ -227,16 +240,19 @@ namespace Example
             _print($"save: {JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance))}");
         }
 
-        private IEnumerator PlayBossDeath()
+        /// <summary>
+        /// Goes on with the map's new boss if the flow brought one, shown on the HUD; null when the
+        /// boss is the same.
+        /// </summary>
+        private IEnumerator NextBoss()
         {
-            foreach (var view in Transitions)
+            var next = Graph.Boss;
+            if (next == null || next == BossInstance || !next.Alive)
             {
-                yield return view.Run();
+                return null;
             }
-            if (Scene.phaseController is Rentetor.MetalSlug.Bosses.JupiterKing.JupiterKingController phases)
-            {
-                yield return phases.PhaseTransition();
-            }
+            BossInstance = next;
+            return ThenShowBoss(null);
         }
 
         /// <summary>

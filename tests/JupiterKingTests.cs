@@ -458,6 +458,38 @@ namespace Bosses.Tests
         }
 
         [Fact]
+        public void APhaseTwoNukeIsCancelledByThePlayersDamage()
+        {
+            using var scene = PlayTo(9);
+            Assert.Contains("JupiterKingP2Nuke", Hits(scene));
+            var cell = scene.Fight.BossInstance.CurrentNode.Cell;
+            Attack(scene, "Marco", cell.x, cell.y);
+            Attack(scene, "Eri", cell.x, cell.y);
+            Assert.DoesNotContain("JupiterKingP2Nuke", Hits(scene));
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void APhaseTwoSaveRestoresThePhaseTwoBossAtItsHealth()
+        {
+            using var scene = PlayTo(9);
+            var fight = scene.Fight;
+            var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
+            fight.Restore(save);
+            Assert.Equal("JupiterKingP2", fight.BossInstance.Sheet.name);
+            Assert.Equal(6, fight.BossInstance.HealthPoints);
+            Assert.Equal(2, Controller.CurrentPhase);
+        }
+
+        [Fact]
+        public void ActivatePhaseTwoEndsPhaseOneAndStartsPhaseTwo()
+        {
+            var output = new StringBuilder();
+            new Fight("JupiterKing", line => output.AppendLine(line)).Play(1, "Activate Phase 2");
+            Assert.Contains("== admin Activate Phase 2 ==\nturn 1 | boss JupiterKingP2 at (1, 1) facing WEST on (1, 1), HP 12/12", output.ToString());
+        }
+
+        [Fact]
         public void SavesOfPhasesTwoAndThreeRestoreTheirData()
         {
             using (var scene = PlayTo(8))
