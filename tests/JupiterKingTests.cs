@@ -53,9 +53,11 @@ namespace Bosses.Tests
             Assert.Contains("== turn 2 start ==\nturn 2 | boss JupiterKing at (3, 7) facing WEST on (3, 7), HP 16/16\n  Marco        (1, 4)    HP 10/10 statuses: -\n  Eri          (1, 5)    HP 8/8 statuses: -\n  Tarma        (0, 2)    HP 0/12 dead", text);
             // The missing platform comes back when the next attack is prepared.
             Assert.Contains("== turn 2 end ==", text);
-            Assert.Contains("hit JupiterKingMissiles following Marco: (1, 4)", text);
-            Assert.Contains("Marco        (1, 4)    HP 8/10", text);
-            Assert.Contains("\"p1Move\":{\"pickedIndexes\":[1,2,2,0]", save);
+            // The laser from the top spot is the column below its pivot, not a row.
+            Assert.Contains("hit JupiterKingLaser: (2, 8) (2, 7) (2, 6) (2, 5) (2, 4) (2, 3) (2, 2) (2, 1) (2, 0)", text);
+            Assert.Contains("hit JupiterKingMissiles following Eri: (1, 5)", text);
+            Assert.Contains("Eri          (1, 5)    HP 6/8", text);
+            Assert.Contains("\"p1Move\":{\"pickedIndexes\":[2]", save);
         }
 
         [Fact]
@@ -321,14 +323,26 @@ namespace Bosses.Tests
 
             Assert.Contains("boss JupiterKingP2 at (1, 1)", phase2);
             Assert.Contains("hit JupiterKingP2DestroyRoom: (0, 3) (0, 4) (0, 5) (1, 3) (1, 4) (1, 5) (2, 3) (2, 4) (2, 5)", phase2);
-            Assert.Contains("hit JupiterKingP2LaserStatus following Eri: (1, 4)", phase2);
+            Assert.Contains("hit JupiterKingLavaKick: (1, 4)", phase2);
             // The boss steps forward onto the lava that replaced the dropped spawn platform.
             Assert.Contains("== turn 9 start ==\nturn 9 | boss JupiterKingP2 at (1, 4)", phase2);
             Assert.Contains("rooms: room JupiterKingBossLava (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingLava (revealed)\n", phase2);
-            // The laser's column hits Marco; its status is gone once the laser is performed.
-            Assert.Contains("Marco        (0, 7)    HP 7/10", phase2);
             Assert.Contains("hit JupiterKingP2Nuke following", phase2);
-            Assert.DoesNotContain("JupiterKingP2LaserMark", Section(phase2, "== turn 9 start ==", "== turn 9 end =="));
+        }
+
+        [Fact]
+        public void ThePhaseTwoLaserHitsTheColumnBesideTheBossAndItsMarkIsGoneOnceFired()
+        {
+            using var scene = PlayTo(8);
+            var marco = scene.Unit("Marco");
+            scene.Run(Controller.P2Attack.LaserPrepare());
+            Assert.Contains(scene.Data.delayedHits.Hits, hit => hit.weaponSheet.name == "JupiterKingP2Laser" && hit.nodes.Contains(marco.CurrentNode));
+            Assert.Contains(scene.Data.playerParty.AllInstances, unit => unit.HasStatus(Resources.Load<Status>("JupiterKingP2LaserMark")));
+
+            scene.Run(Controller.P2Attack.LaserPerform());
+            Assert.Equal(7, marco.HP);
+            Assert.DoesNotContain(scene.Data.playerParty.AllInstances, unit => unit.HasStatus(Resources.Load<Status>("JupiterKingP2LaserMark")));
+            Assert.Empty(scene.Errors);
         }
 
         [Fact]
@@ -343,8 +357,20 @@ namespace Bosses.Tests
                 Assert.Contains($"hit {weapon}", phase3);
             }
             Assert.Contains("JupiterKingPod (", phase3);
+            // The pod's line crosses platform 2, where Tarma steps before it fires.
+            Assert.Contains("hit JupiterKingPodGun: (4, 2) (3, 2) (2, 2) (1, 2)", phase3);
+            Assert.Contains("== turn 15 start ==\nturn 15 | boss JupiterKingP3 at (9, -1) facing UP on (9, -1), HP 6/30\n  Marco        (2, 1)    HP 9/10 ammo 6 mags 2 statuses: -\n  Eri          (3, 1)    HP 7/8 ammo 6 mags 2 statuses: -\n  Tarma        (4, 2)    HP 6/12", phase3);
             // The crushed platform comes back at the end of the list.
             Assert.Contains("room JupiterKingPodY (revealed), room JupiterKingP3Platform3 (revealed)", phase3);
+        }
+
+        [Fact]
+        public void ThePhaseThreeCrushWarnsTheWholePlatformItDrops()
+        {
+            using var scene = PlayTo(13);
+            var crush = scene.Data.delayedHits.Hits.Single(hit => hit.weaponSheet.name == "JupiterKingP3Crush");
+            var platform = scene.Graph.Rooms.Single(room => room.Id == "JupiterKingP3Platform" + Data.p3Attack.crushPickedIndexes.Single());
+            Assert.Equal(platform.Nodes.Select(node => node.ToString()).OrderBy(cell => cell), crush.nodes.Select(node => node.ToString()).OrderBy(cell => cell));
         }
 
         [Fact]
@@ -443,9 +469,11 @@ namespace Bosses.Tests
 
             // Even turns weigh laser and bombs; each pick counts and makes that attack less likely.
             scene.Data.flow.Turns = 2;
+            int picks = Data.p3Attack.laserPicks + Data.p3Attack.bombsPicks;
             attack.Pick();
             var first = Controller.Weapon;
-            Assert.Equal(1, first == "JupiterKingP3Laser" ? Data.p3Attack.laserPicks : Data.p3Attack.bombsPicks);
+            Assert.Contains(first, new[] { "JupiterKingP3Laser", "JupiterKingBombs" });
+            Assert.Equal(picks + 1, Data.p3Attack.laserPicks + Data.p3Attack.bombsPicks);
             if (first == "JupiterKingP3Laser")
             {
                 for (int i = 0; i < 4; i++)
@@ -496,12 +524,12 @@ namespace Bosses.Tests
             {
                 var fight = scene.Fight;
                 var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, fight.BossInstance));
-                Assert.Contains("\"latestWeaponPick\":\"JupiterKingP2Laser\"", save);
-                Assert.Contains("\"laserPicks\":1", save);
-                Data.p2Attack.laserPicks = 0;
+                Assert.Contains("\"latestWeaponPick\":\"JupiterKingLavaKick\"", save);
+                Assert.Contains("\"lavaKickPicks\":1", save);
+                Data.p2Attack.lavaKickPicks = 0;
                 scene.Run(scene.Data.table.Restore(fight.Ai, scene.Graph, fight.BossInstance, JsonUtility.FromJson<BossData>(save)));
-                Assert.Equal(1, Data.p2Attack.laserPicks);
-                Assert.Equal("JupiterKingP2Laser", Controller.Weapon);
+                Assert.Equal(1, Data.p2Attack.lavaKickPicks);
+                Assert.Equal("JupiterKingLavaKick", Controller.Weapon);
                 // Phase 2's restore puts the decor room back under the map.
                 Assert.Contains(scene.Graph.Grid.GetComponentsInChildren<Rentetor.MetalSlug.LevelBuilding.Room>(), room => room.name.Contains("JupiterKingRoom1"));
             }

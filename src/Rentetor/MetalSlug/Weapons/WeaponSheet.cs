@@ -8,13 +8,15 @@ namespace Rentetor.MetalSlug.Weapons
 {
     /// <summary>
     /// The area a weapon hits around its pivot: cells given as if the attack went UP, turned to the
-    /// attack's direction. While the override list holds nodes, the area is that list instead; the
-    /// nodes of the forbidden list are left out.
+    /// attack's direction, unless the area has a fixed direction (laid as given, such as a laser
+    /// falling from above). While the override list holds nodes, the area is that list instead;
+    /// the nodes of the forbidden list are left out.
     /// </summary>
     [Serializable]
     public class AoEPatron
     {
         [SerializeField] private List<Vector2Int> _cells = new() { Vector2Int.zero };
+        [SerializeField] private bool _fixedDirection;
         [SerializeField] private NodeListValue _override;
         [SerializeField] private NodeListValue _forbidden;
 
@@ -35,7 +37,7 @@ namespace Rentetor.MetalSlug.Weapons
         {
             foreach (var cell in _cells)
             {
-                cells.Add(pivot + direction switch
+                cells.Add(pivot + (_fixedDirection ? EDirection.UP : direction) switch
                 {
                     EDirection.RIGHT => new Vector2Int(cell.y, -cell.x),
                     EDirection.DOWN => new Vector2Int(-cell.x, -cell.y),

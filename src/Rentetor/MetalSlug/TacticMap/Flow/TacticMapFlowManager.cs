@@ -248,13 +248,13 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             var step = vertical ? new Vector2Int(1, 0) : new Vector2Int(0, 1);
             int fromSpan = vertical ? from.Size.x : from.Size.y;
             int roomSpan = vertical ? room.Size.x : room.Size.y;
-            for (int k = 0; k < Mathf.Max(fromSpan, roomSpan); k++)
+            for (int k = 0; k <= Mathf.Max(fromSpan, roomSpan); k++)
             {
-                if (k < fromSpan && IsFree(room, origin + step * k))
+                if (k <= fromSpan && IsFree(room, origin + step * k))
                 {
                     return origin + step * k;
                 }
-                if (k > 0 && k < roomSpan && IsFree(room, origin - step * k))
+                if (k > 0 && k <= roomSpan && IsFree(room, origin - step * k))
                 {
                     return origin - step * k;
                 }
