@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Rentetor.MetalSlug.Bosses;
 using Rentetor.MetalSlug.Bosses.Truck;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
@@ -105,6 +106,48 @@ namespace Bosses.Tests
             hits.Clear();
             scene.Run(BossAttackHelper.FillHits(context, single, 2, new SMalusWeights(0, 0), true, pivots, hits));
             Assert.Equal(2, hits.Count);
+        }
+
+        [Fact]
+        public void AnAttackAddsItsUsersModifiersToTheDamageAndASetOverrideIsItsAreaEvenEmpty()
+        {
+            using var scene = new Scene("Truck");
+            var context = Context(scene);
+            var marco = scene.Unit("Marco");
+            var gun = Weapon("{\"_characteristics\":[{\"characteristic\":\"Damage\",\"value\":1}]}");
+            var bonus = new Modifiers();
+            JsonUtility.FromJsonOverwrite("{\"values\":[{\"characteristic\":\"Damage\",\"value\":2}]}", bonus);
+            context.GetDummy(gun).AddModifiers(bonus, true);
+            scene.Run(context.PerformAttack(gun, marco.CurrentNode));
+            Assert.Equal(10 - 3, marco.HP);
+
+            var runOver = Resources.Load<WeaponSheet>("RunOver");
+            var aoe = Resources.Load<NodeListValue>("RunOverAoe");
+            aoe.GetValue.Synchronize(new List<Node>());
+            using (var attack = context.GetAttack(runOver, marco.CurrentNode))
+            {
+                Assert.Empty(attack.AoeContext.Nodes);
+            }
+            aoe.GetValue.Clear();
+            using (var attack = context.GetAttack(runOver, marco.CurrentNode))
+            {
+                Assert.Equal(new[] { marco.CurrentNode }, attack.AoeContext.Nodes);
+            }
+        }
+
+        [Fact]
+        public void ASpawnOnATakenNodeMakesNoUnitAnAssistIsKeptAndNoDirectionHasNoNeighbour()
+        {
+            using var scene = new Scene("Truck");
+            var enemies = scene.Data.enemyParty.AllInstances;
+            var sheet = scene.SpawnEnemy(5, 2).EnemySheet;
+            var count = enemies.Count;
+            scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, sheet, scene.Node(5, 2), EDirection.LEFT, true));
+            Assert.Equal(count, enemies.Count);
+
+            scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, sheet, scene.Node(6, 2), EDirection.LEFT, true));
+            Assert.Equal(new[] { false, true }, enemies.Skip(count - 1).Select(scene.Data.enemyParty.IsAssist));
+            Assert.Null(scene.Graph.DistantNeighbour(scene.Node(5, 2), EDirection.None, 1));
         }
 
         [Fact]

@@ -79,7 +79,7 @@ namespace Bosses.Tests
             Assert.False(drone.Alive);
             Assert.True(marco.Alive);
             Assert.Contains(marco.CurrentNode, room2.Nodes);
-            Assert.Equal(new Vector2Int(1, 6), marco.CurrentNode.Cell);
+            Assert.Equal(new Vector2Int(2, 6), marco.CurrentNode.Cell);
             Assert.Contains(scene.Fight.BossInstance.CurrentNode, room2.Nodes);
             Assert.Equal(new[] { room2 }, scene.Graph.RevealedRoomsContext.RevealedRooms);
             Assert.Empty(scene.Errors);

@@ -167,9 +167,10 @@ namespace Bosses.Tests
 
             scene.Run(Controller.Totems.PhoenixPrepare());
 
-            // Two phoenixes, three enemies: the damaged soldier is always one of the two healed.
+            // Two phoenixes, three enemies: the damaged soldier is always one of the two healed,
+            // and a heal takes no one past max HP.
             Assert.Equal(2, soldier.HP);
-            Assert.Single(fresh, unit => unit.HP != unit.MaxHP);
+            Assert.All(fresh, unit => Assert.Equal(unit.MaxHP, unit.HP));
         }
 
         [Fact]

@@ -708,7 +708,9 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
                 Context.audioPlayer.SafePlay(_crushConfig.sfxStart);
                 yield return Context.PlayAnim("crushStart", "crushLoop");
                 CoroutineHelper.StartCoroutine(Context.PlayFx(_crushConfig.impact));
-                attack.SetIsDummy(false);
+                // The crush attack is marked dummy, while the flamethrower attacks are marked
+                // non-dummy.
+                attack.SetIsDummy(true);
                 attack.IgnoreCameraFocus = true;
                 // The attack coroutine runs alongside the end animation and the jump back, and is
                 // awaited last so the damage finishes before Crush returns.

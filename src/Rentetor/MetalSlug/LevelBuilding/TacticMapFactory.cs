@@ -17,15 +17,20 @@ namespace Rentetor.MetalSlug.LevelBuilding
         [SerializeField] private CharacterParty _enemyParty;
 
         /// <summary>
-        /// Makes a unit of the sheet on the node, facing the direction, and adds it to the enemies.
+        /// Makes a unit of the sheet on the node, facing the direction, and adds it to the enemies
+        /// (as an assist when asked); on a node that holds a unit already it makes none and warns.
         /// </summary>
         public IEnumerator SpawnEnemy(TacticMapGraph graph, EnemySheet sheet, Node node, EDirection direction, bool isAssist = false)
         {
+            if (node != null && graph.TryFindCharacterOnNode(node, out var occupant))
+            {
+                Debug.LogWarning($"{sheet.name} not spawned on {node}: {occupant.name} stands there");
+                yield break;
+            }
             var unit = Object.Instantiate(sheet.Prefab);
             unit.name = sheet.name;
             unit.Init(sheet, node, direction);
-            _enemyParty.Add(unit);
-            yield break;
+            _enemyParty.Add(unit, isAssist);
         }
 
         /// <summary>
@@ -33,8 +38,12 @@ namespace Rentetor.MetalSlug.LevelBuilding
         /// </summary>
         public IEnumerator SpawnEnemy(TacticMapGraph graph, EnemySheet sheet, Node node, EDirection direction, int level)
         {
+            int count = _enemyParty.AllInstances.Count;
             yield return SpawnEnemy(graph, sheet, node, direction);
-            _enemyParty.AllInstances[^1].SetEnemyLevel(level);
+            if (_enemyParty.AllInstances.Count > count)
+            {
+                _enemyParty.AllInstances[^1].SetEnemyLevel(level);
+            }
         }
 
         /// <summary>

@@ -36,7 +36,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public RangeContext RangeContext { get; }
         public List<HitContext> Hits { get; } = new();
         /// <summary>
-        /// A dummy attack only shows what it would do: it deals no damage.
+        /// A flag the bosses put on some of their attacks (the crush); a dummy attack deals its damage
+        /// as any other.
         /// </summary>
         public bool IsDummy { get; private set; }
         public bool IgnoreCameraFocus { get; set; }

@@ -182,13 +182,16 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #region Health
 
+        /// <summary>
+        /// Takes the damage off the health, which stays within 0 and max HP: a negative damage heals.
+        /// </summary>
         public void TakeDamage(int damage)
         {
             if (!Alive)
             {
                 return;
             }
-            HP = Mathf.Max(0, HP - damage);
+            HP = Mathf.Clamp(HP - damage, 0, MaxHP);
             CallUpdateCallback();
         }
 
@@ -398,6 +401,19 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             _modifiers.RemoveAll(entry => entry.charge == charge);
             CallUpdateCallback();
+        }
+
+        /// <summary>
+        /// What the unit's modifiers add to the characteristic.
+        /// </summary>
+        public int GetModifiersValue(Characteristic characteristic)
+        {
+            int value = 0;
+            foreach (var entry in _modifiers)
+            {
+                value += entry.modifiers.values.GetValue(characteristic);
+            }
+            return value;
         }
 
         public PoolableList<Modifiers> PoolModifiers(out List<Modifiers> modifiers)

@@ -17,12 +17,21 @@ namespace Rentetor.MetalSlug.TacticMap
         public List<CharacterInstance> AllInstances => _instances;
         public IEnumerable<CharacterInstance> Instances => _instances;
 
-        public void Add(CharacterInstance unit) => _instances.AddNotNullNoDuplicate(unit);
+        private readonly List<CharacterInstance> _assists = new();
 
         /// <summary>
-        /// No unit joins a party as an assist in this module.
+        /// The unit joins the party, as an assist when asked.
         /// </summary>
-        public bool IsAssist(CharacterInstance unit) => false;
+        public void Add(CharacterInstance unit, bool isAssist = false)
+        {
+            _instances.AddNotNullNoDuplicate(unit);
+            if (isAssist)
+            {
+                _assists.AddNotNullNoDuplicate(unit);
+            }
+        }
+
+        public bool IsAssist(CharacterInstance unit) => _assists.Contains(unit);
 
         /// <summary>
         /// A living unit of the party on the node.

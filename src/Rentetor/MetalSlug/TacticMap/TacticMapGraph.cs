@@ -280,11 +280,12 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// The revealed node that many steps away in the direction, or null past the edge.
+        /// The revealed node that many steps away in the direction, or null past the edge or with
+        /// no direction.
         /// </summary>
         public Node DistantNeighbour(Node node, EDirection direction, int distance)
         {
-            if (node == null)
+            if (node == null || direction >= EDirection.MAX)
             {
                 return null;
             }

@@ -8,8 +8,8 @@ namespace Rentetor.MetalSlug.Weapons
 {
     /// <summary>
     /// The area a weapon hits around its pivot: cells given as if the attack went UP, turned to the
-    /// attack's direction. While the override list holds nodes, the area is that list instead; the
-    /// nodes of the forbidden list are left out.
+    /// attack's direction. While the override list is set, the area is that list instead, even empty;
+    /// the nodes of the forbidden list are left out.
     /// </summary>
     [Serializable]
     public class AoEPatron
@@ -27,8 +27,8 @@ namespace Rentetor.MetalSlug.Weapons
 
         public bool TryGetOverride(out List<Node> nodes)
         {
-            nodes = _override != null ? _override.GetValue : null;
-            return nodes != null && nodes.Count > 0;
+            nodes = _override != null && _override.GetValue.IsSet ? _override.GetValue : null;
+            return nodes != null;
         }
 
         public void FillCells(Vector2Int pivot, EDirection direction, List<Vector2Int> cells)

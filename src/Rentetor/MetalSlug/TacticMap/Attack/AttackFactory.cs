@@ -9,7 +9,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 {
     /// <summary>
     /// Makes attacks: the user's weapon area laid from the pivot in the attack's direction, and one
-    /// hit on every living unit, prop and the boss in it (the boss not by its own dummy), each taking the weapon's damage.
+    /// hit on every living unit, prop and the boss in it (the boss not by its own dummy), each taking the weapon's damage
+    /// plus the user's damage modifiers.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackFactory", menuName = "MetalSlug/Attack/AttackFactory")]
     public class AttackFactory : ScriptableObject
@@ -64,7 +65,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         private void FillHits(AttackContext attack)
         {
             var hit = new HitContext();
-            int damage = attack.User.EquippedWeapon?.GetValue(_damage) ?? 0;
+            int damage = (attack.User.EquippedWeapon?.GetValue(_damage) ?? 0) + attack.User.GetModifiersValue(_damage);
             List<CharacterInstance> units = default;
             using (attack.Graph.PoolUnitsOnNodes(attack.AoeContext.Nodes, ref units))
             {
@@ -109,7 +110,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     }
 
     /// <summary>
-    /// Deals attacks: each target takes its damage, unless the attack is a dummy.
+    /// Deals attacks: each target takes its damage.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackManager", menuName = "MetalSlug/Attack/AttackManager")]
     public class AttackManager : ScriptableObject
@@ -119,10 +120,6 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             if (attack.User.IsNotNull() && attack.User.View != null)
             {
                 yield return attack.User.PlayAnim("Attack", attack.Direction);
-            }
-            if (attack.IsDummy)
-            {
-                yield break;
             }
             foreach (var hit in attack.Hits)
             {
