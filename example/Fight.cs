@@ -352,7 +352,8 @@ namespace Example
             }
             foreach (var watched in Scene.watched)
             {
-                var shows = watched is Rentetor.Tools.Tutorials.TutorialCondition condition ? $"met {condition.IsMet()}" : watched.ToString();
+                var shows = watched is Rentetor.Tools.Tutorials.TutorialCondition condition ? $"met {condition.IsMet()}" : watched is not Rentetor.MetalSlug.Bosses.AeshiNero.AeshiNeroSoundDetection detection ? watched.ToString()
+                    : detection.Node == null ? "no point of interest" : $"point of interest {detection.Node} ({detection.Count} stacked)";
                 text.AppendLine($"  {watched.name}: {shows}");
             }
             var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());

@@ -149,7 +149,7 @@ namespace Bosses.Tests
             fight.PlayTurn(1);
             // Marco walked to (4, 3), then Eri shot the barrel on (1, 5): the newest is the current
             // one, and nobody stands on it.
-            Assert.Equal("point of interest (1, 5) (2 stacked)", detection.ToString());
+            Assert.Equal((scene.Node(1, 5), 2), (detection.Node, detection.Count));
             Assert.True(tutorial.IsMet());
 
             scene.Fight.Step("turn 2 start", scene.Data.table.TurnStart(fight.Ai, scene.Graph, fight.BossInstance));
@@ -161,16 +161,16 @@ namespace Bosses.Tests
             path.SetGraph(scene.Graph);
             tarma.SetNode(scene.Node(5, 4));
             scene.Run(scene.Data.pathPostProcess.PostProcess(path));
-            Assert.Equal("point of interest (5, 4) (3 stacked)", detection.ToString());
+            Assert.Equal((scene.Node(5, 4), 3), (detection.Node, detection.Count));
             Assert.False(tutorial.IsMet());
             scene.Graph.CancelMovement(path);
-            Assert.Equal("point of interest (1, 5) (2 stacked)", detection.ToString());
+            Assert.Equal((scene.Node(1, 5), 2), (detection.Node, detection.Count));
             Assert.Equal(scene.Node(6, 5), tarma.CurrentNode);
 
             // Switched off, the detection takes no more points.
             scene.Run(detection.SetActive(false));
             scene.Run(scene.Data.pathPostProcess.PostProcess(path));
-            Assert.Equal("point of interest (1, 5) (2 stacked)", detection.ToString());
+            Assert.Equal((scene.Node(1, 5), 2), (detection.Node, detection.Count));
             Assert.False(tutorial.IsMet());
         }
 

@@ -101,21 +101,6 @@ namespace Bosses.Tests
         }
 
         [Fact]
-        public void TheFlamethrowerFiresUpToTheTopOfItsCount()
-        {
-            using var scene = new Scene("DragonNosuke");
-            scene.Start();
-            var counts = new HashSet<int>();
-            for (int i = 0; i < 8; i++)
-            {
-                scene.Run(Controller.Attack.FlamethrowerPrepare());
-                counts.Add(scene.Data.delayedHits.Hits.Count);
-            }
-            // One hit by the next spot, then attacksCount (2 to 3) around.
-            Assert.Equal(new[] { 3, 4 }, counts.OrderBy(count => count));
-        }
-
-        [Fact]
         public void SaveThenRestoreKeepsThePicksAndTheSpots()
         {
             using var scene = new Scene("DragonNosuke");

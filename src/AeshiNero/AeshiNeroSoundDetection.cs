@@ -38,6 +38,10 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// Set by SetActive; IsActive answers false while it is off.
         /// </summary>
         internal bool Active => _active;
+        /// <summary>
+        /// How many points of interest are stacked.
+        /// </summary>
+        internal int Count => Stack.Count;
 
         internal IEnumerator SetActive(bool active)
         {
@@ -138,11 +142,6 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
             _sign.transform.position = Node.ElevatedPosition;
             _sign.SetAlpha(1);
         }
-
-        /// <summary>
-        /// The current point of interest and how many are stacked, as the map's sign shows them.
-        /// </summary>
-        public override string ToString() => Node == null ? "no point of interest" : $"point of interest {Node} ({Stack.Count} stacked)";
 
         internal void Clear()
         {

@@ -6,8 +6,8 @@ using Rentetor.MetalSlug.Weapons;
 namespace Rentetor.MetalSlug.Bosses.AllenONeil
 {
     /// <summary>
-    /// Context for the boss whose first unit stands in for every position, direction and animation
-    /// query.
+    /// Context for the boss whose O'Neil unit (the unit of the controller's sheet) stands in for every
+    /// position, direction and animation query.
     /// </summary>
     internal class OneilContext : BossContext<BossInstanceCharacterProxy, AllenONeilController, AllenONeilData>
     {

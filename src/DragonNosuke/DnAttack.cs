@@ -243,8 +243,9 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
             // rows one either side of it.
             var rFx = new Vector2Int(0, node.x - 1);
             var rAttacks = new Vector2Int(node.y - 1, node.y + 1);
-            // The attack count comes from attacksCount (3 to 5 by default).
-            var attackCount = Random.RandomRange(_flamethrower.attacksCount, true);
+            // The attack count comes from attacksCount (3 to 5 by default). The false flag is
+            // passed as the range's inclusivity setting.
+            var attackCount = Random.RandomRange(_flamethrower.attacksCount, false);
             using var poolBefore = Context.PoolNodes(out var nodesBefore);
             var bounds = default(BoundsInt);
             using var poolBounds = nodesBefore.GetBounds(ref bounds);

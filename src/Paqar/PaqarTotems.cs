@@ -616,7 +616,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar
         /// </summary>
         private bool TryGetTotemTilemap(Node node, out Tilemap tilemap)
         {
-            int altitude = node.Elevation();
+            int altitude = node.GetAltitude();
             while (altitude >= 0)
             {
                 var tilemapName = _spawn.totemTilemapName + altitude;

@@ -71,6 +71,11 @@ namespace Rentetor.MetalSlug.Pathfinding
         public int Elevation() => Coordinates.z;
 
         /// <summary>
+        /// The node's height, as the totems' tilemaps count it: its elevation.
+        /// </summary>
+        public int GetAltitude() => Elevation();
+
+        /// <summary>
         /// On the same cell as the other node, whatever the heights.
         /// </summary>
         public bool Match2D(Node other) => other != null && Cell == other.Cell;

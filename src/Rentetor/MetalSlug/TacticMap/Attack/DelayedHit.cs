@@ -137,7 +137,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         public PoolableList<Node> PoolMergedAoe(ref List<Node> nodes) => _hits.PoolMergedAoe(out nodes);
 
         /// <summary>
-        /// Takes off and frees the user's hits, only those of the weapon when one is given.
+        /// Takes off and frees every hit.
         /// </summary>
         public void ClearAll()
         {
@@ -148,6 +148,9 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             _hits.Clear();
         }
 
+        /// <summary>
+        /// Takes off and frees the user's hits, only those of the weapon when one is given.
+        /// </summary>
         public void ClearHits(CharacterInstance user, WeaponSheet weapon = null)
         {
             for (int i = _hits.Count - 1; i >= 0; i--)
