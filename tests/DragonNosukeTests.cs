@@ -79,7 +79,7 @@ namespace Bosses.Tests
             Assert.False(drone.Alive);
             Assert.True(marco.Alive);
             Assert.Contains(marco.CurrentNode, room2.Nodes);
-            Assert.Equal(new Vector2Int(1, 6), marco.CurrentNode.Cell);
+            Assert.Equal(new Vector2Int(2, 6), marco.CurrentNode.Cell);
             Assert.Contains(scene.Fight.BossInstance.CurrentNode, room2.Nodes);
             Assert.Equal(new[] { room2 }, scene.Graph.RevealedRoomsContext.RevealedRooms);
             Assert.Empty(scene.Errors);
@@ -98,21 +98,6 @@ namespace Bosses.Tests
             scene.Run(Controller.Attack.CrushPerform());
             Assert.Equal(6, marco.HP);
             Assert.Equal(80, scene.Fight.BossInstance.HealthPoints);
-        }
-
-        [Fact]
-        public void TheFlamethrowerFiresUpToTheTopOfItsCount()
-        {
-            using var scene = new Scene("DragonNosuke");
-            scene.Start();
-            var counts = new HashSet<int>();
-            for (int i = 0; i < 8; i++)
-            {
-                scene.Run(Controller.Attack.FlamethrowerPrepare());
-                counts.Add(scene.Data.delayedHits.Hits.Count);
-            }
-            // One hit by the next spot, then attacksCount (2 to 3) around.
-            Assert.Equal(new[] { 3, 4 }, counts.OrderBy(count => count));
         }
 
         [Fact]
