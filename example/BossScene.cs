@@ -109,6 +109,10 @@ namespace Example
         /// </summary>
         public AttackDamagePreview damagePreview;
         /// <summary>
+        /// The fight's node selector, through which an aimed cell gives the node aimed at.
+        /// </summary>
+        public NodeSelector nodeSelector;
+        /// <summary>
         /// The music of the fight.
         /// </summary>
         public AudioEventProvider music;

@@ -247,12 +247,13 @@ namespace Example
             if (action.attack)
             {
                 var target = action.atBoss ? BossInstance.CurrentNode : Node(action.target);
+                var aim = Hover(unit, ref target);
                 using var attack = Scene.attackFactory.CreateAttack(Graph, unit, unit.CurrentNode, target);
                 var preview = Scene.damagePreview;
                 if (preview != null)
                 {
                     preview.Preview(attack);
-                    _print($"-- {unit.name} aims at {target}:");
+                    _print($"-- {unit.name} aims at {aim}:");
                     _print(UiText());
                 }
                 yield return Scene.attackManager.Attack(attack);
@@ -262,6 +263,25 @@ namespace Example
                     preview.Preview(null);
                 }
             }
+        }
+
+        /// <summary>
+        /// With a node selector in the scene, the cursor points at the top node of the target's cell
+        /// with the unit selected, and the target becomes the node the selector hovers; gives what
+        /// the aim line shows of the aim.
+        /// </summary>
+        private string Hover(CharacterInstance unit, ref Node target)
+        {
+            if (Scene.nodeSelector == null)
+            {
+                return target.ToString();
+            }
+            var cellNodes = Graph.TilemapGraph.GetStack(target.Cell).ToList();
+            var context = new NodeSelectorContext { graph = Graph, selectedUnit = unit, currentIndex = cellNodes.Count - 1 };
+            Scene.nodeSelector.Select(context, cellNodes);
+            var pointed = cellNodes[^1];
+            target = context.hovered;
+            return $"{pointed.Coordinates}, hovered {target.Coordinates}, elevation {Scene.nodeSelector.GetElevation(context, target.Elevation())}";
         }
 
         public void Step(string title, IEnumerator routine)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Rentetor.MetalSlug.Bosses.BigShiee;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.UI;
 using UnityEngine;
 using Xunit;
@@ -10,6 +11,23 @@ namespace Bosses.Tests
 {
     public class BigShieeTests
     {
+        [Fact]
+        public void TheSelectorTurnsTheNodeStackedOnABossCellIntoTheBossNodeAtTheUnitsHeight()
+        {
+            using var scene = new Scene("BigShiee");
+            var cell = scene.Graph.TilemapGraph.GetStack(new Vector2Int(3, 3)).ToList();
+            var context = new NodeSelectorContext { graph = scene.Graph, selectedUnit = scene.Unit("Eri"), currentIndex = 1 };
+            scene.Data.nodeSelector.Select(context, cell);
+            // The cursor on (3, 3, 2) hovers the boss's node under it, at Eri's height 0, drawn 2 higher.
+            Assert.Equal(new Vector3Int(3, 3, 0), context.hovered.Coordinates);
+            using (scene.Fight.BossInstance.PoolNodes(scene.Graph, out var boss))
+            {
+                Assert.Contains(context.hovered, boss);
+            }
+            Assert.Empty(context.hoveredNodes);
+            Assert.Equal(2, scene.Data.nodeSelector.GetElevation(context, 0));
+        }
+
         [Fact]
         public void SideRoomsSpawnCounterClockwiseAndTheOldestSideRoomDrops()
         {

@@ -240,26 +240,30 @@ namespace Rentetor.MetalSlug.TacticMap
                 for (int y = 0; y < room.Size.y; y++)
                 {
                     var local = new Vector2Int(x, y);
-                    var tile = room.Tiles.Find(t => t.position == local);
                     var cell = room.Origin + local;
-                    var node = new Node(new Vector3Int(cell.x, cell.y, tile?.height ?? 0), tile?.walkable ?? true, tile?.extended ?? false);
-                    TilemapGraph.Add(node);
-                    _rooms[node] = room;
-                    room.Nodes.Add(node);
-                    if (tile != null && tile.exit)
+                    // Tiles listed on the same position stack their nodes on the cell, in list order.
+                    var tiles = room.Tiles.FindAll(t => t.position == local);
+                    foreach (var tile in tiles.Count > 0 ? tiles : new List<TacticMapRoom.STile> { null })
                     {
-                        _exitZone.Add(node);
-                    }
-                    if (tile != null && tile.prop != null)
-                    {
-                        var prop = Object.Instantiate(tile.prop);
-                        prop.transform.position = node.ElevatedPosition;
-                        _props[node] = new List<PropModule>(prop.GetComponents<PropModule>());
-                        prop.GetComponent<Destructible>()?.Nodes.Add(node);
-                        foreach (var splitter in prop.GetComponents<DeathRaySplitter>())
+                        var node = new Node(new Vector3Int(cell.x, cell.y, tile?.height ?? 0), tile?.walkable ?? true, tile?.extended ?? false);
+                        TilemapGraph.Add(node);
+                        _rooms[node] = room;
+                        room.Nodes.Add(node);
+                        if (tile != null && tile.exit)
                         {
-                            splitter.Origin = node;
-                            splitter.Graph = this;
+                            _exitZone.Add(node);
+                        }
+                        if (tile != null && tile.prop != null)
+                        {
+                            var prop = Object.Instantiate(tile.prop);
+                            prop.transform.position = node.ElevatedPosition;
+                            _props[node] = new List<PropModule>(prop.GetComponents<PropModule>());
+                            prop.GetComponent<Destructible>()?.Nodes.Add(node);
+                            foreach (var splitter in prop.GetComponents<DeathRaySplitter>())
+                            {
+                                splitter.Origin = node;
+                                splitter.Graph = this;
+                            }
                         }
                     }
                 }
