@@ -66,6 +66,11 @@ namespace Bosses.Tests
             var marco = scene.Unit("Marco");
             var tarma = scene.Unit("Tarma");
             scene.Run(Controller.RoomFall.Prepare());
+            // Room 2 comes with its soldier, held in reserve; the drone already there is not.
+            var soldier = scene.Data.enemyParty.AllInstances.Single(unit => unit.name == "DragonNosukeSoldier");
+            var reserve = Resources.Load<Status>("DragonNosukeReserve");
+            Assert.True(soldier.HasStatus(reserve));
+            Assert.False(drone.HasStatus(reserve));
             // Room 1's column 3 is raised over room 2's ground (nowhere to land); columns 4 and 5
             // land on room 2's raised tiles; the drone's tile is warned whatever its height.
             var warned = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "DragonNosukeFall").Select(hit => hit.pivot.Cell).ToList();
@@ -73,6 +78,7 @@ namespace Bosses.Tests
             Assert.All(Enumerable.Range(0, 13), y => Assert.Contains(new Vector2Int(3, y), warned));
             Assert.Contains(new Vector2Int(1, 1), warned);
             var room2 = scene.Graph.RevealedRoomsContext.RevealedRooms[1];
+            Assert.Contains(soldier.CurrentNode, room2.Nodes);
 
             scene.Run(Controller.Attack.CrushPerform());
             Assert.False(tarma.Alive);

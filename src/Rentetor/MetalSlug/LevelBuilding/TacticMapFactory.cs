@@ -50,7 +50,8 @@ namespace Rentetor.MetalSlug.LevelBuilding
         /// <summary>
         /// Makes the room of the handle and puts it on the map on its own cells, drawn moved by the
         /// offset, as a revealed room of its own (joined to no other; it may stand over another);
-        /// it shows at once only when asked, otherwise the caller shows it.
+        /// it shows at once only when asked, otherwise the caller shows it. The enemies placed in
+        /// the room are spawned on its nodes.
         /// </summary>
         public IEnumerator ComputeDisjointedRoom(TacticMapGraph graph, RoomHandle handle, Vector3 offset, bool show)
         {
@@ -63,7 +64,11 @@ namespace Rentetor.MetalSlug.LevelBuilding
             {
                 room.Show(false);
             }
-            yield break;
+            foreach (var enemy in room.Enemies)
+            {
+                var cell = room.Origin + enemy.position;
+                yield return SpawnEnemy(graph, enemy.sheet, room.Nodes.Find(node => node.Cell == cell), enemy.direction);
+            }
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
     /// A room of the map: a rectangle of tiles at its origin, with the tiles that differ listed, and
-    /// the spawn points of the bosses that may start in it.
+    /// the spawn points of the bosses that may start in it and the enemies placed in it.
     /// </summary>
     public class TacticMapRoom : MonoBehaviour
     {
@@ -45,6 +45,17 @@ namespace Rentetor.MetalSlug.TacticMap
             public EDirection direction;
         }
 
+        /// <summary>
+        /// An enemy placed on a cell of the room, spawned with the room.
+        /// </summary>
+        [Serializable]
+        public class SEnemy
+        {
+            public EnemySheet sheet;
+            public Vector2Int position;
+            public EDirection direction;
+        }
+
         [SerializeField] private string _id;
         [SerializeField] private Vector2Int _origin;
         [SerializeField] private Vector2Int _size;
@@ -52,6 +63,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private List<SBossSpawn> _bossSpawns = new();
         [SerializeField] private List<SSpecialSpawn> _specialSpawns = new();
         [SerializeField] private List<Vector2Int> _playerSpawns = new();
+        [SerializeField] private List<SEnemy> _enemies = new();
 
         private static int _instantReveals;
 
@@ -130,6 +142,7 @@ namespace Rentetor.MetalSlug.TacticMap
         internal Vector2Int Origin => _origin;
         internal Vector2Int Size => _size;
         internal List<STile> Tiles => _tiles;
+        internal List<SEnemy> Enemies => _enemies;
 
         /// <summary>
         /// Shows the room's tiles, at once or by their appear animation (a placeholder that ends at
