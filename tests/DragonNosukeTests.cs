@@ -25,6 +25,11 @@ namespace Bosses.Tests
             using var scene = new Scene("DragonNosuke");
             var fight = scene.Fight;
             scene.Start();
+            // Turned west at Init, the boss stands east and south of its node.
+            using (var nodes = fight.BossInstance.GetNodes(scene.Graph))
+            {
+                Assert.Equal(new[] { new Vector2Int(7, 6), new Vector2Int(7, 5), new Vector2Int(8, 6), new Vector2Int(8, 5) }, nodes.Select(node => node.Cell));
+            }
             var picks = Picks(scene);
             Assert.Equal(new[] { picks[0] }, Warned(scene));
             fight.PlayTurn(1);

@@ -60,7 +60,14 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual void Hide() => _view.Hide();
 
-        public virtual void SetDirection(EDirection direction) => _view.BossLoopAnim(false, direction);
+        /// <summary>
+        /// Turns the boss, and lays its footprint again for the new facing, as a move does.
+        /// </summary>
+        public virtual void SetDirection(EDirection direction)
+        {
+            _view.BossLoopAnim(false, direction);
+            SetupNodes(_graph);
+        }
 
         #region Nodes
 
