@@ -60,10 +60,14 @@ namespace Bosses.Tests
             Assert.Contains(scene.Node(4, 3), ray.nodes);
             var marco = scene.Unit("Marco");
             Assert.Equal(scene.Node(4, 3), marco.CurrentNode);
+            var eri = scene.Unit("Eri");
+            eri.SetNode(ray.nodes.Last());
 
             fight.PlayTurn(3);
-            // The ray hits down its line only, then the room goes and a room of pool B comes.
+            // The ray hits down its line, every warned cell to the last, then the room goes and a
+            // room of pool B comes.
             Assert.Equal(6, marco.HP);
+            Assert.Equal(4, eri.HP);
             Assert.False(Controller.Instance.ChargingLaser);
             var room = Assert.Single(scene.Graph.RevealedRoomsContext.RevealedRooms);
             Assert.True(InPool("_poolB", room));
