@@ -25,6 +25,11 @@ namespace Bosses.Tests
             using var scene = new Scene("DragonNosuke");
             var fight = scene.Fight;
             scene.Start();
+            // Turned west at Init, the boss stands east and south of its node.
+            using (var nodes = fight.BossInstance.GetNodes(scene.Graph))
+            {
+                Assert.Equal(new[] { new Vector2Int(7, 6), new Vector2Int(7, 5), new Vector2Int(8, 6), new Vector2Int(8, 5) }, nodes.Select(node => node.Cell));
+            }
             var picks = Picks(scene);
             Assert.Equal(new[] { picks[0] }, Warned(scene));
             fight.PlayTurn(1);
@@ -66,6 +71,11 @@ namespace Bosses.Tests
             var marco = scene.Unit("Marco");
             var tarma = scene.Unit("Tarma");
             scene.Run(Controller.RoomFall.Prepare());
+            // Room 2 comes with its soldier, held in reserve; the drone already there is not.
+            var soldier = scene.Data.enemyParty.AllInstances.Single(unit => unit.name == "DragonNosukeSoldier");
+            var reserve = Resources.Load<Status>("DragonNosukeReserve");
+            Assert.True(soldier.HasStatus(reserve));
+            Assert.False(drone.HasStatus(reserve));
             // Room 1's column 3 is raised over room 2's ground (nowhere to land); columns 4 and 5
             // land on room 2's raised tiles; the drone's tile is warned whatever its height.
             var warned = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "DragonNosukeFall").Select(hit => hit.pivot.Cell).ToList();
@@ -73,6 +83,7 @@ namespace Bosses.Tests
             Assert.All(Enumerable.Range(0, 13), y => Assert.Contains(new Vector2Int(3, y), warned));
             Assert.Contains(new Vector2Int(1, 1), warned);
             var room2 = scene.Graph.RevealedRoomsContext.RevealedRooms[1];
+            Assert.Contains(soldier.CurrentNode, room2.Nodes);
 
             scene.Run(Controller.Attack.CrushPerform());
             Assert.False(tarma.Alive);
