@@ -113,11 +113,12 @@ namespace Bosses.Tests
             using var scene = new Scene("AbulAbbas");
             scene.Start();
             Abul(scene).TakeDamage(Abul(scene).HP - 1);
-            scene.Data.actions.Add(new Example.BossScene.SAction { turn = 1, unit = "Tarma", attack = true, atBoss = true, beforeBoss = true });
+            var cell = Abul(scene).CurrentNode.Cell;
+            scene.Data.actions.Add(new Example.BossScene.SAction { turn = 1, unit = "Tarma", attack = true, target = new Vector2Int(cell.x, cell.y), beforeBoss = true });
             scene.Fight.PlayTurn(1);
             Assert.True(scene.Fight.Over);
             Assert.Null(Abul(scene).CurrentNode);
-            Assert.Empty(Hits(scene, "AbulAbbasTeleportStrike"));
+            Assert.Empty(Units(scene, "AbulAbbasBerserker"));
             Assert.Empty(scene.Errors);
         }
 
