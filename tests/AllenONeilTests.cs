@@ -25,14 +25,6 @@ namespace Bosses.Tests
 
         private static Status Status(string name) => Resources.Load<Status>(name);
 
-        private static void Attack(Scene scene, string player, int x, int y)
-        {
-            var unit = scene.Unit(player);
-            using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, unit, unit.CurrentNode, scene.Node(x, y));
-            scene.Run(scene.Data.attackManager.Attack(attack));
-            scene.Run(scene.Data.attackPostProcess.PostProcess(attack));
-        }
-
         [Fact]
         public void HisSupportersComeAndCheerWhileMachineGunAndJumpSalvoAlternate()
         {
@@ -75,7 +67,7 @@ namespace Bosses.Tests
             scene.Fight.PlayTurn(1);
             var oneil = Unit(scene, "AllenONeilUnit");
 
-            Attack(scene, "Tarma", 1, 1);
+            scene.Attack("Tarma", 1, 1);
             Assert.False(Units(scene, "AllenONeilRebel")[0].Alive);
             Assert.False(oneil.HasStatus(Status("AllenONeilCheered")));
             Assert.Empty(Hits(scene, "AllenONeilSalvo", following: true));
@@ -83,7 +75,7 @@ namespace Bosses.Tests
             Assert.False(scene.Unit("Eri").HasStatus(Status("AllenONeilSalvoMark")));
 
             // The gunner gives modifiers only: killing him consumes them.
-            Attack(scene, "Marco", 8, 6);
+            scene.Attack("Marco", 8, 6);
             using (oneil.PoolModifiers(out var modifiers))
             {
                 Assert.Empty(modifiers);
@@ -111,6 +103,14 @@ namespace Bosses.Tests
             Assert.Equal(new Vector3(0, 6, 0), helicopter.transform.localPosition);
             Assert.False(helicopter.gameObject.activeSelf);
             Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
+        public void ARestoredFightShowsHimAgain()
+        {
+            var fight = new Example.Fight("AllenONeil", _ => { });
+            fight.Play(1);
+            Assert.True(fight.Scene.enemyParty.AllInstances.Find(u => u.name == "AllenONeilUnit").View.Visible);
         }
 
         [Fact]

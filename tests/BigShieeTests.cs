@@ -101,14 +101,9 @@ namespace Bosses.Tests
             scene.Start();
             fight.Admin("Spawn All Rooms");
             Assert.Equal(5, scene.Graph.RevealedRoomsContext.RevealedRooms.Count);
-            var controller = Scene.Field<BigShieeController>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_bigShieeController");
-            var turns = scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room =>
-            {
-                var range = Rentetor.MetalSlug.TacticMap.NodeRange.Get();
-                range.Add(room.Nodes[0]);
-                return controller.RoomSpawner.TryGetRoomDrop(range, out var left) ? left : -1;
-            });
-            Assert.Equal(new[] { -1, 1, 3, 5, 7 }, turns);
+            // The HUD shows each side room's turns left before it drops, counter-clockwise.
+            var countdowns = fight.UiText().Split('\n').Where(line => line.Contains("RoomDropUi")).Select(line => line[(line.LastIndexOf(' ') + 1)..]);
+            Assert.Equal(new[] { "1", "3", "5", "7" }, countdowns);
             Assert.Empty(scene.Errors);
         }
 

@@ -16,7 +16,7 @@ namespace Bosses.Tests
             using var scene = new Scene("Truck");
             var fight = scene.Fight;
             scene.Run(scene.Data.table.Init(fight.Ai, scene.Graph, fight.BossRoom, fight.BossInstance));
-            // The truck controller faced the exit on Init; make it face elsewhere to see Restore.
+            // The truck drives on its turn start; the restore then puts it on the node of the data.
             scene.Run(scene.Data.table.TurnStart(fight.Ai, scene.Graph, fight.BossInstance));
             Assert.Equal("(4, 1)", fight.BossInstance.CurrentNode.ToString());
 
@@ -53,15 +53,15 @@ namespace Bosses.Tests
         [Fact]
         public void OnlyUnitsOfABossProxySheetAreTheBoss()
         {
-            using var scene = new Scene("Truck");
+            using var scene = new Scene("AbulAbbas");
+            scene.Start();
             var table = (BossTable)scene.Data.table;
             var enemy = scene.SpawnEnemy(5, 2);
 
             Assert.False(table.IsBoss(null));
             Assert.False(table.IsBoss(scene.Unit("Marco")));
             Assert.False(table.IsBoss(enemy));
-            Scene.Field<List<EnemySheet>>(table, "_bossProxies").Add(enemy.EnemySheet);
-            Assert.True(table.IsBoss(enemy));
+            Assert.True(table.IsBoss(scene.Data.enemyParty.AllInstances.Find(unit => unit.name == "AbulAbbasUnit")));
         }
 
         [Fact]

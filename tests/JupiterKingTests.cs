@@ -20,20 +20,6 @@ namespace Bosses.Tests
 
         private static JupiterKingData Data => Context.saveableData;
 
-        /// <summary>
-        /// Init, then the start (Prepare and Turn0), as the start runs them.
-        /// </summary>
-        /// <summary>
-        /// A player's attack on the cell, through the scene's attack manager and post-process.
-        /// </summary>
-        private static void Attack(Scene scene, string unit, int x, int y)
-        {
-            var attacker = scene.Unit(unit);
-            using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, attacker, attacker.CurrentNode, scene.Node(x, y));
-            scene.Run(scene.Data.attackManager.Attack(attack));
-            scene.Run(scene.Data.attackPostProcess.PostProcess(attack));
-        }
-
         private static List<string> Rooms(Scene scene) => scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room => room.Id).ToList();
 
         private static IEnumerable<string> Hits(Scene scene) => scene.Data.delayedHits.Hits.Select(hit => hit.weaponSheet.name);
@@ -199,11 +185,11 @@ namespace Bosses.Tests
             Assert.Equal(12, threshold);
 
             // 2 damage of the 4 required: the nuke stays.
-            Attack(scene, "Marco", bossCell.x, bossCell.y);
+            scene.Attack("Marco", bossCell.x, bossCell.y);
             Assert.Contains("JupiterKingNuke", Hits(scene));
 
             // 4: it is cancelled, and a crush is announced on the nuked room instead.
-            Attack(scene, "Eri", bossCell.x, bossCell.y);
+            scene.Attack("Eri", bossCell.x, bossCell.y);
             Assert.Equal(new[] { "JupiterKingCrush" }, Hits(scene));
             Assert.Equal(pivot, scene.Data.delayedHits.Hits.Single().pivot);
             Assert.Equal("JupiterKingCrush", Controller.Weapon);
@@ -474,13 +460,12 @@ namespace Bosses.Tests
             var first = Controller.Weapon;
             Assert.Contains(first, new[] { "JupiterKingP3Laser", "JupiterKingBombs" });
             Assert.Equal(picks + 1, Data.p3Attack.laserPicks + Data.p3Attack.bombsPicks);
-            if (first == "JupiterKingP3Laser")
+            // With the laser picked, the boss keeps to P2 and P3.
+            Context.saveableData.latestWeaponPick = "JupiterKingP3Laser";
+            for (int i = 0; i < 4; i++)
             {
-                for (int i = 0; i < 4; i++)
-                {
-                    scene.Run(move.Move());
-                    Assert.Contains(move.Position, new[] { EJkP3Position.P2, EJkP3Position.P3 });
-                }
+                scene.Run(move.Move());
+                Assert.Contains(move.Position, new[] { EJkP3Position.P2, EJkP3Position.P3 });
             }
             Assert.Empty(scene.Errors);
         }
@@ -491,8 +476,8 @@ namespace Bosses.Tests
             using var scene = PlayTo(9);
             Assert.Contains("JupiterKingP2Nuke", Hits(scene));
             var cell = scene.Fight.BossInstance.CurrentNode.Cell;
-            Attack(scene, "Marco", cell.x, cell.y);
-            Attack(scene, "Eri", cell.x, cell.y);
+            scene.Attack("Marco", cell.x, cell.y);
+            scene.Attack("Eri", cell.x, cell.y);
             Assert.DoesNotContain("JupiterKingP2Nuke", Hits(scene));
             Assert.Empty(scene.Errors);
         }

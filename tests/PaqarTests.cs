@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Rentetor.MetalSlug.Bosses.Paqar;
 using Rentetor.MetalSlug.TacticMap;
@@ -161,16 +162,20 @@ namespace Bosses.Tests
             using var scene = new Scene("Paqar");
             scene.Start();
             scene.Run(Controller.Totems.Swap());
-            var fresh = new[] { scene.SpawnEnemy(5, 6), scene.SpawnEnemy(6, 6) };
-            var soldier = scene.Data.enemyParty.AllInstances[0];
-            soldier.TakeDamage(3);
+            var enemies = new List<CharacterInstance> { scene.Data.enemyParty.AllInstances[0] };
+            for (int x = 5; x <= 8; x++)
+            {
+                enemies.Add(scene.SpawnEnemy(x, 6));
+            }
 
-            scene.Run(Controller.Totems.PhoenixPrepare());
-
-            // Two phoenixes, three enemies: the damaged soldier is always one of the two healed,
+            // Three phoenixes, five enemies: whichever one is hurt is always among those healed,
             // and a heal takes no one past max HP.
-            Assert.Equal(2, soldier.HP);
-            Assert.All(fresh, unit => Assert.Equal(unit.MaxHP, unit.HP));
+            foreach (var hurt in enemies)
+            {
+                hurt.TakeDamage(1);
+                scene.Run(Controller.Totems.PhoenixPrepare());
+                Assert.All(enemies, unit => Assert.Equal(unit.MaxHP, unit.HP));
+            }
         }
 
         [Fact]

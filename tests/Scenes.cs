@@ -35,6 +35,17 @@ namespace Bosses.Tests
         public void Run(System.Collections.IEnumerator routine) => Fight.Run(routine);
 
         /// <summary>
+        /// A player's attack on the cell, through the scene's attack manager and post-process.
+        /// </summary>
+        public void Attack(string unit, int x, int y)
+        {
+            var attacker = Unit(unit);
+            using var attack = Data.attackFactory.CreateAttack(Graph, attacker, attacker.CurrentNode, Node(x, y));
+            Run(Data.attackManager.Attack(attack));
+            Run(Data.attackPostProcess.PostProcess(attack));
+        }
+
+        /// <summary>
         /// Init, then the flow's start (Prepare and Turn0), as the start runs them.
         /// </summary>
         public void Start()

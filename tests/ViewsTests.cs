@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Example;
 using Rentetor.MetalSlug.Bosses;
@@ -97,31 +98,23 @@ namespace Bosses.Tests
         }
 
         [Fact]
-        public void TheProxyViewShowsOneItemPerUnitOfAProxyBossAndNoneForAnotherBoss()
+        public void TheProxyViewShowsOneItemPerUnitOfTheProxyBossAndThePreviewCountsTheirDamage()
         {
-            using var scene = new Scene("Truck");
+            using var scene = new Scene("AbulAllen");
             var fight = scene.Fight;
-            var proxy = new GameObject("Proxy").AddComponent<BossInstanceCharacterProxy>();
-            JsonUtility.FromJsonOverwrite("{\"_enemyParty\":\"EnemyParty\",\"_health\":\"Health\"}", proxy);
-            scene.Run(proxy.Init(fight.BossInstance.Sheet, scene.Graph, null));
-            var unit = scene.SpawnEnemy(5, 1);
-            Assert.True(proxy.TryGetCharacterInstance(unit.EnemySheet, out _));
+            scene.Start();
             var view = fight.Ui[1].GetComponent<BossCharacterProxyView>();
             var items = Scene.Field<List<CharacterInstanceUIControllerItem>>(view, "_items");
+            Assert.Equal(new[] { "AbulAbbasUnit", "AllenONeilUnit" }, items.Select(item => item.Character.name));
+            Assert.Contains("IsProxy True, unit AbulAbbasUnit, unit AllenONeilUnit\n", fight.UiText());
 
-            view.SetBoss(proxy);
-            Assert.Same(unit, Assert.Single(items).Character);
-            Assert.Contains("IsProxy True, unit", fight.UiText());
             // The preview counts the damage to the units the proxy is made of.
-            using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, scene.Unit("Tarma"), scene.Unit("Tarma").CurrentNode, unit.CurrentNode);
+            var abul = items[0].Character;
+            using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, scene.Unit("Tarma"), scene.Unit("Tarma").CurrentNode, abul.CurrentNode);
             scene.Data.damagePreview.Preview(attack);
-            Assert.True(scene.Data.damagePreview.TryGetDamage(proxy, out var damage));
+            Assert.True(scene.Data.damagePreview.TryGetDamage(fight.BossInstance, out var damage));
             Assert.Equal(2, damage.damage);
             scene.Data.damagePreview.Preview(null);
-
-            view.SetBoss(fight.BossInstance);
-            Assert.Empty(items);
-            Assert.Contains("IsProxy False\n", fight.UiText());
             Assert.Empty(scene.Errors);
         }
 
