@@ -28,20 +28,13 @@ namespace Rentetor
         public static bool IsFalse(this bool value) => !value;
 
         /// <summary>
-        /// The position raised by y.
-        /// </summary>
-        public static Vector3 AddY(this Vector3 position, float y) => new(position.x, position.y + y, position.z);
-
-        /// <summary>
         /// The position with x and y scaled.
         /// </summary>
         public static Vector3 Multiply(this Vector3 position, float x, float y) => new(position.x * x, position.y * y, position.z);
 
         public static Vector3 ToVector3(this Vector2 vector, float z = 0) => new(vector.x, vector.y, z);
 
-        public static Vector3Int Convert3D(this Vector2Int vector) => new(vector.x, vector.y, 0);
-
-        public static void SetPosition(this Transform transform, Vector3 position) => transform.position = position;
+        public static void SetPosition(this Transform transform, Vector3 position) => Tools.TransformExtensions.SetPosition(transform, position);
 
         public static void DestroyGO(this Component component)
         {
@@ -60,15 +53,7 @@ namespace Rentetor
         }
 
         public static System.Collections.IEnumerator LerpAlpha(this SpriteRenderer renderer, float alpha, float duration)
-        {
-            float start = renderer.color.a;
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                renderer.SafeSetAlpha(Mathf.Lerp(start, alpha, time / duration));
-                yield return null;
-            }
-            renderer.SafeSetAlpha(alpha);
-        }
+            => Helpers.Coroutines.CoroutineHelper.Lerp(() => renderer.color.a, value => renderer.SafeSetAlpha(value), Mathf.Lerp, alpha, duration);
 
         /// <summary>
         /// The components of the type on the object and its children.

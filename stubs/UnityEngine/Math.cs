@@ -221,8 +221,6 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; }
     }
 
     public enum SnapAxis

@@ -87,40 +87,17 @@ namespace Rentetor.Helpers.Coroutines
         }
 
         public static IEnumerator LerpLocalPosition(this Transform transform, float duration, Vector3 position)
-        {
-            Vector3 start = transform.localPosition;
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                transform.localPosition = Vector3.Lerp(start, position, time / duration);
-                yield return null;
-            }
-            transform.localPosition = position;
-        }
+            => Lerp(() => transform.localPosition, value => transform.localPosition = value, Vector3.Lerp, position, duration);
 
         /// <summary>
         /// Moves the local position from origin by the curve's value over the duration (0 to 1),
         /// as an offset up.
         /// </summary>
         public static IEnumerator LerpLocalPositionVerticalOffset(this Transform transform, float duration, Vector3 origin, AnimationCurve curve)
-        {
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                transform.localPosition = origin + Vector3.up * curve.Evaluate(time / duration);
-                yield return null;
-            }
-            transform.localPosition = origin + Vector3.up * curve.Evaluate(1);
-        }
+            => Lerp(() => 0f, value => transform.localPosition = origin + Vector3.up * curve.Evaluate(value), Mathf.Lerp, 1f, duration);
 
         public static IEnumerator LerpScale(this Transform transform, float duration, Vector3 scale)
-        {
-            Vector3 start = transform.localScale;
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                transform.localScale = Vector3.Lerp(start, scale, time / duration);
-                yield return null;
-            }
-            transform.localScale = scale;
-        }
+            => Lerp(() => transform.localScale, value => transform.localScale = value, Vector3.Lerp, scale, duration);
 
         /// <summary>
         /// Moves every transform by the offset over the duration, side by side.
@@ -136,14 +113,21 @@ namespace Rentetor.Helpers.Coroutines
         }
 
         public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 position)
+            => Lerp(() => transform.position, value => transform.position = value, Vector3.Lerp, position, duration);
+
+        /// <summary>
+        /// Sets the value from what get reads at the start to the end, by lerp once a frame over the
+        /// duration, then to the end itself.
+        /// </summary>
+        internal static IEnumerator Lerp<T>(System.Func<T> get, System.Action<T> set, System.Func<T, T, float, T> lerp, T end, float duration)
         {
-            Vector3 start = transform.position;
+            T start = get();
             for (float time = 0; time < duration; time += Time.deltaTime)
             {
-                transform.position = Vector3.Lerp(start, position, time / duration);
+                set(lerp(start, end, time / duration));
                 yield return null;
             }
-            transform.position = position;
+            set(end);
         }
     }
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.Tools;
@@ -77,13 +78,7 @@ namespace Rentetor.MetalSlug.TacticMap
             {
                 yield break;
             }
-            Color start = _renderer.color;
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                _renderer.color = Color.Lerp(start, color, time / duration);
-                yield return null;
-            }
-            _renderer.color = color;
+            yield return CoroutineHelper.Lerp(() => _renderer.color, value => _renderer.color = value, Color.Lerp, color, duration);
         }
 
         public IEnumerator PlayAnimRoutine(string anim, EDirection direction)

@@ -16,17 +16,7 @@ namespace Rentetor.MetalSlug.TacticMap
     public static class CharacterPartyQueries
     {
         public static PoolableList<CharacterInstance> PoolUnitsWithAbility(this CharacterParty party, Ability ability, out List<CharacterInstance> units)
-        {
-            var poolable = PoolableList<CharacterInstance>.Pool(out units);
-            foreach (var unit in party.AllInstances)
-            {
-                if (unit.IsNotNull() && unit.Alive && unit.HasAbility(ability))
-                {
-                    units.Add(unit);
-                }
-            }
-            return poolable;
-        }
+            => party.PoolAliveUnits(unit => unit.HasAbility(ability), out units);
 
         public static int CountUnitsWithAbility(this CharacterParty party, Ability ability)
         {
@@ -37,17 +27,7 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public static PoolableList<CharacterInstance> PoolUnitsAliveWithSheet(this CharacterParty party, CharacterSheet sheet, out List<CharacterInstance> units)
-        {
-            var poolable = PoolableList<CharacterInstance>.Pool(out units);
-            foreach (var unit in party.AllInstances)
-            {
-                if (unit.IsNotNull() && unit.Alive && unit.Sheet == sheet)
-                {
-                    units.Add(unit);
-                }
-            }
-            return poolable;
-        }
+            => party.PoolAliveUnits(unit => unit.Sheet == sheet, out units);
 
         public static int CountUnitsWithSheet(this CharacterParty party, CharacterSheet sheet)
         {
@@ -67,11 +47,17 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public static PoolableList<CharacterInstance> PoolUnitsWithStatus(this CharacterParty party, Status status, out List<CharacterInstance> units)
+            => party.PoolAliveUnits(unit => unit.HasStatus(status), out units);
+
+        /// <summary>
+        /// The living units of the party that match.
+        /// </summary>
+        private static PoolableList<CharacterInstance> PoolAliveUnits(this CharacterParty party, System.Predicate<CharacterInstance> match, out List<CharacterInstance> units)
         {
             var poolable = PoolableList<CharacterInstance>.Pool(out units);
             foreach (var unit in party.AllInstances)
             {
-                if (unit.IsNotNull() && unit.Alive && unit.HasStatus(status))
+                if (unit.IsNotNull() && unit.Alive && match(unit))
                 {
                     units.Add(unit);
                 }

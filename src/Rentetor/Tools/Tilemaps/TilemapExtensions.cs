@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.Helpers.Coroutines;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
@@ -36,29 +37,13 @@ namespace Rentetor.Tools.Tilemaps
         /// Fades the whole tilemap's colour to the colour over the duration.
         /// </summary>
         public static IEnumerator Lerp(this Tilemap tilemap, Color color, float duration)
-        {
-            Color start = tilemap.color;
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                tilemap.color = Color.Lerp(start, color, time / duration);
-                yield return null;
-            }
-            tilemap.color = color;
-        }
+            => CoroutineHelper.Lerp(() => tilemap.color, value => tilemap.color = value, Color.Lerp, color, duration);
 
         /// <summary>
         /// Fades one cell's colour to the colour over the duration.
         /// </summary>
         public static IEnumerator Lerp(this Tilemap tilemap, Vector3Int position, Color color, float duration)
-        {
-            Color start = tilemap.GetColor(position);
-            for (float time = 0; time < duration; time += Time.deltaTime)
-            {
-                tilemap.SetColor(position, Color.Lerp(start, color, time / duration));
-                yield return null;
-            }
-            tilemap.SetColor(position, color);
-        }
+            => CoroutineHelper.Lerp(() => tilemap.GetColor(position), value => tilemap.SetColor(position, value), Color.Lerp, color, duration);
 
         /// <summary>
         /// Plays the tilemaps' tile animations once from their first frame; a placeholder that

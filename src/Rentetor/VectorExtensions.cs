@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Rentetor.Tools
+namespace Rentetor
 {
     public static class VectorExtensions
     {
