@@ -1,7 +1,6 @@
 using System.Collections;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
-using Rentetor.Tools;
 
 namespace Rentetor.MetalSlug.Bosses.Paqar
 {

@@ -34,8 +34,6 @@ namespace Rentetor
 
         public static Vector3 ToVector3(this Vector2 vector, float z = 0) => new(vector.x, vector.y, z);
 
-        public static void SetPosition(this Transform transform, Vector3 position) => Tools.TransformExtensions.SetPosition(transform, position);
-
         public static void DestroyGO(this Component component)
         {
             if (component != null)

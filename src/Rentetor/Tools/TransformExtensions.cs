@@ -1,15 +1,10 @@
-using UnityEngine;
-
 namespace Rentetor.Tools
 {
     /// <summary>
-    /// Extensions on transforms.
+    /// The transform helpers of the tools, which the boss instances import; SetPosition is
+    /// Rentetor.TransformExtensions'.
     /// </summary>
     public static class TransformExtensions
     {
-        /// <summary>
-        /// Puts the component's object at the position.
-        /// </summary>
-        public static void SetPosition(this Component component, Vector3 position) => component.transform.position = position;
     }
 }
