@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Rentetor.Tools
 {
@@ -211,58 +210,5 @@ namespace Rentetor.Tools
         /// The element at the index wrapped into the list, negative indices included.
         /// </summary>
         public static T GetModulo<T>(this List<T> list, int index) => list[index.PositiveModulo(list.Count)];
-    }
-
-    public static class RandomHelper
-    {
-        /// <summary>
-        /// A random number between range.x and range.y, range.y included when inclusive.
-        /// </summary>
-        public static int RandomRange(this Vector2Int range, bool inclusive)
-            => UnityEngine.Random.Range(range.x, inclusive ? range.y + 1 : range.y);
-
-        public static bool FlipCoin() => UnityEngine.Random.Range(0, 2) == 0;
-
-        /// <summary>
-        /// A random number from min included to max excluded.
-        /// </summary>
-        public static int RandomRange(int min, int max) => UnityEngine.Random.Range(min, max);
-
-        /// <summary>
-        /// A random number from range.x included to range.y excluded.
-        /// </summary>
-        public static int RandomRange(Vector2Int range) => RandomRange(range, false);
-    }
-
-    public static class Tick
-    {
-        /// <summary>
-        /// The seconds one frame lasts.
-        /// </summary>
-        public static float FrameDuration => Time.unscaledDeltaTime;
-
-        /// <summary>
-        /// The frame count of the player loop.
-        /// </summary>
-        public static int CurrentFrame => Time.frameCount;
-
-        public static System.Collections.IEnumerator WaitForFrames(this int frames) => WaitForFrames(frames, 0);
-
-        private static System.Collections.IEnumerator WaitForFrames(int frames, int done)
-        {
-            for (int i = done; i < frames; i++)
-            {
-                yield return null;
-            }
-        }
-
-        /// <summary>
-        /// Pauses the game's tick, as while an announcement plays over the fight; the player loop
-        /// here has no tick to pause.
-        /// </summary>
-        public static void Pause(bool pause)
-        {
-        }
-
     }
 }

@@ -5,13 +5,6 @@ using UnityEngine;
 namespace Rentetor.Tools
 {
     /// <summary>
-    /// An item of a TransformPoolerComponent.
-    /// </summary>
-    public class PoolableTransform : MonoBehaviour
-    {
-    }
-
-    /// <summary>
     /// Pooled transforms, such as the markers on a gauge; Items are the ones in use.
     /// </summary>
     public class TransformPoolerComponent : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Rentetor.MetalSlug.Characteristics
 {
@@ -22,16 +21,5 @@ namespace Rentetor.MetalSlug.Characteristics
     {
         PERMANENT,
         EXTERNAL,
-    }
-
-    /// <summary>
-    /// Modifiers kept as an asset, for the rules that hand them out.
-    /// </summary>
-    [CreateAssetMenu(fileName = "ModifiersSheet", menuName = "MetalSlug/ModifiersSheet")]
-    public class ModifiersSheet : ScriptableObject
-    {
-        [SerializeField] private Modifiers _modifiers = new();
-
-        public Modifiers GetModifiers => _modifiers;
     }
 }

@@ -20,14 +20,6 @@ namespace Rentetor.MetalSlug.LevelBuilding
     }
 
     /// <summary>
-    /// One tilemap of a room (floor, borders, breakable parts), a child object of the room known by
-    /// its name; it shows while its object is active.
-    /// </summary>
-    public class RoomTilemap : MonoBehaviour
-    {
-    }
-
-    /// <summary>
     /// The drop of a room's tilemaps when it is revealed; listeners hear each tilemap landing.
     /// </summary>
     public static class RoomReveal
@@ -52,13 +44,5 @@ namespace Rentetor.MetalSlug.LevelBuilding
         }
 
         internal static void TilemapDropped() => _onTilemapDrop?.Invoke();
-    }
-
-    /// <summary>
-    /// A kind of special spawn point that rooms place on their tiles.
-    /// </summary>
-    [CreateAssetMenu(fileName = "SpecialSpawnData", menuName = "MetalSlug/LevelBuilding/SpecialSpawnData")]
-    public class SpecialSpawnData : ScriptableObject
-    {
     }
 }

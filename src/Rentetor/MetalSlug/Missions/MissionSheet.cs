@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.TacticMap;
-using Rentetor.Tools.References;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Missions
@@ -21,13 +20,5 @@ namespace Rentetor.MetalSlug.Missions
         public int RevealedRooms => _revealedRooms;
         public BossSheet Boss => _boss;
         public BossInstance BossPrefab => _bossPrefab;
-    }
-
-    /// <summary>
-    /// The mission being played, shared between the assets that start and change it.
-    /// </summary>
-    [CreateAssetMenu(fileName = "MissionSheetReference", menuName = "MetalSlug/Missions/MissionSheetReference")]
-    public class MissionSheetReference : Reference<MissionSheet>
-    {
     }
 }

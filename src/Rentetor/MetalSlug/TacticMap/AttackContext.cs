@@ -1,11 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
-using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
@@ -83,35 +81,5 @@ namespace Rentetor.MetalSlug.TacticMap
             Hits.Clear();
             StaticPooler<AttackContext>.Release(this);
         }
-    }
-
-    /// <summary>
-    /// Runs the attack post-processors, in list order, once an attack has been dealt.
-    /// </summary>
-    [CreateAssetMenu(fileName = "AttackPostProcess", menuName = "MetalSlug/Attack/AttackPostProcess")]
-    public class AttackPostProcess : ScriptableObject
-    {
-        [SerializeField] private List<AttackPostProcessor> _processors = new();
-
-        public IEnumerator PostProcess(AttackContext attack)
-        {
-            foreach (var processor in _processors)
-            {
-                if (processor.TryPostProcess(attack, out var routine))
-                {
-                    yield return routine;
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// A rule that acts after an attack; answers false when it has nothing to do.
-    /// </summary>
-    public abstract class AttackPostProcessor : ScriptableObject
-    {
-        internal bool TryPostProcess(AttackContext attack, out IEnumerator postProcess) => PostProcess(attack, out postProcess);
-
-        protected abstract bool PostProcess(AttackContext attack, out IEnumerator postProcess);
     }
 }

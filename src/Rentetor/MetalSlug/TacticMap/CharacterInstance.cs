@@ -428,24 +428,4 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #endregion
     }
-
-    /// <summary>
-    /// The unit that stands for a boss when it uses weapons: it is in no party and is moved to where
-    /// the boss attacks from.
-    /// </summary>
-    public class DummyCharacterInstance : CharacterInstance
-    {
-        /// <summary>
-        /// Turns the dummy the way the boss faces, so its attacks are laid that way.
-        /// </summary>
-        public void BossSetDirection(EDirection direction) => SetDirection(direction);
-    }
-
-    /// <summary>
-    /// A vehicle on the map, a unit of its own (the one a unit's Vehicle gives); none takes part
-    /// in the boss fights of this module.
-    /// </summary>
-    public class VehicleInstance : CharacterInstance
-    {
-    }
 }

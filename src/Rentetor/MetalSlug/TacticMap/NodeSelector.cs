@@ -18,18 +18,6 @@ namespace Rentetor.MetalSlug.TacticMap
     }
 
     /// <summary>
-    /// A rule of a fight on how the cursor picks nodes.
-    /// </summary>
-    public abstract class NodeSelectorModule : ScriptableObject
-    {
-        public virtual void ComputeHoveredNodes(NodeSelectorContext context)
-        {
-        }
-
-        public virtual int ModifyElevation(NodeSelectorContext context, int elevation) => elevation;
-    }
-
-    /// <summary>
     /// Picks the hovered node on a cell: every node stacked there, then the modules of the fight
     /// in list order.
     /// </summary>

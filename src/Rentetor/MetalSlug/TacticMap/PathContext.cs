@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.Tools;
@@ -54,35 +53,5 @@ namespace Rentetor.MetalSlug.TacticMap
             Graph = null;
             StaticPooler<PathContext>.Release(this);
         }
-    }
-
-    /// <summary>
-    /// Runs the path post-processors, in list order, once a move has ended.
-    /// </summary>
-    [CreateAssetMenu(fileName = "PathPostProcess", menuName = "MetalSlug/Path/PathPostProcess")]
-    public class PathPostProcess : ScriptableObject
-    {
-        [SerializeField] private List<PathPostProcessor> _processors = new();
-
-        public IEnumerator PostProcess(PathContext path)
-        {
-            foreach (var processor in _processors)
-            {
-                if (processor.TryPostProcess(path, out var routine))
-                {
-                    yield return routine;
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// A rule that acts after a move; answers false when it has nothing to do.
-    /// </summary>
-    public abstract class PathPostProcessor : ScriptableObject
-    {
-        internal bool TryPostProcess(PathContext path, out IEnumerator postProcess) => PostProcess(path, out postProcess);
-
-        protected abstract bool PostProcess(PathContext path, out IEnumerator postProcess);
     }
 }

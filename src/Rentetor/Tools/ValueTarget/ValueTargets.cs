@@ -1,17 +1,5 @@
-using UnityEngine;
-
 namespace Rentetor.Tools.ValueTarget
 {
-    /// <summary>
-    /// A part of the HUD that shows the value it is given.
-    /// </summary>
-    public abstract class BaseValueTarget<T> : MonoBehaviour
-    {
-        public T Value { get; private set; }
-
-        public void SetValue(T value) => Value = value;
-    }
-
     public static class ValueTargetExtensions
     {
         /// <summary>
@@ -24,19 +12,5 @@ namespace Rentetor.Tools.ValueTarget
                 target.SetValue(value);
             }
         }
-    }
-
-    /// <summary>
-    /// Shows a flag, such as a part shown or hidden.
-    /// </summary>
-    public class BoolTarget : BaseValueTarget<bool>
-    {
-    }
-
-    /// <summary>
-    /// Shows a picture.
-    /// </summary>
-    public class SpriteTarget : BaseValueTarget<Sprite>
-    {
     }
 }

@@ -16,14 +16,4 @@ namespace Rentetor.MetalSlug.TacticMap.Damage
         public bool CanRevive(CharacterInstance unit)
             => !unit.Alive && _playerParty.AllInstances.Contains(unit) && _rules.TrueForAll(rule => rule.Allows(unit));
     }
-
-    /// <summary>
-    /// A rule of a fight about reviving units.
-    /// </summary>
-    public abstract class CanReviveBaseComputer : ScriptableObject
-    {
-        internal bool Allows(CharacterInstance unit) => CanRevive(unit);
-
-        protected abstract bool CanRevive(CharacterInstance unit);
-    }
 }

@@ -1,4 +1,3 @@
-using Rentetor.Tools.References;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.EnemyReinforcements
@@ -19,10 +18,5 @@ namespace Rentetor.MetalSlug.TacticMap.EnemyReinforcements
         public void SetReplaceByIncubators(bool replace)
         {
         }
-    }
-
-    [CreateAssetMenu(fileName = "EnemyReinforcementsContextReference", menuName = "MetalSlug/TacticMap/EnemyReinforcementsContextReference")]
-    public class EnemyReinforcementsContextReference : Reference<EnemyReinforcementsContext>
-    {
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.Pathfinding;
-using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Cameras;
 using Rentetor.Tools;
 using UnityEngine;
@@ -309,68 +308,6 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
                     }
                 }
             }
-        }
-    }
-
-    /// <summary>
-    /// Drives the enemy units and hands the bosses the camera moves they ask for.
-    /// </summary>
-    public class AiController : MonoBehaviour
-    {
-        [SerializeField] private TacticMapFlowManager _flow;
-        [SerializeField] private DelayedHitsListValue _delayedHits;
-
-        public IEnumerator FocusBoss(CharacterInstance unit) => _flow.FocusUnit(unit);
-
-        public IEnumerator FocusBoss(BossInstance boss) => _flow.Camera.FocusNode(boss.CurrentNode);
-
-        /// <summary>
-        /// Puts the hit among the map's announced hits, with the camera on its pivot.
-        /// </summary>
-        public IEnumerator AnnounceDelayedHit(TacticMapGraph graph, DelayedHit hit)
-        {
-            yield return _flow.Camera.FocusNode(hit.pivot);
-            yield return _delayedHits.AnnounceDelayedHit(hit);
-            graph.RedrawView();
-        }
-
-        /// <summary>
-        /// Announces the hits on the map: they go in the delayed hits the bosses read back.
-        /// </summary>
-        public IEnumerator AnnounceDelayedHits(TacticMapGraph graph, List<DelayedHit> hits) => _delayedHits.AnnounceDelayedHits(hits);
-
-        public AiExecutionContext GetExecutionContext(CharacterInstance unit) => new(unit);
-    }
-
-    /// <summary>
-    /// Drops the oldest revealed room once the players have lingered a number of turns since the
-    /// last drop.
-    /// </summary>
-    [CreateAssetMenu(fileName = "ExitZoneTimerPostProcessor", menuName = "MetalSlug/Flow/ExitZoneTimerPostProcessor")]
-    public class ExitZoneTimerPostProcessor : ScriptableObject
-    {
-        [SerializeField] private TacticMapFlowManager _flow;
-        [SerializeField] private int _turns = 3;
-
-        private int _elapsed;
-
-        /// <summary>
-        /// Counts a turn when asked; when the time is out and another room stands, the oldest
-        /// revealed room falls and the count starts over.
-        /// </summary>
-        public IEnumerator PostProcess(bool countTurn)
-        {
-            if (countTurn)
-            {
-                _elapsed++;
-            }
-            var rooms = _flow.TacticMap.RevealedRoomsContext.RevealedRooms;
-            if (_elapsed < _turns || rooms.Count < 2)
-            {
-                yield break;
-            }
-            _elapsed = 0;
-            yield return _flow.DropAndRemoveRoom(rooms[0], true);
         }
     }
 }

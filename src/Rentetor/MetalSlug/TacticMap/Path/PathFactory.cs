@@ -8,11 +8,4 @@ namespace Rentetor.MetalSlug.TacticMap.Path
     public class PathFactory : ScriptableObject
     {
     }
-
-    /// <summary>
-    /// Cache of the units' move ranges; the boss context holds it and no boss reads it.
-    /// </summary>
-    public class UnitsRangeCache : ScriptableObject
-    {
-    }
 }

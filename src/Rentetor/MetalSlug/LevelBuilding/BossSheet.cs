@@ -2,20 +2,10 @@ using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
-using Rentetor.MetalSlug.Characters;
-using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
 {
-    /// <summary>
-    /// The sheet of an enemy unit.
-    /// </summary>
-    [CreateAssetMenu(fileName = "EnemySheet", menuName = "MetalSlug/EnemySheet")]
-    public class EnemySheet : CharacterSheet
-    {
-    }
-
     /// <summary>
     /// The sheet of a boss: its characteristics, abilities, footprint and health gauge step.
     /// </summary>
@@ -53,16 +43,5 @@ namespace Rentetor.MetalSlug.LevelBuilding
         public int GetValue(Characteristic characteristic) => _characteristics.GetValue(characteristic);
 
         public bool HasAbility(Ability ability) => _abilities.Contains(ability);
-    }
-
-    /// <summary>
-    /// A part of a boss that carries its weapons.
-    /// </summary>
-    [CreateAssetMenu(fileName = "BossModuleSheet", menuName = "MetalSlug/BossModuleSheet")]
-    public class BossModuleSheet : ScriptableObject
-    {
-        [SerializeField] private List<WeaponSheet> _weapons = new();
-
-        public List<WeaponSheet> Weapons => _weapons;
     }
 }

@@ -1,0 +1,13 @@
+namespace Values
+{
+    /// <summary>
+    /// A game option read as a bool.
+    /// </summary>
+    [System.Serializable]
+    public class BoolValueRef
+    {
+        public bool value;
+
+        public static implicit operator bool(BoolValueRef reference) => reference != null && reference.value;
+    }
+}
