@@ -79,9 +79,8 @@ namespace Bosses.Tests
             scene.Run(boss.TakeDamage(10, EDirection.UP, ""));
             scene.Run(controller.RoomSpawner.SpawnAllRooms());
             scene.Run(controller.Attack.UberCannonPrepare());
-            // The cancel counts from the HP the cannon came out at: steps 50 and 50 - 6.
+            // The steps show once the cannon is announced, from the HP it came out at: 50 and 50 - 6.
             var preview = Scene.Field<AttackDamagePreview>(fight.Ui[0].GetComponent<BigShieeMortarStepsView>(), "_attackPreview");
-            boss.CallUpdateCallback();
             var eri = scene.Unit("Eri");
             using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, eri, eri.CurrentNode, boss.CurrentNode);
             preview.Preview(attack);

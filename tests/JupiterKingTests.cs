@@ -314,6 +314,8 @@ namespace Bosses.Tests
             Assert.Contains("== turn 9 start ==\nturn 9 | boss JupiterKingP2 at (1, 4)", phase2);
             Assert.Contains("rooms: room JupiterKingBossLava (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingLava (revealed)\n", phase2);
             Assert.Contains("hit JupiterKingP2Nuke following", phase2);
+            // The nuke fires at the turn start: its threshold's marker goes with its hits.
+            Assert.Contains("NukeThresholdView: NotBroken -", Section(phase2, "== turn 10 start ==", "-- Marco aims"));
         }
 
         [Fact]

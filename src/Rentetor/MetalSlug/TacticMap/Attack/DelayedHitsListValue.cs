@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
@@ -14,20 +15,28 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     public class DelayedHitsListValue : ScriptableObject
     {
         private readonly List<DelayedHit> _hits = new();
+        private Action _onUpdate;
 
         public List<DelayedHit> Hits => _hits;
+
+        /// <summary>
+        /// Called back each time hits are announced or cleared.
+        /// </summary>
+        public void RegisterUpdateCallback(Action callback, bool register) => EntityExtensions.RegisterCallback(ref _onUpdate, callback, register);
 
         public void Add(DelayedHit hit) => _hits.Add(hit);
 
         public IEnumerator AnnounceDelayedHit(DelayedHit hit)
         {
             _hits.Add(hit);
+            _onUpdate?.Invoke();
             yield break;
         }
 
         public IEnumerator AnnounceDelayedHits(List<DelayedHit> hits)
         {
             _hits.AddRange(hits);
+            _onUpdate?.Invoke();
             yield break;
         }
 
@@ -40,6 +49,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             {
                 hit.Dispose();
             }
+            _onUpdate?.Invoke();
         }
 
         /// <summary>
@@ -67,6 +77,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                 hit.Dispose();
             }
             _hits.Clear();
+            _onUpdate?.Invoke();
         }
 
         /// <summary>
@@ -83,6 +94,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                     hit.Dispose();
                 }
             }
+            _onUpdate?.Invoke();
         }
     }
 }

@@ -1,13 +1,16 @@
+using Rentetor.MetalSlug.TacticMap.Attack;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.UI
 {
     /// <summary>
     /// A part of the boss HUD that shows the boss on the map: it is set up with the boss, and again
-    /// each time the boss's state changes.
+    /// each time the boss's state changes or hits are announced or cleared.
     /// </summary>
     public abstract class BossInstanceUiElement : MonoBehaviour
     {
+        [SerializeField] private DelayedHitsListValue _delayedHits;
+
         public BossInstance Current { get; private set; }
 
         /// <summary>
@@ -18,11 +21,13 @@ namespace Rentetor.MetalSlug.TacticMap.UI
             if (Current.IsNotNull())
             {
                 Current.RegisterUpdateCallback(OnBossUpdate, false);
+                _delayedHits.RegisterUpdateCallback(OnBossUpdate, false);
             }
             Current = boss;
             if (boss.IsNotNull())
             {
                 boss.RegisterUpdateCallback(OnBossUpdate, true);
+                _delayedHits.RegisterUpdateCallback(OnBossUpdate, true);
             }
             SetUp(boss);
         }
