@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Rentetor.MetalSlug.Bosses;
 using Rentetor.MetalSlug.LevelBuilding.UI;
 using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.Pathfinding;
@@ -222,8 +223,8 @@ namespace Example
         /// <summary>
         /// The boss died: the mission's flow plays its step after the boss's death (the transition
         /// views, the phase transition and the next phase's start), which may bring the next
-        /// phase's boss. Without a new boss the fight is over. The save is shown as it stands after
-        /// the change.
+        /// phase's boss, and then shows the save as it stands after the change. Without a new boss
+        /// the fight is over, and Play shows the save.
         /// </summary>
         public void BossDeath()
         {
@@ -232,12 +233,12 @@ namespace Example
             if (next != null)
             {
                 Step("next phase (prepare, turn 0)", next);
+                _print($"save: {JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance))}");
             }
             else
             {
                 Over = true;
             }
-            _print($"save: {JsonUtility.ToJson(Scene.table.Save(Graph, BossInstance))}");
         }
 
         /// <summary>
@@ -266,7 +267,11 @@ namespace Example
             {
                 yield break;
             }
-            if (action.path.Count > 0)
+            if (action.path.Count > 0 && !Graph.IsNodeFree(Node(action.path[^1])))
+            {
+                _print($"-- {unit.name}'s move to {action.path[^1]} is refused: the cell is not free");
+            }
+            else if (action.path.Count > 0)
             {
                 using var path = StaticPooler<PathContext>.Get();
                 path.path.Nodes.Add(unit.CurrentNode);
@@ -282,8 +287,13 @@ namespace Example
             }
             if (action.attack)
             {
-                var target = action.atBoss ? BossInstance.CurrentNode : Node(action.target);
+                var target = action.atBoss ? (BossInstance as BossInstanceCharacterProxy)?.FirstUnit?.CurrentNode ?? BossInstance.CurrentNode : Node(action.target);
                 var aim = Hover(unit, ref target);
+                if (target == null)
+                {
+                    _print($"-- {unit.name} aims at {aim}: nothing to hit");
+                    yield break;
+                }
                 using var attack = Scene.attackFactory.CreateAttack(Graph, unit, unit.CurrentNode, target);
                 var preview = Scene.damagePreview;
                 if (preview != null)
@@ -317,6 +327,10 @@ namespace Example
             Scene.nodeSelector.Select(context, cellNodes);
             var pointed = cellNodes[^1];
             target = context.hovered;
+            if (target == null)
+            {
+                return $"{pointed.Coordinates}, hovered -";
+            }
             return $"{pointed.Coordinates}, hovered {target.Coordinates}, elevation {Scene.nodeSelector.GetElevation(context, target.Elevation())}";
         }
 
@@ -397,7 +411,7 @@ namespace Example
             foreach (var hit in Scene.delayedHits.Hits)
             {
                 var follows = hit.Target != null ? $" following {hit.Target.name}" : "";
-                text.AppendLine($"  hit {hit.weaponSheet?.name}{follows}: {string.Join(" ", hit.nodes)}");
+                text.AppendLine($"  hit {hit.weaponSheet?.name}{follows}: {string.Join(" ", hit.Target != null ? new List<Node> { hit.pivot } : hit.nodes)}");
             }
             using (Graph.PoolPropModules<Rentetor.MetalSlug.TacticMap.Props.Prop>(out var props))
             {

@@ -14,6 +14,11 @@ namespace Example
                 Console.WriteLine("usage: dotnet run --project example -- <Boss> [turns] [--admin \"<button>\"]");
                 return 1;
             }
+            if (UnityEngine.Resources.Load<BossScene>(args[0] + "Scene") == null)
+            {
+                Console.WriteLine($"no scene {args[0]}Scene in {UnityEngine.Resources.Root}");
+                return 1;
+            }
             int turns = args.Length > 1 && int.TryParse(args[1], out var count) ? count : 3;
             int admin = Array.IndexOf(args, "--admin");
             new Fight(args[0]).Play(turns, admin >= 0 && admin + 1 < args.Length ? args[admin + 1] : null);

@@ -17,6 +17,9 @@ namespace UnityEngine
         /// <summary>True once the pending press was consumed.</summary>
         public static bool Pressed { get; private set; }
 
+        /// <summary>The text of the label drawn last, which names the buttons drawn after it.</summary>
+        internal static string LastLabel { get; set; }
+
         /// <summary>The next GUILayout.Button (or Toggle) with exactly this text answers as clicked, once.</summary>
         public static void Press(string label) => (s_Pending, Pressed) = (label, false);
 
@@ -24,17 +27,18 @@ namespace UnityEngine
         {
             Lines.Clear();
             s_Rows.Clear();
-            (s_Pending, Pressed) = (null, false);
+            (s_Pending, Pressed, LastLabel) = (null, false, null);
         }
 
         internal static void Record(string line) => (s_Rows.Count > 0 ? s_Rows.Peek() : Lines).Add(line);
 
         /// <summary>True if this control is the one pressed (the press is consumed).
         /// "Row/Button" presses the button of that text in the horizontal group that has a label "Row"
-        /// (or, for a group without a label, a button "Row" drawn before it).</summary>
+        /// (or, for a group without a label, a button "Row" drawn before it), or the button of that text
+        /// drawn after the label "Row" with no other label between them.</summary>
         internal static bool Consume(string label)
         {
-            bool pressed = s_Pending != null && (s_Pending == label || IsInRow(label));
+            bool pressed = s_Pending != null && (s_Pending == label || s_Pending == LastLabel + "/" + label || IsInRow(label));
             (s_Pending, Pressed) = pressed ? (null, true) : (s_Pending, Pressed);
             return pressed;
         }
@@ -120,7 +124,7 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static void Label(string text, params GUILayoutOption[] options) => GUIRecorder.Record("Label: " + text);
+        public static void Label(string text, params GUILayoutOption[] options) => GUIRecorder.Record("Label: " + (GUIRecorder.LastLabel = text));
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Label(text);
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => Toggle(value, text);
 
