@@ -408,8 +408,19 @@ namespace Example
             }
             foreach (var watched in Scene.watched)
             {
-                var shows = watched is Rentetor.Tools.Tutorials.TutorialCondition condition ? $"met {condition.IsMet()}" : watched is not Rentetor.MetalSlug.Bosses.AeshiNero.AeshiNeroSoundDetection detection ? watched.ToString()
-                    : detection.Node == null ? "no point of interest" : $"point of interest {detection.Node} ({detection.Count} stacked)";
+                var shows = watched.ToString();
+                switch (watched)
+                {
+                    case Rentetor.Tools.Tutorials.TutorialCondition condition:
+                        shows = $"met {condition.IsMet()}";
+                        break;
+                    case Rentetor.MetalSlug.Bosses.AeshiNero.AeshiNeroSoundDetection { Node: null }:
+                        shows = "no point of interest";
+                        break;
+                    case Rentetor.MetalSlug.Bosses.AeshiNero.AeshiNeroSoundDetection detection:
+                        shows = $"point of interest {detection.Node} ({detection.Count} stacked)";
+                        break;
+                }
                 text.AppendLine($"  {watched.name}: {shows}");
             }
             var rooms = Graph.Rooms.Select(room => Graph.RevealedRoomsContext.RevealedRooms.Contains(room) ? $"{room} (revealed)" : room.ToString());

@@ -69,6 +69,24 @@ namespace Bosses.Tests
         }
 
         [Fact]
+        public void DamageUnderTheThresholdLeavesTheUberCannonAndItFires()
+        {
+            using var scene = new Scene("BigShiee");
+            scene.Start();
+            var controller = Resources.Load<BigShieeController>("BigShieeController");
+            scene.Run(controller.RoomSpawner.SpawnAllRooms());
+            scene.Run(controller.Attack.UberCannonPrepare());
+            var cell = scene.Fight.BossInstance.CurrentNode.Cell;
+            // Eri's 2 is under the 6 that cancels it.
+            scene.Attack("Eri", cell.x, cell.y);
+            Assert.Contains(scene.Data.delayedHits.Hits, hit => hit.weaponSheet.name == "BigShieeUberCannon");
+            scene.Run(controller.Attack.UberCannonPerform());
+            Assert.DoesNotContain(scene.Data.delayedHits.Hits, hit => hit.weaponSheet.name == "BigShieeUberCannon");
+            Assert.NotEmpty(scene.Data.table.Save(scene.Graph, scene.Fight.BossInstance).bigShiee.uberCannonTargetRoomToDropId);
+            Assert.Empty(scene.Errors);
+        }
+
+        [Fact]
         public void StepsSplitIntoBrokenWillBreakAndIntact()
         {
             using var scene = new Scene("BigShiee");

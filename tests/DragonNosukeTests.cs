@@ -41,7 +41,7 @@ namespace Bosses.Tests
             // The crush and the fall are dealt, the drones come, and the next pair is picked and
             // its first attack warned.
             Assert.Equal(new[] { "DragonNosukeRoom2" }, scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room => room.Id));
-            Assert.NotEmpty(scene.Data.enemyParty.AllInstances);
+            Assert.Contains(scene.Data.enemyParty.AllInstances, unit => unit.name == "DragonNosukeDroneSheet");
             Assert.Equal(new[] { Picks(scene)[0] }, Warned(scene));
             Assert.Empty(scene.Errors);
         }

@@ -38,7 +38,9 @@ namespace Bosses.Tests
             Assert.Contains("hit JupiterKingCrush: (4, 8) (5, 8) (6, 8) (4, 7) (5, 7) (6, 7) (4, 6) (5, 6) (6, 6)", text);
             Assert.Contains("== turn 2 start ==\nturn 2 | boss JupiterKing at (3, 7) facing WEST on (3, 7), HP 16/16\n  Marco        (1, 4)    HP 10/10 statuses: -\n  Eri          (1, 5)    HP 8/8 statuses: -\n  Tarma        (0, 2)    HP 0/12 dead", text);
             // The missing platform comes back when the next attack is prepared.
-            Assert.Contains("== turn 2 end ==", text);
+            var turn2 = text[text.IndexOf("== turn 2 start ==")..text.IndexOf("== turn 3 start ==")];
+            Assert.DoesNotContain("JupiterKingPlatform1", turn2[..turn2.IndexOf("== turn 2 end ==")]);
+            Assert.Contains("JupiterKingPlatform1", turn2[turn2.IndexOf("== turn 2 end ==")..]);
             // The laser from the top spot is the column below its pivot, not a row.
             Assert.Contains("hit JupiterKingLaser: (2, 8) (2, 7) (2, 6) (2, 5) (2, 4) (2, 3) (2, 2) (2, 1) (2, 0)", text);
             Assert.Contains("hit JupiterKingMissiles following Eri: (1, 5)", text);

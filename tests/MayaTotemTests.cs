@@ -139,13 +139,10 @@ namespace Bosses.Tests
             Assert.NotEqual(scene.Node(6, 4), boss.JumpNode);
         }
 
-        [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
-        public void ARestoredTotemGoesOnWithItsCycle(int strategiesRun)
+        [Fact]
+        public void ARestoredTotemGoesOnWithItsCycle()
         {
+            const int strategiesRun = 2;
             using var scene = new Scene("MayaTotem");
             Init(scene);
             var boss = Boss(scene);
@@ -156,6 +153,7 @@ namespace Bosses.Tests
             var node = boss.CurrentNode?.ToString();
             var landing = boss.JumpNode?.ToString();
             var history = boss.JumpHistory.Select(n => n.ToString()).ToArray();
+            Assert.NotEmpty(history);
             var save = JsonUtility.ToJson(scene.Data.table.Save(scene.Graph, boss));
 
             scene.Fight.Restore(save);

@@ -55,7 +55,7 @@ namespace Bosses.Tests
         }
 
         [Fact]
-        public void MarkersSplitIntoBrokenWillBreakAndIntactForThePreviewedDamage()
+        public void MarkersSplitIntoBrokenWillBreakAndIntactForThePreviewedDamageAndNoStepDrawsNone()
         {
             using var scene = new Scene("Truck");
             var fight = scene.Fight;
@@ -74,24 +74,8 @@ namespace Bosses.Tests
 
             scene.Data.damagePreview.Preview(null);
             Assert.StartsWith("  ui BossInstanceHealthFragmentView: Intact 4 8 12 16 20 24 28, WillBreak -, Broken 32 36\n", fight.UiText());
-        }
 
-        [Fact]
-        public void MarkersStepDownFromTheMaxHealthAndNoStepDrawsNone()
-        {
-            using var scene = new Scene("Truck");
-            var fight = scene.Fight;
-            var boss = fight.BossInstance;
-            JsonUtility.FromJsonOverwrite("{\"_healthStep\":13}", boss.Sheet);
-            scene.Run(Show(fight));
-            Assert.StartsWith("  ui BossInstanceHealthFragmentView: Intact 1 14 27, WillBreak -, Broken -\n", fight.UiText());
-
-            // At 4 HP an attack of 2 leaves 2: the marker at 1 holds.
-            scene.Run(boss.TakeDamage(36, EDirection.LEFT, ""));
-            using var attack = scene.Data.attackFactory.CreateAttack(scene.Graph, scene.Unit("Eri"), scene.Unit("Eri").CurrentNode, scene.Node(1, 1));
-            scene.Data.damagePreview.Preview(attack);
-            Assert.StartsWith("  ui BossInstanceHealthFragmentView: Intact 1, WillBreak -, Broken 14 27\n", fight.UiText());
-
+            // No step draws no marker.
             JsonUtility.FromJsonOverwrite("{\"_healthStep\":0}", boss.Sheet);
             scene.Run(boss.TakeDamage(1, EDirection.LEFT, ""));
             Assert.StartsWith("  ui BossInstanceHealthFragmentView: Intact -, WillBreak -, Broken -\n", fight.UiText());

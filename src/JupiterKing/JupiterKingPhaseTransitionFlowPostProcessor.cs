@@ -11,7 +11,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
     /// asked for while he lives), the scene's transition views play, then the controller's phase
     /// transition, and the next phase's start once it brought a new boss.
     /// </summary>
-    [CreateAssetMenu(fileName = "JupiterKingPhaseTransitionFlowPostProcessor", menuName = "MetalSlug/Bosses/JupiterKing/JupiterKingPhaseTransitionFlowPostProcessor")]
+    [CreateAssetMenu(fileName = "JupiterKingPhaseTransitionFlowPostProcessor", menuName = "MetalSlug/Bosses/Jupiter King/JupiterKingPhaseTransitionFlowPostProcessor")]
     public class JupiterKingPhaseTransitionFlowPostProcessor : FlowPostProcessor
     {
         [SerializeField] private TacticMapFlowManager _flow;

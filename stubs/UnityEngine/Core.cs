@@ -92,17 +92,20 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public abstract class PropertyAttribute : Attribute;
 
-    public class HeaderAttribute(string header) : PropertyAttribute
+    public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header = header;
+        public HeaderAttribute(string header)
+        {
+        }
     }
 
     public class SpaceAttribute : PropertyAttribute;
 
-    public class TextAreaAttribute(int minLines, int maxLines) : PropertyAttribute
+    public class TextAreaAttribute : PropertyAttribute
     {
-        public readonly int minLines = minLines;
-        public readonly int maxLines = maxLines;
+        public TextAreaAttribute(int minLines, int maxLines)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]

@@ -69,36 +69,11 @@ namespace UnityEngine
         }
     }
 
-    public enum FontStyle
-    {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic,
-    }
-
-    public enum TextAnchor
-    {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight,
-    }
-
-    public sealed class GUIStyle
-    {
-        public FontStyle fontStyle { get; set; }
-        public TextAnchor alignment { get; set; }
-    }
+    public sealed class GUIStyle;
 
     public sealed class GUISkin
     {
-        public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+        public GUIStyle button { get; set; } = new GUIStyle();
     }
 
     public sealed class GUILayoutOption;

@@ -48,7 +48,6 @@ namespace UnityEngine
         private static readonly Dictionary<Type, string[]> s_PropertyTypes = new Dictionary<Type, string[]>
         {
             { typeof(BoundsInt), new[] { "position", "size" } },
-            { typeof(Bounds), new[] { "center", "size" } },
             { typeof(Rect), new[] { "x", "y", "width", "height" } },
             { typeof(AnimationCurve), new[] { "keys" } },
         };

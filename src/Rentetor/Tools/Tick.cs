@@ -14,11 +14,9 @@ namespace Rentetor.Tools
         /// </summary>
         public static int CurrentFrame => Time.frameCount;
 
-        public static System.Collections.IEnumerator WaitForFrames(this int frames) => WaitForFrames(frames, 0);
-
-        private static System.Collections.IEnumerator WaitForFrames(int frames, int done)
+        public static System.Collections.IEnumerator WaitForFrames(this int frames)
         {
-            for (int i = done; i < frames; i++)
+            for (int i = 0; i < frames; i++)
             {
                 yield return null;
             }

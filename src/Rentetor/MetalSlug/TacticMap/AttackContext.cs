@@ -33,15 +33,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public TargetsContext TargetsContext { get; }
         public RangeContext RangeContext { get; }
         public List<HitContext> Hits { get; } = new();
-        /// <summary>
-        /// A flag the bosses put on some of their attacks (the crush); a dummy attack deals its damage
-        /// as any other.
-        /// </summary>
-        public bool IsDummy { get; private set; }
         public bool IgnoreCameraFocus { get; set; }
 
         internal void Set(TacticMapGraph graph, CharacterInstance user, WeaponSheet weapon, Node from, Node pivot,
-            EDirection direction, int cost, bool isDummy)
+            EDirection direction, int cost)
         {
             Graph = graph;
             User = user;
@@ -49,14 +44,19 @@ namespace Rentetor.MetalSlug.TacticMap
             From = from;
             Pivot = pivot;
             Direction = direction;
-            IsDummy = isDummy;
         }
 
         public void SetCost(int cost)
         {
         }
 
-        public void SetIsDummy(bool isDummy, bool recompute = false) => IsDummy = isDummy;
+        /// <summary>
+        /// The bosses mark some of their attacks (the crush) as dummies; a dummy attack deals its
+        /// damage as any other, so nothing is kept.
+        /// </summary>
+        public void SetIsDummy(bool isDummy, bool recompute = false)
+        {
+        }
 
         /// <summary>
         /// Takes the boss out of every hit of the attack.
@@ -75,7 +75,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void Dispose()
         {
-            Set(null, null, null, null, null, EDirection.None, 0, false);
+            Set(null, null, null, null, null, EDirection.None, 0);
             IgnoreCameraFocus = false;
             AoeContext.Nodes.Clear();
             Hits.Clear();

@@ -38,7 +38,7 @@ namespace Rentetor.Tools.IMGUI
 
     public static class RentetorGUIStyles
     {
-        public static GUIStyle BoldTitle { get; } = new() { fontStyle = FontStyle.Bold };
-        public static GUIStyle BoldTitleCentered { get; } = new() { fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter };
+        public static GUIStyle BoldTitle { get; } = new();
+        public static GUIStyle BoldTitleCentered { get; } = new();
     }
 }

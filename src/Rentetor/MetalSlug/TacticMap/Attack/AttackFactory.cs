@@ -22,7 +22,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             var attack = StaticPooler<AttackContext>.Get();
             var weapon = user.EquippedWeapon?.Sheet;
             var direction = from != null && pivot != null && from != pivot ? NodeExtensions.DirectionTo(from, pivot) : user.CurrentDirection;
-            attack.Set(graph, user, weapon, from, pivot, direction, _cost, false);
+            attack.Set(graph, user, weapon, from, pivot, direction, _cost);
             FillAoe(attack);
             FillHits(attack);
             return attack;
