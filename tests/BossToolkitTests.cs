@@ -148,6 +148,15 @@ namespace Bosses.Tests
             scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, sheet, scene.Node(6, 2), EDirection.LEFT, true));
             Assert.Equal(new[] { false, true }, enemies.Skip(count - 1).Select(scene.Data.enemyParty.IsAssist));
             Assert.Null(scene.Graph.DistantNeighbour(scene.Node(5, 2), EDirection.None, 1));
+
+            // A player's body keeps its node; a dead enemy's body is out of the fight and keeps none.
+            var marco = scene.Unit("Marco");
+            marco.TakeDamage(marco.MaxHP);
+            enemies[^1].TakeDamage(enemies[^1].MaxHP);
+            scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, sheet, marco.CurrentNode, EDirection.LEFT));
+            scene.Run(scene.Data.factory.SpawnEnemy(scene.Graph, sheet, scene.Node(6, 2), EDirection.LEFT));
+            Assert.Equal(count + 2, enemies.Count);
+            Assert.Equal(scene.Node(6, 2), enemies[^1].CurrentNode);
         }
 
         [Fact]

@@ -168,13 +168,23 @@ namespace Bosses.Tests
                 enemies.Add(scene.SpawnEnemy(x, 6));
             }
 
-            // Three phoenixes, five enemies: whichever one is hurt is always among those healed,
+            // Two phoenixes, five enemies: whichever one is hurt is always among those healed,
             // and a heal takes no one past max HP.
             foreach (var hurt in enemies)
             {
                 hurt.TakeDamage(1);
                 scene.Run(Controller.Totems.PhoenixPrepare());
                 Assert.All(enemies, unit => Assert.Equal(unit.MaxHP, unit.HP));
+            }
+
+            // A dead enemy is out of the fight: the two heals always go to the two hurt living ones.
+            enemies[0].TakeDamage(enemies[0].MaxHP);
+            for (int i = 0; i < 5; i++)
+            {
+                enemies[1].TakeDamage(1);
+                enemies[2].TakeDamage(1);
+                scene.Run(Controller.Totems.PhoenixPrepare());
+                Assert.All(enemies.Skip(1), unit => Assert.Equal(unit.MaxHP, unit.HP));
             }
         }
 

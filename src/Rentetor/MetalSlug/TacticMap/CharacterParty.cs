@@ -1,6 +1,7 @@
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using System.Collections.Generic;
+using System.Linq;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -15,7 +16,10 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly List<CharacterInstance> _instances = new();
 
         public List<CharacterInstance> AllInstances => _instances;
-        public IEnumerable<CharacterInstance> Instances => _instances;
+        /// <summary>
+        /// The units still in the fight: a dead enemy is out of it, a player's body stays (to be revived).
+        /// </summary>
+        public IEnumerable<CharacterInstance> Instances => _instances.Where(unit => unit.Alive || unit.IsPlayer());
 
         private readonly List<CharacterInstance> _assists = new();
 

@@ -452,7 +452,7 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// Revealed walkable nodes with no unit, body, boss or prop on them.
+        /// Revealed walkable nodes with no unit, player's body, boss or prop on them.
         /// </summary>
         public PoolableList<Node> PoolAllNodesAvailable(ref List<Node> nodes)
         {
@@ -504,13 +504,13 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool TryFindEnemyOnNode(Node node, ref CharacterInstance unit) => _enemyParty.ContainsNode(node, ref unit);
 
         /// <summary>
-        /// Any unit of either party on the node, dead bodies included.
+        /// Any unit of either party on the node that is still in the fight, the players' bodies included.
         /// </summary>
         public bool TryFindCharacterOnNode(Node node, out CharacterInstance unit)
         {
             foreach (var party in new[] { _playerParty, _enemyParty })
             {
-                foreach (var character in party.AllInstances)
+                foreach (var character in party.Instances)
                 {
                     if (character.IsNotNull() && character.CurrentNode == node)
                     {

@@ -50,7 +50,7 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// A revealed walkable node with no unit, body, boss or prop on it.
+        /// A revealed walkable node with no unit, player's body, boss or prop on it.
         /// </summary>
         public bool IsNodeFree(Node node)
         {
