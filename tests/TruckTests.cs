@@ -44,5 +44,21 @@ namespace Bosses.Tests
             Assert.Equal(8, tarma.HP);
             Assert.Equal("(7, 1)", tarma.CurrentNode.ToString());
         }
+
+        [Fact]
+        public void AUnitWithNoLandingNodeBehindTheTruckIsHitButNotThrown()
+        {
+            using var scene = new Scene("Truck");
+            var boss = scene.Fight.BossInstance;
+            scene.Start();
+            // A truck four long: Marco, run over on (3, 1), would land on (-1, 1), past the map's edge.
+            boss.Sheet.GetPatron().Size = new UnityEngine.Vector2Int(1, 4);
+
+            scene.Run(scene.Data.table.TurnStart(scene.Fight.Ai, scene.Graph, boss));
+            var marco = scene.Unit("Marco");
+            Assert.Equal(6, marco.HP);
+            Assert.Equal("(3, 1)", marco.CurrentNode.ToString());
+            Assert.Empty(scene.Errors);
+        }
     }
 }

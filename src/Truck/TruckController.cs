@@ -289,8 +289,11 @@ namespace Rentetor.MetalSlug.Bosses.Truck
                             continue;
 
                         // Each character hit is thrown backwards by the truck's length, so it
-                        // lands behind the truck. The landing node may be null near the map edge.
+                        // lands behind the truck. The landing node may be null near the map edge:
+                        // a unit with none is not thrown.
                         Node node = attack.Graph.DistantNeighbour(character.CurrentNode, direction.Reverse(), truckLength);
+                        if (node == null)
+                            continue;
                         routines.StartAndAddRoutine(LaunchUnit(character, node));
                     }
                 }
