@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Bosses.AllenONeil;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.TacticMap;
@@ -148,12 +149,19 @@ namespace Bosses.Tests
             Assert.DoesNotContain(hits, h => h.Contains("(4, 3)"));
 
             scene.Unit("Marco").SetNode(scene.Data.delayedHits.Hits.First(h => h.weaponSheet.name == "AllenONeilMachineGun").nodes.Last());
+            var anims = new List<string>();
             using (controller.PoolActions(out var actions))
             {
-                scene.Run(actions.Find(a => a.name == "Machine Gun").perform());
+                var fire = actions.Find(a => a.name == "Machine Gun").perform().StartCoroutine();
+                for (; !fire.IsDone; PlayerLoop.Step())
+                {
+                    anims.Add(oneil.View.CurrentAnim);
+                }
             }
             Assert.Equal(2, rebel.HP);
             Assert.Equal(8, scene.Unit("Marco").HP);
+            // His machine-gun animation plays while each shot waits to fire.
+            Assert.Contains("machinegun", anims);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
@@ -270,7 +271,10 @@ namespace Rentetor.MetalSlug.TacticMap
 
         #endregion
 
-        public IEnumerator PlayAnim(string anim, EDirection direction) => _view.PlayAnimRoutine(anim, direction);
+        /// <summary>
+        /// Starts the animation at once; the routine given back waits for its end.
+        /// </summary>
+        public IEnumerator PlayAnim(string anim, EDirection direction) => _view.PlayAnimRoutine(anim, direction).StartCoroutine();
 
         #region Level and turn
 
@@ -294,9 +298,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public void ShowShadow(bool show, bool implyConditions = true) => _view.ShowShadow(show);
 
         /// <summary>
-        /// Plays the animation; a direction that is no grid direction keeps the facing.
+        /// Starts the animation at once, the routine given back waiting for its end; a direction
+        /// that is no grid direction keeps the facing.
         /// </summary>
-        public IEnumerator PlayAnim(string anim) => _view.PlayAnimRoutine(anim, EDirection.None, string.Empty);
+        public IEnumerator PlayAnim(string anim) => _view.PlayAnimRoutine(anim, EDirection.None, string.Empty).StartCoroutine();
 
         public IEnumerator PlayAnimThenLoop(string anim, string loop, EDirection view = EDirection.None)
         {

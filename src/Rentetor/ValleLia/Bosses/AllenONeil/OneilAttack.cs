@@ -420,7 +420,7 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
                     // with its own aim and delay.
                     attack.SetIsDummy(false, true);
 
-                    yield return Context.ONeil.PlayAnim(this._machineGun.anim, attack.Direction);
+                    Context.ONeil.PlayAnim(this._machineGun.anim, attack.Direction);
                     yield return Tick.WaitForFrames(this._machineGun.framesBeforeFire);
                     Context.PlayCurrentPosition(this._machineGun.attackSfx);
                     yield return Context.PerformAttack(attack);
