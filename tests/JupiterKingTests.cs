@@ -308,8 +308,8 @@ namespace Bosses.Tests
             var phase2 = Section(text, "== next phase (prepare, turn 0) ==", "== boss dies ==");
 
             Assert.Contains("boss JupiterKingP2 at (1, 1)", phase2);
-            Assert.Contains("hit JupiterKingP2DestroyRoom: (0, 3) (0, 4) (0, 5) (1, 3) (1, 4) (1, 5) (2, 3) (2, 4) (2, 5)", phase2);
-            Assert.Contains("hit JupiterKingLavaKick: (1, 4)", phase2);
+            Assert.Contains("hit JupiterKingP2DestroyRoom: (-1, 3) (-1, 4) (-1, 5) (0, 3) (0, 4) (0, 5) (1, 3) (1, 4) (1, 5) (2, 3) (2, 4) (2, 5)", phase2);
+            Assert.Contains("hit JupiterKingLavaKick: (1, 3)", phase2);
             // The boss steps forward onto the lava that replaced the dropped spawn platform.
             Assert.Contains("== turn 9 start ==\nturn 9 | boss JupiterKingP2 at (1, 4)", phase2);
             Assert.Contains("rooms: room JupiterKingBossLava (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingLava (revealed)\n", phase2);
@@ -328,6 +328,13 @@ namespace Bosses.Tests
             scene.Run(Controller.P2Attack.LaserPerform());
             Assert.Equal(7, marco.HP);
             Assert.DoesNotContain(scene.Data.playerParty.AllInstances, unit => unit.HasStatus(Resources.Load<Status>("JupiterKingP2LaserMark")));
+
+            // From the left lane too: the phase-2 rooms hold a column left of it.
+            scene.Fight.BossInstance.SetNode(scene.Node(0, 1));
+            marco.SetNode(scene.Node(-1, 4));
+            scene.Run(Controller.P2Attack.LaserPrepare());
+            scene.Run(Controller.P2Attack.LaserPerform());
+            Assert.Equal(4, marco.HP);
             Assert.Empty(scene.Errors);
         }
 
