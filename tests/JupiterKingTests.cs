@@ -367,6 +367,20 @@ namespace Bosses.Tests
         }
 
         [Fact]
+        public void EachPodRoomLiesAlongItsPlatformSoThePodsLineCrossesOne()
+        {
+            using var scene = PlayTo(10);
+            for (int pod = 0; pod < 4; pod++)
+            {
+                scene.Run(Controller.P3Attack.TrySpawnPod());
+            }
+            scene.Run(Controller.P3Attack.PodsPrepare());
+            var hits = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "JupiterKingPodGun").ToList();
+            Assert.Equal(4, hits.Count);
+            Assert.All(hits, hit => Assert.NotEmpty(hit.nodes));
+        }
+
+        [Fact]
         public void EachPhaseEndsInItsTransitionOrDeathCinematicsAndTheFightEnds()
         {
             var log = new List<string>();

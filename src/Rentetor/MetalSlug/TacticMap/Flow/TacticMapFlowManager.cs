@@ -237,9 +237,9 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         }
 
         /// <summary>
-        /// A side holds several connections: when the place lined up on the from room's first row
-        /// (or column) is taken by another room, the room slides along that side to the nearest
-        /// free place that still touches the from room.
+        /// A side holds several connections: when the centred place on that side is taken by
+        /// another room, the room slides along the side to the nearest free place that still
+        /// touches the from room ahead, or back at most to the corner place before the side's start.
         /// </summary>
         private Vector2Int FreeOrigin(TacticMapRoom from, TacticMapRoom room, Vector2Int origin, EDirection direction)
         {
