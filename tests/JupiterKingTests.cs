@@ -381,6 +381,15 @@ namespace Bosses.Tests
         }
 
         [Fact]
+        public void ThePhaseThreeSkyboxBouncesWhileTheMapsCameraIsStill()
+        {
+            using var scene = PlayTo(10);
+            var target = Scene.Field<Transform>(JkP3Skybox.Instance, "_bounceTarget");
+            var heights = Enumerable.Range(0, 5).Select(_ => { PlayerLoop.Step(); return target.localPosition.y; });
+            Assert.True(heights.Distinct().Count() > 1);
+        }
+
+        [Fact]
         public void EachPhaseEndsInItsTransitionOrDeathCinematicsAndTheFightEnds()
         {
             var log = new List<string>();

@@ -10,7 +10,7 @@ namespace Rentetor.MetalSlug.TacticMap.Cameras
     /// The map's camera: where it looks, or the transform it follows. A plain stand-in for the
     /// rendering camera: it keeps its focus and moves at once.
     /// </summary>
-    public class TacticMapCamera
+    public class TacticMapCamera : MonoBehaviour
     {
         public Vector3 FocusPosition { get; private set; }
         public Transform Followed { get; private set; }

@@ -19,6 +19,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private MissionSheetReference _selectedMission;
         [SerializeField] private AbstractBossTable _bossTable;
         [SerializeField] private AiController _ai;
+        [SerializeField] private TacticMapCamera _camera;
 
         private TacticMapGraph _tacticMap;
 
@@ -34,7 +35,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
                 }
             }
         }
-        public TacticMapCamera Camera { get; } = new();
+        public TacticMapCamera Camera => _camera;
         public int Turns { get; set; }
 
         /// <summary>
@@ -249,7 +250,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             int roomSpan = vertical ? room.Size.x : room.Size.y;
             for (int k = 0; k <= Mathf.Max(fromSpan, roomSpan); k++)
             {
-                if (k <= fromSpan && IsFree(room, origin + step * k))
+                if (k < fromSpan - (fromSpan - roomSpan) / 2 && IsFree(room, origin + step * k))
                 {
                     return origin + step * k;
                 }
