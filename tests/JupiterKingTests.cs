@@ -310,8 +310,8 @@ namespace Bosses.Tests
             var phase2 = Section(text, "== next phase (prepare, turn 0) ==", "== boss dies ==");
 
             Assert.Contains("boss JupiterKingP2 at (1, 1)", phase2);
-            Assert.Contains("hit JupiterKingP2DestroyRoom: (0, 3) (0, 4) (0, 5) (1, 3) (1, 4) (1, 5) (2, 3) (2, 4) (2, 5)", phase2);
-            Assert.Contains("hit JupiterKingLavaKick: (1, 4)", phase2);
+            Assert.Contains("hit JupiterKingP2DestroyRoom: (-1, 3) (-1, 4) (-1, 5) (0, 3) (0, 4) (0, 5) (1, 3) (1, 4) (1, 5) (2, 3) (2, 4) (2, 5)", phase2);
+            Assert.Contains("hit JupiterKingLavaKick: (1, 3)", phase2);
             // The boss steps forward onto the lava that replaced the dropped spawn platform.
             Assert.Contains("== turn 9 start ==\nturn 9 | boss JupiterKingP2 at (1, 4)", phase2);
             Assert.Contains("rooms: room JupiterKingBossLava (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingPlatformP2 (revealed), room JupiterKingLava (revealed)\n", phase2);
@@ -332,6 +332,13 @@ namespace Bosses.Tests
             scene.Run(Controller.P2Attack.LaserPerform());
             Assert.Equal(7, marco.HP);
             Assert.DoesNotContain(scene.Data.playerParty.AllInstances, unit => unit.HasStatus(Resources.Load<Status>("JupiterKingP2LaserMark")));
+
+            // From the left lane too: the phase-2 rooms hold a column left of it.
+            scene.Fight.BossInstance.SetNode(scene.Node(0, 1));
+            marco.SetNode(scene.Node(-1, 4));
+            scene.Run(Controller.P2Attack.LaserPrepare());
+            scene.Run(Controller.P2Attack.LaserPerform());
+            Assert.Equal(4, marco.HP);
             Assert.Empty(scene.Errors);
         }
 
@@ -361,6 +368,29 @@ namespace Bosses.Tests
             var crush = scene.Data.delayedHits.Hits.Single(hit => hit.weaponSheet.name == "JupiterKingP3Crush");
             var platform = scene.Graph.Rooms.Single(room => room.Id == "JupiterKingP3Platform" + Data.p3Attack.crushPickedIndexes.Single());
             Assert.Equal(platform.Nodes.Select(node => node.ToString()).OrderBy(cell => cell), crush.nodes.Select(node => node.ToString()).OrderBy(cell => cell));
+        }
+
+        [Fact]
+        public void EachPodRoomLiesAlongItsPlatformSoThePodsLineCrossesOne()
+        {
+            using var scene = PlayTo(10);
+            for (int pod = 0; pod < 4; pod++)
+            {
+                scene.Run(Controller.P3Attack.TrySpawnPod());
+            }
+            scene.Run(Controller.P3Attack.PodsPrepare());
+            var hits = scene.Data.delayedHits.Hits.Where(hit => hit.weaponSheet.name == "JupiterKingPodGun").ToList();
+            Assert.Equal(4, hits.Count);
+            Assert.All(hits, hit => Assert.NotEmpty(hit.nodes));
+        }
+
+        [Fact]
+        public void ThePhaseThreeSkyboxBouncesWhileTheMapsCameraIsStill()
+        {
+            using var scene = PlayTo(10);
+            var target = Scene.Field<Transform>(JkP3Skybox.Instance, "_bounceTarget");
+            var heights = Enumerable.Range(0, 5).Select(_ => { PlayerLoop.Step(); return target.localPosition.y; });
+            Assert.True(heights.Distinct().Count() > 1);
         }
 
         [Fact]
