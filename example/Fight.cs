@@ -164,7 +164,9 @@ namespace Example
             {
                 _print($"no button \"{button}\" in the panel");
             }
-            PlayerLoop.RunUntilIdle();
+            // What the button started runs to its end, for at most a minute of the simulated clock:
+            // an endless loop (the phase-3 skybox's bounce) goes on in the next steps.
+            PlayerLoop.RunUntilIdle(60 * 60);
             Step($"admin {button}", NextBoss());
             admin.enabled = false;
         }
