@@ -56,7 +56,8 @@ namespace Example
             /// </summary>
             public bool beforeBoss;
             /// <summary>
-            /// The attack aims at the boss's node, wherever it stands then.
+            /// The attack aims at the boss's node, wherever it stands then (a boss made of units: the
+            /// node of the first of them still on the map).
             /// </summary>
             public bool atBoss;
         }

@@ -289,8 +289,8 @@ namespace Example
             }
             if (action.attack)
             {
-                var target = action.atBoss ? (BossInstance as BossInstanceCharacterProxy)?.FirstUnit?.CurrentNode ?? BossInstance.CurrentNode : Node(action.target);
-                var aim = Hover(unit, ref target);
+                var target = action.atBoss ? (BossInstance as BossInstanceCharacterProxy)?.GetInstances.FirstOrDefault(u => u.CurrentNode != null)?.CurrentNode ?? BossInstance.CurrentNode : Node(action.target);
+                var aim = target == null ? "the boss" : Hover(unit, ref target);
                 if (target == null)
                 {
                     _print($"-- {unit.name} aims at {aim}: nothing to hit");
