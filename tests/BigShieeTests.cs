@@ -26,6 +26,10 @@ namespace Bosses.Tests
             }
             Assert.Empty(context.hoveredNodes);
             Assert.Equal(2, scene.Data.nodeSelector.GetElevation(context, 0));
+            // The cursor on the boss's node at Eri's height keeps it.
+            context.currentIndex = 0;
+            scene.Data.nodeSelector.Select(context, cell);
+            Assert.Equal(new Vector3Int(3, 3, 0), context.hovered.Coordinates);
         }
 
         [Fact]

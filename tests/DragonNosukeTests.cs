@@ -131,7 +131,7 @@ namespace Bosses.Tests
         }
 
         [Fact]
-        public void TheAdminPanelSpawnsDronesAndChangesTheRoom()
+        public void TheAdminPanelSpawnsDronesBreaksAndClearsTheGroundAndChangesTheRoom()
         {
             using var scene = new Scene("DragonNosuke");
             var fight = scene.Fight;
@@ -139,6 +139,12 @@ namespace Bosses.Tests
             fight.Admin("Spawn drones");
             Assert.NotEmpty(scene.Data.enemyParty.AllInstances);
             Assert.All(scene.Data.enemyParty.AllInstances, drone => Assert.True(drone.CurrentNode.z > 0));
+            // The room's hide-on-break tilemap, outside the dragon zone, fades on Break and is back on Clear.
+            var breakMap = scene.Graph.RevealedRoomsContext.RevealedRooms[0].GetComponentsInChildren<UnityEngine.Tilemaps.Tilemap>(true).Single(map => map.name == "break");
+            fight.Admin("Break");
+            Assert.Equal(0, breakMap.color.a);
+            fight.Admin("Clear");
+            Assert.Equal(1, breakMap.color.a);
             fight.Admin("Change Room");
             Assert.Equal(new[] { "DragonNosukeRoom2" }, scene.Graph.RevealedRoomsContext.RevealedRooms.Select(room => room.Id));
             // The players on tiles that fall were moved to safe ones first.

@@ -69,6 +69,10 @@ namespace Bosses.Tests
             var marco = scene.Unit("Marco");
             marco.SetNode(scene.Graph.DistantNeighbour(landing, Rentetor.MetalSlug.Pathfinding.EDirection.UP, 1));
             var thrownFrom = marco.CurrentNode;
+            // Tarma stands there too and Eri takes the free tile east of it: the one free tile
+            // next to them is for one of the two only.
+            Assert.Equal(thrownFrom, scene.Unit("Tarma").CurrentNode);
+            scene.Unit("Eri").SetNode(scene.Graph.DistantNeighbour(thrownFrom, Rentetor.MetalSlug.Pathfinding.EDirection.RIGHT, 1));
 
             TurnEnd(scene);
 

@@ -89,9 +89,9 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
         protected override bool UseAlternativePatron() => false;
         protected override IEnumerator OnRestore(BossData data, TacticMapGraph graph)
         {
-            // After a restore with the cannon out, the idle loop is played.
+            // After a restore with the cannon out, the idle loop with the cannon is played.
             if (UberCannonOut)
-                BsView.BossLoopAnim("idle");
+                BsView.BossLoopAnim("idleCannon");
             this.TryCallUpdateCallbackOrDelay();
             yield break;
         }

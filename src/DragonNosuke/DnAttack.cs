@@ -243,9 +243,9 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
             // rows one either side of it.
             var rFx = new Vector2Int(0, node.x - 1);
             var rAttacks = new Vector2Int(node.y - 1, node.y + 1);
-            // The attack count comes from attacksCount (3 to 5 by default). The false flag is
+            // The attack count comes from attacksCount (3 to 5 by default). The true flag is
             // passed as the range's inclusivity setting.
-            var attackCount = Random.RandomRange(_flamethrower.attacksCount, false);
+            var attackCount = Random.RandomRange(_flamethrower.attacksCount, true);
             using var poolBefore = Context.PoolNodes(out var nodesBefore);
             var bounds = default(BoundsInt);
             using var poolBounds = nodesBefore.GetBounds(ref bounds);
@@ -709,9 +709,8 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
                 Context.audioPlayer.SafePlay(_crushConfig.sfxStart);
                 yield return Context.PlayAnim("crushStart", "crushLoop");
                 CoroutineHelper.StartCoroutine(Context.PlayFx(_crushConfig.impact));
-                // The crush attack is marked dummy, while the flamethrower attacks are marked
-                // non-dummy.
-                attack.SetIsDummy(true);
+                // The crush attack is marked non-dummy, as the flamethrower attacks are.
+                attack.SetIsDummy(false);
                 attack.IgnoreCameraFocus = true;
                 // The attack coroutine runs alongside the end animation and the jump back, and is
                 // awaited last so the damage finishes before Crush returns.

@@ -354,13 +354,12 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 				string name = tilemap.name;
 
 				List<Tilemap> target = null;
-				// Show-on-break maps go to the dragon-zone list or the plain list by name; every
-				// hide-on-break map goes to the dragon-zone hide list, so the plain hide list
-				// stays empty.
+				// Show-on-break and hide-on-break maps go to the dragon-zone list or the plain list
+				// by name.
 				if (name.Contains(_showOnBreak))
 					target = name.Contains(_dragonZone) ? showDN : show;
 				else if (name.Contains(_hideOnBreak))
-					target = hideDN;
+					target = name.Contains(_dragonZone) ? hideDN : hide;
 
 				if (target != null)
 					target.Add(tilemap);

@@ -78,7 +78,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
             var attack = _attackFactory.CreateAttack(tacticMap, attacker, pivot, pivot);
             // The boss is removed from its own targets, so an area attack around a pivot never
             // hits it.
-            attack.RemoveTarget(boss);
+            attack?.RemoveTarget(boss);
             return attack;
         }
 

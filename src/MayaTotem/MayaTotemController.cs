@@ -124,7 +124,8 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
                 bossData = strategy.Save(tacticMap, this, mayaTotem, bossData);
             }
 
-            // An index out of range, such as -1, falls back to the first strategy.
+            // The -1 saved before the first strategy maps to the last strategy, as Restore reads
+            // it.
             var currentStrategy = GetCurrentStrategy(mayaTotem, out _);
 
             return currentStrategy.SaveCurrentState(tacticMap, this, mayaTotem, bossData);
@@ -141,7 +142,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
             strategyIndex = boss.StrategyIndex;
 
             var firstStrategy = _strategies.SafeGet(0);
-            return _strategies.SafeGetWithDefault(strategyIndex, firstStrategy);
+            return _strategies.SafeGetWithDefault(strategyIndex.PositiveModulo(_strategies.Count), firstStrategy);
         }
 
         private bool TryGetNextStrategy(MayaTotemInstance boss,

@@ -137,7 +137,8 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
 
 				using (PoolableList<Node>.Pool(out List<Node> availableNodes))
 				{
-					// The free-tile list is filled once and shared by every hit unit.
+					// The free-tile list is filled once and shared by every hit unit; a tile taken
+					// by one is out of the list for the next.
 					attack.Graph.FillAllNodesAvailable(availableNodes);
 					foreach (Target target in targets)
 					{
@@ -146,6 +147,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
 						if (target.TryGetCharacterTarget(out CharacterInstance unit))
 						{
 							Node availableNode = GetAvailableNode(availableNodes, unit);
+							availableNodes.Remove(availableNode);
 							routines.StartAndAddRoutine(LaunchUnit(unit, availableNode));
 						}
 					}

@@ -245,11 +245,13 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
                     if (tacticMap.TryFindCharacterOnNode(node, out var enemy))
                     {
                         // Reveals run as started coroutines in parallel, staggered by the frame
-                        // delay rather than awaited one by one.
+                        // delay rather than awaited one by one; all are awaited at the end.
                         routines.StartAndAddRoutine(RevealEnemy(enemy, _spawnAnimation));
                         yield return Tick.WaitForFrames(_spawnEachDelayTick.SafeGetOrDefault());
                     }
                 }
+
+                yield return CoroutineHelper.WaitForRoutines(routines);
             }
         }
         private IEnumerator SpawnEnemy(TacticMapGraph tacticMap, EnemySheet sheet, Node node, EDirection direction)

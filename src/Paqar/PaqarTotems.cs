@@ -244,6 +244,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar
                         Context.saveableData.AddTotem(prop);
                 }
             }
+            Addressables.Release(operation);
         }
         
         public IEnumerator Restore()

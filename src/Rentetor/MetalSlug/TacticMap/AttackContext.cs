@@ -51,8 +51,8 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>
-        /// The bosses mark some of their attacks (the crush) as dummies; a dummy attack deals its
-        /// damage as any other, so nothing is kept.
+        /// The bosses mark the attacks they perform as non-dummies; nothing here reads it, so
+        /// nothing is kept.
         /// </summary>
         public void SetIsDummy(bool isDummy, bool recompute = false)
         {

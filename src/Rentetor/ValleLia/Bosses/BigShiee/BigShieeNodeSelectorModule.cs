@@ -42,14 +42,9 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
                     // fetch the currently hovered node
                     var hovered = context.hoveredNodes.SafeGet(context.currentIndex);
 
-                    // clean context and maybe modify hovered node
+                    // clean context and maybe modify hovered node; the hovered node read above
+                    // stays the one to redirect, even once cleaning took it out of the list
                     CleanContext(context, room, bsNodes);
-                    // Cleaning may have removed the node at currentIndex, so the hovered node is
-                    // re-read from the same index to stay in step with the list.
-                    if (!context.hoveredNodes.IsNullOrEmpty() && !context.hoveredNodes.Contains(hovered))
-                    {
-                        hovered = context.hoveredNodes.SafeGet(context.currentIndex);
-                    }
 
                     // check if the currently hovered node is within the room
                     if (!room.Contains(hovered))
@@ -60,14 +55,8 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
                         return;
                     }
 
-                    // now get the new hovered node
+                    // now get the new hovered node, which may be the hovered node itself
                     var newHovered = GetNode(context, bsNodes, hovered);
-                    // Replacing a node with itself would be a no-op, so null is used to signal
-                    // that no redirect happened.
-                    if (ReferenceEquals(newHovered, hovered))
-                    {
-                        newHovered = null;
-                    }
 
                     // update hovered node
                     Replace(context, hovered, newHovered);
