@@ -42,8 +42,7 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
                     // fetch the currently hovered node
                     var hovered = context.hoveredNodes.SafeGet(context.currentIndex);
 
-                    // clean context and maybe modify hovered node; the hovered node read above
-                    // stays the one to redirect, even once cleaning took it out of the list
+                    // clean context and maybe modify hovered node
                     CleanContext(context, room, bsNodes);
 
                     // check if the currently hovered node is within the room
@@ -55,7 +54,7 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
                         return;
                     }
 
-                    // now get the new hovered node, which may be the hovered node itself
+                    // now get the new hovered node
                     var newHovered = GetNode(context, bsNodes, hovered);
 
                     // update hovered node
