@@ -325,6 +325,9 @@ namespace Bosses.Tests
         {
             using var scene = PlayTo(8);
             var marco = scene.Unit("Marco");
+            // Missiles with none announced do nothing: the announced lava kick stays.
+            scene.Run(Controller.P2Attack.MissilesPerform());
+            Assert.Contains("JupiterKingLavaKick", Hits(scene));
             scene.Run(Controller.P2Attack.LaserPrepare());
             Assert.Contains(scene.Data.delayedHits.Hits, hit => hit.weaponSheet.name == "JupiterKingP2Laser" && hit.nodes.Contains(marco.CurrentNode));
             Assert.Contains(scene.Data.playerParty.AllInstances, unit => unit.HasStatus(Resources.Load<Status>("JupiterKingP2LaserMark")));
@@ -534,6 +537,12 @@ namespace Bosses.Tests
             var output = new StringBuilder();
             new Fight("JupiterKing", line => output.AppendLine(line)).Play(1, "Activate Phase 2");
             Assert.Contains("== admin Activate Phase 2 ==\nturn 1 | boss JupiterKingP2 at (1, 1) facing WEST on (1, 1), HP 12/12", output.ToString());
+
+            // Every phase-one platform sinks: the grid holds the phase-two rooms alone.
+            using var scene = new Scene("JupiterKing");
+            scene.Start();
+            scene.Fight.Admin("Activate Phase 2");
+            Assert.Equal(Rooms(scene), scene.Graph.Grid.GetComponentsInChildren<TacticMapRoom>().Select(room => room.Id));
         }
 
         [Fact]

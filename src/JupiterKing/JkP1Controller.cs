@@ -333,13 +333,14 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
             using (PoolableList<WaitForRentetorCoroutine>.Pool(out List<WaitForRentetorCoroutine> routines))
             {
-                // Drops only the last three revealed rooms, one started every
-                // framesBetweenDestroyRooms frames so they sink staggered. With fewer than three
-                // revealed rooms the start index goes negative and the indexer throws, so at least
-                // three must be revealed here.
-                for (int i = rooms.Count - 3; i < rooms.Count; i++)
+                // Drops the platforms, the revealed rooms after the three jk rooms, one started
+                // every framesBetweenDestroyRooms frames so they sink staggered. They are read from
+                // a copy, since each drop takes its room out of the revealed list as it ends. With
+                // fewer than three revealed rooms GetRange throws, so at least three must be
+                // revealed here.
+                foreach (TacticMapRoom platform in rooms.GetRange(3, rooms.Count - 3))
                 {
-                    CoroutineHelper.StartAndAddRoutine(p2move.DropRoomInLava(rooms[i], true), routines);
+                    CoroutineHelper.StartAndAddRoutine(p2move.DropRoomInLava(platform, true), routines);
                     yield return Tick.WaitForFrames(_transitionSequence.framesBetweenDestroyRooms);
                 }
 

@@ -67,6 +67,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             TacticMapRoom south = rooms.Last();
 
             yield return Context.Spawn(center, _jk2, _platform2, EDirection.East);
+            TacticMapRoom east = rooms.Last();
             // rooms.Last() here is the east platform just spawned, so the eligible connections are
             // measured against it.
             using (PoolEligibleP1P3Connections(rooms.Last().Id, _centerPlatformRoomPools, _platform1, _platform1, out List<RoomHandle> validRooms))
@@ -75,7 +76,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 // before the pooled list is released.
                 yield return Spawn(north, _jk1, validRooms, EDirection.East);
             }
-            using (PoolEligibleP1P3Connections(rooms.Last().Id, _centerPlatformRoomPools, _platform3, _platform3, out List<RoomHandle> validRooms2))
+            using (PoolEligibleP1P3Connections(east.Id, _centerPlatformRoomPools, _platform3, _platform3, out List<RoomHandle> validRooms2))
             {
                 yield return Spawn(south, _jk3, validRooms2, EDirection.East);
             }

@@ -376,6 +376,11 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
         public IEnumerator MissilesPerform()
         {
+            if(!Context.HasDelayedHits(_missiles.weapon))
+            {
+                yield break;
+            }
+
             using(Context.PoolAttacks(_missiles.weapon, out List<AttackContext> attacks))
             using(attacks.PoolAoeNodes(out List<Node> nodes))
             using(_missiles.fxs.Pool(out List<FxHandle> fxsPool))
