@@ -394,6 +394,14 @@ namespace Bosses.Tests
             var target = Scene.Field<Transform>(JkP3Skybox.Instance, "_bounceTarget");
             var heights = Enumerable.Range(0, 5).Select(_ => { PlayerLoop.Step(); return target.localPosition.y; });
             Assert.True(heights.Distinct().Count() > 1);
+
+            // Disabled mid-curve and enabled again, it bounces from its first origin: no drift.
+            float Lowest() => Enumerable.Range(0, 120).Min(_ => { PlayerLoop.Step(); return target.localPosition.y; });
+            var lowest = Lowest();
+            while (target.localPosition.y <= lowest) PlayerLoop.Step();
+            JkP3Skybox.Instance.enabled = false;
+            JkP3Skybox.Instance.enabled = true;
+            Assert.Equal(lowest, Lowest());
         }
 
         [Fact]

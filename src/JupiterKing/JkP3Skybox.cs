@@ -42,6 +42,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         private List<WaitForRentetorCoroutine> _routines;
         
         private WaitForRentetorCoroutine BounceRoutine { get; set; }
+
+        private Vector3? BounceOrigin { get; set; }
         
         /// <summary>
         /// Created lazily because OnEnable may run before any other access.
@@ -69,6 +71,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         {
             CoroutineHelper.SafeStopIfRunning(Routines);
             Routines.Clear();
+            CoroutineHelper.SafeStopIfRunning(BounceRoutine);
+            BounceRoutine = null;
         }
 
         private void Update()
@@ -96,8 +100,10 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 layer.Transform.localScale = layer.Transform.localScale.Multiply(-1, 1);
             }
             
-            var origin = layer.Transform.localPosition;
-            var destination = layer.Transform.localPosition.AddY(layer.height);
+            // The origin is read on the first pass only, so a scroll stopped on disable leaves no
+            // drift.
+            var origin = layer.Origin;
+            var destination = origin.AddY(layer.height);
             var speed = layer.speed * _speedFactor;
             // Example: height 10, speed 2, factor 1 gives 5 seconds per cycle. A speed of 0 gives
             // an infinite duration.
@@ -139,9 +145,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 yield break;
             }
 
-            // The origin is read again each cycle, so the curve has to return to zero offset or
-            // the position will drift.
-            var origin = _bounceTarget.localPosition;
+            // The origin is read on the first bounce only, so a bounce stopped mid-curve leaves no
+            // drift.
+            var origin = BounceOrigin ??= _bounceTarget.localPosition;
             
             yield return _bounceTarget.LerpLocalPositionVerticalOffset(_bounceDuration, origin,
                 _bounceCurve.GetValue);
@@ -157,6 +163,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             public bool randomize;
             private Transform _transform;
             public Transform Transform => _transform ??= root?.transform;
+            private Vector3? _origin;
+            public Vector3 Origin => _origin ??= Transform.localPosition;
             public float speed = 1f;
         }
     }
