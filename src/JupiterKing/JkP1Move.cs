@@ -124,9 +124,12 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             
             if (!originRoom.IsNull() && !fromPool.IsNull())
             {
-                // The pool is disposed only by the using below, so an empty pool leaves here
-                // undisposed and the saved id is kept for another try.
-                if (pool.List.IsNullOrEmpty()) yield break;
+                // An empty pool is given back here and the saved id is kept for another try.
+                if (pool.List.IsNullOrEmpty())
+                {
+                    pool.Dispose();
+                    yield break;
+                }
                 
                 using (pool)
                 {
@@ -134,6 +137,10 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 }
                 
                 Context.saveableData.p1Attack.roomToDropFromId = null;
+            }
+            else
+            {
+                pool.Dispose();
             }
         }
 

@@ -650,7 +650,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             using var bounds = platform2.GetBounds(ref boundsInt);
             
             // Random pivot, A bit of nodes on the floor
-            using var pivots = Context.Graph.PoolNodesCoordinatesRange(new Vector2Int(boundsInt.xMin, boundsInt.xMin), new Vector2Int(boundsInt.yMin, boundsInt.yMax - 1), out List<Node> floorNodes);
+            using var pivots = Context.Graph.PoolNodesCoordinatesRange(new Vector2Int(boundsInt.xMin, boundsInt.xMax - 1), new Vector2Int(boundsInt.yMin, boundsInt.yMax - 1), out List<Node> floorNodes);
             Node pivot = null;
             using var pivotHandle = floorNodes.Random(ref pivot);
            
