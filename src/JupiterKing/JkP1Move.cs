@@ -120,16 +120,14 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             }
             
             TacticMapRoom originRoom = GetRoomToDropFrom();
-            PoolableList<RoomHandle> pool = GetPoolToDropFrom(out MissionRoomPool fromPool);
+            // Given back when the routine ends, whichever way it leaves; the using below gives it
+            // back sooner.
+            using PoolableList<RoomHandle> pool = GetPoolToDropFrom(out MissionRoomPool fromPool);
             
             if (!originRoom.IsNull() && !fromPool.IsNull())
             {
-                // An empty pool is given back here and the saved id is kept for another try.
-                if (pool.List.IsNullOrEmpty())
-                {
-                    pool.Dispose();
-                    yield break;
-                }
+                // An empty pool leaves here and the saved id is kept for another try.
+                if (pool.List.IsNullOrEmpty()) yield break;
                 
                 using (pool)
                 {
@@ -137,10 +135,6 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 }
                 
                 Context.saveableData.p1Attack.roomToDropFromId = null;
-            }
-            else
-            {
-                pool.Dispose();
             }
         }
 

@@ -68,7 +68,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
                 // A positive modulo maps the saved index into range, so the -1 saved before the
                 // first strategy restores strategy count minus 1. Example: -1 with 3 strategies
                 // gives index 2.
-                var strategyToRestore = _strategies.SafeGet(mayaTotem.StrategyIndex.PositiveModulo(_strategies.Count));
+                var strategyToRestore = GetCurrentStrategy(mayaTotem, out _);
                 yield return strategyToRestore.RestoreCurrentState(tacticMap, this, mayaTotem, data);
             }
             else
@@ -124,8 +124,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
                 bossData = strategy.Save(tacticMap, this, mayaTotem, bossData);
             }
 
-            // The -1 saved before the first strategy maps to the last strategy, as Restore reads
-            // it.
+            // The -1 saved before the first strategy maps to the last strategy, as in Restore.
             var currentStrategy = GetCurrentStrategy(mayaTotem, out _);
 
             return currentStrategy.SaveCurrentState(tacticMap, this, mayaTotem, bossData);
@@ -141,8 +140,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
         {
             strategyIndex = boss.StrategyIndex;
 
-            var firstStrategy = _strategies.SafeGet(0);
-            return _strategies.SafeGetWithDefault(strategyIndex.PositiveModulo(_strategies.Count), firstStrategy);
+            return _strategies.SafeGet(strategyIndex.PositiveModulo(_strategies.Count));
         }
 
         private bool TryGetNextStrategy(MayaTotemInstance boss,
