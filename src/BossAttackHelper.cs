@@ -76,7 +76,6 @@ namespace Rentetor.MetalSlug.Bosses
         private static IEnumerator FillHits(SComputationContext computationContext,
             List<Node> candidates, List<DelayedHit> hitsOnZone, int minScore, List<DelayedHit> allHits)
         {
-            int iterations = 0;
             // Each pass draws from its own copy, so a candidate rejected at one threshold can be
             // tried again at a lower one. Accepted ones leave candidates for good.
             using (candidates.Pool(out var candidatesCopy))
@@ -102,7 +101,6 @@ namespace Rentetor.MetalSlug.Bosses
                         hit.Dispose();
                     }
 
-                    iterations++;
                     // Yields once per candidate tried, which spreads the search over frames when
                     // run through ForeachTime.
                     yield return null;
@@ -134,14 +132,14 @@ namespace Rentetor.MetalSlug.Bosses
 
         private static int GetScore(SComputationContext computationContext, DelayedHit hit, List<DelayedHit> hits)
         {
-            using (hits.PoolMergedAoe(out var add))
+            using (hits.PoolMergedAoe(out var mergedAoe))
             {
                 // Example: 5 remaining nodes with one enemy at weight 2 and one destructible at
                 // weight 1 give 5 - 2 - 1 = 2.
                 int score = hit.nodes.Count;
                 // A hit overlapping any node already covered by an accepted hit gets -1. That is
                 // below every threshold, since the lowest is 0, so overlaps are never accepted.
-                if (add.ContainsAny(hit.nodes))
+                if (mergedAoe.ContainsAny(hit.nodes))
                 {
                     return -1;
                 }
@@ -188,11 +186,11 @@ namespace Rentetor.MetalSlug.Bosses
         public static int GetMalus(SComputationContext computationContext, DelayedHit hit) =>
             GetMalus(computationContext.context, hit, computationContext.malusWeights);
         
-        public static int GetMalus(IBossContext context, DelayedHit dh) => 
-            GetMalus(context, dh, SMalusWeights.Default);
+        public static int GetMalus(IBossContext context, DelayedHit hit) => 
+            GetMalus(context, hit, SMalusWeights.Default);
         
-        public static int GetMalus(IBossContext context, DelayedHit dh, SMalusWeights malusWeights) => 
-            GetMalus(context, dh.nodes, malusWeights);
+        public static int GetMalus(IBossContext context, DelayedHit hit, SMalusWeights malusWeights) => 
+            GetMalus(context, hit.nodes, malusWeights);
         
         public static int GetScore(IBossContext context, List<Node> hit, List<Node> zone) => 
             GetScore(context, hit, zone, SMalusWeights.Default);

@@ -263,21 +263,21 @@ namespace Rentetor.MetalSlug.Bosses
 
         internal bool HasDelayedHits(WeaponSheet weapon)
         {
-            using var _ = PoolDelayedHits(weapon, out var item);
-            return item.Count > 0;
+            using var _ = PoolDelayedHits(weapon, out var hits);
+            return hits.Count > 0;
         }
 
         internal bool TryGetFirstHit(WeaponSheet weapon, out DelayedHit hit)
         {
-            using var _ = PoolDelayedHits(weapon, out var item);
+            using var _ = PoolDelayedHits(weapon, out var hits);
             // An empty list means no hit for this weapon yet.
-            if (item.IsNullOrEmpty())
+            if (hits.IsNullOrEmpty())
             {
                 hit = null;
                 return false;
             }
             // The pooled list is released on return while the hit itself is still handed out.
-            hit = item[0];
+            hit = hits[0];
             return true;
         }
 
@@ -294,14 +294,14 @@ namespace Rentetor.MetalSlug.Bosses
         {
             // The dummy's weapon is saved first because GetDummy(weapon) re-equips it; it is put
             // back at the end.
-            var previousWeaponDummy = GetDummy().EquippedWeapon;
+            var previousWeapon = GetDummy().EquippedWeapon;
             var dummy    = GetDummy(weapon);
             delayedHits.ClearHits(dummy, weapon);
             if (redrawView)
             {
                 Graph.RedrawView();
             }
-            dummy.SetWeapon(previousWeaponDummy);
+            dummy.SetWeapon(previousWeapon);
         }
 
         internal void ClearDelayedHits(WeaponSheet weapon, Status status, bool redrawView = false)
@@ -331,8 +331,7 @@ namespace Rentetor.MetalSlug.Bosses
             out List<DelayedHit> hits)
         {
             using var _     = playerParty.PoolActualPlayerUnitsAlive(out var alivePlayerCharacters);
-            var       poolable = GetStatusHits(weapon, status, hitsCount, alivePlayerCharacters, out hits);
-            return poolable;
+            return GetStatusHits(weapon, status, hitsCount, alivePlayerCharacters, out hits);
         }
 
         internal PoolableList<DelayedHit> GetStatusHits(WeaponSheet weapon, Status status, int hitsCount, List<CharacterInstance> units, out List<DelayedHit> hits)
@@ -399,8 +398,7 @@ namespace Rentetor.MetalSlug.Bosses
             var       layer = boss.Renderer.sortingLayerName;
             // One sortingOrder above the boss renderer so the effect draws in front of the boss.
             var       order = boss.Renderer.sortingOrder + 1;
-            var config = handle.Get(pos, false, order, layer, null, 0, Vector3.zero, 0);
-            return config;
+            return handle.Get(pos, false, order, layer, null, 0, Vector3.zero, 0);
         }
 
         internal IEnumerator PlayFx(Fx.FxHandle handle) => Fx.FxPlayer.Play(GetFx(handle));

@@ -30,8 +30,7 @@ namespace Rentetor.MetalSlug.Bosses
         /// </summary>
         internal bool TryGetCharacterInstance(EnemySheet sheet, out CharacterInstance unit)
         {
-            var indexes = Instances;
-            if (indexes.TryGetValue(sheet, out unit))
+            if (Instances.TryGetValue(sheet, out unit))
                 return true;
             if (_enemyParty.AllInstances.IsNullOrEmpty())
             {
@@ -43,7 +42,7 @@ namespace Rentetor.MetalSlug.Bosses
             {
                 if (possibleUnit.EnemySheet == sheet)
                 {
-                    indexes.Add(sheet, possibleUnit);
+                    Instances.Add(sheet, possibleUnit);
                     possibleUnit.RegisterUpdateCallback(OnUpdateCallback, true);
                     _onNewCharacter?.Invoke(possibleUnit);
                     unit = possibleUnit;

@@ -58,10 +58,10 @@ namespace Rentetor.MetalSlug.Bosses.Annoncement
         {
             UnloadIntro();
 
-            if (!_introAnnoncementsDictionary.TryGetValue(bossSheet, out AssetReferenceGameObject animationPhaseAssetReferenceGameObject))
+            if (!_introAnnoncementsDictionary.TryGetValue(bossSheet, out AssetReferenceGameObject introReference))
                 return null;
 
-            _instantiateIntroOperation = Addressables.InstantiateAsync(animationPhaseAssetReferenceGameObject.RuntimeKey, transform, false, trackHandle: true);
+            _instantiateIntroOperation = Addressables.InstantiateAsync(introReference.RuntimeKey, transform, false, trackHandle: true);
             _hasIntantiateIntroOperation = true;
             // Loads synchronously and blocks the frame, so the intro component is available before
             // the method returns.
@@ -69,8 +69,8 @@ namespace Rentetor.MetalSlug.Bosses.Annoncement
             IntroAnnoncement intro = _instantiateIntroOperation.Result.GetComponent<IntroAnnoncement>();
             intro.Show(true);
 
-            if (GameObjectExtension.IsNotNull(_bossAudio) && _bossAudio.TryGetEvent(out AudioEvent audioevent))
-                _audioPlayer.SafePlay(audioevent);
+            if (GameObjectExtension.IsNotNull(_bossAudio) && _bossAudio.TryGetEvent(out AudioEvent audioEvent))
+                _audioPlayer.SafePlay(audioEvent);
 
             // The music starts on its own coroutine, independent of how long the returned intro
             // routine runs.

@@ -211,16 +211,14 @@ namespace Rentetor.MetalSlug.Bosses.Truck
                     // So the hit lands slightly before the truck arrives.
                     float waitTime = nodeReachTimes[currentNode] - time;
                     yield return new RentetorWaitForSeconds(waitTime);
+                    time = nodeReachTimes[currentNode];
+                    AttackContext ctx = GetRunOverAttack(currentNode);
+                    ++index;
+                    if (ctx != null)
                     {
-                        time = nodeReachTimes[currentNode];
-                        AttackContext ctx = GetRunOverAttack(currentNode);
-                        ++index;
-                        if (ctx != null)
-                        {
-                            attacks.Add(ctx);
-                            WaitForRentetorCoroutine routine = CoroutineHelper.StartCoroutine(PlayAttack(ctx, truckLength, direction));
-                            routines.Add(routine);
-                        }
+                        attacks.Add(ctx);
+                        WaitForRentetorCoroutine routine = CoroutineHelper.StartCoroutine(PlayAttack(ctx, truckLength, direction));
+                        routines.Add(routine);
                     }
                 }
 
