@@ -55,18 +55,18 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
 
         internal override IEnumerator Init(TacticMapGraph tacticMap, TacticMapRoom room, BossInstance boss)
         {
-            BigShieeInstance b = boss as BigShieeInstance;
+            BigShieeInstance instance = boss as BigShieeInstance;
 
             // The shared context must exist before the spawner and attack get it, since both read
             // it from then on.
-            Context = _contextProvider.GetContext<BsContext, BigShieeInstance, BigShieeController, BigShieeData>(b, this, _mainModule);
+            Context = _contextProvider.GetContext<BsContext, BigShieeInstance, BigShieeController, BigShieeData>(instance, this, _mainModule);
             Context.roomSpawner = _roomSpawner;
             Context.attack = _attack;
             _roomSpawner.context = Context;
             _attack.context = Context;
             TurnOffset = 0;
 
-            b.BsView.SetSortingOrder(_sortingOrder);
+            instance.BsView.SetSortingOrder(_sortingOrder);
             // Turns off the boss's own nodes that lie in the first revealed room.
             DeactivateRoom();
             _roomSpawner.SetNodeRanges();

@@ -136,11 +136,11 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
 
         private IEnumerator Blink()
         {
-            foreach (DragonNosukeInstance.SBlink o in _vfxDeath.blinks)
+            foreach (DragonNosukeInstance.SBlink blink in _vfxDeath.blinks)
             {
-                _view.SetMaterialIgnoreDepth(o.material);
-                _view.ForceSetColor(o.color);
-                yield return Tick.WaitForFrames(o.frames);
+                _view.SetMaterialIgnoreDepth(blink.material);
+                _view.ForceSetColor(blink.color);
+                yield return Tick.WaitForFrames(blink.frames);
             }
         }
 

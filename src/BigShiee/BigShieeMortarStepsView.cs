@@ -56,16 +56,16 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
 				}
 				Register(true);
 				_attackPreview.TryGetDamage(instance, out var damagePreview);
-				int hp = instance.MaxHealthPoints;
+				int maxHp = instance.MaxHealthPoints;
 				int currentHp = instance.HealthPoints;
 				// Sync attacks count toward the preview, and the result is clamped at zero: 30 HP
 				// against 45 damage previews 0 HP.
 				int damage = damagePreview.damage + damagePreview.syncAttacksDamage;
 				int previewHp = Mathf.Max(0, currentHp - damage);
 				SetupSteps(steps, currentHp, previewHp, broken, willBreak, notBroken);
-				DrawSteps(_broken, hp, broken);
-				DrawSteps(_willBreak, hp, willBreak);
-				DrawSteps(_notBroken, hp, notBroken);
+				DrawSteps(_broken, maxHp, broken);
+				DrawSteps(_willBreak, maxHp, willBreak);
+				DrawSteps(_notBroken, maxHp, notBroken);
 			}
 		}
 

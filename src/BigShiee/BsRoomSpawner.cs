@@ -244,9 +244,9 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
             var room = pool.GetRandom();
             // Every new room is connected to the first revealed room, the center, using the center
             // pool's name.
-            var lastRoom = context.Graph.RevealedRoomsContext.RevealedRooms[0];
+            var centerRoom = context.Graph.RevealedRoomsContext.RevealedRooms[0];
             string poolName = _center.poolName;
-            yield return context.flow.ConnectRoom(lastRoom, poolName, room, direction, dropTilemaps, false, false);
+            yield return context.flow.ConnectRoom(centerRoom, poolName, room, direction, dropTilemaps, false, false);
             RoomReveal.UseWaterFx = false;
             SetNodeRanges();
         }

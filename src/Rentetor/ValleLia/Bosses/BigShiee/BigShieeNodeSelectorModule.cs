@@ -87,14 +87,14 @@ namespace Rentetor.MetalSlug.Bosses.BigShiee
         /// Collects the first-room nodes that belong to the boss into a separate pooled list, so
         /// hoveredNodes is not changed while the room list is being walked.
         /// </summary>
-        private void CleanContext(NodeSelectorContext context, List<Node> room, HashSet<Node> bigShiee)
+        private void CleanContext(NodeSelectorContext context, List<Node> room, HashSet<Node> bsNodes)
         {
             using (PoolableList<Node>.Pool(out var forRemove))
             {
                 // first build a list of nodes to remove
                 foreach (var node in room)
                 {
-                    if (bigShiee.Contains(node))
+                    if (bsNodes.Contains(node))
                     {
                         forRemove.Add(node);
                     }
