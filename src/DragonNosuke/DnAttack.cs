@@ -148,12 +148,12 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 
         public void PickAttacks()
         {
-            PickAttackConfigs(out AttackConfig attacksTmp1, out AttackConfig attacksTmp2);
+            PickAttackConfigs(out AttackConfig attack1, out AttackConfig attack2);
 
             // A config without a weapon stores null. Prepare and Perform then match no weapon and
             // return null.
-            Context.saveableData.weapon1 = attacksTmp1.weapon?.UniqueId;
-            Context.saveableData.weapon2 = attacksTmp2.weapon?.UniqueId;
+            Context.saveableData.weapon1 = attack1.weapon?.UniqueId;
+            Context.saveableData.weapon2 = attack2.weapon?.UniqueId;
         }
 
         public IEnumerator DelayedAttack1()
@@ -413,10 +413,10 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 
         private void FillValidWalkPivots(Node targetMove, List<Node> nodes, List<Node> centerZone)
         {
-            bool Predicate(Node n) => IsValidWalk(n, Context.CurrentNode, targetMove);
-            Context.Graph.FillNodesPredicate(Predicate, nodes);
-            bool Predicate2(Node n) => IsCenterZone(n, targetMove);
-            Context.Graph.FillNodesPredicate(Predicate2, centerZone);
+            bool WalkPredicate(Node n) => IsValidWalk(n, Context.CurrentNode, targetMove);
+            Context.Graph.FillNodesPredicate(WalkPredicate, nodes);
+            bool CenterZonePredicate(Node n) => IsCenterZone(n, targetMove);
+            Context.Graph.FillNodesPredicate(CenterZonePredicate, centerZone);
         }
 
         private bool IsValidWalk(Node candidate, Node boss, Node targetMove)
@@ -683,12 +683,12 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
             yield return Context.FocusMove();
             yield return Context.instance.JumpUp(Context.Graph);
             yield return Context.flow.FocusNode(target, Context.controller.CameraMoveOffset);
-            var defaultLayer = SortingLayer.NameToID(layer.sortingLayer);
+            var layerId = SortingLayer.NameToID(layer.sortingLayer);
             // The jump runs in parallel so the floor can break partway through the fall, after
             // fallFramesBeforeBreak frames. It is awaited at the end so the caller resumes only
             // after landing.
             var jump = CoroutineHelper.StartCoroutine(
-                Context.instance.JumpTo(Context.Graph, _crushConfig.fallFramesDuration, target, defaultLayer,
+                Context.instance.JumpTo(Context.Graph, _crushConfig.fallFramesDuration, target, layerId,
                     layer.sortingOrder));
             if (breakFloor)
             {

@@ -454,23 +454,23 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 
 		public IEnumerator BreakGround()
 		{
-			TacticMapRoom nextRoom = Context.Graph.RevealedRoomsContext.RevealedRooms.First();
+			TacticMapRoom firstRoom = Context.Graph.RevealedRoomsContext.RevealedRooms.First();
 
-			return OnBreak(nextRoom);
+			return OnBreak(firstRoom);
 		}
 
 		public IEnumerator CrackGround()
 		{
-			TacticMapRoom nextRoom = Context.Graph.RevealedRoomsContext.RevealedRooms.First();
+			TacticMapRoom firstRoom = Context.Graph.RevealedRoomsContext.RevealedRooms.First();
 
-			return Crack(nextRoom);
+			return Crack(firstRoom);
 		}
 
 		public void Clear()
 		{
-			TacticMapRoom nextRoom = Context.Graph.RevealedRoomsContext.RevealedRooms.First();
+			TacticMapRoom firstRoom = Context.Graph.RevealedRoomsContext.RevealedRooms.First();
 
-			using (nextRoom.PoolComponentsInChildren(true, out List<Tilemap> tilemaps))
+			using (firstRoom.PoolComponentsInChildren(true, out List<Tilemap> tilemaps))
 			using (PoolableList<Tilemap>.Pool(out List<Tilemap> show))
 			using (PoolableList<Tilemap>.Pool(out List<Tilemap> hide))
 			using (PoolableList<Tilemap>.Pool(out List<Tilemap> showDN))
@@ -488,7 +488,7 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 				}
 			}
 
-			Hide(nextRoom);
+			Hide(firstRoom);
 		}
 
 		public IEnumerator CompleteTransition()
