@@ -45,13 +45,13 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 
             instance.SetDirection(EDirection.WEST);
             Node currentNode = instance.CurrentNode;
-            Node left = Context.Graph.DistantNeighbour(currentNode, EDirection.NORTH, 5);
-            Node right = Context.Graph.DistantNeighbour(currentNode, EDirection.SOUTH, 5);
+            Node north = Context.Graph.DistantNeighbour(currentNode, EDirection.NORTH, 5);
+            Node south = Context.Graph.DistantNeighbour(currentNode, EDirection.SOUTH, 5);
 
             Context.saveableData.validPositions = new NullableNode[3];
-            Context.saveableData.validPositions[0] = new NullableNode(left);
+            Context.saveableData.validPositions[0] = new NullableNode(north);
             Context.saveableData.validPositions[1] = new NullableNode(currentNode);
-            Context.saveableData.validPositions[2] = new NullableNode(right);
+            Context.saveableData.validPositions[2] = new NullableNode(south);
 
             _roomFall.Hide(room);
 
@@ -107,12 +107,10 @@ namespace Rentetor.MetalSlug.Bosses.DragonNosuke
 
         internal override BossData Save(TacticMapGraph tacticMap, BossInstance boss, BossData bossData = new BossData())
         {
-            bossData = new BossData(boss)
+            return new BossData(boss)
             {
                 dragonNosuke = Context.saveableData,
             };
-
-            return bossData;
         }
 
         /// <summary>
