@@ -11,8 +11,7 @@ namespace Rentetor.MetalSlug.Bosses
         /// </summary>
         public override IEnumerator TakeDamage(EDirection direction, string attackerWeapon)
         {
-            var hitBlink = HitBlink(0.3f);
-            return hitBlink;
+            return HitBlink(0.3f);
         }
 
         /// <summary>

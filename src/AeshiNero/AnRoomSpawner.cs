@@ -10,6 +10,7 @@ using Rentetor.MetalSlug.TacticMap;
 using Rentetor.Rendering;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;
+using Rentetor.Tools.FSM;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Bosses.AeshiNero
@@ -19,30 +20,30 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
     {
         public AnContext context;
 
-        [UnityEngine.SerializeField] private Rentetor.Tools.FSM.FlowPostProcess _destroyRoomsPostProcess;
-        [UnityEngine.SerializeField] private Rentetor.MetalSlug.Missions.MissionRoomPool _poolA;
-        [UnityEngine.SerializeField] private Rentetor.MetalSlug.Missions.MissionRoomPool _poolB;
-        [UnityEngine.HeaderAttribute("Timing")]
-        [UnityEngine.SerializeField] private int _framesBeforeCamshake = 3;
-        [UnityEngine.SerializeField] private int _framesBeforeExit = 3;
-        [UnityEngine.SerializeField] private int _framesBeforeFx = 3;
-        [UnityEngine.HeaderAttribute("FX")]
-        [UnityEngine.SerializeField] private UnityEngine.Vector3 _cameraOffset = UnityEngine.Vector3.up;
-        [UnityEngine.SerializeField] private Rentetor.MetalSlug.Fx.FxHandle _swapFx;
-        [UnityEngine.SerializeField] private string _fxLayer;
-        [UnityEngine.SerializeField] private bool _randomizeFxFlip;
-        [UnityEngine.HeaderAttribute("CamShake")]
-        [UnityEngine.SerializeField] private float _camShakeIntensity = 0.1f;
-        [UnityEngine.SerializeField] private float _camShakeDuration = 0.1f;
-        [UnityEngine.SerializeField] private Rentetor.Rendering.CharacterVisibilityData _seeThrough;
-        [UnityEngine.SerializeField]
+        [SerializeField] private FlowPostProcess _destroyRoomsPostProcess;
+        [SerializeField] private MissionRoomPool _poolA;
+        [SerializeField] private MissionRoomPool _poolB;
+        [Header("Timing")]
+        [SerializeField] private int _framesBeforeCamshake = 3;
+        [SerializeField] private int _framesBeforeExit = 3;
+        [SerializeField] private int _framesBeforeFx = 3;
+        [Header("FX")]
+        [SerializeField] private Vector3 _cameraOffset = Vector3.up;
+        [SerializeField] private FxHandle _swapFx;
+        [SerializeField] private string _fxLayer;
+        [SerializeField] private bool _randomizeFxFlip;
+        [Header("CamShake")]
+        [SerializeField] private float _camShakeIntensity = 0.1f;
+        [SerializeField] private float _camShakeDuration = 0.1f;
+        [SerializeField] private CharacterVisibilityData _seeThrough;
+        [SerializeField]
         private bool _shakeX;
-        [UnityEngine.SerializeField] private  bool _shakeY = true;
-        [UnityEngine.SerializeField] private bool _playOutFirstAnim;
+        [SerializeField] private  bool _shakeY = true;
+        [SerializeField] private bool _playOutFirstAnim;
 
-        [UnityEngine.SerializeField] private Rentetor.Tools.Audio.AudioEvent _sfxSwap;
+        [SerializeField] private AudioEvent _sfxSwap;
 
-        private System.Collections.Generic.IEnumerable<string> GetLayers()
+        private IEnumerable<string> GetLayers()
         {
             foreach (SortingLayer layer in SortingLayer.layers)
             {
@@ -51,17 +52,17 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         }
         
         
-        private System.Collections.IEnumerator AeshiNeroAnim()
+        private IEnumerator AeshiNeroAnim()
         {
             yield return context.instance.DiveInSand(context.tacticMap, true);
-            yield return Rentetor.Tools.Tick.WaitForFrames(_framesBeforeExit);
+            yield return Tick.WaitForFrames(_framesBeforeExit);
             yield return ReplaceBoss();
         }
         
-        private System.Collections.IEnumerator DoCamShake()
+        private IEnumerator DoCamShake()
         {
-            yield return Rentetor.Tools.Tick.WaitForFrames(_framesBeforeCamshake);
-            yield return Rentetor.MetalSlug.Fx.CamShake.Shake(_camShakeIntensity, _camShakeDuration, _shakeX, _shakeY);
+            yield return Tick.WaitForFrames(_framesBeforeCamshake);
+            yield return CamShake.Shake(_camShakeIntensity, _camShakeDuration, _shakeX, _shakeY);
         }
         
         /// <summary>
@@ -69,7 +70,7 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// exist. Otherwise it faces left when the current room comes from pool B and right when it
         /// comes from pool A.
         /// </summary>
-        private System.Collections.IEnumerator ReplaceBoss()
+        private IEnumerator ReplaceBoss()
         {
             Node spawnNode;
             using (context.tacticMap.PoolSpecialSpawnPoints(out List<Node> spawnPoints))
@@ -99,12 +100,12 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
         /// The effect covers every distinct position of an active node, across all nodes of the map
         /// at this point.
         /// </summary>
-        private System.Collections.IEnumerator SandFx(List<CharacterInstance> players)
+        private IEnumerator SandFx(List<CharacterInstance> players)
         {
             using (context.tacticMap.PoolAllNodes(out List<Node> allNodes))
             {
-                using (Rentetor.Tools.PoolableList<Rentetor.MetalSlug.Fx.FxConfig>.Pool(
-                           out List<Rentetor.MetalSlug.Fx.FxConfig> fxs))
+                using (PoolableList<FxConfig>.Pool(
+                           out List<FxConfig> fxs))
                 {
                     using (PoolableList<Vector3>
                                .Pool(out List<Vector3> positions))
