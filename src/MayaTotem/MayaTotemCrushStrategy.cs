@@ -124,7 +124,7 @@ namespace Rentetor.MetalSlug.Bosses.MayaTotem
 
 			routines.StartAndAddRoutine(OnImpact());
 			
-			using (TargetList targetList = attack.TargetsContext.GetPoolableTargetList(default(TargetsContext.ETargetFilter)))
+			using (TargetList targetList = attack.TargetsContext.GetPoolableTargetList(TargetsContext.ETargetFilter.Default))
 			{
 				List<Target> targets = (List<Target>)targetList;
 				if (targets.IsNullOrEmpty())
