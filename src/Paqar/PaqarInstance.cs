@@ -18,7 +18,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar
         {
             // The boss is placed 10 units above the target's elevated position, so the impact
             // animation starts from above the tile.
-            TransformExtensions.SetPosition(this, VectorExtensions.AddY(target.ElevatedPosition, 10));
+            transform.SetPosition(target.ElevatedPosition.AddY(10));
             SetNode(target);
             // The node cache is cleared before the nodes are set up again, so the occupied tiles
             // follow the new position.

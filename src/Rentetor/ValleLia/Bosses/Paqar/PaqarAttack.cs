@@ -138,8 +138,8 @@ namespace Rentetor.MetalSlug.Bosses.Paqar{
             return _returned;
         }
         private PoolableList<Node> PoolCrushCandidates(out List<Node> candidates){
-            using var _released2 = Context.Graph.PoolSpecialSpawnDatas(_move.moveTarget, true, out var datas);
-            using var _returned2 = PoolableList<Node>.Pool(out var nodes);
+            using var _released = Context.Graph.PoolSpecialSpawnDatas(_move.moveTarget, true, out var datas);
+            using var _releasedNodes = PoolableList<Node>.Pool(out var nodes);
             if(!datas.TryGetValue(Context.CurrentNode , out var data)){
                 Debug.LogError("Paqar couldn't find a special spawn for her current node!", Context.controller);
                 data = datas.Values.PickRandom();
@@ -204,7 +204,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar{
                 // emptied again after all routines finish.
                 _thunder.forbiddenNodes.GetValue.Synchronize(nodes);
             }
-            using(Context.PoolAttacks(_thunder.weapon, out var attack)){
+            using(Context.PoolAttacks(_thunder.weapon, out var attacks)){
                 using(PoolableList<WaitForRentetorCoroutine>.Pool(out var routines)){
                     CleanDelayedHits();
                     yield return Context.Focus();
@@ -214,7 +214,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar{
                     // impacts line up with it. The default is 20 frames.
                     yield return Tick.WaitForFrames(_thunder.framesBeforeFire);
                     List<Target> hits = default;
-                    foreach(var a in attack){
+                    foreach(var a in attacks){
                         // The camera was already focused once above, so each hit skips its own
                         // focus.
                         a.IgnoreCameraFocus = true;
@@ -227,7 +227,7 @@ namespace Rentetor.MetalSlug.Bosses.Paqar{
                         }
                     }
                     yield return routines.WaitForRoutines();
-                    attack.FreeAndClear();
+                    attacks.FreeAndClear();
                 }
             }
             _thunder.forbiddenNodes.GetValue.Clear();
