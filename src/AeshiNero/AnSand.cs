@@ -90,8 +90,8 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
           public IEnumerator Turn2_PerformBite()
           {
                context.tacticMap.ClearAllView();
-               var aeshiNero = context.controller;
-               DummyCharacterInstance biteDummy = aeshiNero.GetDummy(_weaponExitSand)!;
+               var controller = context.controller;
+               DummyCharacterInstance biteDummy = controller.GetDummy(_weaponExitSand)!;
                EDirection initialDir = context.CurrentDirection;
                List<Node> biteZone = null;
                List<Node> availableEjectZone = null;
@@ -106,10 +106,10 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
                {
                     // Takes the last pooled hit, which is expected to be the exit marked in Turn
                     // 1, since it was added after the enter hit.
-                    DelayedHit firstHit = delayedHits.Last()!;
-                    Node origin = firstHit.origin;
-                    Node pivot = firstHit.pivot!;
-                    EDirection dir = firstHit.direction;
+                    DelayedHit exitHit = delayedHits.Last()!;
+                    Node origin = exitHit.origin;
+                    Node pivot = exitHit.pivot!;
+                    EDirection dir = exitHit.direction;
                     // The marked zones are cleared before the dive, so markers are gone by the
                     // time the bite lands.
                     context.ClearDelayedHits(_weaponExitSand, true);
@@ -143,8 +143,8 @@ namespace Rentetor.MetalSlug.Bosses.AeshiNero
 
           public IEnumerator CreateDelayedHitOnBiteZone()
           {
-               var aeshiNero = context.controller;
-               var dummy = aeshiNero.GetDummy(_weaponExitSand)!;
+               var controller = context.controller;
+               var dummy = controller.GetDummy(_weaponExitSand)!;
                using (context.tacticMap.PoolAoeNodes(this.BiteZonePatron, context.CurrentNode, context.CurrentDirection,
                            out List<Node> biteNodes))
                {
