@@ -131,10 +131,10 @@ namespace Rentetor.MetalSlug.Bosses.AbulAbbas
 
             if (!unit.Alive)
             {
-                if (unit.View is AbulAbbasCharacterInstanceView extenalView)
+                if (unit.View is AbulAbbasCharacterInstanceView abulView)
                 {
                     // Order matters: run off screen, hide the corpse, then finish the death.
-                    postProcess = extenalView.PlayLeftMap()
+                    postProcess = abulView.PlayLeftMap()
                         .Append(unit.HideDead())
                         .Append(unit.Die());
                     return true;

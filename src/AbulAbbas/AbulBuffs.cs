@@ -71,11 +71,11 @@ namespace Rentetor.MetalSlug.Bosses.AbulAbbas
 		public IEnumerator Perform() {
 			// Looks up the bonus by its saved preview status id, so Perform relies on Prepare
 			// having run first.
-			var status = Context.saveableData.latestBonus;
-			if (_damage.Match(status)) {
+			var statusId = Context.saveableData.latestBonus;
+			if (_damage.Match(statusId)) {
 				return PerformDamage();
 			} else
-			if (_berserker.Match(status)) {
+			if (_berserker.Match(statusId)) {
 				return PerformBerserker();
 			}
 
