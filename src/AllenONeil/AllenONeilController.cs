@@ -33,8 +33,8 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
         /// </summary>
         internal override IEnumerator Init(TacticMapGraph tacticMap, TacticMapRoom room, BossInstance boss, CharacterInstance unit)
         {
-            var casted = boss as BossInstanceCharacterProxy;
-            Context = _contextProvider.GetContext<OneilContext, BossInstanceCharacterProxy, AllenONeilController, AllenONeilData>(casted, this, null);
+            var proxy = boss as BossInstanceCharacterProxy;
+            Context = _contextProvider.GetContext<OneilContext, BossInstanceCharacterProxy, AllenONeilController, AllenONeilData>(proxy, this, null);
             Context.aiController = _aiController;
             // Phases must get the context before any turn hook runs, since they read it directly.
             _attack.Context = Context;

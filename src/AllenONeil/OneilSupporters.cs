@@ -117,9 +117,9 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
 
         public IEnumerator OnSupporterKilled(AttackContext attack)
         {
-            using (attack.PoolUnitsKilledRecursive(out var list))
+            using (attack.PoolUnitsKilledRecursive(out var killedUnits))
             {
-                foreach (var killed in list)
+                foreach (var killed in killedUnits)
                 {
                     // A killed unit is matched by its enemy sheet, while counting and buffing use
                     // the character sheet.

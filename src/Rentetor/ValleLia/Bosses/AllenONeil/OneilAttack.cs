@@ -259,17 +259,17 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
 
         private IEnumerator FillSalveAdjacentONeil(List<DelayedHit> hits)
         {
-            using (Context.Graph.PoolNeighbours(Context.CurrentNode, out var excluded2))
+            using (Context.Graph.PoolNeighbours(Context.CurrentNode, out var neighbours))
                 // Foreach attack
-                yield return BossAttackHelper.FillHitsForeachTime(Context, this._salve.weapon, this._salve.hitsAdjacentToOneil, SMalusWeights.Default, false, excluded2, hits);
+                yield return BossAttackHelper.FillHitsForeachTime(Context, this._salve.weapon, this._salve.hitsAdjacentToOneil, SMalusWeights.Default, false, neighbours, hits);
         }
 
         private IEnumerator FillSalvePlayers(List<DelayedHit> hits)
         {
             using (Context.playerParty.PoolActualPlayerUnitsAlive(out var players))
-            using (players.PoolNodes(out var excluded))
+            using (players.PoolNodes(out var playerNodes))
                 // Foreach attack
-                yield return BossAttackHelper.FillHitsForeachTime(Context, this._salve.weapon, players.Count, SMalusWeights.Default, false, excluded, hits);
+                yield return BossAttackHelper.FillHitsForeachTime(Context, this._salve.weapon, players.Count, SMalusWeights.Default, false, playerNodes, hits);
         }
 
         private IEnumerator FillSalveRemaining(List<DelayedHit> hits)
@@ -286,12 +286,12 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
         private IEnumerator GetSalveHit(List<DelayedHit> hits)
         {
             using (hits.PoolMergedAoe(out var hitNodes))
-            using (Context.Graph.PoolNeighbours(hitNodes, out var excluded2))
+            using (Context.Graph.PoolNeighbours(hitNodes, out var excluded))
             using (Context.Graph.PoolAllNodes(out var all))
             using (var wrap = PoolableWrapper<DelayedHit>.Pool())
             {
                 all.RemoveRange(hitNodes);
-                all.RemoveRange(excluded2);
+                all.RemoveRange(excluded);
                 all.Remove(Context.CurrentNode);
 
                 // Up to 100 draws look for a salvo hit at least 2 tiles from every hit already
@@ -353,13 +353,13 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
         // Machine Gun
         private IEnumerator PrepareMachineGun()
         {
-            using (Context.Graph.PoolNeighbours(Context.CurrentNode, out var excluded))
+            using (Context.Graph.PoolNeighbours(Context.CurrentNode, out var neighbours))
             using (PoolableDictionary<Node, float>.Pool(out var scores))
             using (PoolableList<DelayedHit>.Pool(out var hits))
             {
                 CleanDelayedHits();
 
-                foreach (var node in excluded)
+                foreach (var node in neighbours)
                 {
                     using (var hit = Context.GetAttack(this._machineGun.weapon, node))
                     {
@@ -375,8 +375,8 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
                 }
                 // Shuffling before the sort randomises the order among neighbours with equal
                 // scores, provided the sort keeps equal items in place.
-                excluded.Shuffle();
-                excluded.Sort(scores, true);
+                neighbours.Shuffle();
+                neighbours.Sort(scores, true);
 
                 int hitsCount = Context.ONeil.HasStatus(this._bonus.status)
                   ? this._bonus.machineGunHits
@@ -384,11 +384,11 @@ namespace Rentetor.MetalSlug.Bosses.AllenONeil
 
                 // Clamped to the number of neighbours. For example, 6 bonus hits around a boss
                 // with 4 neighbours gives 4 hits.
-                int count = Mathf.Min(hitsCount, excluded.Count);
+                int count = Mathf.Min(hitsCount, neighbours.Count);
 
                 for (int i = 0; i < count; i++)
                 {
-                    var hit = this.Context.GetDelayedHit(this._machineGun.weapon, excluded[i]);
+                    var hit = this.Context.GetDelayedHit(this._machineGun.weapon, neighbours[i]);
 
                     // Enemy and destructible tiles are removed from each announced area so the
                     // machine gun is never marked on them.
