@@ -24,10 +24,10 @@ namespace Rentetor.MetalSlug.Bosses.AbulAllen
         {
             // Each member gets the team's AI controller before its own Init, so members never run
             // with a stale or unset AI reference.
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                b.SetAiController(_aiController);
-                yield return b.Init(tacticMap, room, boss);
+                member.SetAiController(_aiController);
+                yield return member.Init(tacticMap, room, boss);
             }
         }
 
@@ -36,17 +36,17 @@ namespace Rentetor.MetalSlug.Bosses.AbulAllen
         /// </summary>
         internal override IEnumerator Restore(TacticMapGraph tacticMap, BossInstance boss, BossData data)
         {
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                yield return b.Restore(tacticMap, boss, data);
+                yield return member.Restore(tacticMap, boss, data);
             }
         }
 
         internal override IEnumerator Prepare()
         {
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                yield return b.Prepare();
+                yield return member.Prepare();
             }
         }
 
@@ -56,28 +56,28 @@ namespace Rentetor.MetalSlug.Bosses.AbulAllen
         /// </summary>
         internal override IEnumerator Turn0()
         {
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                b.SetAiController(_aiController);
-                yield return b.Turn0();
+                member.SetAiController(_aiController);
+                yield return member.Turn0();
             }
         }
 
         internal override IEnumerator TurnStart(TacticMapGraph tacticMap, BossInstance boss)
         {
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                b.SetAiController(_aiController);
-                yield return b.TurnStart(tacticMap, boss);
+                member.SetAiController(_aiController);
+                yield return member.TurnStart(tacticMap, boss);
             }
         }
 
         internal override IEnumerator TurnEnd(TacticMapGraph tacticMap, BossInstance boss)
         {
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                b.SetAiController(_aiController);
-                yield return b.TurnEnd(tacticMap, boss);
+                member.SetAiController(_aiController);
+                yield return member.TurnEnd(tacticMap, boss);
             }
         }
 
@@ -88,9 +88,9 @@ namespace Rentetor.MetalSlug.Bosses.AbulAllen
         internal override BossData Save(TacticMapGraph tacticMap, BossInstance boss, BossData bossData = default)
         {
             bossData = new BossData(boss);
-            foreach (BaseBossController b in _team)
+            foreach (BaseBossController member in _team)
             {
-                bossData = b.Save(tacticMap, boss, bossData);
+                bossData = member.Save(tacticMap, boss, bossData);
             }
 
             return bossData;
