@@ -173,16 +173,16 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
         }
 
         private void TryAdd(AttackConfig config, List<AttackConfig> candidates) {
-            var list = Context.saveableData.p1Attack.randomPicks;
-            while(list.Count > _maxIdenticalConsecutiveRandomPicks) list.RemoveAt(0);
-            if(list.Count == 0) {
+            var picks = Context.saveableData.p1Attack.randomPicks;
+            while(picks.Count > _maxIdenticalConsecutiveRandomPicks) picks.RemoveAt(0);
+            if(picks.Count == 0) {
                 candidates.Add(config);
                 return;
             }
             // A config stays a candidate as soon as one kept id differs from it, so it is left out
             // only when every kept pick was this same weapon. Crush and nuke ids are also added to
             // this history by Pick, so they break a streak as well.
-            foreach(var id in list) {
+            foreach(var id in picks) {
                 if(!config.Match(id)) {
                     candidates.Add(config);
                     return;
@@ -289,8 +289,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
         }
 
         private void SaveRoomToDropFrom() {
-            var node = Context.Graph.GetNodeRoom(Context.CurrentNode);
-            Context.saveableData.p1Attack.roomToDropFromId = node.Id;
+            var room = Context.Graph.GetNodeRoom(Context.CurrentNode);
+            Context.saveableData.p1Attack.roomToDropFromId = room.Id;
         }
 
         public IEnumerator CrushPrepare() {
@@ -298,9 +298,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
             // The crush target is never the room in front of the boss. CrushPerform keeps the
             // pivot room and drops the others into lava, so the announced room is the one left
             // standing.
-            var target = GetCrushTarget(out var closed);
+            var target = GetCrushTarget(out var targetRoom);
             var hit = Context.GetDelayedHit(_crush.weapon, target);
-            yield return Context.flow.Tilt(closed);
+            yield return Context.flow.Tilt(targetRoom);
             yield return Context.delayedHits.AnnounceDelayedHit(hit);
             var reaction = Context.margaretReactions.Crush;
             yield return Context.MargaretReaction(reaction);
@@ -311,17 +311,17 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
                 using(PoolableList<WaitForRentetorCoroutine>.Pool(out var routines)) {
                     // The pivot is read before CleanDelayedHits erases the announced hit.
                     var pivot = hits.SafeGet(0).pivot;
-                    var roomToPreserve = Context.Graph.GetNodeRoom(pivot);
+                    var crushedRoom = Context.Graph.GetNodeRoom(pivot);
                     yield return CleanDelayedHits();
-                    yield return Context.controller.P1Move.MoveInFrontOf(roomToPreserve);
+                    yield return Context.controller.P1Move.MoveInFrontOf(crushedRoom);
                     // The room the boss stands in is saved after the move in front of the
-                    // preserved room, so that later code can tell which room to drop from.
+                    // crushed room, so that later code can tell which room to drop from.
                     SaveRoomToDropFrom();
                     Context.PlayCurrentPosition(_crush.sfx);
                     Context.PlayAnim(_crush.anim).StartAndAddRoutine(routines);
                     yield return Tick.WaitForFrames(_crush.dropDelay);
                     Context.Play(_crush.lavaRoomFx).StartAndAddRoutine(routines);
-                    yield return Context.jkP2Controller.MoveModule.DropRoomInLava(roomToPreserve, true);
+                    yield return Context.jkP2Controller.MoveModule.DropRoomInLava(crushedRoom, true);
                     yield return routines.WaitForRoutines();
                     // Crush always ends the boss's phase-one move for this turn.
                     Context.saveableData.p1Move.cancelled = true;
@@ -451,7 +451,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
         }
 
         private PoolableList<AttackContext> PoolNukes(out List<AttackContext> attacks) {
-            var pool_0 = PoolableList<AttackContext>.Pool(out attacks);
+            var pool = PoolableList<AttackContext>.Pool(out attacks);
             // The order of destroy, explosion and then status decides which attack is index 0 in
             // NukePerform.
             using(Context.PoolAttacks(_nuke.destroyRoomWeapon, out var destroy)) {
@@ -463,7 +463,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
                     }
                 }
             }
-            return pool_0;
+            return pool;
         }
 
         public IEnumerator MissilesPrepare() {
@@ -485,7 +485,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
 
         public IEnumerator MissilesPerform() {
             using(Context.PoolAttacks(_missiles.weapon, out var attacks)) {
-                using(PoolableExtensions.Pool(_missiles.fxs, out var entitiesPool)) {
+                using(PoolableExtensions.Pool(_missiles.fxs, out var fxsPool)) {
                     using(PoolableList<WaitForRentetorCoroutine>.Pool(out var routines)) {
                         // The shared SAContext is reset with the boss's dummy user and the current
                         // map every time the attack is performed, because the graph can change
@@ -500,9 +500,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
                         foreach(var attack in attacks) {
                             // The fx pool refills once it runs empty, so every missile draws a
                             // random fx without repeats until all of them have been used.
-                            if(entitiesPool.IsNullOrEmpty()) entitiesPool.AddRange(_missiles.fxs);
-                            var entity = entitiesPool.PopRandom();
-                            using(var fx = Context.GetFx(entity)) {
+                            if(fxsPool.IsNullOrEmpty()) fxsPool.AddRange(_missiles.fxs);
+                            var fxHandle = fxsPool.PopRandom();
+                            using(var fx = Context.GetFx(fxHandle)) {
                                 fx.sortingLayer = _missiles.sortingLayer;
                                 fx.sortingOrder = _missiles.sortingOrder;
                                 attack.IgnoreCameraFocus = true;

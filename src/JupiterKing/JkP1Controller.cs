@@ -159,7 +159,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             yield return Context.Zoom(_introSequence.zoom2Offset, _introSequence.zoom2Duration);
             yield return new RentetorWaitForSeconds(_introSequence.delayAfterAudio);
 
-            WaitForRentetorCoroutine anim = null;
+            WaitForRentetorCoroutine dezoom = null;
             // The head is active only inside this scope. The body returns to idle after the head
             // loop ends and the scope closes.
             using (headView.HeadActivationScope())
@@ -178,13 +178,13 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 yield return Tick.WaitForFrames(waitFrames);
                 // The dezoom is started, not awaited, so it overlaps the rest of the head loop. It
                 // is awaited after the scope.
-                anim = CoroutineHelper.StartCoroutine(Context.Dezoom(_introSequence.dezoom2Offset, _introSequence.dezoom2Duration));
+                dezoom = CoroutineHelper.StartCoroutine(Context.Dezoom(_introSequence.dezoom2Offset, _introSequence.dezoom2Duration));
 
                 yield return loop;
             }
             Context.LoopAnim("idle");
 
-            yield return anim;
+            yield return dezoom;
 
             List<TacticMapRoom> rooms = Context.Graph.RevealedRoomsContext.RevealedRooms;
             // Units in every revealed room are shown in parallel, and the intro waits until all
@@ -258,8 +258,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
             WaitForRentetorCoroutine focus = CoroutineHelper.StartCoroutine(Context.Focus(_transitionSequence.focusOffset));
             // SortingLayer.NameToID returns an id, which is passed here as the layer.
-            int layerOrder = SortingLayer.NameToID(_transitionSequence.sortingLayer);
-            Context.instance.JkView.SetLayerOrder(layerOrder, _transitionSequence.sortingOrder);
+            int layer = SortingLayer.NameToID(_transitionSequence.sortingLayer);
+            Context.instance.JkView.SetLayerOrder(layer, _transitionSequence.sortingOrder);
             Context.PlayCurrentPosition(_transitionSequence.audio);
             Context.audioPlayer.PlayMusic(_transitionSequence.p2Music, true);
             yield return Context.PlayAnimCancelLoop("transition");
