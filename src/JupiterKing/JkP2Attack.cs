@@ -121,7 +121,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 choices.Add(_lavaKick);
                 choices.Add(_missiles);
 
-                AttackConfig choice = choices.Random(tag => weights[tag]);
+                AttackConfig choice = choices.Random(config => weights[config]);
                 Rentetor.MetalSlug.TacticMap.JkP2Attack pickData = Context.saveableData.p2Attack;
                 
                 if(choice == _laser)
@@ -252,7 +252,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             {
                 yield return CleanDelayedHits();
                 Context.PlayCurrentPosition(_lavaKick.sfx);
-                WaitForRentetorCoroutine moveAnim = CoroutineHelper.StartCoroutine(Context.PlayAnim(_lavaKick.attackAnim, "idle"));
+                WaitForRentetorCoroutine attackAnim = CoroutineHelper.StartCoroutine(Context.PlayAnim(_lavaKick.attackAnim, "idle"));
 
                 yield return Tick.WaitForFrames(_lavaKick.framesBeforeFire);
 
@@ -277,7 +277,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                     yield return Context.attackPostProcess.PostProcess(attack);
                 }
 
-                yield return moveAnim;
+                yield return attackAnim;
                 attacks.FreeAndClear();
             }
         }
@@ -300,8 +300,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             // see the pending nuke and its cancel threshold.
             Context.jkP2.TryCallUpdateCallbackOrDelay();
 
-            BossMargaretReaction eval = Context.margaretReactions.Nuke;
-            yield return Context.MargaretReaction(eval);
+            BossMargaretReaction reaction = Context.margaretReactions.Nuke;
+            yield return Context.MargaretReaction(reaction);
         }
 
         public IEnumerator NukePerform()
@@ -358,9 +358,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 threshold = -1;
                 return false;
             }
-            int dmgThreshold = _nuke.requiredDamageToCancel;
-            int nukeCancelPoint = Context.saveableData.p2Attack.hpBeforeNuke;
-            threshold =  nukeCancelPoint - dmgThreshold;
+            int requiredDamage = _nuke.requiredDamageToCancel;
+            int hpBeforeNuke = Context.saveableData.p2Attack.hpBeforeNuke;
+            threshold =  hpBeforeNuke - requiredDamage;
             return true;
         }
 
@@ -391,10 +391,10 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 _missiles.Context.SetUser(Context.GetDummy());
                 _missiles.Context.tacticMap = Context.Graph;
                 yield return CleanDelayedHits();
-                ((CharacterInstanceView)Context.jkP2.JkView).CancelLoop();
+                Context.jkP2.JkView.CancelLoop();
                 Context.PlayCurrentPosition(_missiles.beginSfx);
                 yield return Context.PlayAnim(_missiles.beginAnim);
-                WaitForRentetorCoroutine moveAnim = null;
+                WaitForRentetorCoroutine launchAnim = null;
                 // The fx list is refilled once it has been used up, so each fx plays once before
                 // any repeats. The previous attack anim is stopped before a new one starts, so
                 // only one runs at a time.
@@ -412,17 +412,17 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                         attack.IgnoreCameraFocus = true;
                         CoroutineHelper.StartCoroutine(FxPlayer.Play(missilesConfig));
 
-                        CoroutineHelper.SafeStopIfRunning(moveAnim);
+                        CoroutineHelper.SafeStopIfRunning(launchAnim);
                         Context.PlayCurrentPosition(_missiles.attackSfx);
-                        moveAnim = CoroutineHelper.StartCoroutine(Context.PlayAnim(_missiles.attackAnim));
+                        launchAnim = CoroutineHelper.StartCoroutine(Context.PlayAnim(_missiles.attackAnim));
                         yield return Tick.WaitForFrames(_missiles.framesBeforeFire);
                     }
                 }
 
                 void MissilesEnd() => Context.PlayCurrentPosition(_missiles.endSfx);
-                // The end sound and end anim are chained after the last attack anim. moveAnim
+                // The end sound and end anim are chained after the last attack anim. launchAnim
                 // would still be null here if the attack list were empty.
-                CoroutineHelper.StartAndAddRoutine(moveAnim.Append(MissilesEnd).Append(Context.PlayAnim(_missiles.endAnim, "idle")), coroutines);
+                CoroutineHelper.StartAndAddRoutine(launchAnim.Append(MissilesEnd).Append(Context.PlayAnim(_missiles.endAnim, "idle")), coroutines);
                 Context.flow.Camera.Focus(nodes.Barycentre(), true);
                 yield return Context.PerformAndFreeAttacks(attacks, _missiles.randomAttackDelay, _missiles.impact);
             }
@@ -501,8 +501,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 {
                     DelayedHit hit = Context.GetDelayedHit(_laser.weapon, node);
                     hits.Add(hit);
-                    int value = BossAttackHelper.Maluses(Context, hit);
-                    maluses[hit] = value;
+                    maluses[hit] = BossAttackHelper.Maluses(Context, hit);
                 }
 
                 hits.Sort(maluses, true);
@@ -522,13 +521,13 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         {
             // The returned pool owns the merged list. The status attacks' own list is released
             // right after its items are copied into it.
-            var pool1 = Context.PoolAttacks(_laser.weapon, out attacks);
+            var pool = Context.PoolAttacks(_laser.weapon, out attacks);
             using(Context.PoolAttacks(_laser.statusWeapon, out List<AttackContext> statusAttacks))
             {
                 attacks.AddRange(statusAttacks);
             }
             
-            return pool1;
+            return pool;
         }
 
         [Serializable]

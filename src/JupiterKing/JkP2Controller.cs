@@ -267,9 +267,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         /// </summary>
         private General GetGeneral()
         { 
-            BossSheet provider = _deathSequence.generalProvider.GetGeneral();
-            if (provider == _deathSequence.abbas.boss) return _deathSequence.abbas;
-            if (provider == _deathSequence.oneil.boss) return _deathSequence.oneil;
+            BossSheet generalSheet = _deathSequence.generalProvider.GetGeneral();
+            if (generalSheet == _deathSequence.abbas.boss) return _deathSequence.abbas;
+            if (generalSheet == _deathSequence.oneil.boss) return _deathSequence.oneil;
             return _deathSequence.paqar;
         }
         

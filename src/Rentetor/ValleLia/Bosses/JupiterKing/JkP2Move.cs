@@ -416,7 +416,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         private IEnumerator MoveSfxLoop()
         {
             yield return Tick.WaitForFrames(_moveAudioFramesStartDelay);
-            using (Rentetor.Tools.PoolableDictionary<string, float>.Pool(out Dictionary<string, float> sfxParams))
+            using (PoolableDictionary<string, float>.Pool(out Dictionary<string, float> sfxParams))
             {
                 BossInstance boss = Context.GetBoss();
                 Context.controller.AudioParam.Fill(boss, sfxParams);
@@ -546,7 +546,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         /// </summary>
         private PoolableList<Vector3> PoolPositions(List<Node> allNodes, out List<Vector3> positions)
         {
-            PoolableList<Vector3> listScope = Rentetor.Tools.PoolableList<Vector3>.Pool(out positions);
+            PoolableList<Vector3> listScope = PoolableList<Vector3>.Pool(out positions);
             BoundsInt bounds = allNodes.GetBounds(true);
             bounds.min += _boundsMinOffset.Convert3D();
             bounds.max += _boundsMaxOffset.Convert3D();
@@ -571,7 +571,6 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 // All lava effects share slot 100 and one layer. Without random flipping, none are
                 // flipped.
                 int slot = 100;
-                string fxLayer = _fxLayer;
                 bool flipX = false;
                 foreach (Vector3 position in positions)
                 {
@@ -579,7 +578,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                     {
                         flipX = RandomHelper.FlipCoin();
                     }
-                    fxConfigs.Add(_swapFx.Get(position, flipX, slot, fxLayer));
+                    fxConfigs.Add(_swapFx.Get(position, flipX, slot, _fxLayer));
                 }
                 yield return CoroutineHelper.StartCoroutine(FxPlayer.PlayParallel(fxConfigs));
                 fxConfigs.FreeAndClear();
