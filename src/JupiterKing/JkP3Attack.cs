@@ -304,8 +304,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
             using (PoolCombustionAoe(out Node pivot, out List<Node> combustionAoes))
             {
-                DelayedHit hits = DelayedHit.Pool(Context.GetDummy(_combustion.weapon), pivot, pivot, Context.CurrentDirection, combustionAoes, _combustion.weapon);
-                yield return Context.delayedHits.AnnounceDelayedHit(hits);
+                DelayedHit hit = DelayedHit.Pool(Context.GetDummy(_combustion.weapon), pivot, pivot, Context.CurrentDirection, combustionAoes, _combustion.weapon);
+                yield return Context.delayedHits.AnnounceDelayedHit(hit);
             }
 
             if (_combustion.enemyReinforcementsContext.IsNotNull())
@@ -368,8 +368,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             Vector3 origin = Context.jkP3.transform.position;
             // The target position is taken before the lift, so the return lerp ends at the
             // starting point.
-            Vector3 offset = Context.jkP3.transform.position.AddY(_combustion.verticalOffset);
-            yield return Context.jkP3.transform.LerpPosition(_combustion.lerpDuration, offset);
+            Vector3 raised = Context.jkP3.transform.position.AddY(_combustion.verticalOffset);
+            yield return Context.jkP3.transform.LerpPosition(_combustion.lerpDuration, raised);
 
             Context.jkP3.SetSorting(_combustion.sorting);
             yield return anim;
@@ -504,21 +504,21 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             // Players who already carry a status are given hits first. Only the remaining count is
             // placed on random platform nodes below.
             using var doneHandle = Context.GetStatusHits(_bombs.weapon, _bombs.jkStatus, _bombs.jkHitsCount, players, out var jkHits);
-            using var oneilDoneHandle = Context.GetStatusHits(_bombs.oneilWeapon, _bombs.oneilStatus, _bombs.oneilHitsCount, players, out var odneilHits); // Any player set with the same status can get hit by O'Neil, probably not wanted but we have no way to go back
+            using var oneilDoneHandle = Context.GetStatusHits(_bombs.oneilWeapon, _bombs.oneilStatus, _bombs.oneilHitsCount, players, out var oneilHits); // Any player set with the same status can get hit by O'Neil, probably not wanted but we have no way to go back
             
             using var allHitHandle = PoolableList<DelayedHit>.Pool(out var hits);
             
             using var platformsHandle = Context.jkP3Controller.MoveModule.PoolAllPlatformNodes(out var platforms);
 
             hits.AddRange(jkHits);
-            hits.AddRange(odneilHits);
+            hits.AddRange(oneilHits);
             
             // Jk
             int hitCount = _bombs.jkHitsCount - jkHits.Count;   
             yield return BossAttackHelper.FillHitsForeachTime(Context, _bombs.weapon, hitCount, platforms, hits); 
             
             // On top of Jk, additional hits ONeil to give the player a hard time
-            int missingOnHits = _bombs.oneilHitsCount - odneilHits.Count;   
+            int missingOnHits = _bombs.oneilHitsCount - oneilHits.Count;   
             yield return BossAttackHelper.FillHitsForeachTime(Context, _bombs.oneilWeapon, missingOnHits, platforms, hits); 
             
             yield return Context.delayedHits.AnnounceDelayedHits(hits);
@@ -656,7 +656,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
            
             using AttackContext attack = Context.GetAttack(_laser.weapon, pivot);
 
-            using var nodesDem = attack.AoeContext.Nodes.Pool(out List<Node> jkAttackNodes);
+            using var jkAttackNodesHandle = attack.AoeContext.Nodes.Pool(out List<Node> jkAttackNodes);
 
             // The jk hit covers only the platform nodes inside the laser AoE. O'Neil's hits are
             // placed on the rest of the platforms.
@@ -1027,7 +1027,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             using var bestTargetHandle = move.PoolPodTargetCandidates(pod, out var candidates);
             List<Node> roomNodes = null;
             using var roomNodesHandle = Context.Graph.PoolRoomNodes(pod, ref roomNodes);
-            using var allPlatformRandom = move.PoolAllPlatformNodes(out List<Node> platforms);
+            using var platformsHandle = move.PoolAllPlatformNodes(out List<Node> platforms);
             
             GetTarget(pod, platforms, candidates, out var moveTarget);
             // The candidates map each move node to the attack pivot used from that node.
@@ -1065,7 +1065,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
      
         private void GetTarget(CharacterInstance pod, List<Node> platforms, Dictionary<Node, Node> candidates, out Node moveTarget)
         {
-            using PoolableList<Node> handleCandidateGuardian = PoolableList<Node>.Pool(out List<Node> candidateGuardian);
+            using PoolableList<Node> bestTargetsHandle = PoolableList<Node>.Pool(out List<Node> bestTargets);
             int bestScore = int.MinValue;
             
             foreach (KeyValuePair<Node, Node> keyValue in candidates)
@@ -1077,17 +1077,17 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 if (score > bestScore)
                 {
                     bestScore = score;
-                    candidateGuardian.Clear();
-                    candidateGuardian.Add(keyValue.Key);
+                    bestTargets.Clear();
+                    bestTargets.Add(keyValue.Key);
                 }
                 else if (score == bestScore)
                 {
                     // Equal best scores are all kept, and one of them is picked at random.
-                    candidateGuardian.Add(keyValue.Key);
+                    bestTargets.Add(keyValue.Key);
                 }
             }
 
-            moveTarget = candidateGuardian.Random();
+            moveTarget = bestTargets.Random();
         }
 
         public IEnumerator PodsAttack()

@@ -122,8 +122,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
 			CoroutineHelper.StartCoroutine(Context.PlayAnim("intro"));
 
-			var v = Context.jkP3.JkView;
-			v.Freeze();
+			var view = Context.jkP3.JkView;
+			view.Freeze();
 
 			// The final position is stored before the offset is applied so the lerp brings the
 			// boss back to it; with the default jkOffset the boss starts 5 units below.
@@ -139,11 +139,11 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 			// ends only when both are done.
 			var lerp = CoroutineHelper.StartCoroutine(Context.jkP3.transform.LerpPosition(_introSequence.jkLerpDuration, target));
 
-			v.Show();
+			view.Show();
 
 			yield return new RentetorWaitForSeconds(_introSequence.delayBeforeAnim);
 
-			v.Resume();
+			view.Resume();
 
 			// The intro animation is also started earlier without waiting; this plays it again and
 			// waits for it.
@@ -227,19 +227,19 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
 		private void AddDummy(CharacterSheet dialogSheet)
 		{
-			var cs = _move.Context.GetDummy();
-			cs.SetSheet(dialogSheet);
+			var dummy = _move.Context.GetDummy();
+			dummy.SetSheet(dialogSheet);
 
 			// The dummy is added once so repeated death or dialog runs add no duplicates.
-			if(_deathSequence.allAgents.Contains(cs).IsFalse())
-				_deathSequence.allAgents.Add(cs);
+			if(_deathSequence.allAgents.Contains(dummy).IsFalse())
+				_deathSequence.allAgents.Add(dummy);
 		}
 
 		private void ClearStatuses()
 		{
 			// Statuses on the player party are cleared before the death scene.
-			foreach(var cs in _move.Context.playerParty.Instances)
-				cs.ClearStatuses();
+			foreach(var player in _move.Context.playerParty.Instances)
+				player.ClearStatuses();
 		}
 
 		private IEnumerator DeathStart()
@@ -310,18 +310,18 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
 		private IEnumerator PrepareLaboratory()
 		{
-			var prep = _deathSequence.roomTransition;
+			var transition = _deathSequence.roomTransition;
 
 			if(Laboratory.IsNull())
 			{
-				yield return prep.laboratoryRoom.Load();
-				var room = prep.laboratoryRoom.LoadedPrefab;
+				yield return transition.laboratoryRoom.Load();
+				var room = transition.laboratoryRoom.LoadedPrefab;
 				Laboratory = GameObject.Instantiate(room, _move.Context.flow.TacticMap.Grid.transform);
 			}
 
 			// Placed one verticalOffset below its final spot, e.g. (-5.5, -2.75) becomes (-5.5,
 			// -12.75) with the default offset of 10.
-			Laboratory.transform.position = prep.laboratoryPosition.ToVector3() + Vector3.down * prep.verticalOffset;
+			Laboratory.transform.position = transition.laboratoryPosition.ToVector3() + Vector3.down * transition.verticalOffset;
 
 			// The room's Awake may run before the next frame and reset its alpha to 0, so SetAlpha
 			// waits one frame before applying.
@@ -344,24 +344,24 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
 		private IEnumerator LerpRoom()
 		{
-			var prep = _deathSequence.roomTransition;
+			var transition = _deathSequence.roomTransition;
 
-			var g = _move.Context.flow.TacticMap;
-			g.DeactivateAllProps();
+			var graph = _move.Context.flow.TacticMap;
+			graph.DeactivateAllProps();
 
-			using(g.PoolTransforms(out var transforms))
+			using(graph.PoolTransforms(out var transforms))
 			{
 				// The laboratory starts verticalOffset below its target, so it joins the first
 				// lift and ends at laboratoryPosition; it is removed before the drop so only the
 				// arena sinks back by the same offset.
 				transforms.AddNotNullNoDuplicate(Laboratory.transform);
 
-				var offset = Vector3.up * prep.verticalOffset;
-				yield return transforms.LerpPositions(prep.lerpDuration, offset);
+				var offset = Vector3.up * transition.verticalOffset;
+				yield return transforms.LerpPositions(transition.lerpDuration, offset);
 
 				transforms.Remove(Laboratory.transform);
 
-				yield return transforms.LerpPositions(prep.roomsDropDuration, -offset);
+				yield return transforms.LerpPositions(transition.roomsDropDuration, -offset);
 			}
 
 			yield return LavaFx();

@@ -68,8 +68,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
             // Each Spawn appends a room to RevealedRooms, so Last() after a spawn yields the room
             // just placed; the order of these steps decides what p1, p2 and p3 refer to.
-            var p = rooms[0];
-            yield return Spawn(p, _jk1, _platform, EDirection.LEFT);
+            var jk1 = rooms[0];
+            yield return Spawn(jk1, _jk1, _platform, EDirection.LEFT);
 
             // The room read here is the one the previous Spawn added, not the first room.
             var p1 = rooms.Last();
