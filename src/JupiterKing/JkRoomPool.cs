@@ -38,13 +38,13 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         public JkContext Context { get; set; }
 
         public abstract IEnumerator Move();
-        public abstract void FillMoveTargets(System.Collections.Generic.List<SMoveChoice> targets);
+        public abstract void FillMoveTargets(List<SMoveChoice> targets);
 
         protected virtual IEnumerator Spawn(TacticMapRoom from, MissionRoomPool fromPool, MissionRoomPool pool, EDirection direction = EDirection.NORTH, bool dropTilemaps = true)
         {
             return Context.Spawn(from, fromPool, pool, direction, dropTilemaps);
         }
-        protected virtual IEnumerator Spawn(TacticMapRoom from, MissionRoomPool fromPool, System.Collections.Generic.List<RoomHandle> pool, EDirection direction = EDirection.NORTH, bool dropTilemaps = true)
+        protected virtual IEnumerator Spawn(TacticMapRoom from, MissionRoomPool fromPool, List<RoomHandle> pool, EDirection direction = EDirection.NORTH, bool dropTilemaps = true)
         {
             return Context.Spawn(from, fromPool, pool, direction, dropTilemaps);
         }
@@ -54,7 +54,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         /// entry gives a non-empty result, the fallback pool is used instead. The returned handle
         /// owns the list and must be disposed.
         /// </summary>
-        public PoolableList<RoomHandle> PoolEligibleP1P3Connections(string room2Id, System.Collections.Generic.List<JupiterKingRoomPool> room2Pools, Rentetor.MetalSlug.Missions.MissionRoomPool targetRoomPool, MissionRoomPool fallback, out System.Collections.Generic.List<RoomHandle> eligibleConnections)
+        public PoolableList<RoomHandle> PoolEligibleP1P3Connections(string room2Id, List<JupiterKingRoomPool> room2Pools, MissionRoomPool targetRoomPool, MissionRoomPool fallback, out List<RoomHandle> eligibleConnections)
         {
             var pool = PoolableList<RoomHandle>.Pool(out eligibleConnections);
 
@@ -78,7 +78,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         /// Collects rooms eligible next to both room1Id and room3Id, falling back when the
         /// intersection is empty. Both ids must match an entry, or the lookup stays null.
         /// </summary>
-        public PoolableList<RoomHandle> PoolEligibleP1P3Connections(string room1Id, System.Collections.Generic.List<JupiterKingRoomPool> room1Pools, string room3Id, System.Collections.Generic.List<JupiterKingRoomPool> room3Pools, MissionRoomPool fallback, out System.Collections.Generic.List<RoomHandle> eligibleConnections)
+        public PoolableList<RoomHandle> PoolEligibleP1P3Connections(string room1Id, List<JupiterKingRoomPool> room1Pools, string room3Id, List<JupiterKingRoomPool> room3Pools, MissionRoomPool fallback, out List<RoomHandle> eligibleConnections)
         {
             var pool = PoolableList<RoomHandle>.Pool(out eligibleConnections);
             MissionRoomPool room1Pool = null;
@@ -113,7 +113,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
     public struct SMoveChoice
     {
         public string name;
-        public System.Func<IEnumerator> perform;
+        public Func<IEnumerator> perform;
 
         public SMoveChoice(string name, Func<IEnumerator> perform)
         {
@@ -125,8 +125,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
     public struct SAttackChoice
     {
         public string name;
-        public System.Func<IEnumerator> prepare;
-        public System.Func<IEnumerator> perform;
+        public Func<IEnumerator> prepare;
+        public Func<IEnumerator> perform;
 
         public SAttackChoice(string name, Func<IEnumerator> prepare, Func<IEnumerator> perform)
         {
@@ -153,11 +153,11 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         public abstract IEnumerator TurnEnd();
 
         public abstract IEnumerator ForceMove();
-        public abstract PoolableList<SMoveChoice> PoolMoveTargets(out System.Collections.Generic.List<SMoveChoice> targets);
+        public abstract PoolableList<SMoveChoice> PoolMoveTargets(out List<SMoveChoice> targets);
 
         public abstract IEnumerator CleanAttack();
         public abstract IEnumerator RepickAttack();
-        public abstract PoolableList<SAttackChoice> PoolAttacks(out System.Collections.Generic.List<SAttackChoice> attacks);
+        public abstract PoolableList<SAttackChoice> PoolAttacks(out List<SAttackChoice> attacks);
 
         public abstract SExtraControls GetExtraControls();
     }
@@ -247,7 +247,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             yield return _move.Move();
         }
 
-        public override PoolableList<SMoveChoice> PoolMoveTargets(out System.Collections.Generic.List<SMoveChoice> targets)
+        public override PoolableList<SMoveChoice> PoolMoveTargets(out List<SMoveChoice> targets)
         {
             var pool = PoolableList<SMoveChoice>.Pool(out targets);
             _move.FillMoveTargets(targets);
@@ -264,7 +264,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             return _attack.Repick();
         }
 
-        public override PoolableList<SAttackChoice> PoolAttacks(out System.Collections.Generic.List<SAttackChoice> attacks)
+        public override PoolableList<SAttackChoice> PoolAttacks(out List<SAttackChoice> attacks)
         {
             var pool = PoolableList<SAttackChoice>.Pool(out attacks);
             _attack.FillAttacks(attacks);
