@@ -128,8 +128,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         {
             Node closest = null;
             // The loop body is empty; the step clause fetches the neighbour first and then
-            // increments, so the condition checks a node fetched at max - 1.
-            for (int max = 1; closest == null && max < 100; closest = Graph.DistantNeighbour(from, direction, max), max++) { }
+            // increments, so the condition checks a node fetched at distance - 1.
+            for (int distance = 1; closest == null && distance < 100; closest = Graph.DistantNeighbour(from, direction, distance), distance++) { }
             return closest;
         }
 
@@ -240,9 +240,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 }
                 roomPool.RemoveRange(saveableData.droppedRooms);
                 string rand = roomPool.Random();
-                foreach (var rooms in pool)
+                foreach (var room in pool)
                 {
-                    if (rooms.Id == rand) return rooms;
+                    if (room.Id == rand) return room;
                 }
                 return null;
             }

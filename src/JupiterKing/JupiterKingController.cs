@@ -101,7 +101,7 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         {
             // Only one of these three casts succeeds, depending on which phase's instance started
             // the fight; the others stay null and are stored on the context as they are.
-            JupiterKingInstance ultimateBoss = boss as JupiterKingInstance;
+            JupiterKingInstance phase1Boss = boss as JupiterKingInstance;
             JupiterKingPhase2Instance phase2Boss = boss as JupiterKingPhase2Instance;
             JupiterKingPhase3Instance phase3Boss = boss as JupiterKingPhase3Instance;
 
@@ -113,9 +113,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                 Context.flow.RestoreTurns(Context.TurnsOverride);
             }
 
-            // The context is always built from the phase 1 instance, so ultimateBoss may be null
+            // The context is always built from the phase 1 instance, so phase1Boss may be null
             // here when a later phase starts the fight.
-            Context = _contextProvider.GetContext<JkContext, JupiterKingInstance, JupiterKingController, JupiterKingData>(ultimateBoss, this, _mainModule);
+            Context = _contextProvider.GetContext<JkContext, JupiterKingInstance, JupiterKingController, JupiterKingData>(phase1Boss, this, _mainModule);
             Context.margaretReactions = _margaretReactions;
             Context.jkP1Controller = _phase1;
             Context.jkP2Controller = _phase2;
@@ -221,9 +221,9 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
         public IEnumerator BeforeNextPhase()
         {
             int phase = Context.GetPhase();
-            BossMargaretReaction phaseStartReaction = _margaretReactions.BeforeNextPhase(phase);
+            BossMargaretReaction beforeNextPhaseReaction = _margaretReactions.BeforeNextPhase(phase);
 
-            yield return Context.MargaretReaction(phaseStartReaction);
+            yield return Context.MargaretReaction(beforeNextPhaseReaction);
         }
 
         internal PoolableList<SAttackChoice> PoolAttacks(out List<SAttackChoice> attacks)
@@ -542,11 +542,11 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
                         StartCoroutine(Tint(unit, _supplies.ammoTint));
                         yield return fx.Play();
                         // Rounds up, e.g. 0.5 of 9 gives 5 rounds.
-                        int ammoPerFlames = Mathf.CeilToInt(maxAmmo * _supplies.ammoRatio);
+                        int ammo = Mathf.CeilToInt(maxAmmo * _supplies.ammoRatio);
                         // One magazine is added before the reload tops the weapon up to at most
                         // maxAmmo.
                         weapon.AddMagazines(1);
-                        weapon.Reload(ammoPerFlames, maxAmmo);
+                        weapon.Reload(ammo, maxAmmo);
                     }
                 }
             }

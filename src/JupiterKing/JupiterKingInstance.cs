@@ -52,8 +52,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
             if (!Recoiled)
             {
                 Recoiled = true;
-                Vector3 startRecoil = transform.position + _deathRecoil;
-                yield return transform.LerpPosition(_recoilDuration, startRecoil);
+                Vector3 recoilPosition = transform.position + _deathRecoil;
+                yield return transform.LerpPosition(_recoilDuration, recoilPosition);
             }
             yield return hit;
         }

@@ -110,35 +110,35 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing
 
         public IEnumerator HelicopterJumpIn(string general)
         {
-            string mordenJumpInAnimation = "escape" + general + "_helico_jumpIn";
-            string mordenJumpIdleAnimation = "escape" + general + "_helico_idle";
+            string helicoJumpInAnimation = "escape" + general + "_helico_jumpIn";
+            string helicoJumpIdleAnimation = "escape" + general + "_helico_idle";
 
-            string visitorJumpInAnimation = "escapeMorden_helico_jumpIn";
-            string visitorsJumpIdleAnimation = "escapeMorden_helico_idle";
+            string mordenJumpInAnimation = "escapeMorden_helico_jumpIn";
+            string mordenJumpIdleAnimation = "escapeMorden_helico_idle";
 
-            OrientedMsAnimation mJumpInAnim = GetAnimation(mordenJumpInAnimation, CurrentDirection);
-            OrientedMsAnimation mJumpIdleAnim = GetAnimation(mordenJumpIdleAnimation, CurrentDirection);
+            OrientedMsAnimation helicoJumpInAnim = GetAnimation(helicoJumpInAnimation, CurrentDirection);
+            OrientedMsAnimation helicoJumpIdleAnim = GetAnimation(helicoJumpIdleAnimation, CurrentDirection);
 
-            OrientedMsAnimation vJumpInAnim = GetAnimation(visitorJumpInAnimation, CurrentDirection);
-            OrientedMsAnimation vJumpIdleAnim = GetAnimation(visitorsJumpIdleAnimation, CurrentDirection);
+            OrientedMsAnimation mordenJumpInAnim = GetAnimation(mordenJumpInAnimation, CurrentDirection);
+            OrientedMsAnimation mordenJumpIdleAnim = GetAnimation(mordenJumpIdleAnimation, CurrentDirection);
 
             bool flip = GetFlipLocal(CurrentDirection);
 
             // The helicopter jump animation runs as its own coroutine so it plays at the same time
             // as the companion's jump instead of before it.
-            WaitForRentetorCoroutine helicoJump = _helicopterAnimPlayer.PlayRoutine(mJumpInAnim, flip).StartCoroutine();
+            WaitForRentetorCoroutine helicoJump = _helicopterAnimPlayer.PlayRoutine(helicoJumpInAnim, flip).StartCoroutine();
 
             _mordenAnimPlayer.SafeSetGameobjectActive(true);
             _mordenAnimPlayer.InitTick();
 
-            yield return _mordenAnimPlayer.PlayRoutine(vJumpInAnim, flip);
+            yield return _mordenAnimPlayer.PlayRoutine(mordenJumpInAnim, flip);
 
             // Waits for whichever of the two animations is longer, so both idle loops start
             // together.
             yield return helicoJump;
 
-            _helicopterAnimPlayer.Loop(mJumpIdleAnim, flip);
-            _mordenAnimPlayer.Loop(vJumpIdleAnim, flip);
+            _helicopterAnimPlayer.Loop(helicoJumpIdleAnim, flip);
+            _mordenAnimPlayer.Loop(mordenJumpIdleAnim, flip);
         }
 
         public IEnumerator HelicopterOut(Vector3 offset, float lerpDuration)
