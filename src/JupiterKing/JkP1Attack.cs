@@ -295,9 +295,8 @@ namespace Rentetor.MetalSlug.Bosses.JupiterKing {
 
         public IEnumerator CrushPrepare() {
             yield return CleanDelayedHits();
-            // The crush target is never the room in front of the boss. CrushPerform keeps the
-            // pivot room and drops the others into lava, so the announced room is the one left
-            // standing.
+            // The crush target is never the room in front of the boss. CrushPerform drops the
+            // pivot room into lava, so the announced room is the one that falls.
             var target = GetCrushTarget(out var targetRoom);
             var hit = Context.GetDelayedHit(_crush.weapon, target);
             yield return Context.flow.Tilt(targetRoom);
